@@ -1,6 +1,6 @@
-using GalmelioProfissionalDAL.DAL;
+using InovarProfissionalDAL.DAL;
 using Nancy;
-using GalmelioDal.DALIDENT;
+using InovarDal.DALIDENT;
 
 
 namespace ConsultaAlunos.Controllers
@@ -20,7 +20,7 @@ namespace ConsultaAlunos.Controllers
         {
 
             // Admin and Galmelio users pass without any check and may see every student.
-            if (u.IsAdmin || u.IsGalmelio)
+            if (u.IsAdmin || u.IsInovar)
                 return;
             if (!u.AlunoExists(idAluno))
                 throw new ConsultaAppException(HttpStatusCode.Unauthorized, "Unauthorized");
@@ -28,7 +28,7 @@ namespace ConsultaAlunos.Controllers
 
         public static void ByIdProcesso(int processo, UserIdentity u)
         {
-            if (u.IsAdmin || u.IsGalmelio)
+            if (u.IsAdmin || u.IsInovar)
                 return;
             // The process number is first resolved to the student key, then checked the same way
             // as ByIdAluno.
@@ -43,7 +43,7 @@ namespace ConsultaAlunos.Controllers
         /// <param name="idMatricula"></param>
         /// <param name="fkAluno">fk_aluno da consulta que esta a ser pedida</param>
         /// <param name="u"></param>
-        public static void ByIdMatricula(int idMatricula, int fkAluno, UserIdentity u, GalmelioServices.Enumeracoes.TiposEnsino t)
+        public static void ByIdMatricula(int idMatricula, int fkAluno, UserIdentity u, InovarServices.Enumeracoes.TiposEnsino t)
         {
             _ByIdMatricula(idMatricula, fkAluno, true, u, t);
         }
@@ -53,7 +53,7 @@ namespace ConsultaAlunos.Controllers
         /// </summary>
         /// <param name="idMatricula"></param>
         /// <param name="u"></param>
-        public static void ByIdMatricula(int idMatricula, UserIdentity u, GalmelioServices.Enumeracoes.TiposEnsino t)
+        public static void ByIdMatricula(int idMatricula, UserIdentity u, InovarServices.Enumeracoes.TiposEnsino t)
         {
             // fkAluno 0 is only a placeholder here, since validaFkAluno is false and it is never
             // compared.
@@ -64,23 +64,23 @@ namespace ConsultaAlunos.Controllers
         /// The enrolment is loaded from the DAL of the given teaching type, so the same idMatricula
         /// can point to different students per type.
         /// </summary>
-        private static void _ByIdMatricula(int idMatricula, int fkAluno, bool validaFkAluno, UserIdentity u, GalmelioServices.Enumeracoes.TiposEnsino t)
+        private static void _ByIdMatricula(int idMatricula, int fkAluno, bool validaFkAluno, UserIdentity u, InovarServices.Enumeracoes.TiposEnsino t)
         {
-            if (u.IsAdmin || u.IsGalmelio)
+            if (u.IsAdmin || u.IsInovar)
                 return;
 
             // Stays 0 when t is none of the three handled teaching types, so the result then
             // depends only on whether AlunoExists accepts 0.
             int fkRealAluno = 0;
             //ensino
-            if (t == GalmelioServices.Enumeracoes.TiposEnsino.Ensino_Básico)
-                fkRealAluno = new GalmelioDal.DALENSINOBASICO.Matricula(idMatricula).Fk_Aluno;
+            if (t == InovarServices.Enumeracoes.TiposEnsino.Ensino_Básico)
+                fkRealAluno = new InovarDal.DALENSINOBASICO.Matricula(idMatricula).Fk_Aluno;
             //profissional
-            if (t == GalmelioServices.Enumeracoes.TiposEnsino.Profissional)
-                fkRealAluno = new GalmelioProfissionalDAL.DAL.Matricula(idMatricula).Fk_Aluno;
+            if (t == InovarServices.Enumeracoes.TiposEnsino.Profissional)
+                fkRealAluno = new InovarProfissionalDAL.DAL.Matricula(idMatricula).Fk_Aluno;
             //recorrente
-            if (t == GalmelioServices.Enumeracoes.TiposEnsino.Recorrente)
-                fkRealAluno = new GalmelioRecorrenteDAL.DAL.Matricula(idMatricula).Fk_Aluno;
+            if (t == InovarServices.Enumeracoes.TiposEnsino.Recorrente)
+                fkRealAluno = new InovarRecorrenteDAL.DAL.Matricula(idMatricula).Fk_Aluno;
 
             // When validaFkAluno is set, the enrolment must belong to the fkAluno of the requested
             // query and that student must also be one the user may see. Otherwise only the second
@@ -97,7 +97,7 @@ namespace ConsultaAlunos.Controllers
         {
             // Reverse of the other checks: application managers are refused and only students or
             // guardians pass.
-            if (u.IsAdmin || u.IsGalmelio)
+            if (u.IsAdmin || u.IsInovar)
             {
                 throw new ConsultaAppException(HttpStatusCode.Unauthorized, "Unauthorized");
             }

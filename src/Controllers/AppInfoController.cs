@@ -1,11 +1,11 @@
 using Faturacao.ExternalServices.WebServiceFaturacao;
-using GalmelioDal.DALIDENT;
-using GalmelioDal.DALMISI;
-using GalmelioMais.Core.Extensions;
-using GalmelioMais.Reporting;
-using GalmelioServices.Consulta;
-using GalmelioServices.GLOBAL_;
-using GalmelioServices.GLOBAL_.Politicas;
+using InovarDal.DALIDENT;
+using InovarDal.DALMISI;
+using InovarMais.Core.Extensions;
+using InovarMais.Reporting;
+using InovarServices.Consulta;
+using InovarServices.GLOBAL_;
+using InovarServices.GLOBAL_.Politicas;
 using Nancy;
 using System.Configuration;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace ConsultaAlunos.Controllers
 
             Get["api/podeCriarAcesso/"] = _ =>
             {
-                var config = ConfigGalmelioAlunos.GetConfig();
+                var config = ConfigInovarAlunos.GetConfig();
                 // With no configuration, self-service access creation is reported as off.
                 if (config == null)
                     return false;
@@ -79,7 +79,7 @@ namespace ConsultaAlunos.Controllers
             string[] nifEscolasSemValidacaoNIF = new string[] {
                 "600063500",
                 "600084035",
-                GalmelioServices.NIFs.ColegioGalnozoAngola,
+                InovarServices.NIFs.ColegioGalnozoAngola,
                 "5000822213",
                 "5417331058",
                 "5417187526",
@@ -102,7 +102,7 @@ namespace ConsultaAlunos.Controllers
             // lists.
             appInfo.IsEscolaEstrangeiraPT = nifEscolasEstrangeiraPt.Contains(info.nif);
 
-            var politicasController = new PoliticasController();
+            var politicasController = new InovarServices.GLOBAL_.Politicas.PoliticasController();
             var politicaPrivacidade = politicasController.GetPrivacidade();
 
             // With no privacy policy, or one not available for consultation, the policies are
@@ -123,7 +123,7 @@ namespace ConsultaAlunos.Controllers
 
         public InfoEscola GetInfoEscola()
         {
-            var escola = new GalmelioDal.DALIDENT.Escola(1);
+            var escola = new InovarDal.DALIDENT.Escola(1);
             var codigoPostal = new T_Codigos_Postai(escola.Fk_CodigoPostal);
             InfoEscola info = new InfoEscola();
 

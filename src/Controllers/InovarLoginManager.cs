@@ -44,6 +44,43 @@ namespace ConsultaAlunos.Controllers
             return new ValidationStatus { Valid = false, UserName = "" };
         }
 
+        /// <summary>
+        /// A support token handed in as a sign-in (the token itself as the user): valid when it decrypts with the key shared
+        /// with the support desk (setting InovarToken.Chave) and was issued for this application.
+        /// </summary>
+        static public ValidationStatus Validate(string token, AppItem app, string ip, string address)
+        {
+            var decoded = Decode(token);
+            if (decoded == null || decoded.App != app || string.IsNullOrEmpty(decoded.Login))
+            {
+                return new ValidationStatus { Valid = false, UserName = "" };
+            }
+            return new ValidationStatus { Valid = true, UserName = decoded.Login };
+        }
+
+        /// <summary>The token from "token=..." query arguments; text without them is taken as the token itself.</summary>
+        static public string GetTokenFromQueryArgs(string args)
+        {
+            return System.Web.HttpUtility.ParseQueryString(args ?? "")["token"] ?? args;
+        }
+
+        static public bool IsTokenInovar(string token)
+        {
+            return Decode(token) != null;
+        }
+
+        private static InovarToken Decode(string token)
+        {
+            try
+            {
+                return InovarToken.Decrypt(token, System.Configuration.ConfigurationManager.AppSettings["InovarToken.Chave"] ?? "");
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         public class ValidationStatus
         {
             public bool Valid { get; set; }

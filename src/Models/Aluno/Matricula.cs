@@ -58,7 +58,7 @@ namespace ConsultaAlunos.Models.Aluno
 
         public List<Matricula> GetMatriculasDoProcesso(int processo)
         {
-            var aluno = new AlunoService();
+            var aluno = new InovarServices.GLOBAL_.AlunoService();
             // Resolves the process number to the student's identity key first, so the enrolments
             // are looked up by student id, not by process number.
             return this.GetMatriculas(aluno.DaDadosAluno(processo).Pk_IdentAluno);

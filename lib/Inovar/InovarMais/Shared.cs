@@ -1,0 +1,32 @@
+using System.ComponentModel;
+
+namespace InovarMais.Core.Shared
+{
+    /// <summary>The school applications; the number is the AppId of their registered addresses.</summary>
+    public enum AppItem
+    {
+        Inovar = 0,
+        Alunos = 1,
+        PAA = 2,
+        Main = 3,
+        Api = 4,
+        ApiLigacoesAssincronas = 5,
+        ConsultaAlunos = 6,
+        Crs = 7,
+        Clt = 8,
+    }
+
+    /// <summary>Profiles of the portal's admin accounts; the description is the role name.</summary>
+    public static class AcessoMenusAlunos
+    {
+        public enum Perfis
+        {
+            [Description("Utilizador")]
+            Utilizador,
+            [Description("Administrador")]
+            Administrador,
+            [Description("GestorConteudos")]
+            GestorConteudos,
+        }
+    }
+}

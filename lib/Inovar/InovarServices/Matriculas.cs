@@ -1,0 +1,225 @@
+using Sql = InovarMais.Core.SQL;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using InovarMais.Core;
+using InovarMais.Core.Shared;
+using InovarServices.Enumeracoes;
+using Newtonsoft.Json;
+
+namespace InovarServices.Enumeracoes
+{
+    public enum SituacaoMatricula { Normal = 1, MudouTurma = 2, Transferido = 3, AnuladaAnoLectivo = 4 }
+
+    public enum SituacaoMatriculaCLT { Normal = 1, MudouTurma = 2 }
+}
+
+namespace InovarServices
+{
+    /// <summary>The database of each teaching type.</summary>
+    public static class BasesDados
+    {
+        public static BdItem De(TiposEnsino tipo) => tipo == TiposEnsino.Profissional ? BdItem.profissional : tipo == TiposEnsino.CursosEFA ? BdItem.recorrentes : BdItem.basico;
+    }
+
+    public interface IDadosExtraTurmaService
+    {
+        T Get<T>(int idTurma) where T : class;
+    }
+
+    /// <summary>Extra settings of a regular class, kept as JSON per class and kind.</summary>
+    public class DadosExtraTurmaService : IDadosExtraTurmaService
+    {
+        protected virtual BdItem Bd => BdItem.basico;
+
+        public T Get<T>(int idTurma) where T : class
+        {
+            var json = Sql.Scalar(Bd, "SELECT Valor FROM DadosExtraTurma WHERE Fk_Turma = @p0 AND Tipo = @p1", idTurma, typeof(T).Name) as string;
+            return string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<T>(json);
+        }
+    }
+
+    public class DadosExtraTurmaProfissionalService : DadosExtraTurmaService
+    {
+        protected override BdItem Bd => BdItem.profissional;
+    }
+}
+
+namespace InovarDal.DataStructRegular
+{
+    public class ConfigTurmaSMS
+    {
+        public bool EEPodeSolicitarReuniaoComDT { get; set; }
+    }
+}
+
+namespace InovarServices.Consulta
+{
+    public class MatriculaService
+    {
+        public class MatriculaAno
+        {
+            public TiposEnsino TipoEnsino { get; set; }
+            public int IDMatricula { get; set; }
+            public int IDTurma { get; set; }
+            public int IDAno { get; set; }
+            public int IDSituacao { get; set; }
+            public int AnoLetivo { get; set; }
+            public string AnoTurmaDesignacao { get; set; }
+            public string Escalao { get; set; }
+            public DateTime DataMatricula { get; set; }
+            public bool Transita { get; set; }
+        }
+
+        /// <summary>The student's enrolments of that school year in each of the given teaching types' databases.</summary>
+        public List<MatriculaAno> DaListaMatriculasAnoDiversosTipos(int alunoId, int anoLectivo, TiposEnsino[] tipos)
+        {
+            var lista = new List<MatriculaAno>();
+            foreach (var tipo in tipos.Distinct())
+            {
+                var rows = Sql.Q(BasesDados.De(tipo),
+                    "SELECT m.Pk_Matricula, m.Fk_Turma, m.Fk_Situacao, m.AnoLectivo, m.Escalao, m.DataMatricula, m.Transita, t.Fk_Ano, t.Designacao " +
+                    "FROM Matricula m JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1", alunoId, anoLectivo);
+                foreach (DataRow row in rows.Rows)
+                {
+                    lista.Add(new MatriculaAno
+                    {
+                        TipoEnsino = tipo,
+                        IDMatricula = Convert.ToInt32(row["Pk_Matricula"]),
+                        IDTurma = Convert.ToInt32(row["Fk_Turma"]),
+                        IDAno = Convert.ToInt32(row["Fk_Ano"]),
+                        IDSituacao = Convert.ToInt32(row["Fk_Situacao"]),
+                        AnoLetivo = Convert.ToInt32(row["AnoLectivo"]),
+                        AnoTurmaDesignacao = $"{row["Fk_Ano"]}º {row["Designacao"]}",
+                        Escalao = row["Escalao"] as string ?? "",
+                        DataMatricula = Convert.ToDateTime(row["DataMatricula"]),
+                        Transita = row["Transita"] is bool b && b,
+                    });
+                }
+            }
+            return lista;
+        }
+    }
+}
+
+namespace InovarServices.Consulta.Administracao
+{
+    /// <summary>The portal's preferences, set by the school's admin.</summary>
+    public class Preferences
+    {
+        public class AnosLetvos
+        {
+            public int Ano { get; set; }
+            public TiposEnsino Tipo { get; set; }
+        }
+
+        public List<AnosLetvos> AnoLetivosDisponiveis { get; set; } = new List<AnosLetvos>();
+    }
+
+    /// <summary>Reads the preferences kept under PREFERENCIASCONSULTA; none stored gives the defaults.</summary>
+    public class API
+    {
+        public const string Chave = "PREFERENCIASCONSULTA";
+
+        public Preferences Load() => NewModelPersistence.DeSerializeModel<Preferences>(Chave) ?? new Preferences();
+
+        public List<Preferences.AnosLetvos> LoadAnosLectivos(TiposEnsino tipo) => Load().AnoLetivosDisponiveis.Where(x => x.Tipo == tipo).ToList();
+    }
+}
+
+namespace InovarServices.Consulta.Atendimento
+{
+    public static class AtendimentoService
+    {
+        /// <summary>The newest school year available for each teaching type.</summary>
+        public static Dictionary<TiposEnsino, int> GetDCAnoLetivoAtivo()
+        {
+            return new Administracao.API().Load().AnoLetivosDisponiveis.GroupBy(x => x.Tipo).ToDictionary(g => g.Key, g => g.Max(x => x.Ano));
+        }
+    }
+}
+
+namespace InovarServices.EnsinoBasico
+{
+    public enum NivelEnsino { Basico = 1, Secundario = 2, CursosVocacionais = 3 }
+
+    public class TurmaServiceNovoLayout
+    {
+        /// <summary>Whether the class is of secondary level (years 10 to 12) and whether it is a vocational course.</summary>
+        public Dictionary<NivelEnsino, bool> VerificaAnoTurmaPelaTurma(int idTurma)
+        {
+            var rows = Sql.Q(BdItem.basico, "SELECT Fk_Ano, Vocacional FROM Turma WHERE Pk_Turma = @p0", idTurma);
+            var ano = rows.Rows.Count > 0 ? Convert.ToInt32(rows.Rows[0]["Fk_Ano"]) : 0;
+            var vocacional = rows.Rows.Count > 0 && rows.Rows[0]["Vocacional"] is bool v && v;
+            return new Dictionary<NivelEnsino, bool>
+            {
+                { NivelEnsino.Basico, ano >= 1 && ano <= 9 },
+                { NivelEnsino.Secundario, ano >= 10 && ano <= 12 },
+                { NivelEnsino.CursosVocacionais, vocacional },
+            };
+        }
+    }
+
+    public class AlunoService
+    {
+        public byte[] DaFoto(int alunoId) => new InovarDal.DALIDENT.IdentAluno(alunoId).Fotografia;
+    }
+}
+
+namespace InovarServices.GLOBAL_
+{
+    public class AlunoService
+    {
+        public InovarDal.DALIDENT.IdentAluno DaDadosAluno(int processo) => new InovarDal.DALIDENT.IdentAluno(InovarDal.DALIDENT.IdentAluno.Columns.NumeroProcesso, processo);
+
+        public InovarDal.DALIDENT.IdentAluno LerIdentificacao(int alunoId) => new InovarDal.DALIDENT.IdentAluno(alunoId);
+    }
+
+    public static class TurmaService
+    {
+        /// <summary>The class director (a teacher id) of a regular (Crs) or vocational (Clt) class; 0 when none.</summary>
+        public static int GetIdDirectorTurma(AppItem app, int idTurma)
+        {
+            var bd = app == AppItem.Clt ? BdItem.profissional : BdItem.basico;
+            var value = Sql.Scalar(bd, "SELECT Fk_DirectorTurma FROM Turma WHERE Pk_Turma = @p0", idTurma);
+            return value == null ? 0 : Convert.ToInt32(value);
+        }
+    }
+
+    public static class UtilizadoresService
+    {
+        /// <summary>The user account of a teacher; 0 when the teacher has none.</summary>
+        public static int GetIdUtilizador(int idProfessor)
+        {
+            var value = Sql.Scalar(BdItem.utilizadores, "SELECT Pk_Utilizador FROM Utilizadores WHERE Fk_Professor = @p0", idProfessor);
+            return value == null ? 0 : Convert.ToInt32(value);
+        }
+    }
+}
+
+namespace InovarServices.GLOBAL_.Mensagens
+{
+    public static class MensagensService
+    {
+        /// <summary>E-mail of each of the given users that has one.</summary>
+        public static Dictionary<int, string> DaEMailPeloIdUtilizador(int[] idsUtilizador)
+        {
+            var emails = new Dictionary<int, string>();
+            foreach (DataRow row in Sql.Q(BdItem.utilizadores, "SELECT Pk_Utilizador, Email FROM Utilizadores WHERE Pk_Utilizador = ANY(@p0)", idsUtilizador).Rows)
+            {
+                emails[Convert.ToInt32(row["Pk_Utilizador"])] = row["Email"] as string;
+            }
+            return emails;
+        }
+    }
+}
+
+namespace InovarServices.GLOBAL_.MISI
+{
+    public class NivelEnsino
+    {
+        /// <summary>True for the last year of a cycle: 4th, 6th, 9th and 12th.</summary>
+        public bool GetSeUltimoAnoDoCiclo(int idAno) => idAno == 4 || idAno == 6 || idAno == 9 || idAno == 12;
+    }
+}

@@ -1,0 +1,97 @@
+using Sql = InovarMais.Core.SQL;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using InovarMais.Core;
+using InovarMais.Core.Shared;
+using InovarProfissionalDAL.DALDTOs;
+using Pedagogico.Common;
+
+namespace InovarProfissionalDAL.DALDTOs
+{
+    /// <summary>A school's report logos and where the school's own one goes.</summary>
+    public class DTOLogotiposRelatoriosByte
+    {
+        public byte[] Logotipo_Escola { get; set; }
+        public byte[] Logotipo_ME { get; set; }
+        public byte[] Logotipo_MT { get; set; }
+        public byte[] Logotipo_FSE { get; set; }
+        public bool LogotipoEscola_Direita { get; set; }
+    }
+}
+
+namespace InovarServices
+{
+    public class ImagensService
+    {
+        /// <summary>The report logos stored for the school in the imagens database; all empty when none are stored.</summary>
+        public DTOLogotiposRelatoriosByte DaLogotiposRelatoriosByte(int idEscola)
+        {
+            var rows = Sql.Q(BdItem.imagens, "SELECT LogotipoEscola, LogotipoME, LogotipoMT, LogotipoFSE, LogotipoEscolaDireita FROM LogotiposRelatorios WHERE Fk_Escola = @p0", idEscola);
+            if (rows.Rows.Count == 0) return new DTOLogotiposRelatoriosByte();
+            var row = rows.Rows[0];
+            return new DTOLogotiposRelatoriosByte
+            {
+                Logotipo_Escola = row["LogotipoEscola"] as byte[],
+                Logotipo_ME = row["LogotipoME"] as byte[],
+                Logotipo_MT = row["LogotipoMT"] as byte[],
+                Logotipo_FSE = row["LogotipoFSE"] as byte[],
+                LogotipoEscola_Direita = row.Field<bool>("LogotipoEscolaDireita"),
+            };
+        }
+    }
+}
+
+namespace Pedagogico.Common
+{
+    public enum TipoParametro { Quantitativa = 1, QualitativaSim = 2, QualitativaNao = 3 }
+}
+
+namespace InovarServices.EnsinoBasico.ParametroAvaliacao
+{
+    public class ParametroAvaliacaoService
+    {
+        public class ParametroNota
+        {
+            public string Parametro { get; set; }
+            public string NotaDescricao { get; set; }
+        }
+
+        /// <summary>
+        /// The assessment parameters of an enrolment of the given kind and period with the grade given in each;
+        /// a disciplina or turma of 0 takes them all.
+        /// </summary>
+        public List<ParametroNota> DaListaParametrosPossiveisMatricula(int matriculaId, int disciplinaId, int turmaId, TipoParametro tipo, int periodo)
+        {
+            return Sql.Q(BdItem.basico,
+                "SELECT p.Descricao, n.NotaDescricao FROM ParametroAvaliacao p LEFT JOIN ParametroAvaliacaoNota n ON n.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND n.Fk_Matricula = @p0 AND n.Periodo = @p4 " +
+                "WHERE p.Tipo = @p3 AND (@p1 = 0 OR p.Fk_Disciplina = @p1) AND (@p2 = 0 OR p.Fk_Turma = @p2) ORDER BY p.Ordem",
+                matriculaId, disciplinaId, turmaId, (int)tipo, periodo)
+                .Rows.Cast<DataRow>().Select(r => new ParametroNota { Parametro = r["Descricao"] as string, NotaDescricao = r["NotaDescricao"] as string ?? "" }).ToList();
+        }
+    }
+}
+
+namespace Relatorios.Alunos.ParametroAvaliacao
+{
+    public class Formula
+    {
+        public string Parametro { get; set; }
+        public string Nota { get; set; }
+    }
+}
+
+namespace Relatorios.Profissional
+{
+    /// <summary>The letterhead every vocational report prints, filled once at start.</summary>
+    public static class DadosComuns
+    {
+        public static class Escola
+        {
+            public static string Nome, Email, Fax, Morada, Telefone, Empresa, EscolaLicenciada;
+            public static byte[] LogotipoDireita, LogotipoEsquerda, LogotipoMinisterioEducacao, LogotipoMinisterioTrabalho,
+                LogotipoSoMinisterioEducacao, LogotipoSoMinisterioTrabalho, LogotipoImagemRodape;
+        }
+    }
+}

@@ -1,0 +1,1 @@
+CREATE TABLE IF NOT EXISTS LogotiposRelatorios (Fk_Escola int PRIMARY KEY, LogotipoEscola bytea, LogotipoME bytea, LogotipoMT bytea, LogotipoFSE bytea, LogotipoEscolaDireita boolean NOT NULL DEFAULT false);
