@@ -36,6 +36,7 @@ namespace ConsultaAlunos.Tests
                     if (engine == null)
                     {
                         foreach (var bd in Bds) SQL.SetConnectionString(bd, $"Host=127.0.0.1;Username=consulta;Password=consulta;Database=consulta_{nomes[bd]}");
+                        SQL.SetConnectionString(BdItem.Ident, SQL.GetConnectionString(BdItem.Mensagens));
                         new BDsUpdater(SistemaEnum.AgrupamentosEscolas, new[] { BdItem.Mensagens, BdItem.basico }).Run(0);
                         var bootstrapper = new Bootstrapper();
                         bootstrapper.Initialise();

@@ -7,7 +7,7 @@ namespace InovarDal.DALIDENT
 {
     public static class DB
     {
-        public const string Provider = "Mensagens";
+        public const string Provider = "Ident";
         public static Select Select(params string[] columns) => new Select(Provider, columns);
     }
 
