@@ -51,23 +51,15 @@ namespace InovarMais.Core.Ext
     public class LogInManager
     {
         private readonly string login;
-        private readonly Action onSuccess;
 
         public LogInManager(string login, Action onSuccess)
         {
             this.login = login;
-            this.onSuccess = onSuccess;
         }
 
         protected virtual void ValidateRequest()
         {
             if (IsSuspect(login)) throw new UnauthorizedAccessException("Suspect login");
-        }
-
-        public void Success()
-        {
-            ValidateRequest();
-            onSuccess?.Invoke();
         }
 
         public static int SuspectAfter => FailedAttemptsManager.Setting("LogIn.SuspectAfter", 3);
