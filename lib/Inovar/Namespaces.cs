@@ -1,7 +1,6 @@
 // Namespaces that files in the build import without yet using any of their types; each gets its types as the
 // files that call them join the build.
 namespace InovarMais.Data { internal static class NamespaceMarker { } }
-namespace InovarMais.Reporting { internal static class NamespaceMarker { } }
 namespace InovarMais.Core.Extensions.NancyExt { internal static class NamespaceMarker { } }
 namespace InovarMais.Core.Extensions.system { internal static class NamespaceMarker { } }
 namespace InovarServices.ErrorLog_ExtensionMethods { internal static class NamespaceMarker { } }

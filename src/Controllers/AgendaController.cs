@@ -1,8 +1,8 @@
 using ConsultaAlunos.Models;
 using ConsultaAlunos.Models.PAA;
-using MilaLia.Core.Extensions;
-using MilaLia.Core.Extensions.Collections;
-using MilaLia.Core.Shared;
+using InovarMais.Core.Extensions;
+using InovarMais.Core.Extensions.Collections;
+using InovarMais.Core.Shared;
 using InovarServices;
 using InovarServices.Consulta;
 using InovarServices.Consulta.Conf;

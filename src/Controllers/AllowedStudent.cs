@@ -19,7 +19,7 @@ namespace ConsultaAlunos.Controllers
         public static void ByIdAluno(int idAluno, UserIdentity u)
         {
 
-            // Admin and Galmelio users pass without any check and may see every student.
+            // Admin and Inovar users pass without any check and may see every student.
             if (u.IsAdmin || u.IsInovar)
                 return;
             if (!u.AlunoExists(idAluno))

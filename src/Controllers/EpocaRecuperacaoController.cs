@@ -2,7 +2,7 @@ using ConsultaAlunos.Controllers;
 using i9.Proprietary;
 using i9.Proprietary.Map;
 using InovarDal.DALIDENT;
-using MilaLia.Core.Extensions;
+using InovarMais.Core.Extensions;
 using InovarProfissionalDAL.DAL;
 using InovarProfissionalDAL.DALDTOs;
 using InovarServices.Consulta;

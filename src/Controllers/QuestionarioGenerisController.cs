@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Nancy;
 using Nancy.ModelBinding;
 using Nancy.Security;
-using MilaLia.Core.Extensions;
+using InovarMais.Core.Extensions;
 using System.Linq;
 using InovarServices;
 using InovarServices.UtilzadoresService;

@@ -1,11 +1,11 @@
 using ConsultaAlunos.Models;
-using LorroTix;
-using LorroTix.DALIDENT;
-using LorroTix.QuestionariosCommonObjects;
-using TalroZo;
-using TalroZo.EnsinoBasico;
-using TalroZo.GLOBAL_;
-using TalroZo.MatriculaQuestionarios;
+using InovarDal;
+using InovarDal.DALIDENT;
+using InovarDal.QuestionariosCommonObjects;
+using InovarServices;
+using InovarServices.EnsinoBasico;
+using InovarServices.GLOBAL_;
+using InovarServices.MatriculaQuestionarios;
 using Nancy.ModelBinding;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 using ConsultaAlunos.Models;
-using LorroTix.QuestionariosCommonObjects;
+using InovarDal.QuestionariosCommonObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;

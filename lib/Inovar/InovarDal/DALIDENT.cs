@@ -5,13 +5,13 @@ using SubSonic;
 // Data-access classes of the Ident database (one class a table, columns by name).
 namespace InovarDal.DALIDENT
 {
-    public static class DB
+    public static partial class DB
     {
         public const string Provider = "Ident";
         public static Select Select(params string[] columns) => new Select(Provider, columns);
     }
 
-    public class Escola : EscolaRecord<Escola>
+    public partial class Escola : EscolaRecord<Escola>
     {
         public Escola() { }
         public Escola(object keyId) { LoadByKey(keyId); }
@@ -21,7 +21,7 @@ namespace InovarDal.DALIDENT
         public override TableSchema.Table GetSchema() => Schema;
     }
 
-    public class IdentAluno : ActiveRecord<IdentAluno>
+    public partial class IdentAluno : ActiveRecord<IdentAluno>
     {
         public IdentAluno() { }
         public IdentAluno(object keyId) { LoadByKey(keyId); }

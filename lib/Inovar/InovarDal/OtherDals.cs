@@ -5,13 +5,13 @@ using SubSonic;
 // Data-access classes of the basic, vocational, recurrent and MISI databases.
 namespace InovarDal.DALENSINOBASICO
 {
-    public static class DB
+    public static partial class DB
     {
         public const string Provider = "basico";
         public static Select Select(params string[] columns) => new Select(Provider, columns);
     }
 
-    public class Matricula : MatriculaRecord<Matricula>
+    public partial class Matricula : MatriculaRecord<Matricula>
     {
         public Matricula() { }
         public Matricula(object keyId) { LoadByKey(keyId); }
@@ -24,13 +24,13 @@ namespace InovarDal.DALENSINOBASICO
 
 namespace InovarProfissionalDAL.DAL
 {
-    public static class DB
+    public static partial class DB
     {
         public const string Provider = "profissional";
         public static Select Select(params string[] columns) => new Select(Provider, columns);
     }
 
-    public class Escola : EscolaRecord<Escola>
+    public partial class Escola : EscolaRecord<Escola>
     {
         public Escola() { }
         public Escola(object keyId) { LoadByKey(keyId); }
@@ -40,7 +40,7 @@ namespace InovarProfissionalDAL.DAL
         public override TableSchema.Table GetSchema() => Schema;
     }
 
-    public class Matricula : MatriculaRecord<Matricula>
+    public partial class Matricula : MatriculaRecord<Matricula>
     {
         public Matricula() { }
         public Matricula(object keyId) { LoadByKey(keyId); }
@@ -51,7 +51,7 @@ namespace InovarProfissionalDAL.DAL
     }
 
     /// <summary>The vocational school's report settings.</summary>
-    public class Configuracao : ActiveRecord<Configuracao>
+    public partial class Configuracao : ActiveRecord<Configuracao>
     {
         public Configuracao() { }
         public Configuracao(object keyId) { LoadByKey(keyId); }
@@ -81,13 +81,13 @@ namespace InovarProfissionalDAL.DAL
 
 namespace InovarRecorrenteDAL.DAL
 {
-    public static class DB
+    public static partial class DB
     {
         public const string Provider = "recorrentes";
         public static Select Select(params string[] columns) => new Select(Provider, columns);
     }
 
-    public class Escola : EscolaRecord<Escola>
+    public partial class Escola : EscolaRecord<Escola>
     {
         public Escola() { }
         public Escola(object keyId) { LoadByKey(keyId); }
@@ -97,7 +97,7 @@ namespace InovarRecorrenteDAL.DAL
         public override TableSchema.Table GetSchema() => Schema;
     }
 
-    public class Matricula : MatriculaRecord<Matricula>
+    public partial class Matricula : MatriculaRecord<Matricula>
     {
         public Matricula() { }
         public Matricula(object keyId) { LoadByKey(keyId); }
@@ -110,14 +110,14 @@ namespace InovarRecorrenteDAL.DAL
 
 namespace InovarDal.DALMISI
 {
-    public static class DB
+    public static partial class DB
     {
         public const string Provider = "misi";
         public static Select Select(params string[] columns) => new Select(Provider, columns);
     }
 
     /// <summary>A postal code: 4 digits (Codigo), 3 digits (CP3) and the locality.</summary>
-    public class T_Codigos_Postai : ActiveRecord<T_Codigos_Postai>
+    public partial class T_Codigos_Postai : ActiveRecord<T_Codigos_Postai>
     {
         public T_Codigos_Postai() { }
         public T_Codigos_Postai(object keyId) { LoadByKey(keyId); }

@@ -5,7 +5,7 @@ using SubSonic;
 namespace InovarDal
 {
     /// <summary>Columns of the school table, the same in the Ident, vocational and recurrent databases.</summary>
-    public abstract class EscolaRecord<T> : ActiveRecord<T> where T : EscolaRecord<T>, new()
+    public abstract partial class EscolaRecord<T> : ActiveRecord<T> where T : EscolaRecord<T>, new()
     {
         protected static TableSchema.Table BuildSchema(string provider)
         {
@@ -36,7 +36,7 @@ namespace InovarDal
     }
 
     /// <summary>Columns of an enrolment, the same in the basic, vocational and recurrent databases.</summary>
-    public abstract class MatriculaRecord<T> : ActiveRecord<T> where T : MatriculaRecord<T>, new()
+    public abstract partial class MatriculaRecord<T> : ActiveRecord<T> where T : MatriculaRecord<T>, new()
     {
         protected static TableSchema.Table BuildSchema(string provider)
         {

@@ -21,7 +21,7 @@ namespace InovarServices.Enumeracoes
 namespace InovarServices
 {
     /// <summary>Which subsystems this school has: one whose database can be reached. Init.Refresh tests them again.</summary>
-    public static class SubSistema
+    public static partial class SubSistema
     {
         private static readonly Dictionary<BdItem, bool> cache = new Dictionary<BdItem, bool>();
 
@@ -52,7 +52,7 @@ namespace InovarServices
     }
 
     /// <summary>Settings kept as JSON under a key in the Ident database.</summary>
-    public static class NewModelPersistence
+    public static partial class NewModelPersistence
     {
         public static void SerializeModel(object model, string key)
         {
@@ -69,7 +69,7 @@ namespace InovarServices
         }
     }
 
-    public static class NIFs
+    public static partial class NIFs
     {
         public const string ColegioGalnozoAngola = "5417045018";
     }
@@ -78,7 +78,7 @@ namespace InovarServices
 namespace InovarServices.SQL.Admin
 {
     /// <summary>Start-up refresh of what the services keep between requests.</summary>
-    public static class Init
+    public static partial class Init
     {
         public static void Refresh()
         {
@@ -89,7 +89,7 @@ namespace InovarServices.SQL.Admin
 
 namespace InovarServices.GLOBAL_
 {
-    public class UtilService
+    public partial class UtilService
     {
         private static readonly string[] meses = { "janeiro", "fevereiro", "março", "abril", "maio", "junho", "julho", "agosto", "setembro", "outubro", "novembro", "dezembro" };
 
@@ -110,7 +110,7 @@ namespace InovarServices.GLOBAL_
         }
     }
 
-    public class EscolaService
+    public partial class EscolaService
     {
         public InovarDal.DALIDENT.Escola Get_DadosEscola(int idEscola) => new InovarDal.DALIDENT.Escola(idEscola);
     }
@@ -119,7 +119,7 @@ namespace InovarServices.GLOBAL_
 namespace InovarServices.GLOBAL_.Politicas
 {
     /// <summary>A policy document: shown from its HTML, or a link to an external page.</summary>
-    public class Politica
+    public partial class Politica
     {
         public bool LinkExterno { get; set; }
         public string URLExterno { get; set; }
@@ -128,7 +128,7 @@ namespace InovarServices.GLOBAL_.Politicas
     }
 
     /// <summary>The privacy and terms-of-use policies stored in the Ident database; null when none is stored.</summary>
-    public class PoliticasController
+    public partial class PoliticasController
     {
         public const int Privacidade = 1, Utilizacao = 2;
 
@@ -154,9 +154,9 @@ namespace InovarServices.GLOBAL_.Politicas
 
 namespace InovarServices.GLOBAL_.MISI
 {
-    public class CodigoPostalService
+    public partial class CodigoPostalService
     {
-        public class CodigoPostal
+        public partial class CodigoPostal
         {
             public string Codigo4Dig { get; set; }
             public string Codigo3Dig { get; set; }

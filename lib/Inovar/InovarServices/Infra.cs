@@ -17,7 +17,7 @@ namespace InovarDal.BDsUpdaterCommonObjects
 namespace InovarDal.SubSonicHelper.ConnString
 {
     /// <summary>The connection strings Web.config names, one a database.</summary>
-    public static class SubsonicProviderHelpers
+    public static partial class SubsonicProviderHelpers
     {
         public static string Sase => Get("sase");
         public static string Efa => Get("efa");
@@ -40,7 +40,7 @@ namespace InovarDal
     /// Brings the databases of a system up to the shipped schema: App_Data/BDsUpdater/{database}/NNN.sql, each script run once,
     /// in order, and recorded in the database's BDsVersao table. The system's own databases are updated with the ones given.
     /// </summary>
-    public class BDsUpdater
+    public partial class BDsUpdater
     {
         private static readonly Dictionary<SistemaEnum, BdItem[]> proprias = new Dictionary<SistemaEnum, BdItem[]>
         {
@@ -79,15 +79,15 @@ namespace InovarDal
 namespace i9.endpoint.api
 {
     /// <summary>The addresses of the sibling school apps (appSettings "Ligacoes.{App}") and the key this portal sends them.</summary>
-    public class LigacoesAutoService
+    public partial class LigacoesAutoService
     {
-        public class Endereco
+        public partial class Endereco
         {
             public int AppId { get; set; }
             public string URL { get; set; }
         }
 
-        public class Enderecos
+        public partial class Enderecos
         {
             public List<Endereco> lEnderecos { get; set; } = new List<Endereco>();
         }

@@ -18,7 +18,7 @@ namespace InovarServices.Enumeracoes
 namespace InovarServices
 {
     /// <summary>The database of each teaching type.</summary>
-    public static class BasesDados
+    public static partial class BasesDados
     {
         public static BdItem De(TiposEnsino tipo) => tipo == TiposEnsino.Profissional ? BdItem.profissional : tipo == TiposEnsino.CursosEFA ? BdItem.recorrentes : BdItem.basico;
     }
@@ -29,7 +29,7 @@ namespace InovarServices
     }
 
     /// <summary>Extra settings of a regular class, kept as JSON per class and kind.</summary>
-    public class DadosExtraTurmaService : IDadosExtraTurmaService
+    public partial class DadosExtraTurmaService : IDadosExtraTurmaService
     {
         protected virtual BdItem Bd => BdItem.basico;
 
@@ -40,7 +40,7 @@ namespace InovarServices
         }
     }
 
-    public class DadosExtraTurmaProfissionalService : DadosExtraTurmaService
+    public partial class DadosExtraTurmaProfissionalService : DadosExtraTurmaService
     {
         protected override BdItem Bd => BdItem.profissional;
     }
@@ -48,7 +48,7 @@ namespace InovarServices
 
 namespace InovarDal.DataStructRegular
 {
-    public class ConfigTurmaSMS
+    public partial class ConfigTurmaSMS
     {
         public bool EEPodeSolicitarReuniaoComDT { get; set; }
     }
@@ -56,9 +56,9 @@ namespace InovarDal.DataStructRegular
 
 namespace InovarServices.Consulta
 {
-    public class MatriculaService
+    public partial class MatriculaService
     {
-        public class MatriculaAno
+        public partial class MatriculaAno
         {
             public TiposEnsino TipoEnsino { get; set; }
             public int IDMatricula { get; set; }
@@ -106,9 +106,9 @@ namespace InovarServices.Consulta
 namespace InovarServices.Consulta.Administracao
 {
     /// <summary>The portal's preferences, set by the school's admin.</summary>
-    public class Preferences
+    public partial class Preferences
     {
-        public class AnosLetvos
+        public partial class AnosLetvos
         {
             public int Ano { get; set; }
             public TiposEnsino Tipo { get; set; }
@@ -118,7 +118,7 @@ namespace InovarServices.Consulta.Administracao
     }
 
     /// <summary>Reads the preferences kept under PREFERENCIASCONSULTA; none stored gives the defaults.</summary>
-    public class API
+    public partial class API
     {
         public const string Chave = "PREFERENCIASCONSULTA";
 
@@ -130,7 +130,7 @@ namespace InovarServices.Consulta.Administracao
 
 namespace InovarServices.Consulta.Atendimento
 {
-    public static class AtendimentoService
+    public static partial class AtendimentoService
     {
         /// <summary>The newest school year available for each teaching type.</summary>
         public static Dictionary<TiposEnsino, int> GetDCAnoLetivoAtivo()
@@ -144,7 +144,7 @@ namespace InovarServices.EnsinoBasico
 {
     public enum NivelEnsino { Basico = 1, Secundario = 2, CursosVocacionais = 3 }
 
-    public class TurmaServiceNovoLayout
+    public partial class TurmaServiceNovoLayout
     {
         /// <summary>Whether the class is of secondary level (years 10 to 12) and whether it is a vocational course.</summary>
         public Dictionary<NivelEnsino, bool> VerificaAnoTurmaPelaTurma(int idTurma)
@@ -161,7 +161,7 @@ namespace InovarServices.EnsinoBasico
         }
     }
 
-    public class AlunoService
+    public partial class AlunoService
     {
         public byte[] DaFoto(int alunoId) => new InovarDal.DALIDENT.IdentAluno(alunoId).Fotografia;
     }
@@ -169,14 +169,14 @@ namespace InovarServices.EnsinoBasico
 
 namespace InovarServices.GLOBAL_
 {
-    public class AlunoService
+    public partial class AlunoService
     {
         public InovarDal.DALIDENT.IdentAluno DaDadosAluno(int processo) => new InovarDal.DALIDENT.IdentAluno(InovarDal.DALIDENT.IdentAluno.Columns.NumeroProcesso, processo);
 
         public InovarDal.DALIDENT.IdentAluno LerIdentificacao(int alunoId) => new InovarDal.DALIDENT.IdentAluno(alunoId);
     }
 
-    public static class TurmaService
+    public static partial class TurmaService
     {
         /// <summary>The class director (a teacher id) of a regular (Crs) or vocational (Clt) class; 0 when none.</summary>
         public static int GetIdDirectorTurma(AppItem app, int idTurma)
@@ -187,7 +187,7 @@ namespace InovarServices.GLOBAL_
         }
     }
 
-    public static class UtilizadoresService
+    public static partial class UtilizadoresService
     {
         /// <summary>The user account of a teacher; 0 when the teacher has none.</summary>
         public static int GetIdUtilizador(int idProfessor)
@@ -200,7 +200,7 @@ namespace InovarServices.GLOBAL_
 
 namespace InovarServices.GLOBAL_.Mensagens
 {
-    public static class MensagensService
+    public static partial class MensagensService
     {
         /// <summary>E-mail of each of the given users that has one.</summary>
         public static Dictionary<int, string> DaEMailPeloIdUtilizador(int[] idsUtilizador)
@@ -217,7 +217,7 @@ namespace InovarServices.GLOBAL_.Mensagens
 
 namespace InovarServices.GLOBAL_.MISI
 {
-    public class NivelEnsino
+    public partial class NivelEnsino
     {
         /// <summary>True for the last year of a cycle: 4th, 6th, 9th and 12th.</summary>
         public bool GetSeUltimoAnoDoCiclo(int idAno) => idAno == 4 || idAno == 6 || idAno == 9 || idAno == 12;

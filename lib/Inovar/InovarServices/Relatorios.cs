@@ -11,7 +11,7 @@ using Pedagogico.Common;
 namespace InovarProfissionalDAL.DALDTOs
 {
     /// <summary>A school's report logos and where the school's own one goes.</summary>
-    public class DTOLogotiposRelatoriosByte
+    public partial class DTOLogotiposRelatoriosByte
     {
         public byte[] Logotipo_Escola { get; set; }
         public byte[] Logotipo_ME { get; set; }
@@ -23,7 +23,7 @@ namespace InovarProfissionalDAL.DALDTOs
 
 namespace InovarServices
 {
-    public class ImagensService
+    public partial class ImagensService
     {
         /// <summary>The report logos stored for the school in the imagens database; all empty when none are stored.</summary>
         public DTOLogotiposRelatoriosByte DaLogotiposRelatoriosByte(int idEscola)
@@ -50,9 +50,9 @@ namespace Pedagogico.Common
 
 namespace InovarServices.EnsinoBasico.ParametroAvaliacao
 {
-    public class ParametroAvaliacaoService
+    public partial class ParametroAvaliacaoService
     {
-        public class ParametroNota
+        public partial class ParametroNota
         {
             public string Parametro { get; set; }
             public string NotaDescricao { get; set; }
@@ -75,7 +75,7 @@ namespace InovarServices.EnsinoBasico.ParametroAvaliacao
 
 namespace Relatorios.Alunos.ParametroAvaliacao
 {
-    public class Formula
+    public partial class Formula
     {
         public string Parametro { get; set; }
         public string Nota { get; set; }
@@ -85,9 +85,9 @@ namespace Relatorios.Alunos.ParametroAvaliacao
 namespace Relatorios.Profissional
 {
     /// <summary>The letterhead every vocational report prints, filled once at start.</summary>
-    public static class DadosComuns
+    public static partial class DadosComuns
     {
-        public static class Escola
+        public static partial class Escola
         {
             public static string Nome, Email, Fax, Morada, Telefone, Empresa, EscolaLicenciada;
             public static byte[] LogotipoDireita, LogotipoEsquerda, LogotipoMinisterioEducacao, LogotipoMinisterioTrabalho,

@@ -11,7 +11,7 @@ using InovarMais.Core.Shared;
 namespace InovarServices
 {
     /// <summary>How passwords are stored: the hex SHA-256 of the password.</summary>
-    public static class Senhas
+    public static partial class Senhas
     {
         public static string Hash(string password)
         {
@@ -23,9 +23,9 @@ namespace InovarServices
     }
 
     /// <summary>The guardians' (and other contacts') online accounts and their permissions on each student.</summary>
-    public static class UtilzadoresService
+    public static partial class UtilzadoresService
     {
-        public class UserData
+        public partial class UserData
         {
             public int idAluno { get; set; }
             public bool podeJustificarFaltas { get; set; }
@@ -34,13 +34,13 @@ namespace InovarServices
             public string Parentesco { get; set; }
         }
 
-        public class UtilizadorData
+        public partial class UtilizadorData
         {
             public int UserId { get; set; }
             public List<UserData> PermissoesAlunos { get; set; } = new List<UserData>();
         }
 
-        public class Resultado
+        public partial class Resultado
         {
             public bool IsValid { get; set; }
             public string Message { get; set; }
@@ -90,7 +90,7 @@ namespace InovarServices
 namespace InovarServices.Consulta
 {
     /// <summary>The students' own sign-in, by login and password kept in the Ident database.</summary>
-    public class LoginManager
+    public partial class LoginManager
     {
         public InovarDal.DALIDENT.IdentAluno Ident { get; private set; }
 
@@ -113,7 +113,7 @@ namespace InovarServices.Consulta
 namespace InovarMais.Core.Extensions.Checks
 {
     /// <summary>The portal's admin accounts (their roles come from the role provider).</summary>
-    public static class InovarMembership
+    public static partial class InovarMembership
     {
         public static bool ValidateUser(string user, string pass)
         {
@@ -125,7 +125,7 @@ namespace InovarMais.Core.Extensions.Checks
 namespace MembershipRolesProfiles
 {
     /// <summary>Role provider that Web.config registers: the roles of an admin account, from the utilizadores database.</summary>
-    public class InovarRoleProvider : System.Web.Security.RoleProvider
+    public partial class InovarRoleProvider : System.Web.Security.RoleProvider
     {
         public override string ApplicationName { get; set; } = "/";
 
@@ -151,7 +151,7 @@ namespace MembershipRolesProfiles
 namespace InovarDal.DataAcessFactorys
 {
     /// <summary>The access log: each sign-in and sign-out, per student.</summary>
-    public class ConsultaLogger
+    public partial class ConsultaLogger
     {
         public void RegistaLogin(string idAluno, string userName, string user, string ip, string tipo) => Regista("Login", idAluno, userName, user, ip, tipo);
 
@@ -164,7 +164,7 @@ namespace InovarDal.DataAcessFactorys
         }
     }
 
-    public static class RegistoFalhaEntradaConsultaFactory
+    public static partial class RegistoFalhaEntradaConsultaFactory
     {
         public static void Save(string sessao, string ip)
         {
@@ -176,9 +176,9 @@ namespace InovarDal.DataAcessFactorys
 namespace i9.API.InovarAlunos.Security
 {
     /// <summary>The portal's sign-in sessions.</summary>
-    public static class InovarAlunosIdentityManager
+    public static partial class InovarAlunosIdentityManager
     {
-        public class Sessao
+        public partial class Sessao
         {
             public int Id { get; set; }
         }
@@ -201,7 +201,7 @@ namespace i9.API.InovarAlunos.Security
 namespace InovarServices.Consulta
 {
     /// <summary>The portal's settings for students and guardians, kept under CONFIGINOVARALUNOS; null when none are stored.</summary>
-    public class ConfigInovarAlunos
+    public partial class ConfigInovarAlunos
     {
         public const string Chave = "CONFIGINOVARALUNOS";
 

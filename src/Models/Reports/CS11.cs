@@ -1,6 +1,6 @@
 using InovarDal.DALIDENT;
-using MilaLia.Core.Extensions;
-using MilaLia.Reporting;
+using InovarMais.Core.Extensions;
+using InovarMais.Reporting;
 using InovarProfissionalDAL.DAL;
 using InovarServices;
 using InovarServices.DALDTOs;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MilaLia.Reporting;
+using InovarMais.Reporting;
 using Relatorios.Common;
 using System.Linq;
 using InovarServices.EnsinoBasico;
@@ -10,14 +10,14 @@ using Telerik.Reporting.Processing;
 using InovarDal;
 using Relatorios.Alunos.ParametroAvaliacao;
 using InovarServices;
-using MilaLia.Core.Extensions;
+using InovarMais.Core.Extensions;
 using InovarServices.EnsinoBasico.Impressao;
 using InovarServices.CopiaSeguranca;
 using i9.relatorios.consulta;
 using InovarServices.Consulta;
 using InovarServices.Enumeracoes;
 using InovarServices.Semestres.Relatorios;
-using MilaLia.Core.Extensions.Data;
+using InovarMais.Core.Extensions.Data;
 using InovarDal.DataStructRegular;
 using InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
 

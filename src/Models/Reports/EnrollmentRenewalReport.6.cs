@@ -1,5 +1,5 @@
-using GalmelioMais.Core.Extensions;
-using GalmelioMais.Reporting;
+using InovarMais.Core.Extensions;
+using InovarMais.Reporting;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -15,27 +15,27 @@ namespace ConsultaAlunos.Models.Reports
         /// data is printed; the guardian's requested changes, the consents and the leave-school
         /// permissions are all skipped.
         /// </summary>
-        public byte[] BuildRenewalReportPdf(GalmelioDal.DALIDENT.RenovacaoMatriculaVocPro r, int idMatricula, string codigo, GalmelioServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act)
+        public byte[] BuildRenewalReportPdf(InovarDal.DALIDENT.RenovacaoMatriculaVocPro r, int idMatricula, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act)
         {
 
-            var mat = new GalmelioDal.DALENSINOBASICO.Matricula(idMatricula);
+            var mat = new InovarDal.DALENSINOBASICO.Matricula(idMatricula);
 
-            var serviceTurmas = new GalmelioServices.EnsinoBasico.TurmaService();
-            var serviceMatricula = new GalmelioServices.EnsinoBasico.MatriculaService();
-            var util = new GalmelioServices.GLOBAL_.UtilService();
-            var serviceImpressoes = new GalmelioServices.EnsinoBasico.ImpressoesServiceNovoLayout();
+            var serviceTurmas = new InovarServices.EnsinoBasico.TurmaService();
+            var serviceMatricula = new InovarServices.EnsinoBasico.MatriculaService();
+            var util = new InovarServices.GLOBAL_.UtilService();
+            var serviceImpressoes = new InovarServices.EnsinoBasico.ImpressoesServiceNovoLayout();
 
-            var aluno = new GalmelioDal.DALIDENT.IdentAluno(mat.Fk_Aluno);
-            var codigoPostal = new GalmelioDal.DALMISI.T_Codigos_Postai(aluno.Id_Codigo_Postal);
-            var turma = new GalmelioDal.DALENSINOBASICO.Turma(mat.Fk_Turma);
+            var aluno = new InovarDal.DALIDENT.IdentAluno(mat.Fk_Aluno);
+            var codigoPostal = new InovarDal.DALMISI.T_Codigos_Postai(aluno.Id_Codigo_Postal);
+            var turma = new InovarDal.DALENSINOBASICO.Turma(mat.Fk_Turma);
 
-            var encEducacao = new GalmelioServices.EnsinoBasico.MatriculaService().DaDadosEncarregadoEducacaoPelaMatricula(mat.Pk_Matricula);
+            var encEducacao = new InovarServices.EnsinoBasico.MatriculaService().DaDadosEncarregadoEducacaoPelaMatricula(mat.Pk_Matricula);
 
-            var datasAluno = new GalmelioServices.EnsinoBasico.AlunoService().Get_DadosMoradaNaturalidade(mat.Fk_Aluno);
+            var datasAluno = new InovarServices.EnsinoBasico.AlunoService().Get_DadosMoradaNaturalidade(mat.Fk_Aluno);
 
             var parentescos = GetParentescos();
 
-            var foto = new GalmelioServices.EnsinoBasico.AlunoService().DaFoto(mat.Fk_Aluno);
+            var foto = new InovarServices.EnsinoBasico.AlunoService().DaFoto(mat.Fk_Aluno);
 
             try
             {
@@ -65,9 +65,9 @@ namespace ConsultaAlunos.Models.Reports
 
             var dadosEB017eEB100 = serviceImpressoes.DaDadosParaEB017eEB100(idMatricula);
 
-            var conf = new GalmelioDal.DALENSINOBASICO.Configuracao(GalmelioDal.DALENSINOBASICO.Configuracao.Columns.Fk_Escola, 1);
+            var conf = new InovarDal.DALENSINOBASICO.Configuracao(InovarDal.DALENSINOBASICO.Configuracao.Columns.Fk_Escola, 1);
 
-            var srcEpocasMatEle = new GalmelioServices.Consulta.ConfMatriculasElectronicasService();
+            var srcEpocasMatEle = new InovarServices.Consulta.ConfMatriculasElectronicasService();
 
             var anoLectivoActivo = srcEpocasMatEle.GetAnoLectivoActivo();
             var datas = srcEpocasMatEle.GetDatasParaMatElec(anoLectivoActivo);
@@ -114,7 +114,7 @@ namespace ConsultaAlunos.Models.Reports
             // Catholic moral education is detected by comparing the description with its accents
             // stripped and upper-cased, so "Católica" and "catolica" both match. Status 200 means
             // a confession was chosen and 300 means none was wanted.
-            var mostraEMRC = r.EMRDescricao != null && "CATOLICA" == GalmelioMais.Core.Extensions.StringExt.StripAccents(r.EMRDescricao).ToUpper() && r.EMRStatus == 200;
+            var mostraEMRC = r.EMRDescricao != null && "CATOLICA" == InovarMais.Core.Extensions.StringExt.StripAccents(r.EMRDescricao).ToUpper() && r.EMRStatus == 200;
             var mostraNaoQuerConfissao = r.EMRStatus == 300;
 
             var report = new Relatorios.Alunos.EB100();
@@ -123,11 +123,11 @@ namespace ConsultaAlunos.Models.Reports
             // document type with no enum member makes the lookup below throw a
             // KeyNotFoundException.
             var tipoDocumentoIdentificacao = new Dictionary<int, string>();
-            foreach (GalmelioServices.TipoIdentificacaoEnum item in Enum.GetValues(typeof(GalmelioServices.TipoIdentificacaoEnum)))
+            foreach (InovarServices.TipoIdentificacaoEnum item in Enum.GetValues(typeof(InovarServices.TipoIdentificacaoEnum)))
             {
                 tipoDocumentoIdentificacao.Add((int)item, item.GetDescription());
             }
-            var API = new GalmelioServices.Consulta.Administracao.API();
+            var API = new InovarServices.Consulta.Administracao.API();
             var apiprefs = API.Load();
             var formula = new Relatorios.Alunos.EB100.Formula()
             {
@@ -170,7 +170,7 @@ namespace ConsultaAlunos.Models.Reports
                 TituloObservacoes = "Observações",
                 Observacoes = r.Observacoes,
                 TurmaAnterior = turma.Designacao,
-                Id = nameof(GalmelioServices.EnsinoBasico.ImpressoesService.REP.EB100),
+                Id = nameof(InovarServices.EnsinoBasico.ImpressoesService.REP.EB100),
                 NumBI = aluno.OutroDocIdent,
                 DataNascimento = aluno.Nascimento.To_ddmmyyyy_ZeroPadded(),
 
@@ -261,7 +261,7 @@ namespace ConsultaAlunos.Models.Reports
                     }
                     // The legend lists every framing option and is printed whenever framing is
                     // enabled, even if the framing value itself did not change.
-                    formula.LegendaEnquadramento = GalmelioServices.EnumsIgefe.Enquadramento.Lista().Select(x => new Relatorios.Profissional.SubLegenda.Legenda(x.Id, x.Descricao)).ToList();
+                    formula.LegendaEnquadramento = InovarServices.EnumsIgefe.Enquadramento.Lista().Select(x => new Relatorios.Profissional.SubLegenda.Legenda(x.Id, x.Descricao)).ToList();
                 }
 
                 if (apiprefs.MostrarConsentimentos)
@@ -283,7 +283,7 @@ namespace ConsultaAlunos.Models.Reports
                     formula.TelemovelAlunoNovoAtualizacaoDados = act.DadosAluno.InfoOutros.Telemovel;
                 }
 
-                var codigoPostalEE = new GalmelioDal.DALMISI.T_Codigos_Postai(encEducacao.Fk_CodigoPostal);
+                var codigoPostalEE = new InovarDal.DALMISI.T_Codigos_Postai(encEducacao.Fk_CodigoPostal);
                 // The stored postcode is formatted as "NNNN-NNN" so it can be compared with the
                 // postcode string from the request. A formatting mismatch would show the address
                 // as changed.
