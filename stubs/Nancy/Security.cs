@@ -67,9 +67,17 @@ namespace Nancy.Authentication.Stateless
     {
         public static void Enable(IPipelines pipelines, StatelessAuthenticationConfiguration configuration)
         {
+            // A token the lookup can't read (bad signature, malformed) leaves the request without a user.
             pipelines.BeforeRequest.AddItemToEndOfPipeline(ctx =>
             {
-                ctx.CurrentUser = configuration.GetUserIdentity(ctx);
+                try
+                {
+                    ctx.CurrentUser = configuration.GetUserIdentity(ctx);
+                }
+                catch (Exception)
+                {
+                    ctx.CurrentUser = null;
+                }
                 return null;
             });
         }
