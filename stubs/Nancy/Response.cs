@@ -48,6 +48,15 @@ namespace Nancy
         }
     }
 
+    public static class ResponseExtensions
+    {
+        public static Response WithStatusCode(this Response response, HttpStatusCode statusCode)
+        {
+            response.StatusCode = statusCode;
+            return response;
+        }
+    }
+
     public interface IResponseFormatter
     {
         Response AsJson<TModel>(TModel model, HttpStatusCode statusCode = HttpStatusCode.OK);

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace InovarMais.Core.Extensions
 {
-    public static class StringExt
+    public static partial class StringExt
     {
         public static bool NullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
@@ -25,7 +25,7 @@ namespace InovarMais.Core.Extensions
         }
     }
 
-    public static class EnumExt
+    public static partial class EnumExt
     {
         /// <summary>The enum value's Description attribute, else its name.</summary>
         public static string GetDescription(this Enum value)
@@ -36,7 +36,7 @@ namespace InovarMais.Core.Extensions
         }
     }
 
-    public static class StreamExt
+    public static partial class StreamExt
     {
         public static byte[] ToByteArray(this Stream stream)
         {
@@ -49,7 +49,7 @@ namespace InovarMais.Core.Extensions
         }
     }
 
-    public static class DateExt
+    public static partial class DateExt
     {
         public static string To_ddmmyyyy_ZeroPadded(this DateTime date) => date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
     }

@@ -142,7 +142,7 @@ namespace InovarServices.Consulta.Atendimento
 
 namespace InovarServices.EnsinoBasico
 {
-    public enum NivelEnsino { Basico = 1, Secundario = 2, CursosVocacionais = 3 }
+    public enum NivelEnsino { Basico = 1, Secundario = 2, CursosVocacionais = 3, O_1_FLUENCIA = 4, O_2_QUALQUER_TIPO = 5, C_VOCACIONAL = 6 }
 
     public partial class TurmaServiceNovoLayout
     {
