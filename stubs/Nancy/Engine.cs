@@ -54,12 +54,12 @@ namespace Nancy
             {
                 try
                 {
-                    return pipelines.OnError.Invoke(context, ex) ?? Response.Text("Internal Server Error", "text/plain; charset=utf-8").WithStatus(HttpStatusCode.InternalServerError);
+                    return pipelines.OnError.Invoke(context, ex) ?? Response.Text("Internal Server Error", "text/plain; charset=utf-8").WithStatusCode(HttpStatusCode.InternalServerError);
                 }
                 catch (Exception inner)
                 {
                     Console.Error.WriteLine("Nancy: OnError failed: " + inner);
-                    return Response.Text("Internal Server Error", "text/plain; charset=utf-8").WithStatus(HttpStatusCode.InternalServerError);
+                    return Response.Text("Internal Server Error", "text/plain; charset=utf-8").WithStatusCode(HttpStatusCode.InternalServerError);
                 }
             }
         }
@@ -227,15 +227,6 @@ namespace Nancy
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 throw;
             }
-        }
-    }
-
-    internal static class ResponseExtensions
-    {
-        public static Response WithStatus(this Response response, HttpStatusCode statusCode)
-        {
-            response.StatusCode = statusCode;
-            return response;
         }
     }
 }
