@@ -142,22 +142,32 @@ namespace InovarServices.Consulta.Atendimento
 
 namespace InovarServices.EnsinoBasico
 {
-    public enum NivelEnsino { Basico = 1, Secundario = 2, CursosVocacionais = 3, O_1_FLUENCIA = 4, O_2_QUALQUER_TIPO = 5, C_VOCACIONAL = 6 }
+    public enum NivelEnsino
+    {
+        Basico = 1, Secundario = 2, CursosVocacionais = 3, O_1_FLUENCIA = 4, O_2_QUALQUER_TIPO = 5, C_VOCACIONAL = 6,
+        Pre = 7, Jardim = 8, PREscolar = 9, CEF = 10, ENSINO_BASICO_3_CICLO = 11, ENSINO_BASICO_SECUNDARIO_3CICLO = 12,
+    }
 
     public partial class TurmaServiceNovoLayout
     {
-        /// <summary>Whether the class is of secondary level (years 10 to 12) and whether it is a vocational course.</summary>
+        /// <summary>The levels the class is of, by its year (0 is pre-school) and its course flags; every level has an entry.</summary>
         public Dictionary<NivelEnsino, bool> VerificaAnoTurmaPelaTurma(int idTurma)
         {
-            var rows = Sql.Q(BdItem.basico, "SELECT Fk_Ano, Vocacional FROM Turma WHERE Pk_Turma = @p0", idTurma);
-            var ano = rows.Rows.Count > 0 ? Convert.ToInt32(rows.Rows[0]["Fk_Ano"]) : 0;
-            var vocacional = rows.Rows.Count > 0 && rows.Rows[0]["Vocacional"] is bool v && v;
-            return new Dictionary<NivelEnsino, bool>
-            {
-                { NivelEnsino.Basico, ano >= 1 && ano <= 9 },
-                { NivelEnsino.Secundario, ano >= 10 && ano <= 12 },
-                { NivelEnsino.CursosVocacionais, vocacional },
-            };
+            var rows = Sql.Q(BdItem.basico, "SELECT * FROM Turma WHERE Pk_Turma = @p0", idTurma);
+            var row = rows.Rows.Count > 0 ? rows.Rows[0] : null;
+            var ano = row == null ? -1 : Convert.ToInt32(row["Fk_Ano"]);
+            bool Flag(string column) => row != null && row.Table.Columns.Contains(column) && row[column] is bool b && b;
+            var niveis = Enum.GetValues(typeof(NivelEnsino)).Cast<NivelEnsino>().Distinct().ToDictionary(n => n, n => false);
+            niveis[NivelEnsino.Pre] = niveis[NivelEnsino.Jardim] = niveis[NivelEnsino.PREscolar] = ano == 0;
+            niveis[NivelEnsino.Basico] = ano >= 1 && ano <= 9;
+            niveis[NivelEnsino.ENSINO_BASICO_3_CICLO] = ano >= 7 && ano <= 9;
+            niveis[NivelEnsino.Secundario] = ano >= 10 && ano <= 12;
+            niveis[NivelEnsino.ENSINO_BASICO_SECUNDARIO_3CICLO] = ano >= 7 && ano <= 12;
+            niveis[NivelEnsino.CursosVocacionais] = niveis[NivelEnsino.C_VOCACIONAL] = Flag("Vocacional");
+            niveis[NivelEnsino.CEF] = Flag("CEF");
+            niveis[NivelEnsino.O_1_FLUENCIA] = Flag("OfertaFluencia");
+            niveis[NivelEnsino.O_2_QUALQUER_TIPO] = Flag("OfertaQualquerTipo");
+            return niveis;
         }
     }
 
