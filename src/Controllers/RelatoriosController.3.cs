@@ -34,7 +34,7 @@ using System.Collections.Concurrent;
 using Utils.Jwt;
 using InovarDal.Tipos.EnsinoSecundario.PedidosConsulta;
 using InovarServices.EnsinoSecundario;
-using InovarServices.EnsinoSecundario.Impressao.EB020;
+using static InovarServices.EnsinoSecundario.Impressao.EB020;
 
 namespace ConsultaAlunos.Controllers
 {

@@ -1,0 +1,1 @@
+ALTER TABLE Escola ADD COLUMN IF NOT EXISTS LocalidadeImpressao varchar(100);

@@ -1,0 +1,11 @@
+CREATE TABLE IF NOT EXISTS LogotiposRelatoriosEnsinoBasico (Pk_LogotiposRelatoriosEnsinoBasico serial PRIMARY KEY);
+ALTER TABLE LogotiposRelatoriosEnsinoBasico ADD COLUMN IF NOT EXISTS Fk_Escola int;
+ALTER TABLE LogotiposRelatoriosEnsinoBasico ADD COLUMN IF NOT EXISTS LogotipoEscola bytea;
+CREATE TABLE IF NOT EXISTS PedidosConsulta (Pk_PedidosConsulta serial PRIMARY KEY);
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS Fk_Matricula int;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS Fk_Aluno int;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS TipoRequerimento int;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS TipoEnsino int;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS Data timestamp;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS Utilizador varchar(200);
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS EmailEE varchar(200);
