@@ -38,7 +38,7 @@ namespace ConsultaAlunos.Models.Reports
             var professorService = new ProfessorService();
             IDadosExtraTurmaService dadosExtraService = new DadosExtraTurmaService();
             var eb060 = new EB060();
-            var matriculaService = new MatriculaService();
+            var matriculaService = new InovarServices.EnsinoBasico.MatriculaService();
 
             var cicloEnsino = turmaService.DaNivelEnsinoTurma(turmaId);
             var equipaPedagogica = professorService.DaEquipaPedagogicaSintesesIntercalar(matriculaId, periodo);
@@ -114,7 +114,7 @@ namespace ConsultaAlunos.Models.Reports
 
             // Intercalar is set to true and the global and pass-outcome blocks are hidden, because
             // this report is interim only.
-            var report = new CS03(c, new Relatorios.Alunos.EB060.Configuracao
+            var report = new i9.relatorios.consulta.CS03(c, new Relatorios.Alunos.EB060.Configuracao
             {
                 MostraAvaliacaoGlobal = false,
                 MostraTransita = false,
@@ -140,7 +140,7 @@ namespace ConsultaAlunos.Models.Reports
             var professorService = new ProfessorService();
             IDadosExtraTurmaService dadosExtraService = new DadosExtraTurmaService();
             var anoLectivoService = new AnoLectivoService();
-            var matriculaService = new MatriculaService();
+            var matriculaService = new InovarServices.EnsinoBasico.MatriculaService();
 
             var cicloEnsino = turmaService.DaNivelEnsinoTurma(turmaId);
 
@@ -216,7 +216,7 @@ namespace ConsultaAlunos.Models.Reports
                 Turma = turma1.Designacao
             };
 
-            var report = new CS03(c, new Relatorios.Alunos.EB060.Configuracao
+            var report = new i9.relatorios.consulta.CS03(c, new Relatorios.Alunos.EB060.Configuracao
             {
                 MostraAvaliacaoGlobal = false,
                 MostraTransita = false,

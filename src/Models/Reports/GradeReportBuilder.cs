@@ -82,7 +82,7 @@ namespace ConsultaAlunos.Models.Reports
             // overrides the enrolment's mention.
             if (turmaMat.Fk_Ano.IsIn(new[] { 14, 15, 16 }))
             {
-                var avaliacaoMatriculaTurma = DB.Select()
+                var avaliacaoMatriculaTurma = InovarDal.DALENSINOBASICO.DB.Select()
                     .From(AvaliacaoMatriculaTurma.Schema)
                     .Where(AvaliacaoMatriculaTurma.Columns.Fk_Matricula)
                     .IsEqualTo(matriculaId)
@@ -217,7 +217,7 @@ namespace ConsultaAlunos.Models.Reports
 
             if (new Turma(turmaId).Fk_Ano.IsIn(new[] { 14, 15, 16 }))
             {
-                var avaliacaoMatriculaTurma = DB.Select()
+                var avaliacaoMatriculaTurma = InovarDal.DALENSINOBASICO.DB.Select()
                     .From(AvaliacaoMatriculaTurma.Schema)
                     .Where(AvaliacaoMatriculaTurma.Columns.Fk_Matricula)
                     .IsEqualTo(matriculaId)

@@ -1,0 +1,192 @@
+using System;
+using System.Data;
+using SubSonic;
+
+namespace InovarDal.DALENSINOBASICO
+{
+    public partial class Matricula
+    {
+        /// <summary>The school year the student is enrolled in (NomeAnoEscolar).</summary>
+        public int Fk_Nivel { get => GetColumnValue<int>("Fk_Nivel"); set => SetColumnValue("Fk_Nivel", value); }
+        public int Fk_EncarregadoEducacao { get => GetColumnValue<int>("Fk_EncarregadoEducacao"); set => SetColumnValue("Fk_EncarregadoEducacao", value); }
+    }
+
+    /// <summary>A class of the regular education.</summary>
+    public partial class Turma : ActiveRecord<Turma>
+    {
+        public Turma() { }
+        public Turma(object keyId) { LoadByKey(keyId); }
+        public Turma(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Turma", DB.Provider);
+            table.AddColumn(Columns.Pk_Turma, DbType.Int32, true, true);
+            table.AddColumn(Columns.Designacao, DbType.String);
+            table.AddColumn(Columns.Fk_Ano, DbType.Int32);
+            table.AddColumn(Columns.Fk_ProfessorDirectorTurma, DbType.Int32);
+            return table;
+        }
+
+        public struct Columns
+        {
+            /// <summary>The class director (a teacher) is column Fk_DirectorTurma.</summary>
+            public const string Pk_Turma = "Pk_Turma", Designacao = "Designacao", Fk_Ano = "Fk_Ano", Fk_ProfessorDirectorTurma = "Fk_DirectorTurma";
+        }
+
+        public int Pk_Turma { get => GetColumnValue<int>(Columns.Pk_Turma); set => SetColumnValue(Columns.Pk_Turma, value); }
+        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
+        public int Fk_Ano { get => GetColumnValue<int>(Columns.Fk_Ano); set => SetColumnValue(Columns.Fk_Ano, value); }
+        public int Fk_ProfessorDirectorTurma { get => GetColumnValue<int>(Columns.Fk_ProfessorDirectorTurma); set => SetColumnValue(Columns.Fk_ProfessorDirectorTurma, value); }
+    }
+
+    /// <summary>The regular school's report settings.</summary>
+    public partial class Configuracao : ActiveRecord<Configuracao>
+    {
+        public Configuracao() { }
+        public Configuracao(object keyId) { LoadByKey(keyId); }
+        public Configuracao(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Configuracao", DB.Provider);
+            table.AddColumn(Columns.Pk_Configuracao, DbType.Int32, true, true);
+            table.AddColumn(Columns.Fk_Escola, DbType.Int32);
+            table.AddColumn(Columns.TotalAulasFaltasPorPeriodo, DbType.Boolean);
+            table.AddColumn(Columns.UsaSumarios, DbType.Boolean);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_Configuracao = "Pk_Configuracao", Fk_Escola = "Fk_Escola", TotalAulasFaltasPorPeriodo = "TotalAulasFaltasPorPeriodo", UsaSumarios = "UsaSumarios";
+        }
+
+        public int Fk_Escola { get => GetColumnValue<int>(Columns.Fk_Escola); set => SetColumnValue(Columns.Fk_Escola, value); }
+        /// <summary>Lessons and absences are counted for each period on its own rather than summed from the start of the year.</summary>
+        public bool TotalAulasFaltasPorPeriodo { get => GetColumnValue<bool>(Columns.TotalAulasFaltasPorPeriodo); set => SetColumnValue(Columns.TotalAulasFaltasPorPeriodo, value); }
+        /// <summary>Lessons given are counted from the lesson summaries.</summary>
+        public bool UsaSumarios { get => GetColumnValue<bool>(Columns.UsaSumarios); set => SetColumnValue(Columns.UsaSumarios, value); }
+    }
+
+    /// <summary>The link between an enrolment in a class and its stored evaluation (AvaliacaoMatricula).</summary>
+    public partial class AvaliacaoMatriculaTurma : ActiveRecord<AvaliacaoMatriculaTurma>
+    {
+        public AvaliacaoMatriculaTurma() { }
+        public AvaliacaoMatriculaTurma(object keyId) { LoadByKey(keyId); }
+        public AvaliacaoMatriculaTurma(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("AvaliacaoMatriculaTurma", DB.Provider);
+            table.AddColumn(Columns.Pk_AvaliacaoMatriculaTurma, DbType.Int32, true, true);
+            table.AddColumn(Columns.Fk_Matricula, DbType.Int32);
+            table.AddColumn(Columns.Fk_Turma, DbType.Int32);
+            table.AddColumn(Columns.Fk_AvaliacaoMatricula, DbType.Int32);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_AvaliacaoMatriculaTurma = "Pk_AvaliacaoMatriculaTurma", Fk_Matricula = "Fk_Matricula", Fk_Turma = "Fk_Turma", Fk_AvaliacaoMatricula = "Fk_AvaliacaoMatricula";
+        }
+
+        public int Fk_Matricula { get => GetColumnValue<int>(Columns.Fk_Matricula); set => SetColumnValue(Columns.Fk_Matricula, value); }
+        public int Fk_Turma { get => GetColumnValue<int>(Columns.Fk_Turma); set => SetColumnValue(Columns.Fk_Turma, value); }
+        public int Fk_AvaliacaoMatricula { get => GetColumnValue<int>(Columns.Fk_AvaliacaoMatricula); set => SetColumnValue(Columns.Fk_AvaliacaoMatricula, value); }
+    }
+
+    /// <summary>A stored end-of-year evaluation of an enrolment (its mention).</summary>
+    public partial class AvaliacaoMatricula : ActiveRecord<AvaliacaoMatricula>
+    {
+        public AvaliacaoMatricula() { }
+        public AvaliacaoMatricula(object keyId) { LoadByKey(keyId); }
+        public AvaliacaoMatricula(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("AvaliacaoMatricula", DB.Provider);
+            table.AddColumn(Columns.Pk_AvaliacaoMatricula, DbType.Int32, true, true);
+            table.AddColumn(Columns.Avaliacao, DbType.String);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_AvaliacaoMatricula = "Pk_AvaliacaoMatricula", Avaliacao = "Avaliacao";
+        }
+
+        public string Avaliacao { get => GetColumnValue<string>(Columns.Avaliacao); set => SetColumnValue(Columns.Avaliacao, value); }
+    }
+}
+
+namespace InovarDal.DALIDENT
+{
+    /// <summary>A school year (1.º ano, ...) and the level of education it belongs to.</summary>
+    public partial class NomeAnoEscolar : ActiveRecord<NomeAnoEscolar>
+    {
+        public NomeAnoEscolar() { }
+        public NomeAnoEscolar(object keyId) { LoadByKey(keyId); }
+        public NomeAnoEscolar(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("NomeAnoEscolar", DB.Provider);
+            table.AddColumn(Columns.Pk_NomeAnoEscolar, DbType.Int32, true, true);
+            table.AddColumn(Columns.Designacao, DbType.String);
+            table.AddColumn(Columns.Fk_NivelEnsino, DbType.Int32);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_NomeAnoEscolar = "Pk_NomeAnoEscolar", Designacao = "Designacao", Fk_NivelEnsino = "Fk_NivelEnsino";
+        }
+
+        public int Pk_NomeAnoEscolar { get => GetColumnValue<int>(Columns.Pk_NomeAnoEscolar); set => SetColumnValue(Columns.Pk_NomeAnoEscolar, value); }
+        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
+        public int Fk_NivelEnsino { get => GetColumnValue<int>(Columns.Fk_NivelEnsino); set => SetColumnValue(Columns.Fk_NivelEnsino, value); }
+    }
+
+    /// <summary>A teacher of the school.</summary>
+    public partial class Professor : ActiveRecord<Professor>
+    {
+        public Professor() { }
+        public Professor(object keyId) { LoadByKey(keyId); }
+        public Professor(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Professor", DB.Provider);
+            table.AddColumn(Columns.Pk_Professor, DbType.Int32, true, true);
+            table.AddColumn(Columns.Nome, DbType.String);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_Professor = "Pk_Professor", Nome = "Nome";
+        }
+
+        public int Pk_Professor { get => GetColumnValue<int>(Columns.Pk_Professor); set => SetColumnValue(Columns.Pk_Professor, value); }
+        public string Nome { get => GetColumnValue<string>(Columns.Nome); set => SetColumnValue(Columns.Nome, value); }
+    }
+}

@@ -1,0 +1,239 @@
+using System.Collections.Generic;
+using InovarMais.Reporting;
+
+namespace Relatorios.Alunos.Enums
+{
+    /// <summary>Which number identifies the student on a report.</summary>
+    public enum NumeroAluno { Numero }
+}
+
+namespace Relatorios.Alunos
+{
+    /// <summary>The period report card's header, layout options and rows.</summary>
+    public static partial class EB003
+    {
+        public partial class Construtor
+        {
+            public string IDRelatorio { get; set; }
+            public string Alineas { get; set; }
+            public string Ano { get; set; }
+            public string AnoLetivo { get; set; }
+            public string ApreciacaoGlobal { get; set; }
+            public string MedidasApoio { get; set; }
+            public string NomeAluno { get; set; }
+            public string Periodo { get; set; }
+            public string TituloDocente { get; set; }
+            public string Transita { get; set; }
+            public string CicloEnsino { get; set; }
+            public string Turma { get; set; }
+        }
+
+        public partial class Configuracao
+        {
+            public bool DisciplinaNaMesmaPagina { get; set; }
+            public bool Intercalar { get; set; }
+            public bool MostraAvaliacaoGlobal { get; set; }
+            public bool MostraAverbamento { get; set; }
+            public bool MostraDominio { get; set; }
+            public bool MostraNotaDominio { get; set; }
+            public bool MostraTransita { get; set; }
+            /// <summary>What is printed for a lesson or absence count of zero.</summary>
+            public string ValorSePDAFaltasZero { get; set; }
+        }
+
+        /// <summary>A subject (and domain) row.</summary>
+        public partial class Formula
+        {
+            public string Disc1 { get; set; }
+            public string Dominio { get; set; }
+            public string Parametro { get; set; }
+            public string Classif_Dominio { get; set; }
+            public string Classif_Disc { get; set; }
+            public string Classificacao { get; set; }
+            public string SD1 { get; set; }
+            public int APrevistas { get; set; }
+            public int ADadas { get; set; }
+            public int AAssistidas { get; set; }
+            public int FJustificadas { get; set; }
+            public int FInjustificadas { get; set; }
+            public int Total { get; set; }
+        }
+    }
+
+    /// <summary>The interim report CS03a's header and layout options.</summary>
+    public static partial class EB060
+    {
+        public partial class Construtor
+        {
+            public string IDRelatorio { get; set; }
+            public string NomeAluno { get; set; }
+            public string NProcesso { get; set; }
+            public string Ano { get; set; }
+            public string Nivel { get; set; }
+            public string Turma { get; set; }
+            public string CicloEnsino { get; set; }
+            public string AnoLetivo { get; set; }
+            public string Periodo { get; set; }
+            public string EncEducacao { get; set; }
+            public string MoradaEE { get; set; }
+            public string CodigoPostalEE { get; set; }
+            public string LocalidadeEE { get; set; }
+            public string Alineas { get; set; }
+            public string AulasOuDias { get; set; }
+            public string A_Previstas { get; set; }
+            public string A_Dadas { get; set; }
+            public string A_Assistidas { get; set; }
+            public string F_Justificadas { get; set; }
+            public string F_Injustificadas { get; set; }
+            public string F_Total { get; set; }
+            public string ApreciacaoGlobal { get; set; }
+            public string MedidasApoio { get; set; }
+            public string TituloDocente { get; set; }
+        }
+
+        public partial class Configuracao
+        {
+            public bool MostraAvaliacaoGlobal { get; set; }
+            public bool MostraTransita { get; set; }
+            public bool Intercalar { get; set; }
+            public bool AlunoDoPre { get; set; }
+            public bool DisciplinaNaMesmaPagina { get; set; }
+            public Enums.NumeroAluno NumeroAluno { get; set; }
+            public bool MostraMorada { get; set; }
+        }
+    }
+
+    /// <summary>The interim report CS03c's header (with the pass mention and the head teacher) and layout options.</summary>
+    public static partial class EB060b
+    {
+        public partial class Construtor
+        {
+            public string IDRelatorio { get; set; }
+            public string NomeAluno { get; set; }
+            public string NProcesso { get; set; }
+            public string Ano { get; set; }
+            public string Nivel { get; set; }
+            public string Turma { get; set; }
+            public string CicloEnsino { get; set; }
+            public string AnoLetivo { get; set; }
+            public string Periodo { get; set; }
+            public string EncEducacao { get; set; }
+            public string MoradaEE { get; set; }
+            public string CodigoPostalEE { get; set; }
+            public string LocalidadeEE { get; set; }
+            public string Alineas { get; set; }
+            public string A_Previstas { get; set; }
+            public string A_Dadas { get; set; }
+            public string A_Assistidas { get; set; }
+            public string ApreciacaoGlobal { get; set; }
+            public string MedidasApoio { get; set; }
+            public string TituloDocente { get; set; }
+            public string Transita { get; set; }
+            public string ProfessorTitular { get; set; }
+        }
+
+        public partial class Configuracao
+        {
+            public bool MostraTransita { get; set; }
+            public bool Intercalar { get; set; }
+            /// <summary>Fill the lessons planned/given/attended columns.</summary>
+            public bool PreenchePDA { get; set; }
+            public bool MostraNotaDominio { get; set; }
+            public bool MostraDominio { get; set; }
+            public bool MostraAvaliacaoGlobal { get; set; }
+            public bool DisciplinaNaMesmaPagina { get; set; }
+            public bool MostraMorada { get; set; }
+        }
+    }
+
+    /// <summary>The interim report CS15's header and layout options.</summary>
+    public static partial class EB061
+    {
+        public partial class Construtor
+        {
+            public string IDRelatorio { get; set; }
+            public string NomeAluno { get; set; }
+            public string Ano { get; set; }
+            public string Turma { get; set; }
+            public string CicloEnsino { get; set; }
+            public string AnoLetivo { get; set; }
+            public string Periodo { get; set; }
+            public string EncEducacao { get; set; }
+            public string MoradaEE { get; set; }
+            public string CodigoPostalEE { get; set; }
+            public string LocalidadeEE { get; set; }
+            public string Alineas { get; set; }
+            public string AulasOuDias { get; set; }
+            public string AulasOuDiasPrevistas { get; set; }
+            public string AulasOuDiasDadas { get; set; }
+            public string AulasOuDiasAssistidas { get; set; }
+            public string APrevistas { get; set; }
+            public string ADadas { get; set; }
+            public string AAssistidas { get; set; }
+            public string FJustificadas { get; set; }
+            public string FInjustificadas { get; set; }
+            public string FTotal { get; set; }
+            public string ApreciacaoGlobal { get; set; }
+            public string MedidasApoio { get; set; }
+            public string TituloDocente { get; set; }
+        }
+
+        public partial class Configuracao
+        {
+            public bool Intercalar { get; set; }
+            public bool MostraAvaliacaoGlobal { get; set; }
+            public bool DisciplinaNaMesmaPagina { get; set; }
+            public bool MostraMorada { get; set; }
+        }
+    }
+}
+
+namespace i9.relatorios.consulta
+{
+    /// <summary>The period report card.</summary>
+    public partial class CS05 : RelatorioBase
+    {
+        public Relatorios.Alunos.EB003.Configuracao Configuracao { get; }
+
+        public CS05(Relatorios.Alunos.EB003.Construtor construtor, Relatorios.Alunos.EB003.Configuracao configuracao) : base("CS05", construtor)
+        {
+            Configuracao = configuracao;
+        }
+
+        /// <summary>The global evaluation parameters and their grades.</summary>
+        public void AddSourceToAvaliacaoGlobal(List<Relatorios.Alunos.ParametroAvaliacao.Formula> parametros) => AddSource(parametros);
+    }
+
+    /// <summary>The interim report by subject.</summary>
+    public partial class CS03 : RelatorioBase
+    {
+        public Relatorios.Alunos.EB060.Configuracao Configuracao { get; }
+
+        public CS03(Relatorios.Alunos.EB060.Construtor construtor, Relatorios.Alunos.EB060.Configuracao configuracao) : base("CS03", construtor)
+        {
+            Configuracao = configuracao;
+        }
+    }
+
+    /// <summary>The interim report by subject and domain.</summary>
+    public partial class CS03b : RelatorioBase
+    {
+        public Relatorios.Alunos.EB060b.Configuracao Configuracao { get; }
+
+        public CS03b(Relatorios.Alunos.EB060b.Construtor construtor, Relatorios.Alunos.EB060b.Configuracao configuracao) : base("CS03b", construtor)
+        {
+            Configuracao = configuracao;
+        }
+    }
+
+    /// <summary>The interim report CS15.</summary>
+    public partial class CS15 : RelatorioBase
+    {
+        public Relatorios.Alunos.EB061.Configuracao Configuracao { get; }
+
+        public CS15(Relatorios.Alunos.EB061.Construtor construtor, Relatorios.Alunos.EB061.Configuracao configuracao) : base("CS15", construtor)
+        {
+            Configuracao = configuracao;
+        }
+    }
+}
