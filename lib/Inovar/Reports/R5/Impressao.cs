@@ -26,7 +26,7 @@ a AS (SELECT a.Pk_AvaliacaoPeriodo, d.Designacao, d.Ordem, a.Classificacao, a.Me
       FROM AvaliacaoPeriodo a JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina JOIN c ON c.Fk_Disciplina = a.Fk_Disciplina
       WHERE a.Fk_Matricula = @p0 AND a.Fk_Turma = @p1 AND a.Periodo = @p2 AND a.Intercalar = @p3),
 t AS (SELECT sum(P) AS P, sum(D) AS D, sum(FJ) AS FJ, sum(FI) AS FI FROM a)
-SELECT (SELECT string_agg(Texto, E'\n' ORDER BY Ordem) FROM Alinea WHERE Fk_Nivel = @p8) AS Alinea,
+SELECT (SELECT string_agg(Texto, '; ' ORDER BY Ordem) FROM Alinea WHERE Fk_Nivel = @p8) AS Alinea,
        a.Designacao AS Disc1, dm.Dominio, dm.Parametro, dm.Classificacao AS Classif_Dominio, a.Classificacao AS Classif_Disc, a.Mencao AS Classificacao,
        a.SinteseDescritiva AS SD1, a.SinteseDescritiva,
        a.P AS APrevistas, a.D AS ADadas, a.D - a.FJ - a.FI AS AAssistidas, a.FJ AS FJustificadas, a.FI AS FInjustificadas, a.FJ + a.FI AS Total,
@@ -66,7 +66,7 @@ ORDER BY a.Ordem, a.Designacao, dm.Ordem";
     {
         /// <param name="totalPorPeriodo">Lessons and absences of the period alone; otherwise summed from the first period.</param>
         /// <param name="intercalar">The interim evaluation of the period instead of its end.</param>
-        /// <param name="resultadosFinais">, <paramref name="angola"/> and the last two flags don't change the rows.</param>
+        /// <remarks>resultadosFinais, angola, apenasComAvaliacao and semestres don't change the rows.</remarks>
         public DataTable Listar(int idMatricula, int periodo, bool totalPorPeriodo, List<AnoLectivoService.DatasPeriodo> datasPeriodos, int idTurma, bool usaSumarios,
             bool resultadosFinais, bool intercalar, bool angola, bool apenasComAvaliacao, bool semestres)
         {
