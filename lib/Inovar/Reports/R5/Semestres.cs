@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using InovarDal.DataAcessFactorys;
-using InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
 using InovarDal.IdentOrmModel;
 using InovarMais.Core.Shared;
 using InovarServices.Enumeracoes;
@@ -49,46 +48,6 @@ namespace InovarDal.DataAcessFactorys
             IdOrganizacaoPeriodoBase = r["Fk_OrganizacaoPeriodoBase"] is int pai ? pai : 0,
             PeriodoClassico = r["PeriodoClassico"] is int p ? p : 0,
         }).ToList();
-    }
-}
-
-namespace InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres
-{
-    /// <summary>A class's settings for one evaluation moment.</summary>
-    public partial class ConfigMomentoAvaliacao
-    {
-        /// <summary>The moment's results are published to students and guardians.</summary>
-        public bool Publicar { get; set; }
-    }
-}
-
-namespace InovarServices.Consulta.Conf
-{
-    /// <summary>A class's evaluation settings: the moments it uses when it is organised by semesters.</summary>
-    public partial class ConfigTurma
-    {
-        public bool UsaSemestres => ConfigSemestres.Count > 0;
-
-        /// <summary>Each moment the class uses and the class's settings for it.</summary>
-        public Dictionary<OrganizacaoPeriodo, ConfigMomentoAvaliacao> ConfigSemestres { get; } = new Dictionary<OrganizacaoPeriodo, ConfigMomentoAvaliacao>();
-    }
-
-    /// <summary>A class of the given teaching type and its evaluation settings (TurmaMomentoAvaliacao in the type's database).</summary>
-    public partial class Turma
-    {
-        public int Id { get; }
-        public ConfigTurma Conf { get; } = new ConfigTurma();
-
-        public Turma(int idTurma, TiposEnsino tipo = TiposEnsino.EnsinoBasico)
-        {
-            Id = idTurma;
-            var momentos = Sql.Q(BasesDados.De(tipo), "SELECT Fk_OrganizacaoPeriodo, Publicar FROM TurmaMomentoAvaliacao WHERE Fk_Turma = @p0", idTurma);
-            foreach (DataRow row in momentos.Rows)
-            {
-                var momento = OrganizacaoFactory.GetPeriodoById(Convert.ToInt32(row["Fk_OrganizacaoPeriodo"]));
-                if (momento != null) Conf.ConfigSemestres[momento] = new ConfigMomentoAvaliacao { Publicar = row["Publicar"] is bool b && b };
-            }
-        }
     }
 }
 

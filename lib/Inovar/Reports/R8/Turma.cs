@@ -20,7 +20,7 @@ namespace InovarServices.Consulta.Conf
     {
         public Configuracao Conf { get; private set; } = new Configuracao();
 
-        public Turma(int turmaId, TiposEnsino tipoEnsino)
+        public Turma(int turmaId, TiposEnsino tipoEnsino = TiposEnsino.Regular)
         {
             if (tipoEnsino == TiposEnsino.Recorrente)
             {
@@ -105,19 +105,6 @@ namespace InovarServices.Consulta.Conf
             public Dictionary<OrganizacaoPeriodo, ConfigTurmaAvaliacaoSemestres.ConfigComplementarPeriodos> ConfigSemestres { get; set; }
                 = new Dictionary<OrganizacaoPeriodo, ConfigTurmaAvaliacaoSemestres.ConfigComplementarPeriodos>();
         }
-    }
-}
-
-namespace InovarDal.IdentOrmModel
-{
-    /// <summary>A period of a school-year organisation (a semester, a term or an intercalar moment).</summary>
-    public partial class OrganizacaoPeriodo
-    {
-        public int Id { get; set; }
-        public int PeriodoClassico { get; set; }
-        public bool Intercalar { get; set; }
-        public DateTime Inicio { get; set; }
-        public DateTime Fim { get; set; }
     }
 }
 
