@@ -23,6 +23,8 @@ using SubSonic;
 using System.Data;
 using System.Linq;
 using System.Web;
+using TurmaService = InovarServices.EnsinoBasico.TurmaService;
+using UtilService = InovarServices.GLOBAL_.UtilService;
 
 namespace ConsultaAlunos.Models.Reports
 {

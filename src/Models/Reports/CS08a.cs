@@ -15,6 +15,7 @@ using InovarServices.GLOBAL_;
 using i9.relatorios.consulta;
 using UtilService = InovarServices.EnsinoBasico.UtilService;
 using Construtor = Relatorios.Alunos.S15.Construtor;
+using TurmaService = InovarServices.EnsinoBasico.TurmaService;
 
 namespace ConsultaAlunos.Models.Reports
 {
@@ -40,7 +41,7 @@ namespace ConsultaAlunos.Models.Reports
             // Stays empty when no appraisal row links this enrolment to this class, so the report
             // prints no progression status.
             string transita = "";
-            var avalMatric = DB.Select()
+            var avalMatric = InovarDal.DALENSINOBASICO.DB.Select()
                                 .From(AvaliacaoMatriculaTurma.Schema)
                                 .Where(AvaliacaoMatriculaTurma.Columns.Fk_Matricula).IsEqualTo(matriculaId)
                                 .And(AvaliacaoMatriculaTurma.Columns.Fk_Turma).IsEqualTo(turmaId)
@@ -102,7 +103,7 @@ namespace ConsultaAlunos.Models.Reports
                 Transita = transita,
                 MostraTransita = periodo == 3
             };
-            var report = new CS08(rep);
+            var report = new i9.relatorios.consulta.CS08(rep);
             report.AddSource(freqT);
             // SetToReport is called after the source is added and before rendering; CS09a renders
             // without it.

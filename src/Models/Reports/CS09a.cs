@@ -13,6 +13,7 @@ using InovarServices.EnsinoSecundario;
 using InovarServices.GLOBAL_;
 using UtilService = InovarServices.EnsinoBasico.UtilService;
 using Construtor = Relatorios.Alunos.S016F.Construtor;
+using TurmaService = InovarServices.EnsinoBasico.TurmaService;
 using i9.relatorios.consulta;
 
 namespace ConsultaAlunos.Models.Reports
@@ -36,7 +37,7 @@ namespace ConsultaAlunos.Models.Reports
             InovarServices.GLOBAL_.UtilService s = new InovarServices.GLOBAL_.UtilService();
             // Stays empty when no appraisal row links this enrolment to this class.
             string transita = "";
-            var avalMatric = DB.Select()
+            var avalMatric = InovarDal.DALENSINOBASICO.DB.Select()
                                 .From(AvaliacaoMatriculaTurma.Schema)
                                 .Where(AvaliacaoMatriculaTurma.Columns.Fk_Matricula).IsEqualTo(matriculaId)
                                 .And(AvaliacaoMatriculaTurma.Columns.Fk_Turma).IsEqualTo(turmaId)

@@ -11,6 +11,7 @@ using Relatorios.Profissional.P108;
 using System;
 using System.Linq;
 using System.Web;
+using UtilService = InovarServices.GLOBAL_.UtilService;
 
 namespace ConsultaAlunos.Models.Reports
 {

@@ -40,6 +40,8 @@ using IProviderProfissional = InovarProfissionalDAL.ImagensProvider.IFicheiroIma
 using IProvider = InovarDal.ImagensProvider.IFicheiroImagemProvider;
 using InovarMais.Reporting;
 using InovarServices.RoteiroService;
+using Turma = InovarServices.Consulta.Conf.Turma;
+using TurmaService = InovarProfissionalDAL.DAL.TurmaService;
 
 namespace ConsultaAlunos.Models.Reports
 	{

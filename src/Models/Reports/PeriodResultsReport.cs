@@ -13,6 +13,7 @@ using InovarServices.Semestres;
 using Relatorios.Alunos;
 using SubSonic;
 using Turma = InovarDal.DALENSINOBASICO.Turma;
+using TurmaService = InovarServices.EnsinoBasico.TurmaService;
 
 namespace ConsultaAlunos.Models.Reports
 {

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Data;
 using static InovarServices.Consulta.MatriculaService;
 using InovarMais.Core.Extensions;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Models.Reports
 {

@@ -1,0 +1,176 @@
+using System;
+using System.Data;
+using SubSonic;
+
+namespace InovarDal.DALIDENT
+{
+    public partial class IdentAluno
+    {
+        public string Email => GetColumnValue<string>("Email");
+        public string Residencia => GetColumnValue<string>("Residencia");
+        public string TELEFONE1 => GetColumnValue<string>("TELEFONE1");
+        public string Telemovel => GetColumnValue<string>("Telemovel");
+        public int Id_Codigo_Postal => GetColumnValue<int>("Id_Codigo_Postal");
+        /// <summary>The parish of birth (Freguesias_Misi).</summary>
+        public int Id_Naturalidade => GetColumnValue<int>("Id_Naturalidade");
+        /// <summary>The identity document's type (TipoIdentificacaoEnum).</summary>
+        public int Id_TipoDocIdent => GetColumnValue<int>("Id_TipoDocIdent");
+        public string OutroDocIdent => GetColumnValue<string>("OutroDocIdent");
+        public string Mae => GetColumnValue<string>("Mae");
+        public string Pai => GetColumnValue<string>("Pai");
+    }
+
+    public partial class Escola
+    {
+        /// <summary>The school organises its year in semesters instead of terms.</summary>
+        public bool UsaSemestres => GetColumnValue<bool>("UsaSemestres");
+    }
+
+    /// <summary>The name of a school year (1 to 12, and the vocational 14 to 16).</summary>
+    public partial class NomeAnoEscolar : ActiveRecord<NomeAnoEscolar>
+    {
+        public NomeAnoEscolar() { }
+        public NomeAnoEscolar(object keyId) { LoadByKey(keyId); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("NomeAnoEscolar", DB.Provider);
+            table.AddColumn(Columns.Pk_NomeAnoEscolar, DbType.Int32, true, true);
+            table.AddColumn(Columns.Designacao, DbType.String);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_NomeAnoEscolar = "Pk_NomeAnoEscolar", Designacao = "Designacao";
+        }
+
+        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
+    }
+
+    /// <summary>A teacher.</summary>
+    public partial class Professor : ActiveRecord<Professor>
+    {
+        public Professor() { }
+        public Professor(object keyId) { LoadByKey(keyId); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Professor", DB.Provider);
+            table.AddColumn(Columns.Pk_Professor, DbType.Int32, true, true);
+            table.AddColumn(Columns.Nome, DbType.String);
+            table.AddColumn(Columns.NomeReduzido, DbType.String);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_Professor = "Pk_Professor", Nome = "Nome", NomeReduzido = "NomeReduzido";
+        }
+
+        public string Nome { get => GetColumnValue<string>(Columns.Nome); set => SetColumnValue(Columns.Nome, value); }
+        public string NomeReduzido { get => GetColumnValue<string>(Columns.NomeReduzido); set => SetColumnValue(Columns.NomeReduzido, value); }
+    }
+}
+
+namespace InovarProfissionalDAL.DALIDENT
+{
+    /// <summary>The student's identification (Ident database), as the vocational library reads it.</summary>
+    public partial class IdentAluno : ActiveRecord<IdentAluno>
+    {
+        public IdentAluno() { }
+        public IdentAluno(object keyId) { LoadByKey(keyId); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("IdentAluno", InovarDal.DALIDENT.DB.Provider);
+            table.AddColumn("Pk_IdentAluno", DbType.Int32, true, true);
+            return table;
+        }
+
+        public string Nome => GetColumnValue<string>("Nome");
+        public DateTime Nascimento => GetColumnValue<DateTime>("Nascimento");
+        public int Id_Naturalidade => GetColumnValue<int>("Id_Naturalidade");
+        public int Id_TipoDocIdent => GetColumnValue<int>("Id_TipoDocIdent");
+        public string OutroDocIdent => GetColumnValue<string>("OutroDocIdent");
+        public string Mae => GetColumnValue<string>("Mae");
+        public string Pai => GetColumnValue<string>("Pai");
+    }
+}
+
+namespace InovarProfissionalDAL.DAL
+{
+    public partial class Matricula
+    {
+        /// <summary>The guardian (EncarregadoEducacao of the Ident database).</summary>
+        public int EncarregadoEducacao => GetColumnValue<int>("EncarregadoEducacao");
+    }
+
+    public partial class Configuracao
+    {
+        /// <summary>Class names show the curricular year as 1, 2, 3 (else as 10, 11, 12).</summary>
+        public bool AnoCurricular123 => GetColumnValue<bool>("AnoCurricular123");
+        public bool OrdemNaturalModulos => GetColumnValue<bool>("OrdemNaturalModulos");
+    }
+
+    /// <summary>A vocational class.</summary>
+    public partial class Turma : ActiveRecord<Turma>
+    {
+        public Turma() { }
+        public Turma(object keyId) { LoadByKey(keyId); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Turma", DB.Provider);
+            table.AddColumn(Columns.Pk_Turma, DbType.Int32, true, true);
+            table.AddColumn(Columns.Designacao, DbType.String);
+            table.AddColumn(Columns.Fk_Ano, DbType.Int32);
+            table.AddColumn(Columns.AnoLectivo, DbType.Int32);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_Turma = "Pk_Turma", Designacao = "Designacao", Fk_Ano = "Fk_Ano", AnoLectivo = "AnoLectivo";
+        }
+
+        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
+        public int Fk_Ano { get => GetColumnValue<int>(Columns.Fk_Ano); set => SetColumnValue(Columns.Fk_Ano, value); }
+        public int AnoLectivo { get => GetColumnValue<int>(Columns.AnoLectivo); set => SetColumnValue(Columns.AnoLectivo, value); }
+    }
+}
+
+namespace InovarDal.DALMISI
+{
+    /// <summary>A parish.</summary>
+    public partial class Freguesias_Misi : ActiveRecord<Freguesias_Misi>
+    {
+        public Freguesias_Misi() { }
+        public Freguesias_Misi(object keyId) { LoadByKey(keyId); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Freguesias_Misi", DB.Provider);
+            table.AddColumn("Pk_Freguesia", DbType.Int32, true, true);
+            table.AddColumn("Freguesia", DbType.String);
+            return table;
+        }
+
+        public string Freguesia => GetColumnValue<string>("Freguesia");
+    }
+}

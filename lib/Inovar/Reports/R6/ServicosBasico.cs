@@ -1,0 +1,303 @@
+using Sql = InovarMais.Core.SQL;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using InovarMais.Core.Shared;
+using InovarServices.DALDTOs;
+
+namespace InovarServices
+{
+    /// <summary>The kinds of identity document (IdentAluno.Id_TipoDocIdent).</summary>
+    public enum TipoIdentificacaoEnum
+    {
+        [Description("Bilhete de Identidade")] BilheteIdentidade = 1,
+        [Description("Cartão de Cidadão")] CartaoCidadao = 2,
+        [Description("Passaporte")] Passaporte = 3,
+        [Description("Título de Residência")] TituloResidencia = 4,
+        [Description("Outro")] Outro = 5,
+    }
+}
+
+namespace InovarServices.DALDTOs
+{
+    /// <summary>A guardian's name and postal address.</summary>
+    public partial class DTOEncEducacao
+    {
+        public string Nome { get; set; }
+        public string Residencia { get; set; }
+        public string CP4 { get; set; }
+        public string CP3 { get; set; }
+        public string Localidade { get; set; }
+    }
+
+    public partial class DTOCodigoPostal
+    {
+        public string CP4 { get; set; }
+        public string CP3 { get; set; }
+        public string Localidade { get; set; }
+    }
+
+    /// <summary>A class director (teacher).</summary>
+    public partial class DTODirectorTurma
+    {
+        public int PK_Professor { get; set; }
+        public string Nome { get; set; }
+    }
+
+    /// <summary>The student's address and birthplace.</summary>
+    public partial class DTOMoradaNaturalidadeAluno
+    {
+        public partial class NaturalidadeAluno
+        {
+            public bool Estrangeiro { get; set; }
+            public string NaturalidadePais { get; set; }
+        }
+
+        public string Residencia { get; set; }
+        public NaturalidadeAluno Naturalidade { get; set; } = new NaturalidadeAluno();
+    }
+}
+
+namespace InovarServices.GLOBAL_
+{
+    public partial class UtilService
+    {
+        /// <summary>First and last name, each word capitalised: "ANA MARIA SILVA" gives "Ana Silva".</summary>
+        public string ReduzNomeEColocaPriLetraMaiuscula(string nome)
+        {
+            var partes = (nome ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (partes.Length == 0) return "";
+            var escolhidas = partes.Length == 1 ? partes : new[] { partes[0], partes[partes.Length - 1] };
+            return string.Join(" ", escolhidas.Select(p => p.Substring(0, 1).ToUpper() + p.Substring(1).ToLower()));
+        }
+
+        /// <summary>The postal code of the MISI list; all empty when unknown.</summary>
+        public DTOCodigoPostal DaDadosCodigoPostal(int idCodigoPostal)
+        {
+            var cp = new MISI.CodigoPostalService().GetCodigoPostal(idCodigoPostal);
+            return new DTOCodigoPostal { CP4 = cp.Codigo4Dig ?? "", CP3 = cp.Codigo3Dig ?? "", Localidade = cp.Localidade ?? "" };
+        }
+    }
+}
+
+namespace InovarServices.Consulta
+{
+    public partial class ReportsService
+    {
+        /// <summary>The kinship's name (Parentesco of the Ident database); "" when unknown.</summary>
+        public string DaNomeParentesco(int idParentesco) =>
+            Sql.Scalar(BdItem.Ident, "SELECT Designacao FROM Parentesco WHERE Pk_Parentesco = @p0", idParentesco) as string ?? "";
+
+        public InovarDal.DALIDENT.IdentAluno DaRegistoAluno(int alunoId) => new InovarDal.DALIDENT.IdentAluno(alunoId);
+    }
+}
+
+namespace InovarServices.EnsinoSecundario
+{
+    public partial class MatriculaService
+    {
+        /// <summary>The guardian's name and address (EncarregadoEducacao of the Ident database); all empty when unknown.</summary>
+        public DTOEncEducacao DaDadosEncarregadoEducacao(int idEncarregado)
+        {
+            var rows = Sql.Q(BdItem.Ident, "SELECT Nome, Residencia, Fk_CodigoPostal FROM EncarregadoEducacao WHERE Pk_EncarregadoEducacao = @p0", idEncarregado);
+            if (rows.Rows.Count == 0) return new DTOEncEducacao { Nome = "", Residencia = "", CP4 = "", CP3 = "", Localidade = "" };
+            var row = rows.Rows[0];
+            var cp = new GLOBAL_.UtilService().DaDadosCodigoPostal(row["Fk_CodigoPostal"] is int id ? id : 0);
+            return new DTOEncEducacao { Nome = row["Nome"] as string ?? "", Residencia = row["Residencia"] as string ?? "", CP4 = cp.CP4, CP3 = cp.CP3, Localidade = cp.Localidade };
+        }
+    }
+}
+
+namespace InovarServices.EnsinoBasico
+{
+    /// <summary>The start and end of a period of the school year.</summary>
+    public partial class DatasPeriodo
+    {
+        public int Periodo { get; set; }
+        public DateTime Inicio { get; set; }
+        public DateTime Fim { get; set; }
+    }
+
+    public partial class AnoLectivoService
+    {
+        /// <summary>The three periods of the school year (AnoLectivo table), each to its end.</summary>
+        public List<DatasPeriodo> DaListaDatasPeriodosAnoLectivo(int anoLectivo) => Datas(anoLectivo, false);
+
+        /// <summary>The three periods of the school year, each to its interim date.</summary>
+        public List<DatasPeriodo> DaListaDatasPeriodosAnoLectivoIntercalar(int anoLectivo) => Datas(anoLectivo, true);
+
+        public List<DatasPeriodo> DaListaDatasPeriodos(int anoLectivo) => Datas(anoLectivo, false);
+
+        private static List<DatasPeriodo> Datas(int anoLectivo, bool intercalar)
+        {
+            var lista = new List<DatasPeriodo>();
+            var rows = Sql.Q(BdItem.basico, "SELECT * FROM AnoLectivo WHERE Ano = @p0", anoLectivo);
+            if (rows.Rows.Count == 0) return lista;
+            var row = rows.Rows[0];
+            for (int p = 1; p <= 3; p++)
+            {
+                var fim = row[intercalar ? $"P{p}Intercalar" : $"P{p}DataFim"];
+                lista.Add(new DatasPeriodo
+                {
+                    Periodo = p,
+                    Inicio = row[$"P{p}DataInicio"] is DateTime i ? i : DateTime.MinValue,
+                    Fim = fim is DateTime f ? f : DateTime.MinValue,
+                });
+            }
+            return lista;
+        }
+    }
+
+    /// <summary>The pedagogical team's summary of a student in a period.</summary>
+    public partial class EquipaPedagogicaSintese
+    {
+        public string MedidasApoio { get; set; }
+        public string ApreciacaoGlobal { get; set; }
+    }
+
+    public partial class ProfessorService
+    {
+        /// <summary>The support measures and global appraisal the team wrote for the enrolment in the period; empty when none.</summary>
+        public EquipaPedagogicaSintese DaEquipaPedagogicaSinteses(int matriculaId, int periodo)
+        {
+            var rows = Sql.Q(BdItem.basico, "SELECT MedidasApoio, ApreciacaoGlobal FROM EquipaPedagogicaSintese WHERE Fk_Matricula = @p0 AND Periodo = @p1", matriculaId, periodo);
+            var row = rows.Rows.Count > 0 ? rows.Rows[0] : null;
+            return new EquipaPedagogicaSintese { MedidasApoio = row?["MedidasApoio"] as string ?? "", ApreciacaoGlobal = row?["ApreciacaoGlobal"] as string ?? "" };
+        }
+    }
+
+    public partial class TurmaServiceNovoLayout
+    {
+        /// <summary>The teaching cycle of the class's year, e.g. "2.º Ciclo do Ensino Básico".</summary>
+        public string DaNivelEnsinoTurma(int idTurma)
+        {
+            var ano = new InovarDal.DALENSINOBASICO.Turma(idTurma).Fk_Ano;
+            if (ano >= 1 && ano <= 4) return "1.º Ciclo do Ensino Básico";
+            if (ano >= 5 && ano <= 6) return "2.º Ciclo do Ensino Básico";
+            if (ano >= 7 && ano <= 9) return "3.º Ciclo do Ensino Básico";
+            if (ano >= 10 && ano <= 12) return "Ensino Secundário";
+            return ano > 12 ? "Ensino Profissional" : "Educação Pré-Escolar";
+        }
+
+        /// <summary>The levels of the enrolment's class.</summary>
+        public Dictionary<NivelEnsino, bool> VerificaNivelPelaMatricula(int matriculaId) =>
+            VerificaAnoTurmaPelaTurma(new InovarDal.DALENSINOBASICO.Matricula(matriculaId).Fk_Turma);
+    }
+
+    public partial class TurmaService
+    {
+        /// <summary>The name of the class's school year, e.g. "5.º Ano".</summary>
+        public string DaNomeAnoTurma(int idTurma)
+        {
+            var designacao = new InovarDal.DALIDENT.NomeAnoEscolar(new InovarDal.DALENSINOBASICO.Turma(idTurma).Fk_Ano).Designacao;
+            return string.IsNullOrEmpty(designacao) ? "" : designacao + ".º Ano";
+        }
+
+        public string DaDesignacaoTurma(int idTurma) => new InovarDal.DALENSINOBASICO.Turma(idTurma).Designacao ?? "";
+
+        /// <summary>The class name, with its year in front when comAno ("5.º A").</summary>
+        public string DaNomeTurmaComAno(int idTurma, bool comAno)
+        {
+            var turma = new InovarDal.DALENSINOBASICO.Turma(idTurma);
+            return comAno ? $"{new InovarDal.DALIDENT.NomeAnoEscolar(turma.Fk_Ano).Designacao}.º {turma.Designacao}" : turma.Designacao ?? "";
+        }
+
+        /// <summary>The class director; null when the class has none.</summary>
+        public DTODirectorTurma DaDadosDirectorTurma(int idTurma)
+        {
+            var id = GLOBAL_.TurmaService.GetIdDirectorTurma(AppItem.Crs, idTurma);
+            return id == 0 ? null : new DTODirectorTurma { PK_Professor = id, Nome = new InovarDal.DALIDENT.Professor(id).Nome };
+        }
+    }
+
+    public partial class UtilService
+    {
+        /// <summary>Who signs for the class: the class teacher in years 1 to 4, else the class director.</summary>
+        public static string GetDirectorDesignation(int idAno) => idAno >= 1 && idAno <= 4 ? "O(A) Professor(a) Titular de Turma" : "O(A) Diretor(a) de Turma";
+    }
+
+    public partial class ImpressoesServiceNovoLayout
+    {
+        public byte[] ImprimeFotoAluno(int alunoId) => new InovarDal.DALIDENT.IdentAluno(alunoId).Fotografia;
+    }
+
+    public partial class MatriculasNovoLayoutService
+    {
+        /// <summary>The enrolment's progression mention ("Transita" / "Não Transita") in the class.</summary>
+        public string ListarMencaoByIdMatricula(int matriculaId, int turmaId)
+        {
+            var transita = Sql.Scalar(BdItem.basico, "SELECT Transita FROM Matricula WHERE Pk_Matricula = @p0 AND Fk_Turma = @p1", matriculaId, turmaId);
+            return transita == null ? "" : (bool)transita ? "Transita" : "Não Transita";
+        }
+    }
+
+    public partial class AlunoService
+    {
+        /// <summary>The student's address and birthplace (a foreign birthplace gives its country).</summary>
+        public DTOMoradaNaturalidadeAluno Get_DadosMoradaNaturalidade(int alunoId)
+        {
+            var aluno = new InovarDal.DALIDENT.IdentAluno(alunoId);
+            return new DTOMoradaNaturalidadeAluno
+            {
+                Residencia = aluno.Residencia ?? "",
+                Naturalidade = new DTOMoradaNaturalidadeAluno.NaturalidadeAluno
+                {
+                    Estrangeiro = aluno.GetColumnValue<bool>("NaturalidadeEstrangeiro"),
+                    NaturalidadePais = aluno.GetColumnValue<string>("NaturalidadePais") ?? "",
+                },
+            };
+        }
+    }
+
+    /// <summary>The term prints: one row per subject the enrolment was graded in.</summary>
+    public partial class ImpressoesService
+    {
+        /// <summary>Assessment sheet of the period (lessons and absences within the period, or from the year's start).</summary>
+        public DataTable ImprimirMapa015(int turmaId, int matriculaId, int periodo, bool totalPorPeriodo, List<DatasPeriodo> datas, bool usaSumarios, bool intercalar) =>
+            Mapa(matriculaId, turmaId, periodo, intercalar, totalPorPeriodo, datas, usaSumarios);
+
+        /// <summary>Interim assessment sheet (datas are the interim dates).</summary>
+        public DataTable ImprimirMapa015a(int turmaId, int matriculaId, int periodo, bool totalPorPeriodo, List<DatasPeriodo> datas, bool usaSumarios) =>
+            Mapa(matriculaId, turmaId, periodo, true, totalPorPeriodo, datas, usaSumarios);
+
+        /// <summary>Results of the period, lessons and absences counted within it.</summary>
+        public DataTable ImprimirMapa016(int matriculaId, int periodo, int turmaId, bool usaSumarios, bool intercalar, bool acumulado) =>
+            Mapa(matriculaId, turmaId, periodo, intercalar, !acumulado, new AnoLectivoService().DaListaDatasPeriodosAnoLectivo(new InovarDal.DALENSINOBASICO.Turma(turmaId).AnoLectivo), usaSumarios);
+
+        public DataTable ImprimirMapa016a(int matriculaId, int periodo, bool totalPorPeriodo, List<DatasPeriodo> datas, int turmaId, bool usaSumarios, bool intercalar) =>
+            Mapa(matriculaId, turmaId, periodo, intercalar, totalPorPeriodo, datas, usaSumarios);
+
+        private static DataTable Mapa(int matriculaId, int turmaId, int periodo, bool intercalar, bool totalPorPeriodo, List<DatasPeriodo> datas, bool usaSumarios)
+        {
+            var dp = datas?.FirstOrDefault(d => d.Periodo == periodo);
+            var inicio = dp == null ? DateTime.MinValue : totalPorPeriodo ? dp.Inicio : datas.Min(d => d.Inicio);
+            var fim = dp?.Fim ?? DateTime.MaxValue;
+            return MapaAvaliacao.Listar(matriculaId, turmaId, periodo, intercalar, inicio, fim, usaSumarios);
+        }
+    }
+
+    /// <summary>The rows shared by the term prints.</summary>
+    internal static class MapaAvaliacao
+    {
+        /// <summary>
+        /// One row per subject with a grade of the enrolment in the period (Disciplina, Classificacao), its absences
+        /// (FJustificadas, FInjustificadas) and lessons given per the summaries (ADadas, 0 without summaries) between the dates,
+        /// and the school's clause legend (Alinea).
+        /// </summary>
+        internal static DataTable Listar(int matriculaId, int turmaId, int periodo, bool intercalar, DateTime inicio, DateTime fim, bool usaSumarios)
+        {
+            var table = Sql.Q(BdItem.basico,
+                "SELECT d.Designacao AS Disciplina, n.Nota AS Classificacao, " +
+                "(SELECT COUNT(*) FROM Falta f WHERE f.Fk_Matricula = @p0 AND f.Fk_Disciplina = d.Pk_Disciplina AND f.Justificada AND f.Data BETWEEN @p4 AND @p5)::int AS FJustificadas, " +
+                "(SELECT COUNT(*) FROM Falta f WHERE f.Fk_Matricula = @p0 AND f.Fk_Disciplina = d.Pk_Disciplina AND NOT f.Justificada AND f.Data BETWEEN @p4 AND @p5)::int AS FInjustificadas, " +
+                "CASE WHEN @p6 THEN (SELECT COUNT(*) FROM Sumario s WHERE s.Fk_Turma = @p1 AND s.Fk_Disciplina = d.Pk_Disciplina AND s.Data BETWEEN @p4 AND @p5) ELSE 0 END::int AS ADadas, " +
+                "COALESCE((SELECT LegendaAlineas FROM Configuracao WHERE Pk_Configuracao = 1), '') AS Alinea " +
+                "FROM NotaPeriodo n JOIN Disciplina d ON d.Pk_Disciplina = n.Fk_Disciplina " +
+                "WHERE n.Fk_Matricula = @p0 AND n.Fk_Turma = @p1 AND n.Periodo = @p2 AND n.Intercalar = @p3 ORDER BY d.Ordem, d.Designacao",
+                matriculaId, turmaId, periodo, intercalar, inicio, fim, usaSumarios);
+            return table;
+        }
+    }
+}
