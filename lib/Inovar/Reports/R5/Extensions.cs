@@ -3,29 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace InovarMais.Core.Extensions.Data
-{
-    public static partial class DataRowExt
-    {
-        /// <summary>The column's text; "" when the column is missing or null.</summary>
-        public static string Try(this DataRow row, string column) => Try(row, column, "");
-
-        /// <summary>The column's value as T; the default when the column is missing, null or not convertible.</summary>
-        public static T Try<T>(this DataRow row, string column, T defaultValue)
-        {
-            if (row == null || !row.Table.Columns.Contains(column) || row.IsNull(column)) return defaultValue;
-            try
-            {
-                return (T)Convert.ChangeType(row[column], typeof(T));
-            }
-            catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
-            {
-                return defaultValue;
-            }
-        }
-    }
-}
-
 namespace InovarMais.Core.Extensions.Collections
 {
     public static partial class CollectionExt

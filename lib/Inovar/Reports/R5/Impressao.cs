@@ -45,7 +45,7 @@ ORDER BY a.Ordem, a.Designacao, dm.Ordem";
         }
 
         /// <summary>The dates of the period in the school year of the enrolment (from the first period when acumulado).</summary>
-        public static Tuple<DateTime, DateTime> Datas(List<AnoLectivoService.DatasPeriodo> datas, int periodo, bool acumulado)
+        public static Tuple<DateTime, DateTime> Datas(List<DatasPeriodo> datas, int periodo, bool acumulado)
         {
             var ate = datas.Where(d => d.Periodo <= periodo && (acumulado || d.Periodo == periodo)).ToList();
             return ate.Count == 0 ? Tuple.Create(DateTime.MinValue, DateTime.MinValue) : Tuple.Create(ate.Min(d => d.Inicio), ate.Max(d => d.Fim));
@@ -67,7 +67,7 @@ ORDER BY a.Ordem, a.Designacao, dm.Ordem";
         /// <param name="totalPorPeriodo">Lessons and absences of the period alone; otherwise summed from the first period.</param>
         /// <param name="intercalar">The interim evaluation of the period instead of its end.</param>
         /// <remarks>resultadosFinais, angola, apenasComAvaliacao and semestres don't change the rows.</remarks>
-        public DataTable Listar(int idMatricula, int periodo, bool totalPorPeriodo, List<AnoLectivoService.DatasPeriodo> datasPeriodos, int idTurma, bool usaSumarios,
+        public DataTable Listar(int idMatricula, int periodo, bool totalPorPeriodo, List<DatasPeriodo> datasPeriodos, int idTurma, bool usaSumarios,
             bool resultadosFinais, bool intercalar, bool angola, bool apenasComAvaliacao, bool semestres)
         {
             var acumulado = !totalPorPeriodo;

@@ -9,56 +9,6 @@ namespace Relatorios.Alunos.Enums
 
 namespace Relatorios.Alunos
 {
-    /// <summary>The period report card's header, layout options and rows.</summary>
-    public static partial class EB003
-    {
-        public partial class Construtor
-        {
-            public string IDRelatorio { get; set; }
-            public string Alineas { get; set; }
-            public string Ano { get; set; }
-            public string AnoLetivo { get; set; }
-            public string ApreciacaoGlobal { get; set; }
-            public string MedidasApoio { get; set; }
-            public string NomeAluno { get; set; }
-            public string Periodo { get; set; }
-            public string TituloDocente { get; set; }
-            public string Transita { get; set; }
-            public string CicloEnsino { get; set; }
-            public string Turma { get; set; }
-        }
-
-        public partial class Configuracao
-        {
-            public bool DisciplinaNaMesmaPagina { get; set; }
-            public bool Intercalar { get; set; }
-            public bool MostraAvaliacaoGlobal { get; set; }
-            public bool MostraAverbamento { get; set; }
-            public bool MostraDominio { get; set; }
-            public bool MostraNotaDominio { get; set; }
-            public bool MostraTransita { get; set; }
-            /// <summary>What is printed for a lesson or absence count of zero.</summary>
-            public string ValorSePDAFaltasZero { get; set; }
-        }
-
-        /// <summary>A subject (and domain) row.</summary>
-        public partial class Formula
-        {
-            public string Disc1 { get; set; }
-            public string Dominio { get; set; }
-            public string Parametro { get; set; }
-            public string Classif_Dominio { get; set; }
-            public string Classif_Disc { get; set; }
-            public string Classificacao { get; set; }
-            public string SD1 { get; set; }
-            public int APrevistas { get; set; }
-            public int ADadas { get; set; }
-            public int AAssistidas { get; set; }
-            public int FJustificadas { get; set; }
-            public int FInjustificadas { get; set; }
-            public int Total { get; set; }
-        }
-    }
 
     /// <summary>The interim report CS03a's header and layout options.</summary>
     public static partial class EB060

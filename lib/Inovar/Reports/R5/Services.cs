@@ -48,13 +48,16 @@ namespace InovarServices.Consulta
 
 namespace InovarServices.Angola
 {
-    public enum MomentoAverbamento { FinalDeCiclo = 3 }
+    /// <summary>When the annotation is made: at a term's end, at the year's end or at the end of a cycle.</summary>
+    public enum MomentoAverbamento { Periodica = 1, Final = 2, FinalDeCiclo = 3 }
 
     /// <summary>The annotations of the Angolan reports; the description is the printed text.</summary>
     public enum AverbAngola
     {
         [Description("Transita")] TransitaAngola = 1,
         [Description("Não Transita")] NaoTransitaAngola = 2,
+        /// <summary>No annotation recorded, on the 0-100 scale.</summary>
+        [Description("")] Cem = 100,
     }
 
     public partial class CalculoDeAverbamentosAngola
@@ -98,39 +101,24 @@ namespace InovarServices.EnsinoBasico
     public partial class ProfessorService
     {
         /// <summary>What the class's teaching team wrote about a student in a period.</summary>
-        public partial class SinteseEquipaPedagogica
-        {
-            public string ApreciacaoGlobal { get; set; } = "";
-            public string MedidasApoio { get; set; } = "";
-        }
-
         /// <summary>The teaching team's synthesis of the enrolment at the end of the period (or semester moment).</summary>
-        public SinteseEquipaPedagogica DaEquipaPedagogicaSinteses(int idMatricula, int periodo) => Sintese(idMatricula, periodo, false);
+        public EquipaPedagogicaSintese DaEquipaPedagogicaSinteses(int idMatricula, int periodo) => Sintese(idMatricula, periodo, false);
 
         /// <summary>The teaching team's synthesis of the enrolment at the period's interim evaluation.</summary>
-        public SinteseEquipaPedagogica DaEquipaPedagogicaSintesesIntercalar(int idMatricula, int periodo) => Sintese(idMatricula, periodo, true);
+        public EquipaPedagogicaSintese DaEquipaPedagogicaSintesesIntercalar(int idMatricula, int periodo) => Sintese(idMatricula, periodo, true);
 
-        private static SinteseEquipaPedagogica Sintese(int idMatricula, int periodo, bool intercalar)
+        private static EquipaPedagogicaSintese Sintese(int idMatricula, int periodo, bool intercalar)
         {
             var rows = Sql.Q(BdItem.basico, "SELECT ApreciacaoGlobal, MedidasApoio FROM SinteseEquipaPedagogica WHERE Fk_Matricula = @p0 AND Periodo = @p1 AND Intercalar = @p2", idMatricula, periodo, intercalar);
-            if (rows.Rows.Count == 0) return new SinteseEquipaPedagogica();
-            return new SinteseEquipaPedagogica { ApreciacaoGlobal = rows.Rows[0]["ApreciacaoGlobal"] as string ?? "", MedidasApoio = rows.Rows[0]["MedidasApoio"] as string ?? "" };
+            if (rows.Rows.Count == 0) return new EquipaPedagogicaSintese();
+            return new EquipaPedagogicaSintese { ApreciacaoGlobal = rows.Rows[0]["ApreciacaoGlobal"] as string ?? "", MedidasApoio = rows.Rows[0]["MedidasApoio"] as string ?? "" };
         }
     }
 
     public partial class AnoLectivoService
     {
-        public partial class DatasPeriodo
-        {
-            public int Periodo { get; set; }
-            public DateTime Inicio { get; set; }
-            public DateTime Fim { get; set; }
-        }
-
         /// <summary>The start and end of each period of the school year.</summary>
-        public List<DatasPeriodo> DaListaDatasPeriodos(int anoLectivo) =>
-            Sql.Q(BdItem.basico, "SELECT Periodo, Inicio, Fim FROM PeriodoLectivo WHERE AnoLectivo = @p0 ORDER BY Periodo", anoLectivo).Rows.Cast<DataRow>()
-                .Select(r => new DatasPeriodo { Periodo = Convert.ToInt32(r["Periodo"]), Inicio = Convert.ToDateTime(r["Inicio"]), Fim = Convert.ToDateTime(r["Fim"]) }).ToList();
+        public List<DatasPeriodo> DaListaDatasPeriodos(int anoLectivo) => DaListaDatasPeriodosAnoLectivo(anoLectivo);
     }
 
     public partial class MatriculaService
