@@ -13,6 +13,7 @@ using InovarServices.Enumeracoes;
 using InovarServices.GLOBAL_;
 using InovarServices.GLOBAL_.Mensagens;
 using static InovarServices.Consulta.Administracao.Preferences;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Models.Aluno
 {

@@ -11,6 +11,7 @@ using InovarServices.EnsinoBasico;
 using InovarServices.EnumsIgefe;
 using InovarServices.GLOBAL_;
 using InovarServices.MatriculaQuestionarios;
+using AlunoService = InovarServices.EnsinoBasico.AlunoService;
 
 namespace ConsultaAlunos.Models.Reports
 {

@@ -1,6 +1,7 @@
 using InovarMais.Core.Extensions;
 using InovarMais.Reporting;
 using Relatorios.Alunos;
+using SubAutorizacaoSaidaDaEscola = Relatorios.Alunos.SubAutorizacaoSaidaDaEscola;
 using System;
 using System.Collections.Generic;
 using System.IO;
