@@ -11,6 +11,7 @@ using InovarServices.EnsinoBasico;
 using InovarServices.EnumsIgefe;
 using InovarServices.GLOBAL_;
 using InovarServices.MatriculaQuestionarios;
+using AlunoService = InovarServices.EnsinoBasico.AlunoService;
 
 namespace ConsultaAlunos.Models.Reports
 {
@@ -101,7 +102,7 @@ namespace ConsultaAlunos.Models.Reports
 
             // Age is taken on 15 September of the next school year. For school year 2023 the
             // reference date is 15/09/2024. SuprimeMoral below depends on this age.
-            Int32 UtilDadosAluno_EE_CalculaIdade = new UtilService().CalculaIdade(Ident.Nascimento, new DateTime(Turma.AnoLectivo + 1, 9, 15));
+            Int32 UtilDadosAluno_EE_CalculaIdade = new InovarServices.GLOBAL_.UtilService().CalculaIdade(Ident.Nascimento, new DateTime(Turma.AnoLectivo + 1, 9, 15));
 
             // Configuration is always read for school 1, whatever school the student is in.
             var cfg = new Configuracao(Configuracao.Columns.Fk_Escola, 1);

@@ -14,11 +14,8 @@ namespace InovarServices.DALDTOs
     /// <summary>A guardian's name and address.</summary>
     public partial class DTOEncEducacao
     {
-        public string Nome { get; set; }
-        public string Residencia { get; set; }
         public string CP4 { get; set; }
         public string CP3 { get; set; }
-        public string Localidade { get; set; }
     }
 }
 

@@ -18,7 +18,6 @@ namespace InovarDal.DALENSINOBASICO
 
 
 
-        public int AnoLectivo { get => GetColumnValue<int>("AnoLectivo"); set => SetColumnValue("AnoLectivo", value); }
     }
 
     /// <summary>The school's settings for basic and secondary education.</summary>

@@ -6,18 +6,10 @@ namespace InovarDal.DALIDENT
 {
     public partial class IdentAluno
     {
-        public string Email => GetColumnValue<string>("Email");
-        public string Residencia => GetColumnValue<string>("Residencia");
-        public string TELEFONE1 => GetColumnValue<string>("TELEFONE1");
-        public string Telemovel => GetColumnValue<string>("Telemovel");
-        public int Id_Codigo_Postal => GetColumnValue<int>("Id_Codigo_Postal");
         /// <summary>The parish of birth (Freguesias_Misi).</summary>
         public int Id_Naturalidade => GetColumnValue<int>("Id_Naturalidade");
         /// <summary>The identity document's type (TipoIdentificacaoEnum).</summary>
         public int Id_TipoDocIdent => GetColumnValue<int>("Id_TipoDocIdent");
-        public string OutroDocIdent => GetColumnValue<string>("OutroDocIdent");
-        public string Mae => GetColumnValue<string>("Mae");
-        public string Pai => GetColumnValue<string>("Pai");
     }
 
     public partial class Escola
@@ -124,11 +116,7 @@ namespace InovarDal.DALMISI
     /// <summary>A parish.</summary>
     public partial class Freguesias_Misi : ActiveRecord<Freguesias_Misi>
     {
-        public Freguesias_Misi() { }
-        public Freguesias_Misi(object keyId) { LoadByKey(keyId); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
         private static TableSchema.Table BuildSchema()
         {
@@ -138,6 +126,5 @@ namespace InovarDal.DALMISI
             return table;
         }
 
-        public string Freguesia => GetColumnValue<string>("Freguesia");
     }
 }

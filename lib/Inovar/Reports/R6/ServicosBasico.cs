@@ -9,15 +9,6 @@ using InovarServices.DALDTOs;
 
 namespace InovarServices
 {
-    /// <summary>The kinds of identity document (IdentAluno.Id_TipoDocIdent).</summary>
-    public enum TipoIdentificacaoEnum
-    {
-        [Description("Bilhete de Identidade")] BilheteIdentidade = 1,
-        [Description("Cartão de Cidadão")] CartaoCidadao = 2,
-        [Description("Passaporte")] Passaporte = 3,
-        [Description("Título de Residência")] TituloResidencia = 4,
-        [Description("Outro")] Outro = 5,
-    }
 }
 
 namespace InovarServices.DALDTOs
@@ -50,8 +41,6 @@ namespace InovarServices.DALDTOs
             public string NaturalidadePais { get; set; }
         }
 
-        public string Residencia { get; set; }
-        public NaturalidadeAluno Naturalidade { get; set; } = new NaturalidadeAluno();
     }
 }
 
@@ -196,20 +185,6 @@ namespace InovarServices.EnsinoBasico
 
     public partial class AlunoService
     {
-        /// <summary>The student's address and birthplace (a foreign birthplace gives its country).</summary>
-        public DTOMoradaNaturalidadeAluno Get_DadosMoradaNaturalidade(int alunoId)
-        {
-            var aluno = new InovarDal.DALIDENT.IdentAluno(alunoId);
-            return new DTOMoradaNaturalidadeAluno
-            {
-                Residencia = aluno.Residencia ?? "",
-                Naturalidade = new DTOMoradaNaturalidadeAluno.NaturalidadeAluno
-                {
-                    Estrangeiro = aluno.GetColumnValue<bool>("NaturalidadeEstrangeiro"),
-                    NaturalidadePais = aluno.GetColumnValue<string>("NaturalidadePais") ?? "",
-                },
-            };
-        }
     }
 
     /// <summary>The term prints: one row per subject the enrolment was graded in.</summary>
