@@ -9,6 +9,7 @@ using InovarServices.Consulta;
 using InovarServices.Consulta.Administracao;
 using InovarServices.Consulta.Atendimento;
 using InovarServices.EnsinoBasico;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 using InovarServices.Enumeracoes;
 using InovarServices.GLOBAL_;
 using InovarServices.GLOBAL_.Mensagens;

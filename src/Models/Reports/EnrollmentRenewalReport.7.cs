@@ -18,6 +18,7 @@ using InovarServices.DALDTOs;
 using InovarServices.EnsinoBasico;
 using InovarServices.EnsinoSecundario;
 using InovarServices.GLOBAL_;
+using AlunoService = InovarServices.EnsinoBasico.AlunoService;
 using InovarServices.EnumsIgefe;
 using FormulaSubEducacaoMoralReligiosa = Relatorios.Alunos.SubEducacaoMoralReligiosa.Formula;
 using LegendaEnquadramento = Relatorios.Profissional.SubLegenda.Legenda;

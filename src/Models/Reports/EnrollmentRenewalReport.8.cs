@@ -18,6 +18,7 @@ using InovarServices.EnsinoBasico;
 using InovarServices.EnsinoSecundario;
 using InovarServices.EnumsIgefe;
 using InovarServices.GLOBAL_;
+using AlunoService = InovarServices.EnsinoBasico.AlunoService;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -25,7 +26,7 @@ using System.Linq;
 
 namespace ConsultaAlunos.Models.Reports
 {
-    class EnrollmentRenewalReport
+    partial class EnrollmentRenewalReport
     {
         /// <summary>
         /// Builds the renewal form PDF for one renewal record. codigo is printed as the extra

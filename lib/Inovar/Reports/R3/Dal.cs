@@ -1,0 +1,319 @@
+using System;
+using System.Data;
+using SubSonic;
+
+// Data-access classes the enrolment renewal forms read (Ident database).
+namespace InovarDal.DALIDENT
+{
+    /// <summary>The student's identification and contacts, read from the IdentAluno row.</summary>
+    public partial class IdentAluno
+    {
+        public int Id_Codigo_Postal => GetColumnValue<int>("Id_Codigo_Postal");
+        public string Residencia => GetColumnValue<string>("Residencia");
+        public string TELEFONE1 => GetColumnValue<string>("TELEFONE1");
+        public string Telemovel => GetColumnValue<string>("Telemovel");
+        public string Email => GetColumnValue<string>("Email");
+        public string OutroDocIdent => GetColumnValue<string>("OutroDocIdent");
+        public string Pai => GetColumnValue<string>("Pai");
+        public string Mae => GetColumnValue<string>("Mae");
+        public int NFiscal => GetColumnValue<int>("NFiscal");
+        public string SubsidioNumero => GetColumnValue<string>("SubsidioNumero");
+
+        /// <summary>Expiry date of the identification document; ValidadeDocIdentHasValue tells whether one is stored.</summary>
+        public DateTime ValidadeDocIdent => GetColumnValue<DateTime>("ValidadeDocIdent");
+        public bool ValidadeDocIdentHasValue => GetColumnValue<DateTime?>("ValidadeDocIdent").HasValue;
+    }
+
+    /// <summary>A student's secondary-school record (course and whether each year was passed); Activo marks the current one.</summary>
+    public partial class HabilitacoesSecundario : ActiveRecord<HabilitacoesSecundario>
+    {
+        public HabilitacoesSecundario() { }
+        public HabilitacoesSecundario(object keyId) { LoadByKey(keyId); }
+        public HabilitacoesSecundario(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("HabilitacoesSecundario", DB.Provider);
+            table.AddColumn(Columns.Pk_HabilitacoesSecundario, DbType.Int32, true, true);
+            table.AddColumn(Columns.Fk_Aluno, DbType.Int32);
+            foreach (var c in new[] { Columns.Activo, Columns.Transita10Ano, Columns.Transita11Ano, Columns.Transita12Ano })
+                table.AddColumn(c, DbType.Boolean);
+            table.AddColumn(Columns.NomeCurriculo, DbType.String);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_HabilitacoesSecundario = "Pk_HabilitacoesSecundario", Fk_Aluno = "Fk_Aluno", Activo = "Activo", Transita10Ano = "Transita10Ano",
+                Transita11Ano = "Transita11Ano", Transita12Ano = "Transita12Ano", NomeCurriculo = "NomeCurriculo";
+        }
+
+        public int Pk_HabilitacoesSecundario { get => GetColumnValue<int>(Columns.Pk_HabilitacoesSecundario); set => SetColumnValue(Columns.Pk_HabilitacoesSecundario, value); }
+        public int Fk_Aluno { get => GetColumnValue<int>(Columns.Fk_Aluno); set => SetColumnValue(Columns.Fk_Aluno, value); }
+        public bool Activo { get => GetColumnValue<bool>(Columns.Activo); set => SetColumnValue(Columns.Activo, value); }
+        public bool Transita10Ano { get => GetColumnValue<bool>(Columns.Transita10Ano); set => SetColumnValue(Columns.Transita10Ano, value); }
+        public bool Transita11Ano { get => GetColumnValue<bool>(Columns.Transita11Ano); set => SetColumnValue(Columns.Transita11Ano, value); }
+        public bool Transita12Ano { get => GetColumnValue<bool>(Columns.Transita12Ano); set => SetColumnValue(Columns.Transita12Ano, value); }
+        public string NomeCurriculo { get => GetColumnValue<string>(Columns.NomeCurriculo); set => SetColumnValue(Columns.NomeCurriculo, value); }
+    }
+
+    /// <summary>A vocational-course renewal answered for a student and school year.</summary>
+    public partial class RenovacaoMatriculaVocPro : ActiveRecord<RenovacaoMatriculaVocPro>
+    {
+        public RenovacaoMatriculaVocPro() { }
+        public RenovacaoMatriculaVocPro(object keyId) { LoadByKey(keyId); }
+        public RenovacaoMatriculaVocPro(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("RenovacaoMatriculaVocPro", DB.Provider);
+            table.AddColumn(Columns.Pk_RenovacaoMatriculaVocPro, DbType.Int32, true, true);
+            foreach (var c in new[] { Columns.Fk_Aluno, Columns.AnoLetivo, Columns.EMRStatus })
+                table.AddColumn(c, DbType.Int32);
+            foreach (var c in new[] { Columns.Curso, Columns.EMRDescricao, Columns.Observacoes })
+                table.AddColumn(c, DbType.String);
+            table.AddColumn(Columns.ModifiedOn, DbType.DateTime);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_RenovacaoMatriculaVocPro = "Pk_RenovacaoMatriculaVocPro", Fk_Aluno = "Fk_Aluno", AnoLetivo = "AnoLetivo", Curso = "Curso",
+                EMRDescricao = "EMRDescricao", EMRStatus = "EMRStatus", Observacoes = "Observacoes", ModifiedOn = "ModifiedOn";
+        }
+
+        public int Pk_RenovacaoMatriculaVocPro { get => GetColumnValue<int>(Columns.Pk_RenovacaoMatriculaVocPro); set => SetColumnValue(Columns.Pk_RenovacaoMatriculaVocPro, value); }
+        public int Fk_Aluno { get => GetColumnValue<int>(Columns.Fk_Aluno); set => SetColumnValue(Columns.Fk_Aluno, value); }
+        public int AnoLetivo { get => GetColumnValue<int>(Columns.AnoLetivo); set => SetColumnValue(Columns.AnoLetivo, value); }
+        public string Curso { get => GetColumnValue<string>(Columns.Curso); set => SetColumnValue(Columns.Curso, value); }
+        /// <summary>The moral and religious education chosen; EMRStatus 200 a confession, 300 none wanted.</summary>
+        public string EMRDescricao { get => GetColumnValue<string>(Columns.EMRDescricao); set => SetColumnValue(Columns.EMRDescricao, value); }
+        public int EMRStatus { get => GetColumnValue<int>(Columns.EMRStatus); set => SetColumnValue(Columns.EMRStatus, value); }
+        public string Observacoes { get => GetColumnValue<string>(Columns.Observacoes); set => SetColumnValue(Columns.Observacoes, value); }
+        public DateTime ModifiedOn { get => GetColumnValue<DateTime>(Columns.ModifiedOn); set => SetColumnValue(Columns.ModifiedOn, value); }
+    }
+
+    public partial class RenovacaoMatriculaVocProCollection : ActiveList<RenovacaoMatriculaVocPro, RenovacaoMatriculaVocProCollection> { }
+}
+
+// Data-access classes the enrolment renewal forms read (basic/secondary database).
+namespace InovarDal.DALENSINOBASICO
+{
+    public partial class Matricula
+    {
+        /// <summary>The level (school year id) of the enrolment: 14, 15 and 16 are the 10th, 11th and 12th years.</summary>
+        public int Fk_Nivel => GetColumnValue<int>("Fk_Nivel");
+        /// <summary>The final result in words (Transita, Aprovado, Retido...).</summary>
+        public string TransitaExtenso => GetColumnValue<string>("TransitaExtenso");
+        public bool AlunoComNEE => GetColumnValue<bool>("AlunoComNEE");
+        public int Fk_EncarregadoEducacao => GetColumnValue<int>("Fk_EncarregadoEducacao");
+    }
+
+    public partial class Turma : ActiveRecord<Turma>
+    {
+        public Turma() { }
+        public Turma(object keyId) { LoadByKey(keyId); }
+        public Turma(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Turma", DB.Provider);
+            table.AddColumn(Columns.Pk_Turma, DbType.Int32, true, true);
+            table.AddColumn(Columns.Designacao, DbType.String);
+            foreach (var c in new[] { Columns.Fk_Ano, Columns.AnoLectivo, Columns.Fk_Curso })
+                table.AddColumn(c, DbType.Int32);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_Turma = "Pk_Turma", Designacao = "Designacao", Fk_Ano = "Fk_Ano", AnoLectivo = "AnoLectivo", Fk_Curso = "Fk_Curso";
+        }
+
+        public int Pk_Turma { get => GetColumnValue<int>(Columns.Pk_Turma); set => SetColumnValue(Columns.Pk_Turma, value); }
+        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
+        public int Fk_Ano { get => GetColumnValue<int>(Columns.Fk_Ano); set => SetColumnValue(Columns.Fk_Ano, value); }
+        public int AnoLectivo { get => GetColumnValue<int>(Columns.AnoLectivo); set => SetColumnValue(Columns.AnoLectivo, value); }
+        public int Fk_Curso { get => GetColumnValue<int>(Columns.Fk_Curso); set => SetColumnValue(Columns.Fk_Curso, value); }
+    }
+
+    /// <summary>The school's printing texts for the enrolment forms.</summary>
+    public partial class Configuracao : ActiveRecord<Configuracao>
+    {
+        public Configuracao() { }
+        public Configuracao(object keyId) { LoadByKey(keyId); }
+        public Configuracao(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Configuracao", DB.Provider);
+            table.AddColumn(Columns.Pk_Configuracao, DbType.Int32, true, true);
+            table.AddColumn(Columns.Fk_Escola, DbType.Int32);
+            foreach (var c in new[] { Columns.TextoTopoBoletim, Columns.TituloRodape, Columns.TextoRodapeBoletimMatriculas })
+                table.AddColumn(c, DbType.String);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_Configuracao = "Pk_Configuracao", Fk_Escola = "Fk_Escola", TextoTopoBoletim = "TextoTopoBoletim", TituloRodape = "TituloRodape",
+                TextoRodapeBoletimMatriculas = "TextoRodapeBoletimMatriculas";
+        }
+
+        public int Fk_Escola { get => GetColumnValue<int>(Columns.Fk_Escola); set => SetColumnValue(Columns.Fk_Escola, value); }
+        public string TextoTopoBoletim { get => GetColumnValue<string>(Columns.TextoTopoBoletim); set => SetColumnValue(Columns.TextoTopoBoletim, value); }
+        public string TituloRodape { get => GetColumnValue<string>(Columns.TituloRodape); set => SetColumnValue(Columns.TituloRodape, value); }
+        public string TextoRodapeBoletimMatriculas { get => GetColumnValue<string>(Columns.TextoRodapeBoletimMatriculas); set => SetColumnValue(Columns.TextoRodapeBoletimMatriculas, value); }
+    }
+
+    public partial class Disciplina : ActiveRecord<Disciplina>
+    {
+        public Disciplina() { }
+        public Disciplina(object keyId) { LoadByKey(keyId); }
+        public Disciplina(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Disciplina", DB.Provider);
+            table.AddColumn(Columns.Pk_Disciplina, DbType.Int32, true, true);
+            table.AddColumn(Columns.NomeExtenso, DbType.String);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Pk_Disciplina = "Pk_Disciplina", NomeExtenso = "NomeExtenso";
+        }
+
+        public int Pk_Disciplina { get => GetColumnValue<int>(Columns.Pk_Disciplina); set => SetColumnValue(Columns.Pk_Disciplina, value); }
+        public string NomeExtenso { get => GetColumnValue<string>(Columns.NomeExtenso); set => SetColumnValue(Columns.NomeExtenso, value); }
+    }
+
+    /// <summary>Columns of a secondary renewal (10th and 12th year forms): moral education, preferred subjects, change of school, sibling.</summary>
+    public abstract partial class RenovacaoMatriculaSecundarioRecord<T> : ActiveRecord<T> where T : RenovacaoMatriculaSecundarioRecord<T>, new()
+    {
+        protected static TableSchema.Table BuildSchema(string tableName, string primaryKey)
+        {
+            var table = new TableSchema.Table(tableName, DB.Provider);
+            table.AddColumn(primaryKey, DbType.Int32, true, true);
+            foreach (var c in new[] { Columns.Fk_Matricula, Columns.EMRStatus })
+                table.AddColumn(c, DbType.Int32);
+            foreach (var c in new[] { Columns.MudarEscola, Columns.TemIrmaosNasEscolasPretendidas })
+                table.AddColumn(c, DbType.Boolean);
+            foreach (var c in new[] { Columns.EMRDesc, Columns.Disc1, Columns.Disc2, Columns.Disc3, Columns.Observacoes, Columns.MudarEscola1, Columns.MudarEscola2, Columns.MudarEscola3,
+                Columns.MudarEscola4, Columns.MudarEscola5, Columns.AnoEscolaridadeIrmao, Columns.NomeEscolaIrmaoFrequenta, Columns.IdadeIrmao, Columns.NomeIrmao })
+                table.AddColumn(c, DbType.String);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Fk_Matricula = "Fk_Matricula", EMRStatus = "EMRStatus", EMRDesc = "EMRDesc", Disc1 = "Disc1", Disc2 = "Disc2", Disc3 = "Disc3",
+                Observacoes = "Observacoes", MudarEscola = "MudarEscola", MudarEscola1 = "MudarEscola1", MudarEscola2 = "MudarEscola2", MudarEscola3 = "MudarEscola3",
+                MudarEscola4 = "MudarEscola4", MudarEscola5 = "MudarEscola5", TemIrmaosNasEscolasPretendidas = "TemIrmaosNasEscolasPretendidas",
+                AnoEscolaridadeIrmao = "AnoEscolaridadeIrmao", NomeEscolaIrmaoFrequenta = "NomeEscolaIrmaoFrequenta", IdadeIrmao = "IdadeIrmao", NomeIrmao = "NomeIrmao";
+        }
+
+        public int Fk_Matricula { get => GetColumnValue<int>(Columns.Fk_Matricula); set => SetColumnValue(Columns.Fk_Matricula, value); }
+        /// <summary>Moral and religious education: 100 not asked, 200 a confession (EMRDesc), 300 none wanted.</summary>
+        public int EMRStatus { get => GetColumnValue<int>(Columns.EMRStatus); set => SetColumnValue(Columns.EMRStatus, value); }
+        public string EMRDesc { get => GetColumnValue<string>(Columns.EMRDesc); set => SetColumnValue(Columns.EMRDesc, value); }
+        /// <summary>Preferred subjects in order, each "subject id#subject type".</summary>
+        public string Disc1 { get => GetColumnValue<string>(Columns.Disc1); set => SetColumnValue(Columns.Disc1, value); }
+        public string Disc2 { get => GetColumnValue<string>(Columns.Disc2); set => SetColumnValue(Columns.Disc2, value); }
+        public string Disc3 { get => GetColumnValue<string>(Columns.Disc3); set => SetColumnValue(Columns.Disc3, value); }
+        public string Observacoes { get => GetColumnValue<string>(Columns.Observacoes); set => SetColumnValue(Columns.Observacoes, value); }
+        public bool MudarEscola { get => GetColumnValue<bool>(Columns.MudarEscola); set => SetColumnValue(Columns.MudarEscola, value); }
+        public string MudarEscola1 { get => GetColumnValue<string>(Columns.MudarEscola1); set => SetColumnValue(Columns.MudarEscola1, value); }
+        public string MudarEscola2 { get => GetColumnValue<string>(Columns.MudarEscola2); set => SetColumnValue(Columns.MudarEscola2, value); }
+        public string MudarEscola3 { get => GetColumnValue<string>(Columns.MudarEscola3); set => SetColumnValue(Columns.MudarEscola3, value); }
+        public string MudarEscola4 { get => GetColumnValue<string>(Columns.MudarEscola4); set => SetColumnValue(Columns.MudarEscola4, value); }
+        public string MudarEscola5 { get => GetColumnValue<string>(Columns.MudarEscola5); set => SetColumnValue(Columns.MudarEscola5, value); }
+        public bool TemIrmaosNasEscolasPretendidas { get => GetColumnValue<bool>(Columns.TemIrmaosNasEscolasPretendidas); set => SetColumnValue(Columns.TemIrmaosNasEscolasPretendidas, value); }
+        public string AnoEscolaridadeIrmao { get => GetColumnValue<string>(Columns.AnoEscolaridadeIrmao); set => SetColumnValue(Columns.AnoEscolaridadeIrmao, value); }
+        public string NomeEscolaIrmaoFrequenta { get => GetColumnValue<string>(Columns.NomeEscolaIrmaoFrequenta); set => SetColumnValue(Columns.NomeEscolaIrmaoFrequenta, value); }
+        public string IdadeIrmao { get => GetColumnValue<string>(Columns.IdadeIrmao); set => SetColumnValue(Columns.IdadeIrmao, value); }
+        public string NomeIrmao { get => GetColumnValue<string>(Columns.NomeIrmao); set => SetColumnValue(Columns.NomeIrmao, value); }
+    }
+
+    public partial class RenovacaoMatricula10ano : RenovacaoMatriculaSecundarioRecord<RenovacaoMatricula10ano>
+    {
+        public RenovacaoMatricula10ano() { }
+        public RenovacaoMatricula10ano(object keyId) { LoadByKey(keyId); }
+        public RenovacaoMatricula10ano(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema("RenovacaoMatricula10ano", "Pk_RenovacaoMatricula10");
+        public override TableSchema.Table GetSchema() => Schema;
+
+        public int Pk_RenovacaoMatricula10 { get => GetColumnValue<int>("Pk_RenovacaoMatricula10"); set => SetColumnValue("Pk_RenovacaoMatricula10", value); }
+    }
+
+    public partial class RenovacaoMatricula12ano : RenovacaoMatriculaSecundarioRecord<RenovacaoMatricula12ano>
+    {
+        public RenovacaoMatricula12ano() { }
+        public RenovacaoMatricula12ano(object keyId) { LoadByKey(keyId); }
+        public RenovacaoMatricula12ano(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema("RenovacaoMatricula12ano", "Pk_RenovacaoMatricula12");
+        public override TableSchema.Table GetSchema() => Schema;
+
+        public int Pk_RenovacaoMatricula12 { get => GetColumnValue<int>("Pk_RenovacaoMatricula12"); set => SetColumnValue("Pk_RenovacaoMatricula12", value); }
+    }
+
+    /// <summary>Columns of a subject chosen in a secondary renewal (one row per subject, option group and type).</summary>
+    public abstract partial class PreMatriculasDisciplinasRecord<T> : ActiveRecord<T> where T : PreMatriculasDisciplinasRecord<T>, new()
+    {
+        protected static TableSchema.Table BuildSchema(string tableName)
+        {
+            var table = new TableSchema.Table(tableName, DB.Provider);
+            table.AddColumn("Pk_" + tableName, DbType.Int32, true, true);
+            foreach (var c in new[] { Columns.Fk_RenovacaoMatricula, Columns.Fk_Disciplina, Columns.Fk_GrupoOpcaoDisciplinar, Columns.Fk_TipoDisciplina, Columns.AnoEscolarMatriculaDisciplina })
+                table.AddColumn(c, DbType.Int32);
+            return table;
+        }
+
+        public struct Columns
+        {
+            public const string Fk_RenovacaoMatricula = "Fk_RenovacaoMatricula", Fk_Disciplina = "Fk_Disciplina", Fk_GrupoOpcaoDisciplinar = "Fk_GrupoOpcaoDisciplinar",
+                Fk_TipoDisciplina = "Fk_TipoDisciplina", AnoEscolarMatriculaDisciplina = "AnoEscolarMatriculaDisciplina";
+        }
+
+        public int Fk_RenovacaoMatricula { get => GetColumnValue<int>(Columns.Fk_RenovacaoMatricula); set => SetColumnValue(Columns.Fk_RenovacaoMatricula, value); }
+        public int Fk_Disciplina { get => GetColumnValue<int>(Columns.Fk_Disciplina); set => SetColumnValue(Columns.Fk_Disciplina, value); }
+        public int Fk_GrupoOpcaoDisciplinar { get => GetColumnValue<int>(Columns.Fk_GrupoOpcaoDisciplinar); set => SetColumnValue(Columns.Fk_GrupoOpcaoDisciplinar, value); }
+        public int Fk_TipoDisciplina { get => GetColumnValue<int>(Columns.Fk_TipoDisciplina); set => SetColumnValue(Columns.Fk_TipoDisciplina, value); }
+        /// <summary>The school year (10, 11, 12) the subject is chosen for.</summary>
+        public int AnoEscolarMatriculaDisciplina { get => GetColumnValue<int>(Columns.AnoEscolarMatriculaDisciplina); set => SetColumnValue(Columns.AnoEscolarMatriculaDisciplina, value); }
+    }
+
+    public partial class PreMatriculasDisciplinas10ano : PreMatriculasDisciplinasRecord<PreMatriculasDisciplinas10ano>
+    {
+        public static readonly TableSchema.Table Schema = BuildSchema("PreMatriculasDisciplinas10ano");
+        public override TableSchema.Table GetSchema() => Schema;
+    }
+
+    public partial class PreMatriculasDisciplinas10anoCollection : ActiveList<PreMatriculasDisciplinas10ano, PreMatriculasDisciplinas10anoCollection> { }
+
+    public partial class PreMatriculasDisciplinas12ano : PreMatriculasDisciplinasRecord<PreMatriculasDisciplinas12ano>
+    {
+        public static readonly TableSchema.Table Schema = BuildSchema("PreMatriculasDisciplinas12ano");
+        public override TableSchema.Table GetSchema() => Schema;
+    }
+
+    public partial class PreMatriculasDisciplinas12anoCollection : ActiveList<PreMatriculasDisciplinas12ano, PreMatriculasDisciplinas12anoCollection> { }
+}
