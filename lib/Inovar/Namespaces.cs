@@ -26,8 +26,8 @@ namespace ConsultaAlunos.Auxiliares { internal static class NamespaceMarker { } 
 namespace InovarServices.DALDTOs
 {
     /// <summary>A guardian's request to change a student's identification data.</summary>
-    public class PedidoAlteracaoIdentificacao { }
+    public partial class PedidoAlteracaoIdentificacao { }
 
     /// <summary>The same request made with an enrolment renewal.</summary>
-    public class PedidoAlteracaoIdentificacaoRenovacao { }
+    public partial class PedidoAlteracaoIdentificacaoRenovacao { }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace InovarMais.Core.Extensions
 {
-    public static class StringExt
+    public static partial class StringExt
     {
         public static bool NullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
