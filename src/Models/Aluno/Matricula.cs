@@ -14,7 +14,6 @@ using InovarServices.Enumeracoes;
 using InovarServices.GLOBAL_;
 using InovarServices.GLOBAL_.Mensagens;
 using static InovarServices.Consulta.Administracao.Preferences;
-using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Models.Aluno
 {
@@ -73,7 +72,7 @@ namespace ConsultaAlunos.Models.Aluno
         public static bool TemMatriculaNosAnosAtivos(int alunoId)
         {
             var api = new API();
-            var matriculaService = new InovarServices.Consulta.MatriculaService();
+            var matriculaService = new MatriculaService();
             IEnumerable<TiposEnsino> tips = ConsultaAlunos.Models.TipoEnsino.GetTiposEnsinoDisponiveis().Select(x => x.Tipo);
             List<AnosLetvos> anos = api.Load().AnoLetivosDisponiveis.Where(x => tips.Contains(x.Tipo)).ToList();
             var arrayTipos = anos.Select(x => x.Tipo).Distinct();
@@ -101,7 +100,7 @@ namespace ConsultaAlunos.Models.Aluno
             var matriculas = new List<Matricula>();
 
             var api = new API();
-            var matriculaService = new InovarServices.Consulta.MatriculaService();
+            var matriculaService = new MatriculaService();
             var nivelEnsinoService = new InovarServices.EnsinoBasico.TurmaServiceNovoLayout();
             var misi = new InovarServices.GLOBAL_.MISI.NivelEnsino();
             var nif = "";

@@ -19,6 +19,8 @@ using InovarServices.EnsinoBasico;
 using InovarServices.EnsinoSecundario;
 using InovarServices.GLOBAL_;
 using AlunoService = InovarServices.EnsinoBasico.AlunoService;
+using UtilService = InovarServices.GLOBAL_.UtilService;
+using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
 using InovarServices.EnumsIgefe;
 using FormulaSubEducacaoMoralReligiosa = Relatorios.Alunos.SubEducacaoMoralReligiosa.Formula;
 using LegendaEnquadramento = Relatorios.Profissional.SubLegenda.Legenda;

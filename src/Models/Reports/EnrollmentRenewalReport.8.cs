@@ -19,6 +19,8 @@ using InovarServices.EnsinoSecundario;
 using InovarServices.EnumsIgefe;
 using InovarServices.GLOBAL_;
 using AlunoService = InovarServices.EnsinoBasico.AlunoService;
+using UtilService = InovarServices.GLOBAL_.UtilService;
+using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
 using System;
 using System.Collections.Generic;
 using System.Data;

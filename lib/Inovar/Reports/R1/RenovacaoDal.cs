@@ -179,42 +179,6 @@ namespace InovarDal.DALENSINOBASICO
         public DateTime ModifiedOn { get => GetColumnValue<DateTime>(Columns.ModifiedOn); set => SetColumnValue(Columns.ModifiedOn, value); }
     }
 
-    /// <summary>The renewal filled for a 9th-year enrolment going to the 10th.</summary>
-    public partial class RenovacaoMatricula10ano : ActiveRecord<RenovacaoMatricula10ano>
-    {
-        public RenovacaoMatricula10ano() { }
-        public RenovacaoMatricula10ano(object keyId) { LoadByKey(keyId); }
-        public RenovacaoMatricula10ano(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
-
-        public static readonly TableSchema.Table Schema = RenovacaoSchemas.Build("RenovacaoMatricula10ano", DB.Provider);
-        public override TableSchema.Table GetSchema() => Schema;
-
-        public struct Columns
-        {
-            public const string Pk_RenovacaoMatricula10ano = "Pk_RenovacaoMatricula10ano", Fk_Matricula = "Fk_Matricula", ModifiedOn = "ModifiedOn";
-        }
-
-        public int Fk_Matricula { get => GetColumnValue<int>(Columns.Fk_Matricula); set => SetColumnValue(Columns.Fk_Matricula, value); }
-    }
-
-    /// <summary>The renewal filled for an 11th-year enrolment going to the 12th.</summary>
-    public partial class RenovacaoMatricula12ano : ActiveRecord<RenovacaoMatricula12ano>
-    {
-        public RenovacaoMatricula12ano() { }
-        public RenovacaoMatricula12ano(object keyId) { LoadByKey(keyId); }
-        public RenovacaoMatricula12ano(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
-
-        public static readonly TableSchema.Table Schema = RenovacaoSchemas.Build("RenovacaoMatricula12ano", DB.Provider);
-        public override TableSchema.Table GetSchema() => Schema;
-
-        public struct Columns
-        {
-            public const string Pk_RenovacaoMatricula12ano = "Pk_RenovacaoMatricula12ano", Fk_Matricula = "Fk_Matricula", ModifiedOn = "ModifiedOn";
-        }
-
-        public int Fk_Matricula { get => GetColumnValue<int>(Columns.Fk_Matricula); set => SetColumnValue(Columns.Fk_Matricula, value); }
-    }
-
     /// <summary>The schema shared by the per-year renewal tables: key Pk_{table}, the enrolment and the last change.</summary>
     internal static class RenovacaoSchemas
     {

@@ -8,20 +8,7 @@ namespace InovarDal.DALIDENT
     /// <summary>The student's identification and contacts, read from the IdentAluno row.</summary>
     public partial class IdentAluno
     {
-        public int Id_Codigo_Postal => GetColumnValue<int>("Id_Codigo_Postal");
-        public string Residencia => GetColumnValue<string>("Residencia");
-        public string TELEFONE1 => GetColumnValue<string>("TELEFONE1");
-        public string Telemovel => GetColumnValue<string>("Telemovel");
-        public string Email => GetColumnValue<string>("Email");
-        public string OutroDocIdent => GetColumnValue<string>("OutroDocIdent");
-        public string Pai => GetColumnValue<string>("Pai");
-        public string Mae => GetColumnValue<string>("Mae");
-        public int NFiscal => GetColumnValue<int>("NFiscal");
-        public string SubsidioNumero => GetColumnValue<string>("SubsidioNumero");
 
-        /// <summary>Expiry date of the identification document; ValidadeDocIdentHasValue tells whether one is stored.</summary>
-        public DateTime ValidadeDocIdent => GetColumnValue<DateTime>("ValidadeDocIdent");
-        public bool ValidadeDocIdentHasValue => GetColumnValue<DateTime?>("ValidadeDocIdent").HasValue;
     }
 
     /// <summary>A student's secondary-school record (course and whether each year was passed); Activo marks the current one.</summary>
@@ -63,40 +50,16 @@ namespace InovarDal.DALIDENT
     /// <summary>A vocational-course renewal answered for a student and school year.</summary>
     public partial class RenovacaoMatriculaVocPro : ActiveRecord<RenovacaoMatriculaVocPro>
     {
-        public RenovacaoMatriculaVocPro() { }
-        public RenovacaoMatriculaVocPro(object keyId) { LoadByKey(keyId); }
-        public RenovacaoMatriculaVocPro(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("RenovacaoMatriculaVocPro", DB.Provider);
-            table.AddColumn(Columns.Pk_RenovacaoMatriculaVocPro, DbType.Int32, true, true);
-            foreach (var c in new[] { Columns.Fk_Aluno, Columns.AnoLetivo, Columns.EMRStatus })
-                table.AddColumn(c, DbType.Int32);
-            foreach (var c in new[] { Columns.Curso, Columns.EMRDescricao, Columns.Observacoes })
-                table.AddColumn(c, DbType.String);
-            table.AddColumn(Columns.ModifiedOn, DbType.DateTime);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_RenovacaoMatriculaVocPro = "Pk_RenovacaoMatriculaVocPro", Fk_Aluno = "Fk_Aluno", AnoLetivo = "AnoLetivo", Curso = "Curso",
-                EMRDescricao = "EMRDescricao", EMRStatus = "EMRStatus", Observacoes = "Observacoes", ModifiedOn = "ModifiedOn";
-        }
 
         public int Pk_RenovacaoMatriculaVocPro { get => GetColumnValue<int>(Columns.Pk_RenovacaoMatriculaVocPro); set => SetColumnValue(Columns.Pk_RenovacaoMatriculaVocPro, value); }
-        public int Fk_Aluno { get => GetColumnValue<int>(Columns.Fk_Aluno); set => SetColumnValue(Columns.Fk_Aluno, value); }
-        public int AnoLetivo { get => GetColumnValue<int>(Columns.AnoLetivo); set => SetColumnValue(Columns.AnoLetivo, value); }
-        public string Curso { get => GetColumnValue<string>(Columns.Curso); set => SetColumnValue(Columns.Curso, value); }
+        public string Curso { get => GetColumnValue<string>("Curso"); set => SetColumnValue("Curso", value); }
         /// <summary>The moral and religious education chosen; EMRStatus 200 a confession, 300 none wanted.</summary>
-        public string EMRDescricao { get => GetColumnValue<string>(Columns.EMRDescricao); set => SetColumnValue(Columns.EMRDescricao, value); }
-        public int EMRStatus { get => GetColumnValue<int>(Columns.EMRStatus); set => SetColumnValue(Columns.EMRStatus, value); }
-        public string Observacoes { get => GetColumnValue<string>(Columns.Observacoes); set => SetColumnValue(Columns.Observacoes, value); }
-        public DateTime ModifiedOn { get => GetColumnValue<DateTime>(Columns.ModifiedOn); set => SetColumnValue(Columns.ModifiedOn, value); }
+        public string EMRDescricao { get => GetColumnValue<string>("EMRDescricao"); set => SetColumnValue("EMRDescricao", value); }
+        public int EMRStatus { get => GetColumnValue<int>("EMRStatus"); set => SetColumnValue("EMRStatus", value); }
+        public string Observacoes { get => GetColumnValue<string>("Observacoes"); set => SetColumnValue("Observacoes", value); }
     }
 
     public partial class RenovacaoMatriculaVocProCollection : ActiveList<RenovacaoMatriculaVocPro, RenovacaoMatriculaVocProCollection> { }
@@ -107,101 +70,35 @@ namespace InovarDal.DALENSINOBASICO
 {
     public partial class Matricula
     {
-        /// <summary>The level (school year id) of the enrolment: 14, 15 and 16 are the 10th, 11th and 12th years.</summary>
-        public int Fk_Nivel => GetColumnValue<int>("Fk_Nivel");
-        /// <summary>The final result in words (Transita, Aprovado, Retido...).</summary>
-        public string TransitaExtenso => GetColumnValue<string>("TransitaExtenso");
-        public bool AlunoComNEE => GetColumnValue<bool>("AlunoComNEE");
         public int Fk_EncarregadoEducacao => GetColumnValue<int>("Fk_EncarregadoEducacao");
     }
 
     public partial class Turma : ActiveRecord<Turma>
     {
-        public Turma() { }
-        public Turma(object keyId) { LoadByKey(keyId); }
-        public Turma(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Turma", DB.Provider);
-            table.AddColumn(Columns.Pk_Turma, DbType.Int32, true, true);
-            table.AddColumn(Columns.Designacao, DbType.String);
-            foreach (var c in new[] { Columns.Fk_Ano, Columns.AnoLectivo, Columns.Fk_Curso })
-                table.AddColumn(c, DbType.Int32);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_Turma = "Pk_Turma", Designacao = "Designacao", Fk_Ano = "Fk_Ano", AnoLectivo = "AnoLectivo", Fk_Curso = "Fk_Curso";
-        }
 
-        public int Pk_Turma { get => GetColumnValue<int>(Columns.Pk_Turma); set => SetColumnValue(Columns.Pk_Turma, value); }
-        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
-        public int Fk_Ano { get => GetColumnValue<int>(Columns.Fk_Ano); set => SetColumnValue(Columns.Fk_Ano, value); }
-        public int AnoLectivo { get => GetColumnValue<int>(Columns.AnoLectivo); set => SetColumnValue(Columns.AnoLectivo, value); }
-        public int Fk_Curso { get => GetColumnValue<int>(Columns.Fk_Curso); set => SetColumnValue(Columns.Fk_Curso, value); }
+        public int Fk_Ano { get => GetColumnValue<int>("Fk_Ano"); set => SetColumnValue("Fk_Ano", value); }
+        public int Fk_Curso { get => GetColumnValue<int>("Fk_Curso"); set => SetColumnValue("Fk_Curso", value); }
     }
 
     /// <summary>The school's printing texts for the enrolment forms.</summary>
     public partial class Configuracao : ActiveRecord<Configuracao>
     {
-        public Configuracao() { }
-        public Configuracao(object keyId) { LoadByKey(keyId); }
-        public Configuracao(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Configuracao", DB.Provider);
-            table.AddColumn(Columns.Pk_Configuracao, DbType.Int32, true, true);
-            table.AddColumn(Columns.Fk_Escola, DbType.Int32);
-            foreach (var c in new[] { Columns.TextoTopoBoletim, Columns.TituloRodape, Columns.TextoRodapeBoletimMatriculas })
-                table.AddColumn(c, DbType.String);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_Configuracao = "Pk_Configuracao", Fk_Escola = "Fk_Escola", TextoTopoBoletim = "TextoTopoBoletim", TituloRodape = "TituloRodape",
-                TextoRodapeBoletimMatriculas = "TextoRodapeBoletimMatriculas";
-        }
 
-        public int Fk_Escola { get => GetColumnValue<int>(Columns.Fk_Escola); set => SetColumnValue(Columns.Fk_Escola, value); }
-        public string TextoTopoBoletim { get => GetColumnValue<string>(Columns.TextoTopoBoletim); set => SetColumnValue(Columns.TextoTopoBoletim, value); }
-        public string TituloRodape { get => GetColumnValue<string>(Columns.TituloRodape); set => SetColumnValue(Columns.TituloRodape, value); }
-        public string TextoRodapeBoletimMatriculas { get => GetColumnValue<string>(Columns.TextoRodapeBoletimMatriculas); set => SetColumnValue(Columns.TextoRodapeBoletimMatriculas, value); }
     }
 
     public partial class Disciplina : ActiveRecord<Disciplina>
     {
-        public Disciplina() { }
-        public Disciplina(object keyId) { LoadByKey(keyId); }
         public Disciplina(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Disciplina", DB.Provider);
-            table.AddColumn(Columns.Pk_Disciplina, DbType.Int32, true, true);
-            table.AddColumn(Columns.NomeExtenso, DbType.String);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_Disciplina = "Pk_Disciplina", NomeExtenso = "NomeExtenso";
-        }
 
-        public int Pk_Disciplina { get => GetColumnValue<int>(Columns.Pk_Disciplina); set => SetColumnValue(Columns.Pk_Disciplina, value); }
-        public string NomeExtenso { get => GetColumnValue<string>(Columns.NomeExtenso); set => SetColumnValue(Columns.NomeExtenso, value); }
     }
 
     /// <summary>Columns of a secondary renewal (10th and 12th year forms): moral education, preferred subjects, change of school, sibling.</summary>

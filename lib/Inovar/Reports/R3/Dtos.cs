@@ -7,30 +7,14 @@ namespace InovarServices.DALDTOs
     /// <summary>A student's guardian as printed on the forms.</summary>
     public partial class DTOEncEducacao
     {
-        /// <summary>The relationship to the student (1 Pai, 2 Mãe, ...).</summary>
-        public int Tipo { get; set; }
-        public string Nome { get; set; }
-        public string Telefone { get; set; }
-        public string Telemovel { get; set; }
-        public DateTime? DataNascimento { get; set; }
-        /// <summary>The identification document type (TipoIdentificacaoEnum) and number.</summary>
-        public int IdTipoDoc { get; set; }
-        public string DocIdent { get; set; }
-        public string Niss { get; set; }
-        public string Sns { get; set; }
-        public string CodigoEnquadramento { get; set; }
-        public string Residencia { get; set; }
-        public int Fk_CodigoPostal { get; set; }
     }
 
     public partial class DTOMoradaNaturalidadeAluno_Residencia
     {
-        public string Freguesia { get; set; }
     }
 
     public partial class DTOMoradaNaturalidadeAluno
     {
-        public DTOMoradaNaturalidadeAluno_Residencia Residencia { get; set; }
     }
 
     public partial class DTOCursoTurma
@@ -41,16 +25,10 @@ namespace InovarServices.DALDTOs
     /// <summary>The electronic-enrolment period of a curricular year ("5º"...): dates as yyyy-MM-dd, 1900-01-01 when not set.</summary>
     public partial class DTODatasMatElec
     {
-        public string AnoCurricular { get; set; }
-        public string Inicio { get; set; }
-        public string Fim { get; set; }
-        public string FimAvaliacoes { get; set; }
     }
 
     public partial class PedidoAlteracaoIdentificacaoRenovacao
     {
-        /// <summary>The data the guardian asks to change with the renewal.</summary>
-        public DadosAlunoRenovacao DadosAluno { get; set; }
     }
 }
 
@@ -59,9 +37,6 @@ namespace InovarServices.AtualizarInformacaoRenovacaoService
     /// <summary>The student's data as filled in the renewal: guardian, address and other contacts/permissions.</summary>
     public partial class DadosAlunoRenovacao
     {
-        public InfoEncarregado InfoEE { get; set; }
-        public InfoOutrosRenovacao InfoOutros { get; set; }
-        public InfoMoradaRenovacao InfoMorada { get; set; }
     }
 
     public partial class InfoEncarregado
@@ -107,7 +82,6 @@ namespace InovarServices.AtualizarInformacaoRenovacaoService
     /// <summary>For each weekday, whether the student may leave school at lunch time.</summary>
     public partial class SaidasAlmoco
     {
-        public Dictionary<DayOfWeek, bool> SaidasParaAlmoco { get; set; } = new Dictionary<DayOfWeek, bool>();
     }
 
     public partial class InfoMoradaRenovacao

@@ -12,20 +12,8 @@ namespace InovarMais.Core.Extensions
 {
     public static partial class StringExt
     {
-        /// <summary>The text without its diacritics ("Católica" gives "Catolica"); null stays null.</summary>
-        public static string StripAccents(this string value)
-        {
-            if (value == null) return null;
-            var decomposed = value.Normalize(NormalizationForm.FormD);
-            return new string(decomposed.Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).Normalize(NormalizationForm.FormC);
-        }
     }
 
-    public static class NullableDateExt
-    {
-        /// <summary>dd/MM/yyyy of the date, or semData when there is none.</summary>
-        public static string To_ddmmyyyy_ZeroPadded(this DateTime? date, string semData = "") => date.HasValue ? date.Value.To_ddmmyyyy_ZeroPadded() : semData;
-    }
 
     public static class ImageStreamExt
     {
@@ -46,29 +34,6 @@ namespace InovarMais.Core.Extensions
                     resized.Save(output, format);
                     return output.ToArray();
                 }
-            }
-        }
-    }
-}
-
-namespace InovarMais.Core.Extensions.Data
-{
-    public static partial class DataRowExt
-    {
-        /// <summary>The column's value as text; "" when the column is missing or null.</summary>
-        public static string Try(this DataRow row, string column) => row.Try(column, "");
-
-        /// <summary>The column's value converted to T; valorOmissao when the column is missing, null or not convertible.</summary>
-        public static T Try<T>(this DataRow row, string column, T valorOmissao)
-        {
-            if (row == null || !row.Table.Columns.Contains(column) || row[column] == DBNull.Value) return valorOmissao;
-            try
-            {
-                return (T)Convert.ChangeType(row[column], typeof(T), CultureInfo.InvariantCulture);
-            }
-            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
-            {
-                return valorOmissao;
             }
         }
     }

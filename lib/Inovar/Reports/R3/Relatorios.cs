@@ -3,49 +3,7 @@ using InovarMais.Reporting;
 
 namespace Relatorios.Alunos
 {
-    /// <summary>Moral and religious education block of the enrolment forms.</summary>
-    public partial class SubEducacaoMoralReligiosa
-    {
-        public partial class Formula
-        {
-            public bool EMRC { get; set; }
-            public bool OutraConfissao { get; set; }
-            public string NomeOutraConfissao { get; set; }
-            public bool NaoTemEduMoralERelegiosa { get; set; }
-        }
-    }
 
-    /// <summary>Leave-school permissions block of the enrolment forms; a Suprime_ flag hides its row.</summary>
-    public partial class SubAutorizacaoSaidaDaEscola
-    {
-        public partial class Formula
-        {
-            public bool Suprime_Acompanhado { get; set; }
-            public bool Suprime_Furos { get; set; }
-            public bool Suprime_HoraAlmoco { get; set; }
-            public bool Suprime_Intervalos { get; set; }
-            public bool Suprime_Livre { get; set; }
-            public bool Suprime_UltimoTempo { get; set; }
-            public bool Acompanhado { get; set; }
-            public bool Furos { get; set; }
-            public bool HoraAlmoco { get; set; }
-            public bool Intervalos { get; set; }
-            public bool Livre { get; set; }
-            public bool UltimoTempo { get; set; }
-            public List<Dias> lDias { get; set; } = new List<Dias>();
-
-            /// <summary>The weekdays the student may leave at lunch time.</summary>
-            public partial class Dias
-            {
-                public bool Segunda { get; set; }
-                public bool Terca { get; set; }
-                public bool Quarta { get; set; }
-                public bool Quinta { get; set; }
-                public bool Sexta { get; set; }
-                public bool Sabado { get; set; }
-            }
-        }
-    }
 
     /// <summary>Enrolment renewal form EB100 (basic education and vocational courses).</summary>
     public partial class EB100 : RelatorioBase
@@ -245,37 +203,6 @@ namespace Relatorios.Alunos
 
 namespace Relatorios.Profissional
 {
-    /// <summary>Legend sub-report: code and meaning.</summary>
-    public partial class SubLegenda
-    {
-        public partial class Legenda
-        {
-            public Legenda(string codigo, string descricao)
-            {
-                Codigo = codigo;
-                Descricao = descricao;
-            }
 
-            public string Codigo { get; set; }
-            public string Descricao { get; set; }
-        }
-    }
-
-    /// <summary>Consents sub-report: each consent and whether it was given.</summary>
-    public partial class SubConsentimentos
-    {
-        public partial class Consentimento
-        {
-            public Consentimento(string descricao, bool dado)
-            {
-                Descricao = descricao;
-                Dado = dado;
-            }
-
-            public string Descricao { get; set; }
-            public bool Dado { get; set; }
-        }
-    }
 }
 
-namespace ConsultaAlunos.Controllers.Admin.Conf.MatriculasElectronicas.Datas { internal static class NamespaceMarker { } }

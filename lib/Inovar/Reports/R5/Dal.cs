@@ -6,7 +6,6 @@ namespace InovarDal.DALENSINOBASICO
 {
     public partial class Matricula
     {
-        public int Fk_EncarregadoEducacao { get => GetColumnValue<int>("Fk_EncarregadoEducacao"); set => SetColumnValue("Fk_EncarregadoEducacao", value); }
     }
 
     /// <summary>A class of the regular education.</summary>
@@ -16,7 +15,6 @@ namespace InovarDal.DALENSINOBASICO
 
 
 
-        public int Fk_Ano { get => GetColumnValue<int>("Fk_Ano"); set => SetColumnValue("Fk_Ano", value); }
         public int Fk_ProfessorDirectorTurma { get => GetColumnValue<int>("Fk_ProfessorDirectorTurma"); set => SetColumnValue("Fk_ProfessorDirectorTurma", value); }
     }
 

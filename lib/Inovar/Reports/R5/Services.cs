@@ -89,8 +89,6 @@ namespace InovarServices.EnsinoBasico
 
     public partial class TurmaService
     {
-        /// <summary>The name of the class's school year.</summary>
-        public string DaNomeAnoTurma(int idTurma) => new NomeAnoEscolar(new Turma(idTurma).Fk_Ano).Designacao ?? "";
 
         public string DaDesignacaoTurma(int idTurma) => new Turma(idTurma).Designacao ?? "";
     }
