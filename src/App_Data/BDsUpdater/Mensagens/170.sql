@@ -9,3 +9,5 @@ ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Inicio timestamp;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Fim timestamp;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Intercalar boolean NOT NULL DEFAULT false;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS PeriodoClassico int NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS NomeAnoEscolar (Pk_NomeAnoEscolar serial PRIMARY KEY);
+ALTER TABLE NomeAnoEscolar ADD COLUMN IF NOT EXISTS Designacao varchar(100);
