@@ -11,3 +11,5 @@ ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Intercalar boolean NOT N
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS PeriodoClassico int NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS NomeAnoEscolar (Pk_NomeAnoEscolar serial PRIMARY KEY);
 ALTER TABLE NomeAnoEscolar ADD COLUMN IF NOT EXISTS Designacao varchar(100);
+CREATE TABLE IF NOT EXISTS IdentAluno (Pk_IdentAluno serial PRIMARY KEY);
+ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS EmailEE varchar(200);

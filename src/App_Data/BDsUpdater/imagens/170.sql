@@ -1,0 +1,7 @@
+CREATE TABLE IF NOT EXISTS PedidosConsulta (Pk_PedidosConsulta serial PRIMARY KEY);
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS Fk_Aluno int NOT NULL DEFAULT 0;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS TipoRequerimento int NOT NULL DEFAULT 0;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS Data timestamp;
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS EmailEE varchar(200);
+ALTER TABLE PedidosConsulta ADD COLUMN IF NOT EXISTS JsonData text;
