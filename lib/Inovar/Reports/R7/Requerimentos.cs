@@ -227,9 +227,9 @@ namespace InovarServices.EnsinoSecundario.Impressao
         public DataTable GetDisciplinas(int matriculaId)
         {
             return Sql.Q(BdItem.basico,
-                "SELECT d.Designacao AS Disciplinas, CONCAT(t.Fk_Ano, 'º ', t.Designacao) AS Turma FROM MatriculaDisciplina md " +
+                "SELECT d.Nome AS Disciplinas, CONCAT(t.Fk_Ano, 'º ', t.Designacao) AS Turma FROM MatriculaDisciplina md " +
                 "JOIN Disciplina d ON d.Pk_Disciplina = md.Fk_Disciplina JOIN Matricula m ON m.Pk_Matricula = md.Fk_Matricula JOIN Turma t ON t.Pk_Turma = m.Fk_Turma " +
-                "WHERE md.Fk_Matricula = @p0 ORDER BY d.Designacao", matriculaId);
+                "WHERE md.Fk_Matricula = @p0 ORDER BY d.Nome", matriculaId);
         }
 
         /// <summary>Prints a request to drop the subjects in dt (columns Disciplinas and Turma); guardarPedido files it on the portal.</summary>

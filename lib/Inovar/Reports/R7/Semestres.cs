@@ -26,7 +26,7 @@ namespace InovarDal.DataAcessFactorys
     /// <summary>The assessment organisations' periods, in the Ident database.</summary>
     public static partial class OrganizacaoFactory
     {
-        private const string ColunasPeriodo = "SELECT Pk_OrganizacaoPeriodo, Designacao, Fim, Intercalar, Fk_OrganizacaoPeriodoBase FROM OrganizacaoPeriodo ";
+        private const string ColunasPeriodo = "SELECT Pk_OrganizacaoPeriodo, Designacao, Fim, Intercalar, IdOrganizacaoPeriodoBase FROM OrganizacaoPeriodo ";
 
         /// <summary>The period of that id; null when there is none.</summary>
         public static OrganizacaoPeriodo GetPeriodoById(int id)
@@ -37,7 +37,7 @@ namespace InovarDal.DataAcessFactorys
         /// <summary>The interim moments of a main period, in calendar order of their end.</summary>
         public static List<OrganizacaoPeriodo> GetPeriodosIntercalares(int idPeriodoBase)
         {
-            return LerPeriodos(Sql.Q(BdItem.Ident, ColunasPeriodo + "WHERE Intercalar AND Fk_OrganizacaoPeriodoBase = @p0 ORDER BY Fim, Pk_OrganizacaoPeriodo", idPeriodoBase));
+            return LerPeriodos(Sql.Q(BdItem.Ident, ColunasPeriodo + "WHERE Intercalar AND IdOrganizacaoPeriodoBase = @p0 ORDER BY Fim, Pk_OrganizacaoPeriodo", idPeriodoBase));
         }
 
         internal static List<OrganizacaoPeriodo> LerPeriodos(DataTable rows)
@@ -48,7 +48,7 @@ namespace InovarDal.DataAcessFactorys
                 Designacao = r["Designacao"] as string ?? "",
                 Fim = r["Fim"] is DateTime fim ? fim : DateTime.MinValue,
                 Intercalar = r["Intercalar"] is bool b && b,
-                IdOrganizacaoPeriodoBase = r["Fk_OrganizacaoPeriodoBase"] is DBNull ? 0 : Convert.ToInt32(r["Fk_OrganizacaoPeriodoBase"]),
+                IdOrganizacaoPeriodoBase = r["IdOrganizacaoPeriodoBase"] is DBNull ? 0 : Convert.ToInt32(r["IdOrganizacaoPeriodoBase"]),
             }).ToList();
         }
     }
@@ -75,7 +75,7 @@ namespace InovarServices.Semestres
             if (idOrganizacao <= 0) return null;
 
             return InovarDal.DataAcessFactorys.OrganizacaoFactory.LerPeriodos(Sql.Q(BdItem.Ident,
-                "SELECT Pk_OrganizacaoPeriodo, Designacao, Fim, Intercalar, Fk_OrganizacaoPeriodoBase FROM OrganizacaoPeriodo " +
+                "SELECT Pk_OrganizacaoPeriodo, Designacao, Fim, Intercalar, IdOrganizacaoPeriodoBase FROM OrganizacaoPeriodo " +
                 "WHERE Fk_Organizacao = @p0 AND NOT Intercalar AND PeriodoClassico = @p1 ORDER BY Fim", idOrganizacao, periodoClassico)).FirstOrDefault();
         }
     }

@@ -3,7 +3,7 @@ ALTER TABLE Escola ADD COLUMN IF NOT EXISTS UsaSemestres boolean NOT NULL DEFAUL
 ALTER TABLE Escola ADD COLUMN IF NOT EXISTS AnoInicialSemestres int NOT NULL DEFAULT 0;
 CREATE TABLE IF NOT EXISTS OrganizacaoPeriodo (Pk_OrganizacaoPeriodo serial PRIMARY KEY);
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Fk_Organizacao int NOT NULL DEFAULT 0;
-ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Fk_OrganizacaoPeriodoBase int NOT NULL DEFAULT 0;
+ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS IdOrganizacaoPeriodoBase int NOT NULL DEFAULT 0;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Designacao varchar(100);
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Inicio timestamp;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Fim timestamp;

@@ -13,7 +13,7 @@ CREATE TABLE IF NOT EXISTS TipoRequerimento (Pk_TipoRequerimento serial PRIMARY 
 ALTER TABLE TipoRequerimento ADD COLUMN IF NOT EXISTS Designacao varchar(200);
 ALTER TABLE TipoRequerimento ADD COLUMN IF NOT EXISTS Activo boolean NOT NULL DEFAULT true;
 CREATE TABLE IF NOT EXISTS Disciplina (Pk_Disciplina serial PRIMARY KEY);
-ALTER TABLE Disciplina ADD COLUMN IF NOT EXISTS Designacao varchar(200);
+ALTER TABLE Disciplina ADD COLUMN IF NOT EXISTS Nome varchar(200);
 CREATE TABLE IF NOT EXISTS MatriculaDisciplina (Pk_MatriculaDisciplina serial PRIMARY KEY);
 ALTER TABLE MatriculaDisciplina ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
 ALTER TABLE MatriculaDisciplina ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
