@@ -24,11 +24,11 @@ namespace InovarMais.Core.Extensions.Pages { internal static class NamespaceMark
 namespace InovarDal.ImagensProvider
 {
     /// <summary>A store of image files (named by the report files' aliases).</summary>
-    public interface IFicheiroImagemProvider { }
+    public partial interface IFicheiroImagemProvider { }
 }
 
 namespace InovarProfissionalDAL.ImagensProvider
 {
     /// <summary>A store of image files of the vocational school.</summary>
-    public interface IFicheiroImagemProvider { }
+    public partial interface IFicheiroImagemProvider { }
 }

@@ -99,8 +99,6 @@ namespace InovarProfissionalDAL.DAL
 namespace InovarServices.Profissional
 {
     /// <summary>The formats a print can be delivered in.</summary>
-    public enum DownloadContentType { PDF = 1 }
-
     /// <summary>The vocational interim report (P051).</summary>
     public partial class P051
     {

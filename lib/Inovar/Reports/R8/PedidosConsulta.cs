@@ -7,12 +7,6 @@ using InovarMais.Core.Shared;
 
 namespace InovarDal
 {
-    /// <summary>Kinds of request a guardian prints and submits (EB020 forms); the number is the one stored with the request.</summary>
-    public enum Tipo
-    {
-        /// <summary>Cancelling the enrolment in some subjects (form S08, with the list of subjects).</summary>
-        DisciplinasESolicitacoesParaExcluir = 1,
-    }
 }
 
 namespace InovarDal.ImagensOrmModel
@@ -23,11 +17,8 @@ namespace InovarDal.ImagensOrmModel
         public int Pk_PedidosConsulta { get; set; }
         public int Fk_Matricula { get; set; }
         public int Fk_Aluno { get; set; }
-        public int TipoRequerimento { get; set; }
         public int TipoEnsino { get; set; }
-        public DateTime Data { get; set; }
         public string Utilizador { get; set; }
-        public string EmailEE { get; set; }
     }
 }
 
