@@ -1,3 +1,4 @@
+using TurmaService = InovarServices.EnsinoBasico.TurmaService;
 using i9.Services.AtividadesExtra.Services;
 using InovarDal.DALENSINOBASICO;
 using InovarDal.DALIDENT;

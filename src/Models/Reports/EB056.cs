@@ -1,3 +1,4 @@
+using TurmaService = InovarServices.EnsinoBasico.TurmaService;
 using ConsultaAlunos.Models.Reports;
 using i9.relatorios.consulta;
 using InovarDal.DALENSINOBASICO;
