@@ -146,6 +146,7 @@ namespace InovarServices.EnsinoBasico
     {
         Basico = 1, Secundario = 2, CursosVocacionais = 3, O_1_FLUENCIA = 4, O_2_QUALQUER_TIPO = 5, C_VOCACIONAL = 6,
         Pre = 7, Jardim = 8, PREscolar = 9, CEF = 10, ENSINO_BASICO_3_CICLO = 11, ENSINO_BASICO_SECUNDARIO_3CICLO = 12,
+        PreEscolar = 13, PréEscolar = 13, PrimeiroCiclo = 14, SegundoCiclo = 15, TerceiroCiclo = 16, CATL = 17,
     }
 
     public partial class TurmaServiceNovoLayout
@@ -158,7 +159,11 @@ namespace InovarServices.EnsinoBasico
             var ano = row == null ? -1 : Convert.ToInt32(row["Fk_Ano"]);
             bool Flag(string column) => row != null && row.Table.Columns.Contains(column) && row[column] is bool b && b;
             var niveis = Enum.GetValues(typeof(NivelEnsino)).Cast<NivelEnsino>().Distinct().ToDictionary(n => n, n => false);
-            niveis[NivelEnsino.Pre] = niveis[NivelEnsino.Jardim] = niveis[NivelEnsino.PREscolar] = ano == 0;
+            niveis[NivelEnsino.Pre] = niveis[NivelEnsino.Jardim] = niveis[NivelEnsino.PREscolar] = niveis[NivelEnsino.PreEscolar] = ano == 0;
+            niveis[NivelEnsino.PrimeiroCiclo] = ano >= 1 && ano <= 4;
+            niveis[NivelEnsino.SegundoCiclo] = ano >= 5 && ano <= 6;
+            niveis[NivelEnsino.TerceiroCiclo] = ano >= 7 && ano <= 9;
+            niveis[NivelEnsino.CATL] = Flag("CATL");
             niveis[NivelEnsino.Basico] = ano >= 1 && ano <= 9;
             niveis[NivelEnsino.ENSINO_BASICO_3_CICLO] = ano >= 7 && ano <= 9;
             niveis[NivelEnsino.Secundario] = ano >= 10 && ano <= 12;

@@ -6,7 +6,7 @@ using System.Linq;
 using InovarMais.Core;
 using InovarMais.Core.Shared;
 using InovarProfissionalDAL.DALDTOs;
-using Pedagogico.Common;
+using InovarServices.EnsinoBasico.ParametroAvaliacao;
 
 namespace InovarProfissionalDAL.DALDTOs
 {
@@ -43,13 +43,15 @@ namespace InovarServices
     }
 }
 
-namespace Pedagogico.Common
-{
-    public enum TipoParametro { Quantitativa = 1, QualitativaSim = 2, QualitativaNao = 3 }
-}
-
+namespace Pedagogico.Common { internal static class TmpMarker {} }
 namespace InovarServices.EnsinoBasico.ParametroAvaliacao
 {
+    public enum TipoParametro { Todos = 0, Quantitativa = 1, QualitativaSim = 2, QualitativaNao = 3, Global = 4, Avaliacao = 4 }
+}
+
+namespace InovarServices.EnsinoBasico
+{
+    using InovarServices.EnsinoBasico.ParametroAvaliacao;
     public partial class ParametroAvaliacaoService
     {
         public partial class ParametroNota
@@ -62,13 +64,13 @@ namespace InovarServices.EnsinoBasico.ParametroAvaliacao
         /// The assessment parameters of an enrolment of the given kind and period with the grade given in each;
         /// a disciplina or turma of 0 takes them all.
         /// </summary>
-        public List<ParametroNota> DaListaParametrosPossiveisMatricula(int matriculaId, int disciplinaId, int turmaId, TipoParametro tipo, int periodo)
+        public List<InovarServices.DALDTOs.DTOParametroAvaliacaoNota> DaListaParametrosPossiveisMatricula(int matriculaId, int turmaId, int areaId, TipoParametro tipo, int periodoId)
         {
             return Sql.Q(BdItem.basico,
                 "SELECT p.Descricao, n.NotaDescricao FROM ParametroAvaliacao p LEFT JOIN ParametroAvaliacaoNota n ON n.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND n.Fk_Matricula = @p0 AND n.Periodo = @p4 " +
-                "WHERE p.Tipo = @p3 AND (@p1 = 0 OR p.Fk_Disciplina = @p1) AND (@p2 = 0 OR p.Fk_Turma = @p2) ORDER BY p.Ordem",
-                matriculaId, disciplinaId, turmaId, (int)tipo, periodo)
-                .Rows.Cast<DataRow>().Select(r => new ParametroNota { Parametro = r["Descricao"] as string, NotaDescricao = r["NotaDescricao"] as string ?? "" }).ToList();
+                "WHERE (@p3 = 0 OR (@p3 = 4 AND p.Fk_Disciplina = 0) OR p.Tipo = @p3) AND (@p2 = 0 OR p.Fk_Disciplina = @p2) AND (@p1 = 0 OR p.Fk_Turma = @p1) ORDER BY p.Ordem",
+                matriculaId, turmaId, areaId, (int)tipo, periodoId)
+                .Rows.Cast<DataRow>().Select(r => new InovarServices.DALDTOs.DTOParametroAvaliacaoNota { Parametro = r["Descricao"] as string, NotaDescricao = r["NotaDescricao"] as string ?? "" }).ToList();
         }
     }
 }

@@ -19,7 +19,7 @@ using InovarServices.Enumeracoes;
 using InovarServices.Semestres.Relatorios;
 using InovarMais.Core.Extensions.Data;
 using InovarDal.DataStructRegular;
-using InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
+using static InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
 
 namespace ConsultaAlunos.Models.Reports
 {

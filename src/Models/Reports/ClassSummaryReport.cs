@@ -1,5 +1,5 @@
 using InovarDal.DALIDENT;
-using InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
+using static InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
 using InovarDal.IdentOrmModel;
 using InovarMais.Core.Shared;
 using InovarMais.Reporting;

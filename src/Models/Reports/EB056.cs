@@ -3,7 +3,7 @@ using ConsultaAlunos.Models.Reports;
 using i9.relatorios.consulta;
 using InovarDal.DALENSINOBASICO;
 using InovarDal.DALIDENT;
-using InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
+using static InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
 using InovarDal.IdentOrmModel;
 using InovarMais.Core.Extensions;
 using InovarMais.Core.Extensions.Data;

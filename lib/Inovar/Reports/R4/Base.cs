@@ -11,25 +11,6 @@ namespace InovarServices.CopiaSeguranca { internal static class R4Marker { } }
 namespace Relatorios.Common { internal static class R4Marker { } }
 namespace i9.Services.AtividadesExtra.Services { internal static class R4Marker { } }
 
-namespace InovarMais.Core.Extensions.Data
-{
-    public static partial class DataRowExt
-    {
-        /// <summary>The column's value as text; "" when the column is missing or null.</summary>
-        public static string Try(this DataRow row, string column)
-        {
-            if (row == null || !row.Table.Columns.Contains(column) || row[column] == DBNull.Value) return "";
-            return Convert.ToString(row[column]);
-        }
-
-        /// <summary>The column's value as a number; the default when the column is missing, null or no number.</summary>
-        public static int Try(this DataRow row, string column, int padrao)
-        {
-            return int.TryParse(row.Try(column), out var valor) ? valor : padrao;
-        }
-    }
-}
-
 namespace InovarMais.Core.Shared
 {
     /// <summary>How a printed document is delivered.</summary>
@@ -117,21 +98,22 @@ namespace InovarDal.DataStructRegular
     }
 }
 
-namespace InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres
+namespace InovarDal.DataStructRegular
 {
-    /// <summary>What a class publishes for one moment of its evaluation organisation.</summary>
-    public partial class ConfigComplementarPeriodos
-    {
-        public int IdPeriodo { get; set; }
-        public bool Publicar { get; set; }
-        public bool PublicarSinteses { get; set; }
-    }
-
-    /// <summary>The evaluation organisation (semesters) a class follows (class extra data); none means terms.</summary>
-    public partial class ConfigMomentosAvTurma
+    /// <summary>The evaluation organisation (semesters) a class follows and what it publishes for each of its moments (class extra data).</summary>
+    public partial class ConfigTurmaAvaliacaoSemestres
     {
         public int IdOrganizacao { get; set; }
+        public List<InovarDal.IdentOrmModel.OrganizacaoPeriodo> Periodos { get; set; } = new List<InovarDal.IdentOrmModel.OrganizacaoPeriodo>();
         public List<ConfigComplementarPeriodos> ConfigExtra { get; set; } = new List<ConfigComplementarPeriodos>();
+
+        /// <summary>What a class publishes for one moment of its evaluation organisation.</summary>
+        public partial class ConfigComplementarPeriodos
+        {
+            public int IdPeriodo { get; set; }
+            public bool Publicar { get; set; }
+            public bool PublicarSinteses { get; set; }
+        }
     }
 }
 
@@ -139,100 +121,27 @@ namespace InovarDal.DALENSINOBASICO
 {
     public partial class Matricula
     {
-        /// <summary>The school year (NomeAnoEscolar) of the enrolment.</summary>
-        public int Fk_Nivel { get => GetColumnValue<int>("Fk_Nivel"); set => SetColumnValue("Fk_Nivel", value); }
-        public int Fk_EncarregadoEducacao { get => GetColumnValue<int>("Fk_EncarregadoEducacao"); set => SetColumnValue("Fk_EncarregadoEducacao", value); }
     }
 
     /// <summary>The school's settings for the regular classes.</summary>
     public partial class Configuracao : ActiveRecord<Configuracao>
     {
-        public Configuracao() { }
-        public Configuracao(object keyId) { LoadByKey(keyId); }
-        public Configuracao(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Configuracao", DB.Provider);
-            table.AddColumn(Columns.Pk_Configuracao, DbType.Int32, true, true);
-            table.AddColumn(Columns.Fk_Escola, DbType.Int32);
-            table.AddColumn(Columns.UsaSumarios, DbType.Boolean);
-            table.AddColumn(Columns.TotalAulasFaltasPorPeriodo, DbType.Boolean);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_Configuracao = "Pk_Configuracao", Fk_Escola = "Fk_Escola", UsaSumarios = "UsaSumarios", TotalAulasFaltasPorPeriodo = "TotalAulasFaltasPorPeriodo";
-        }
 
-        public int Fk_Escola { get => GetColumnValue<int>(Columns.Fk_Escola); set => SetColumnValue(Columns.Fk_Escola, value); }
         /// <summary>Lessons given are counted from the lesson summaries.</summary>
-        public bool UsaSumarios { get => GetColumnValue<bool>(Columns.UsaSumarios); set => SetColumnValue(Columns.UsaSumarios, value); }
+        public bool UsaSumarios { get => GetColumnValue<bool>("UsaSumarios"); set => SetColumnValue("UsaSumarios", value); }
         /// <summary>Lesson and absence totals are those of the period, not of the year so far.</summary>
-        public bool TotalAulasFaltasPorPeriodo { get => GetColumnValue<bool>(Columns.TotalAulasFaltasPorPeriodo); set => SetColumnValue(Columns.TotalAulasFaltasPorPeriodo, value); }
+        public bool TotalAulasFaltasPorPeriodo { get => GetColumnValue<bool>("TotalAulasFaltasPorPeriodo"); set => SetColumnValue("TotalAulasFaltasPorPeriodo", value); }
     }
 
     public partial class Turma : ActiveRecord<Turma>
     {
-        public Turma() { }
-        public Turma(object keyId) { LoadByKey(keyId); }
-        public Turma(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Turma", DB.Provider);
-            table.AddColumn(Columns.Pk_Turma, DbType.Int32, true, true);
-            table.AddColumn(Columns.Designacao, DbType.String);
-            table.AddColumn(Columns.Fk_Ano, DbType.Int32);
-            table.AddColumn(Columns.AnoLectivo, DbType.Int32);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_Turma = "Pk_Turma", Designacao = "Designacao", Fk_Ano = "Fk_Ano", AnoLectivo = "AnoLectivo";
-        }
 
-        public int Pk_Turma { get => GetColumnValue<int>(Columns.Pk_Turma); set => SetColumnValue(Columns.Pk_Turma, value); }
-        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
-        /// <summary>The school year (NomeAnoEscolar) of the class.</summary>
-        public int Fk_Ano { get => GetColumnValue<int>(Columns.Fk_Ano); set => SetColumnValue(Columns.Fk_Ano, value); }
-        public int AnoLectivo { get => GetColumnValue<int>(Columns.AnoLectivo); set => SetColumnValue(Columns.AnoLectivo, value); }
     }
 
-    /// <summary>A school year (1.º, 2.º..., pre-school) and its teaching level.</summary>
-    public partial class NomeAnoEscolar : ActiveRecord<NomeAnoEscolar>
-    {
-        public NomeAnoEscolar() { }
-        public NomeAnoEscolar(object keyId) { LoadByKey(keyId); }
-        public NomeAnoEscolar(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
-
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
-
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("NomeAnoEscolar", DB.Provider);
-            table.AddColumn(Columns.Pk_NomeAnoEscolar, DbType.Int32, true, true);
-            table.AddColumn(Columns.Designacao, DbType.String);
-            table.AddColumn(Columns.Fk_NivelEnsino, DbType.Int32);
-            return table;
-        }
-
-        public struct Columns
-        {
-            public const string Pk_NomeAnoEscolar = "Pk_NomeAnoEscolar", Designacao = "Designacao", Fk_NivelEnsino = "Fk_NivelEnsino";
-        }
-
-        public int Pk_NomeAnoEscolar { get => GetColumnValue<int>(Columns.Pk_NomeAnoEscolar); set => SetColumnValue(Columns.Pk_NomeAnoEscolar, value); }
-        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
-        public int Fk_NivelEnsino { get => GetColumnValue<int>(Columns.Fk_NivelEnsino); set => SetColumnValue(Columns.Fk_NivelEnsino, value); }
-    }
 }

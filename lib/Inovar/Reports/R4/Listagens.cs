@@ -136,7 +136,7 @@ namespace InovarServices.EnsinoBasico.Impressao
         }
 
         /// <summary>The name of the student's school year.</summary>
-        public static string DaAnoAluno(InovarDal.DALENSINOBASICO.Matricula matricula) => new InovarDal.DALENSINOBASICO.NomeAnoEscolar(matricula.Fk_Nivel).Designacao ?? "";
+        public static string DaAnoAluno(InovarDal.DALENSINOBASICO.Matricula matricula) => new InovarDal.DALIDENT.NomeAnoEscolar(matricula.Fk_Nivel).Designacao ?? "";
     }
 }
 

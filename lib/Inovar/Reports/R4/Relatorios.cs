@@ -5,60 +5,6 @@ using Relatorios.Alunos.Enums;
 
 namespace Relatorios.Alunos
 {
-    /// <summary>Interim assessment sheet of a student: header, settings and a row per subject and domain.</summary>
-    public partial class EB003 : RelatorioBase
-    {
-        public partial class Construtor
-        {
-            public string IDRelatorio { get; set; }
-            public string Alineas { get; set; }
-            public string Ano { get; set; }
-            public string AnoLetivo { get; set; }
-            public string ApreciacaoGlobal { get; set; }
-            public string MedidasApoio { get; set; }
-            public string NomeAluno { get; set; }
-            public string Periodo { get; set; }
-            public string TituloDocente { get; set; }
-            public string Transita { get; set; }
-            public string CicloEnsino { get; set; }
-            public string Turma { get; set; }
-        }
-
-        public partial class Configuracao
-        {
-            public bool DisciplinaNaMesmaPagina { get; set; }
-            public bool Intercalar { get; set; }
-            public bool MostraAvaliacaoGlobal { get; set; }
-            public bool MostraAverbamento { get; set; }
-            public bool MostraDominio { get; set; }
-            public bool MostraNotaDominio { get; set; }
-            public bool MostraTransita { get; set; }
-            /// <summary>What is printed where a lesson or absence count is zero.</summary>
-            public string ValorSePDAFaltasZero { get; set; }
-        }
-
-        public partial class Formula
-        {
-            public string Parametro { get; set; }
-            public string Classif_Dominio { get; set; }
-            public string Classificacao { get; set; }
-            public string Classif_Disc { get; set; }
-            public string Dominio { get; set; }
-            public string SD1 { get; set; }
-            public int AAssistidas { get; set; }
-            public int ADadas { get; set; }
-            public int FInjustificadas { get; set; }
-            public int FJustificadas { get; set; }
-            public string Disc1 { get; set; }
-            public int APrevistas { get; set; }
-            public int Total { get; set; }
-        }
-
-        public EB003(string nome, Construtor construtor, Configuracao configuracao) : base(nome, construtor)
-        {
-            SetToReport(configuracao);
-        }
-    }
 
     /// <summary>Term assessment sheet of a student with guardian's address (layout EB056).</summary>
     public partial class EB056 : RelatorioBase
@@ -242,12 +188,6 @@ namespace i9.relatorios.consulta
     public partial class CS04 : EB056
     {
         public CS04(Construtor construtor, Configuracao configuracao) : base("CS04", construtor, configuracao) { }
-    }
-
-    /// <summary>The portal's interim report on the EB003 layout.</summary>
-    public partial class CS05 : EB003
-    {
-        public CS05(Construtor construtor, Configuracao configuracao) : base("CS05", construtor, configuracao) { }
     }
 
     /// <summary>The portal's term report on the EB061 layout.</summary>

@@ -5,7 +5,6 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using InovarDal.DataAcessFactorys;
-using InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
 using InovarDal.IdentOrmModel;
 using InovarMais.Core.Shared;
 using InovarServices.DALDTOs;
@@ -23,11 +22,8 @@ namespace InovarServices.DALDTOs
     /// <summary>A guardian's name and address.</summary>
     public partial class DTOEncEducacao
     {
-        public string Nome { get; set; } = "";
-        public string Residencia { get; set; } = "";
         public string CP4 { get; set; } = "";
         public string CP3 { get; set; } = "";
-        public string Localidade { get; set; } = "";
     }
 
     /// <summary>An assessment parameter and the grade a student got in it.</summary>
@@ -42,9 +38,6 @@ namespace InovarServices.EnsinoBasico
 {
     public partial class TurmaService
     {
-        /// <summary>The name of the class's school year.</summary>
-        public string DaNomeAnoTurma(int idTurma) =>
-            Sql.Scalar(BdItem.basico, "SELECT a.Designacao FROM Turma t JOIN NomeAnoEscolar a ON a.Pk_NomeAnoEscolar = t.Fk_Ano WHERE t.Pk_Turma = @p0", idTurma) as string ?? "";
 
         public string DaDesignacaoTurma(int idTurma) => new InovarDal.DALENSINOBASICO.Turma(idTurma).Designacao ?? "";
 
@@ -191,7 +184,7 @@ namespace InovarServices.GLOBAL_
     }
 }
 
-namespace InovarServices.Consulta
+namespace InovarServices.EnsinoBasico
 {
     // Belongs to InovarServices.EnsinoBasico.MatriculaService (CS15 names it there): it moves with the rest of the class.
     public partial class MatriculaService
@@ -218,6 +211,9 @@ namespace InovarServices.Consulta
         }
     }
 
+}
+namespace InovarServices.Consulta
+{
     public partial class ReportsService
     {
         /// <summary>The student's identification record.</summary>
@@ -225,43 +221,3 @@ namespace InovarServices.Consulta
     }
 }
 
-namespace InovarServices.Consulta.Conf
-{
-    /// <summary>A class's evaluation settings: whether it follows semesters (an evaluation organisation) and what each moment publishes.</summary>
-    public partial class Turma
-    {
-        public partial class Configuracao
-        {
-            public bool UsaSemestres { get; set; }
-            public Dictionary<OrganizacaoPeriodo, ConfigComplementarPeriodos> ConfigSemestres { get; set; } = new Dictionary<OrganizacaoPeriodo, ConfigComplementarPeriodos>();
-        }
-
-        public Configuracao Conf { get; } = new Configuracao();
-
-        public Turma(int turmaId) : this(turmaId, TiposEnsino.Regular) { }
-
-        public Turma(int turmaId, TiposEnsino tipoEnsino)
-        {
-            IDadosExtraTurmaService dados = tipoEnsino == TiposEnsino.Profissional ? new DadosExtraTurmaProfissionalService() : new DadosExtraTurmaService();
-            var config = tipoEnsino == TiposEnsino.Recorrente ? null : dados.Get<ConfigMomentosAvTurma>(turmaId);
-            if (config == null || config.IdOrganizacao <= 0) return;
-            Conf.UsaSemestres = true;
-            foreach (var periodo in OrganizacaoFactory.GetPeriodos(config.IdOrganizacao))
-                Conf.ConfigSemestres[periodo] = config.ConfigExtra.FirstOrDefault(x => x.IdPeriodo == periodo.Id);
-        }
-    }
-}
-
-namespace InovarServices.Semestres
-{
-    public static partial class MomentosAvaliacaoHelper
-    {
-        /// <summary>The non-interim moment standing for the classic term when the class follows semesters; null otherwise.</summary>
-        public static OrganizacaoPeriodo GetPeriodoFromClassicoSeUsaSemestres(int idTurma, int periodoClassico)
-        {
-            var turma = new Consulta.Conf.Turma(idTurma);
-            if (!turma.Conf.UsaSemestres) return null;
-            return turma.Conf.ConfigSemestres.Keys.FirstOrDefault(x => x.PeriodoClassico == periodoClassico && !x.Intercalar);
-        }
-    }
-}

@@ -25,10 +25,6 @@ namespace InovarDal.DALENSINOBASICO
 
 
 
-        /// <summary>Lessons and absences are counted for each period on its own rather than summed from the start of the year.</summary>
-        public bool TotalAulasFaltasPorPeriodo { get => GetColumnValue<bool>("TotalAulasFaltasPorPeriodo"); set => SetColumnValue("TotalAulasFaltasPorPeriodo", value); }
-        /// <summary>Lessons given are counted from the lesson summaries.</summary>
-        public bool UsaSumarios { get => GetColumnValue<bool>("UsaSumarios"); set => SetColumnValue("UsaSumarios", value); }
     }
 
     /// <summary>The link between an enrolment in a class and its stored evaluation (AvaliacaoMatricula).</summary>

@@ -25,7 +25,5 @@ namespace InovarDal.DataStructRegular
     /// <summary>A class's lesson-summary setting (kept in DadosExtraTurma).</summary>
     public partial class ConfigTurmaSumario
     {
-        /// <summary>Lessons given are counted from the class's lesson summaries.</summary>
-        public bool CalculaAulasPelosSumarios { get; set; }
     }
 }

@@ -96,12 +96,6 @@ ORDER BY a.Ordem, a.Designacao, dm.Ordem";
         public DataTable ListarA(int idMatricula, int idNivel, int periodo, int idTurma, bool porSumarios, bool final) =>
             RegistoAvaliacao.ListarPeriodo(idMatricula, idTurma, idNivel, periodo, !final, porSumarios, false);
 
-        /// <summary>The student's school year as printed, e.g. "5º Ano" (pre-school years have no "º Ano").</summary>
-        public static string DaAnoAluno(Matricula matricula)
-        {
-            var ano = new NomeAnoEscolar(matricula.Fk_Nivel);
-            return ano.Designacao + (ano.Fk_NivelEnsino > 1 ? "º Ano" : "");
-        }
     }
 }
 

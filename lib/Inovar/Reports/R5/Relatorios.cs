@@ -3,53 +3,22 @@ using InovarMais.Reporting;
 
 namespace Relatorios.Alunos.Enums
 {
-    /// <summary>Which number identifies the student on a report.</summary>
-    public enum NumeroAluno { Numero }
 }
 
 namespace Relatorios.Alunos
 {
 
     /// <summary>The interim report CS03a's header and layout options.</summary>
-    public static partial class EB060
+    public partial class EB060
     {
         public partial class Construtor
         {
-            public string IDRelatorio { get; set; }
-            public string NomeAluno { get; set; }
-            public string NProcesso { get; set; }
-            public string Ano { get; set; }
-            public string Nivel { get; set; }
-            public string Turma { get; set; }
-            public string CicloEnsino { get; set; }
-            public string AnoLetivo { get; set; }
-            public string Periodo { get; set; }
-            public string EncEducacao { get; set; }
-            public string MoradaEE { get; set; }
-            public string CodigoPostalEE { get; set; }
-            public string LocalidadeEE { get; set; }
-            public string Alineas { get; set; }
             public string AulasOuDias { get; set; }
-            public string A_Previstas { get; set; }
-            public string A_Dadas { get; set; }
-            public string A_Assistidas { get; set; }
-            public string F_Justificadas { get; set; }
-            public string F_Injustificadas { get; set; }
-            public string F_Total { get; set; }
-            public string ApreciacaoGlobal { get; set; }
-            public string MedidasApoio { get; set; }
-            public string TituloDocente { get; set; }
         }
 
         public partial class Configuracao
         {
-            public bool MostraAvaliacaoGlobal { get; set; }
-            public bool MostraTransita { get; set; }
-            public bool Intercalar { get; set; }
-            public bool AlunoDoPre { get; set; }
-            public bool DisciplinaNaMesmaPagina { get; set; }
             public Enums.NumeroAluno NumeroAluno { get; set; }
-            public bool MostraMorada { get; set; }
         }
     }
 
@@ -97,43 +66,14 @@ namespace Relatorios.Alunos
     }
 
     /// <summary>The interim report CS15's header and layout options.</summary>
-    public static partial class EB061
+    public partial class EB061
     {
         public partial class Construtor
         {
-            public string IDRelatorio { get; set; }
-            public string NomeAluno { get; set; }
-            public string Ano { get; set; }
-            public string Turma { get; set; }
-            public string CicloEnsino { get; set; }
-            public string AnoLetivo { get; set; }
-            public string Periodo { get; set; }
-            public string EncEducacao { get; set; }
-            public string MoradaEE { get; set; }
-            public string CodigoPostalEE { get; set; }
-            public string LocalidadeEE { get; set; }
-            public string Alineas { get; set; }
-            public string AulasOuDias { get; set; }
-            public string AulasOuDiasPrevistas { get; set; }
-            public string AulasOuDiasDadas { get; set; }
-            public string AulasOuDiasAssistidas { get; set; }
-            public string APrevistas { get; set; }
-            public string ADadas { get; set; }
-            public string AAssistidas { get; set; }
-            public string FJustificadas { get; set; }
-            public string FInjustificadas { get; set; }
-            public string FTotal { get; set; }
-            public string ApreciacaoGlobal { get; set; }
-            public string MedidasApoio { get; set; }
-            public string TituloDocente { get; set; }
         }
 
         public partial class Configuracao
         {
-            public bool Intercalar { get; set; }
-            public bool MostraAvaliacaoGlobal { get; set; }
-            public bool DisciplinaNaMesmaPagina { get; set; }
-            public bool MostraMorada { get; set; }
         }
     }
 }
@@ -154,17 +94,6 @@ namespace i9.relatorios.consulta
         public void AddSourceToAvaliacaoGlobal(List<Relatorios.Alunos.ParametroAvaliacao.Formula> parametros) => AddSource(parametros);
     }
 
-    /// <summary>The interim report by subject.</summary>
-    public partial class CS03 : RelatorioBase
-    {
-        public Relatorios.Alunos.EB060.Configuracao Configuracao { get; }
-
-        public CS03(Relatorios.Alunos.EB060.Construtor construtor, Relatorios.Alunos.EB060.Configuracao configuracao) : base("CS03", construtor)
-        {
-            Configuracao = configuracao;
-        }
-    }
-
     /// <summary>The interim report by subject and domain.</summary>
     public partial class CS03b : RelatorioBase
     {
@@ -176,14 +105,4 @@ namespace i9.relatorios.consulta
         }
     }
 
-    /// <summary>The interim report CS15.</summary>
-    public partial class CS15 : RelatorioBase
-    {
-        public Relatorios.Alunos.EB061.Configuracao Configuracao { get; }
-
-        public CS15(Relatorios.Alunos.EB061.Construtor construtor, Relatorios.Alunos.EB061.Configuracao configuracao) : base("CS15", construtor)
-        {
-            Configuracao = configuracao;
-        }
-    }
 }

@@ -48,14 +48,6 @@ namespace InovarServices.GLOBAL_
 {
     public partial class UtilService
     {
-        /// <summary>First and last name, each word capitalised: "ANA MARIA SILVA" gives "Ana Silva".</summary>
-        public string ReduzNomeEColocaPriLetraMaiuscula(string nome)
-        {
-            var partes = (nome ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (partes.Length == 0) return "";
-            var escolhidas = partes.Length == 1 ? partes : new[] { partes[0], partes[partes.Length - 1] };
-            return string.Join(" ", escolhidas.Select(p => p.Substring(0, 1).ToUpper() + p.Substring(1).ToLower()));
-        }
 
         /// <summary>The postal code of the MISI list; all empty when unknown.</summary>
         public DTOCodigoPostal DaDadosCodigoPostal(int idCodigoPostal)
@@ -98,15 +90,10 @@ namespace InovarServices.EnsinoBasico
     /// <summary>The start and end of a period of the school year.</summary>
     public partial class DatasPeriodo
     {
-        public int Periodo { get; set; }
-        public DateTime Inicio { get; set; }
-        public DateTime Fim { get; set; }
     }
 
     public partial class AnoLectivoService
     {
-        /// <summary>The three periods of the school year (AnoLectivo table), each to its end.</summary>
-        public List<DatasPeriodo> DaListaDatasPeriodosAnoLectivo(int anoLectivo) => Datas(anoLectivo, false);
 
         /// <summary>The three periods of the school year, each to its interim date.</summary>
         public List<DatasPeriodo> DaListaDatasPeriodosAnoLectivoIntercalar(int anoLectivo) => Datas(anoLectivo, true);

@@ -38,9 +38,3 @@ namespace InovarDal.DataAcessFactorys
     }
 }
 
-namespace InovarServices.Semestres
-{
-    public static partial class MomentosAvaliacaoHelper
-    {
-    }
-}
