@@ -71,7 +71,7 @@ namespace ConsultaAlunos.Models.Aluno
         public static bool TemMatriculaNosAnosAtivos(int alunoId)
         {
             var api = new API();
-            var matriculaService = new MatriculaService();
+            var matriculaService = new InovarServices.Consulta.MatriculaService();
             IEnumerable<TiposEnsino> tips = ConsultaAlunos.Models.TipoEnsino.GetTiposEnsinoDisponiveis().Select(x => x.Tipo);
             List<AnosLetvos> anos = api.Load().AnoLetivosDisponiveis.Where(x => tips.Contains(x.Tipo)).ToList();
             var arrayTipos = anos.Select(x => x.Tipo).Distinct();
@@ -99,7 +99,7 @@ namespace ConsultaAlunos.Models.Aluno
             var matriculas = new List<Matricula>();
 
             var api = new API();
-            var matriculaService = new MatriculaService();
+            var matriculaService = new InovarServices.Consulta.MatriculaService();
             var nivelEnsinoService = new InovarServices.EnsinoBasico.TurmaServiceNovoLayout();
             var misi = new InovarServices.GLOBAL_.MISI.NivelEnsino();
             var nif = "";

@@ -31,7 +31,7 @@ namespace ConsultaAlunos.Models.Reports
             var dados = respostas.Respostas.FromJson<MatriculaDadosExtra>();
             var eb017m = new EB017M();
 
-            var encEd = new MatriculaService().DaDadosEncarregadoEducacaoPelaMatricula(r.Fk_Matricula);
+            var encEd = new InovarServices.EnsinoBasico.MatriculaService().DaDadosEncarregadoEducacaoPelaMatricula(r.Fk_Matricula);
             var config = new Configuracao(Configuracao.Columns.Fk_Escola, 1);
             var ali = new IdentAluno(matricula.Fk_Aluno);
 
