@@ -1,15 +1,5 @@
 using System;
 using System.Collections.Generic;
-using InovarServices.AtualizarInformacaoRenovacaoService;
-
-namespace InovarServices.DALDTOs
-{
-    public partial class PedidoAlteracaoIdentificacaoRenovacao
-    {
-        /// <summary>The data the guardian asks to change.</summary>
-        public DadosAlunoRenovacao DadosAluno { get; set; } = new DadosAlunoRenovacao();
-    }
-}
 
 namespace InovarServices.AtualizarInformacaoRenovacaoService
 {
