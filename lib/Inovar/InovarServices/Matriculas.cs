@@ -147,6 +147,7 @@ namespace InovarServices.EnsinoBasico
         Basico = 1, Secundario = 2, CursosVocacionais = 3, O_1_FLUENCIA = 4, O_2_QUALQUER_TIPO = 5, C_VOCACIONAL = 6,
         Pre = 7, Jardim = 8, PREscolar = 9, CEF = 10, ENSINO_BASICO_3_CICLO = 11, ENSINO_BASICO_SECUNDARIO_3CICLO = 12,
         PreEscolar = 13, PréEscolar = 13, PrimeiroCiclo = 14, SegundoCiclo = 15, TerceiroCiclo = 16, CATL = 17,
+        OpçãoCiclo9anos = 18, Opção10anos = 19, CursoIndividual__EAVCompetencias = 20,
     }
 
     public partial class TurmaServiceNovoLayout
@@ -164,6 +165,10 @@ namespace InovarServices.EnsinoBasico
             niveis[NivelEnsino.SegundoCiclo] = ano >= 5 && ano <= 6;
             niveis[NivelEnsino.TerceiroCiclo] = ano >= 7 && ano <= 9;
             niveis[NivelEnsino.CATL] = Flag("CATL");
+            // The class's own kind of course (Turma.Fk_NivelEnsino) marks the course options.
+            var nivel = row != null && row.Table.Columns.Contains("Fk_NivelEnsino") && row["Fk_NivelEnsino"] is int n ? n : 0;
+            foreach (var opcao in new[] { NivelEnsino.OpçãoCiclo9anos, NivelEnsino.Opção10anos, NivelEnsino.CursoIndividual__EAVCompetencias })
+                niveis[opcao] = nivel == (int)opcao;
             niveis[NivelEnsino.Basico] = ano >= 1 && ano <= 9;
             niveis[NivelEnsino.ENSINO_BASICO_3_CICLO] = ano >= 7 && ano <= 9;
             niveis[NivelEnsino.Secundario] = ano >= 10 && ano <= 12;

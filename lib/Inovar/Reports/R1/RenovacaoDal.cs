@@ -101,83 +101,7 @@ namespace InovarDal.DALENSINOBASICO
         public string TextoRodapeBoletimMatriculas { get => GetColumnValue<string>(Columns.TextoRodapeBoletimMatriculas); set => SetColumnValue(Columns.TextoRodapeBoletimMatriculas, value); }
     }
 
-    /// <summary>The renewal a family filled for an enrolment up to the 4th year (and the 4th/6th-year repeaters).</summary>
-    public partial class RenovacaoMatricula : ActiveRecord<RenovacaoMatricula>
-    {
-        public RenovacaoMatricula() { }
-        public RenovacaoMatricula(object keyId) { LoadByKey(keyId); }
-        public RenovacaoMatricula(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
-
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("RenovacaoMatricula", DB.Provider);
-            table.AddColumn(Columns.Pk_RenovacaoMatricula, DbType.Int32, true, true);
-            foreach (var c in new[] { Columns.Fk_Matricula, Columns.IDCodigoPostal, Columns.EMRStatus, Columns.IdadeIrmao, Columns.Leii, Columns.IDAreaCurricular })
-                table.AddColumn(c, DbType.Int32);
-            foreach (var c in new[] { Columns.MudarEscola, Columns.TemIrmaosNasEscolasPretendidas })
-                table.AddColumn(c, DbType.Boolean);
-            foreach (var c in new[] { Columns.EMRDesc, Columns.MudarEscola1, Columns.MudarEscola2, Columns.MudarEscola3, Columns.MudarEscola4, Columns.MudarEscola5,
-                Columns.AnoEscolaridadeIrmao, Columns.NomeEscolaIrmaoFrequenta, Columns.NomeIrmao, Columns.Observacoes })
-                table.AddColumn(c, DbType.String);
-            return table;
-        }
-
-        public struct Columns
-        {
-            public const string Pk_RenovacaoMatricula = "Pk_RenovacaoMatricula", Fk_Matricula = "Fk_Matricula", IDCodigoPostal = "IDCodigoPostal",
-                EMRDesc = "EMRDesc", EMRStatus = "EMRStatus", MudarEscola = "MudarEscola", MudarEscola1 = "MudarEscola1", MudarEscola2 = "MudarEscola2",
-                MudarEscola3 = "MudarEscola3", MudarEscola4 = "MudarEscola4", MudarEscola5 = "MudarEscola5", AnoEscolaridadeIrmao = "AnoEscolaridadeIrmao",
-                NomeEscolaIrmaoFrequenta = "NomeEscolaIrmaoFrequenta", IdadeIrmao = "IdadeIrmao", NomeIrmao = "NomeIrmao",
-                TemIrmaosNasEscolasPretendidas = "TemIrmaosNasEscolasPretendidas", Observacoes = "Observacoes", Leii = "Leii", IDAreaCurricular = "IDAreaCurricular";
-        }
-
-        public int Pk_RenovacaoMatricula { get => GetColumnValue<int>(Columns.Pk_RenovacaoMatricula); set => SetColumnValue(Columns.Pk_RenovacaoMatricula, value); }
-        public int Fk_Matricula { get => GetColumnValue<int>(Columns.Fk_Matricula); set => SetColumnValue(Columns.Fk_Matricula, value); }
-        /// <summary>The postal code the family gave with the renewal.</summary>
-        public int IDCodigoPostal { get => GetColumnValue<int>(Columns.IDCodigoPostal); set => SetColumnValue(Columns.IDCodigoPostal, value); }
-        /// <summary>The moral and religious education chosen (its denomination).</summary>
-        public string EMRDesc { get => GetColumnValue<string>(Columns.EMRDesc); set => SetColumnValue(Columns.EMRDesc, value); }
-        /// <summary>200: attends moral and religious education; 300: does not.</summary>
-        public int EMRStatus { get => GetColumnValue<int>(Columns.EMRStatus); set => SetColumnValue(Columns.EMRStatus, value); }
-        public bool MudarEscola { get => GetColumnValue<bool>(Columns.MudarEscola); set => SetColumnValue(Columns.MudarEscola, value); }
-        public string MudarEscola1 { get => GetColumnValue<string>(Columns.MudarEscola1); set => SetColumnValue(Columns.MudarEscola1, value); }
-        public string MudarEscola2 { get => GetColumnValue<string>(Columns.MudarEscola2); set => SetColumnValue(Columns.MudarEscola2, value); }
-        public string MudarEscola3 { get => GetColumnValue<string>(Columns.MudarEscola3); set => SetColumnValue(Columns.MudarEscola3, value); }
-        public string MudarEscola4 { get => GetColumnValue<string>(Columns.MudarEscola4); set => SetColumnValue(Columns.MudarEscola4, value); }
-        public string MudarEscola5 { get => GetColumnValue<string>(Columns.MudarEscola5); set => SetColumnValue(Columns.MudarEscola5, value); }
-        public string AnoEscolaridadeIrmao { get => GetColumnValue<string>(Columns.AnoEscolaridadeIrmao); set => SetColumnValue(Columns.AnoEscolaridadeIrmao, value); }
-        public string NomeEscolaIrmaoFrequenta { get => GetColumnValue<string>(Columns.NomeEscolaIrmaoFrequenta); set => SetColumnValue(Columns.NomeEscolaIrmaoFrequenta, value); }
-        public int IdadeIrmao { get => GetColumnValue<int>(Columns.IdadeIrmao); set => SetColumnValue(Columns.IdadeIrmao, value); }
-        public string NomeIrmao { get => GetColumnValue<string>(Columns.NomeIrmao); set => SetColumnValue(Columns.NomeIrmao, value); }
-        public bool TemIrmaosNasEscolasPretendidas { get => GetColumnValue<bool>(Columns.TemIrmaosNasEscolasPretendidas); set => SetColumnValue(Columns.TemIrmaosNasEscolasPretendidas, value); }
-        public string Observacoes { get => GetColumnValue<string>(Columns.Observacoes); set => SetColumnValue(Columns.Observacoes, value); }
-        /// <summary>The foreign language (Disciplina id) chosen.</summary>
-        public int Leii { get => GetColumnValue<int>(Columns.Leii); set => SetColumnValue(Columns.Leii, value); }
-        /// <summary>The school's own curricular offer (Disciplina id) chosen.</summary>
-        public int IDAreaCurricular { get => GetColumnValue<int>(Columns.IDAreaCurricular); set => SetColumnValue(Columns.IDAreaCurricular, value); }
-    }
-
-    /// <summary>The renewal filled for a 6th-year (9ano level) enrolment.</summary>
-    public partial class RenovacaoMatricula9ano : ActiveRecord<RenovacaoMatricula9ano>
-    {
-        public RenovacaoMatricula9ano() { }
-        public RenovacaoMatricula9ano(object keyId) { LoadByKey(keyId); }
-        public RenovacaoMatricula9ano(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
-
-        public static readonly TableSchema.Table Schema = RenovacaoSchemas.Build("RenovacaoMatricula9ano", DB.Provider);
-        public override TableSchema.Table GetSchema() => Schema;
-
-        public struct Columns
-        {
-            public const string Pk_RenovacaoMatricula9ano = "Pk_RenovacaoMatricula9ano", Fk_Matricula = "Fk_Matricula", ModifiedOn = "ModifiedOn";
-        }
-
-        public int Fk_Matricula { get => GetColumnValue<int>(Columns.Fk_Matricula); set => SetColumnValue(Columns.Fk_Matricula, value); }
-        public DateTime ModifiedOn { get => GetColumnValue<DateTime>(Columns.ModifiedOn); set => SetColumnValue(Columns.ModifiedOn, value); }
-    }
 
     /// <summary>The schema shared by the per-year renewal tables: key Pk_{table}, the enrolment and the last change.</summary>
     internal static class RenovacaoSchemas
@@ -358,5 +282,15 @@ namespace InovarDal.DALMISI
             table.AddColumn(nameColumn, DbType.String);
             return table;
         }
+    }
+}
+
+namespace InovarDal.DALENSINOBASICO
+{
+    public partial class RenovacaoMatricula
+    {
+        /// <summary>The postal code the family gave with the renewal.</summary>
+        public int IDCodigoPostal { get => GetColumnValue<int>("IDCodigoPostal"); set => SetColumnValue("IDCodigoPostal", value); }
+        public bool TemIrmaosNasEscolasPretendidas { get => GetColumnValue<bool>("TemIrmaosNasEscolasPretendidas"); set => SetColumnValue("TemIrmaosNasEscolasPretendidas", value); }
     }
 }

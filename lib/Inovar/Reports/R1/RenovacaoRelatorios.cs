@@ -140,7 +140,7 @@ namespace Relatorios.Alunos
             public string MudarEscola5 { get; set; }
             public bool TemIrmaoNasEscolas { get; set; }
             public string NomeIrmao { get; set; }
-            public int IdadeIrmao { get; set; }
+            public string IdadeIrmao { get; set; }
             public string AnoEscolaridadeIrmao { get; set; }
             public string EscolaIrmao { get; set; }
 
@@ -244,7 +244,7 @@ namespace Relatorios.Alunos
             public string NomeEscola4 { get; set; }
             public string NomeEscola5 { get; set; }
             public string NomeIrmao { get; set; }
-            public int IdadeIrmao { get; set; }
+            public string IdadeIrmao { get; set; }
             public string AnoEscolariedadeIrmao { get; set; }
             public string EscolaIrmao { get; set; }
 

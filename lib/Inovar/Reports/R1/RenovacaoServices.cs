@@ -424,7 +424,7 @@ namespace InovarDal.QuestionariosCommonObjects
     /// <summary>A question of a questionnaire.</summary>
     public partial class QPergunta
     {
-        public int ID { get; set; }
+        public string ID { get; set; }
         public string Texto { get; set; }
         public bool Ativo { get; set; }
     }

@@ -8,49 +8,17 @@ namespace InovarDal.DALIDENT
     /// <summary>Identification, contacts and documents of the student.</summary>
     public partial class IdentAluno
     {
-        public int Id_Codigo_Postal => GetColumnValue<int>("Id_Codigo_Postal");
-        public string Residencia => GetColumnValue<string>("Residencia");
-        public string TELEFONE1 => GetColumnValue<string>("TELEFONE1");
-        public string Telemovel => GetColumnValue<string>("Telemovel");
-        public string Email => GetColumnValue<string>("Email");
-        public string OutroDocIdent => GetColumnValue<string>("OutroDocIdent");
-        public string Pai => GetColumnValue<string>("Pai");
-        public string Mae => GetColumnValue<string>("Mae");
-        public long NFiscal => GetColumnValue<long>("NFiscal");
-        public string SubsidioNumero => GetColumnValue<string>("SubsidioNumero");
-        public bool ValidadeDocIdentHasValue => GetColumnValue<DateTime?>("ValidadeDocIdent").HasValue;
-        public DateTime ValidadeDocIdent => GetColumnValue<DateTime>("ValidadeDocIdent");
     }
 
     /// <summary>A pre-enrolment: the extra-data questionnaire answers of a student for a school year (JSON in Respostas).</summary>
     public partial class PreMatricula : ActiveRecord<PreMatricula>
     {
-        public PreMatricula() { }
-        public PreMatricula(object keyId) { LoadByKey(keyId); }
         public PreMatricula(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("PreMatricula", DB.Provider);
-            table.AddColumn(Columns.Pk_PreMatricula, DbType.Int32, true, true);
-            table.AddColumn(Columns.Fk_Aluno, DbType.Int32);
-            table.AddColumn(Columns.AnoLetivo, DbType.Int32);
-            table.AddColumn(Columns.Respostas, DbType.String);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_PreMatricula = "Pk_PreMatricula", Fk_Aluno = "Fk_Aluno", AnoLetivo = "AnoLetivo", Respostas = "Respostas";
-        }
 
         public int Pk_PreMatricula { get => GetColumnValue<int>(Columns.Pk_PreMatricula); set => SetColumnValue(Columns.Pk_PreMatricula, value); }
-        public int Fk_Aluno { get => GetColumnValue<int>(Columns.Fk_Aluno); set => SetColumnValue(Columns.Fk_Aluno, value); }
-        public int AnoLetivo { get => GetColumnValue<int>(Columns.AnoLetivo); set => SetColumnValue(Columns.AnoLetivo, value); }
-        public string Respostas { get => GetColumnValue<string>(Columns.Respostas); set => SetColumnValue(Columns.Respostas, value); }
     }
 }
 
@@ -58,67 +26,24 @@ namespace InovarDal.DALENSINOBASICO
 {
     public partial class Matricula
     {
-        /// <summary>The school year (NomeAnoEscolar) of the enrolment.</summary>
-        public int Fk_Nivel => GetColumnValue<int>("Fk_Nivel");
-        public bool AlunoComNEE => GetColumnValue<bool>("AlunoComNEE");
-        /// <summary>The year's result in words ("Transita", "Aprovado", ...).</summary>
-        public string TransitaExtenso => GetColumnValue<string>("TransitaExtenso");
     }
 
     public partial class Turma : ActiveRecord<Turma>
     {
-        public Turma() { }
-        public Turma(object keyId) { LoadByKey(keyId); }
-        public Turma(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Turma", DB.Provider);
-            table.AddColumn(Columns.Pk_Turma, DbType.Int32, true, true);
-            table.AddColumn(Columns.Designacao, DbType.String);
-            table.AddColumn(Columns.Fk_Ano, DbType.Int32);
-            table.AddColumn(Columns.AnoLectivo, DbType.Int32);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_Turma = "Pk_Turma", Designacao = "Designacao", Fk_Ano = "Fk_Ano", AnoLectivo = "AnoLectivo";
-        }
 
-        public int Pk_Turma { get => GetColumnValue<int>(Columns.Pk_Turma); set => SetColumnValue(Columns.Pk_Turma, value); }
-        public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
-        public int Fk_Ano { get => GetColumnValue<int>(Columns.Fk_Ano); set => SetColumnValue(Columns.Fk_Ano, value); }
-        public int AnoLectivo { get => GetColumnValue<int>(Columns.AnoLectivo); set => SetColumnValue(Columns.AnoLectivo, value); }
+        public int Fk_Ano { get => GetColumnValue<int>("Fk_Ano"); set => SetColumnValue("Fk_Ano", value); }
     }
 
     public partial class Disciplina : ActiveRecord<Disciplina>
     {
-        public Disciplina() { }
-        public Disciplina(object keyId) { LoadByKey(keyId); }
         public Disciplina(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Disciplina", DB.Provider);
-            table.AddColumn(Columns.Pk_Disciplina, DbType.Int32, true, true);
-            table.AddColumn(Columns.NomeExtenso, DbType.String);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_Disciplina = "Pk_Disciplina", NomeExtenso = "NomeExtenso";
-        }
 
-        public int Pk_Disciplina { get => GetColumnValue<int>(Columns.Pk_Disciplina); set => SetColumnValue(Columns.Pk_Disciplina, value); }
-        public string NomeExtenso { get => GetColumnValue<string>(Columns.NomeExtenso); set => SetColumnValue(Columns.NomeExtenso, value); }
     }
 
     public partial class Curso : ActiveRecord<Curso>
@@ -150,34 +75,10 @@ namespace InovarDal.DALENSINOBASICO
     /// <summary>The regular school's settings (texts printed on the enrolment forms).</summary>
     public partial class Configuracao : ActiveRecord<Configuracao>
     {
-        public Configuracao() { }
-        public Configuracao(object keyId) { LoadByKey(keyId); }
-        public Configuracao(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
-        public static readonly TableSchema.Table Schema = BuildSchema();
-        public override TableSchema.Table GetSchema() => Schema;
 
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Configuracao", DB.Provider);
-            table.AddColumn(Columns.Pk_Configuracao, DbType.Int32, true, true);
-            table.AddColumn(Columns.Fk_Escola, DbType.Int32);
-            table.AddColumn(Columns.TextoTopoBoletim, DbType.String);
-            table.AddColumn(Columns.TituloRodape, DbType.String);
-            table.AddColumn(Columns.TextoRodapeBoletimMatriculas, DbType.String);
-            return table;
-        }
 
-        public struct Columns
-        {
-            public const string Pk_Configuracao = "Pk_Configuracao", Fk_Escola = "Fk_Escola", TextoTopoBoletim = "TextoTopoBoletim", TituloRodape = "TituloRodape",
-                TextoRodapeBoletimMatriculas = "TextoRodapeBoletimMatriculas";
-        }
 
-        public int Fk_Escola { get => GetColumnValue<int>(Columns.Fk_Escola); set => SetColumnValue(Columns.Fk_Escola, value); }
-        public string TextoTopoBoletim { get => GetColumnValue<string>(Columns.TextoTopoBoletim); set => SetColumnValue(Columns.TextoTopoBoletim, value); }
-        public string TituloRodape { get => GetColumnValue<string>(Columns.TituloRodape); set => SetColumnValue(Columns.TituloRodape, value); }
-        public string TextoRodapeBoletimMatriculas { get => GetColumnValue<string>(Columns.TextoRodapeBoletimMatriculas); set => SetColumnValue(Columns.TextoRodapeBoletimMatriculas, value); }
     }
 
     /// <summary>Columns shared by the renewal forms of the basic and 9th-year enrolments.</summary>

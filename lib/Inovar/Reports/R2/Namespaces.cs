@@ -1,2 +1,1 @@
 // Namespace that EpocasController imports without using any of its types.
-namespace ConsultaAlunos.Controllers.Admin.Conf.MatriculasElectronicas.Datas { internal static class NamespaceMarker { } }

@@ -5,9 +5,6 @@ namespace InovarServices.AtualizarInformacaoRenovacaoService
 {
     public partial class DadosAlunoRenovacao
     {
-        public InfoEERenovacao InfoEE { get; set; } = new InfoEERenovacao();
-        public InfoOutrosRenovacao InfoOutros { get; set; } = new InfoOutrosRenovacao();
-        public InfoMoradaRenovacao InfoMorada { get; set; } = new InfoMoradaRenovacao();
     }
 
     /// <summary>The guardian's data as requested; CP is "1234-567".</summary>

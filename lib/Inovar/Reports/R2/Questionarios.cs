@@ -19,15 +19,11 @@ namespace InovarDal.QuestionariosCommonObjects
 
     public partial class QPergunta
     {
-        public string ID { get; set; }
-        public string Texto { get; set; }
         public List<QOpcaoResposta> OpcoesDeResposta { get; set; } = new List<QOpcaoResposta>();
     }
 
     public partial class QSeccao
     {
-        public string Nome { get; set; }
-        public List<QPergunta> Perguntas { get; set; } = new List<QPergunta>();
     }
 }
 
@@ -43,10 +39,7 @@ namespace InovarServices.MatriculaQuestionarios
     /// <summary>The enrolment questionnaire: sections of questions.</summary>
     public partial class MatriculaDadosExtraQuestionario
     {
-        public string ID { get; set; }
-        public List<QSeccao> Seccoes { get; set; } = new List<QSeccao>();
 
-        public IEnumerable<QPergunta> GetPerguntas() => Seccoes.SelectMany(s => s.Perguntas);
 
         /// <summary>The question of that id; null when the questionnaire has none.</summary>
         public QPergunta GetPergunta(string id) => GetPerguntas().FirstOrDefault(p => p.ID == id);

@@ -9,10 +9,6 @@ namespace Relatorios.Alunos.SubEducacaoMoralReligiosa
 {
     public partial class Formula
     {
-        public bool EMRC { get; set; }
-        public bool OutraConfissao { get; set; }
-        public string NomeOutraConfissao { get; set; }
-        public bool NaoTemEduMoralERelegiosa { get; set; }
     }
 }
 
@@ -21,28 +17,9 @@ namespace Relatorios.Alunos.SubAutorizacaoSaidaDaEscola
     /// <summary>The leave-school permissions; Suprime_* hide an option, lDias the lunch-time exits per weekday.</summary>
     public partial class Formula
     {
-        public bool Suprime_Acompanhado { get; set; }
-        public bool Suprime_Furos { get; set; }
-        public bool Suprime_HoraAlmoco { get; set; }
-        public bool Suprime_Intervalos { get; set; }
-        public bool Suprime_Livre { get; set; }
-        public bool Suprime_UltimoTempo { get; set; }
-        public bool Acompanhado { get; set; }
-        public bool Furos { get; set; }
-        public bool HoraAlmoco { get; set; }
-        public bool Intervalos { get; set; }
-        public bool Livre { get; set; }
-        public bool UltimoTempo { get; set; }
-        public List<Dias> lDias { get; set; }
 
         public partial class Dias
         {
-            public bool Segunda { get; set; }
-            public bool Terca { get; set; }
-            public bool Quarta { get; set; }
-            public bool Quinta { get; set; }
-            public bool Sexta { get; set; }
-            public bool Sabado { get; set; }
         }
     }
 }
@@ -53,13 +30,7 @@ namespace Relatorios.Profissional.SubLegenda
     public partial class Legenda
     {
         public string Codigo { get; set; }
-        public string Descricao { get; set; }
 
-        public Legenda(string codigo, string descricao)
-        {
-            Codigo = codigo;
-            Descricao = descricao;
-        }
     }
 }
 
@@ -67,14 +38,7 @@ namespace Relatorios.Profissional.SubConsentimentos
 {
     public partial class Consentimento
     {
-        public string Descricao { get; set; }
-        public bool Dado { get; set; }
 
-        public Consentimento(string descricao, bool dado)
-        {
-            Descricao = descricao;
-            Dado = dado;
-        }
     }
 }
 

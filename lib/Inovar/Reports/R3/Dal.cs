@@ -79,7 +79,6 @@ namespace InovarDal.DALENSINOBASICO
 
 
 
-        public int Fk_Ano { get => GetColumnValue<int>("Fk_Ano"); set => SetColumnValue("Fk_Ano", value); }
         public int Fk_Curso { get => GetColumnValue<int>("Fk_Curso"); set => SetColumnValue("Fk_Curso", value); }
     }
 
@@ -94,7 +93,6 @@ namespace InovarDal.DALENSINOBASICO
 
     public partial class Disciplina : ActiveRecord<Disciplina>
     {
-        public Disciplina(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
 
 
 

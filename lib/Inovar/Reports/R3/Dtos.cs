@@ -61,22 +61,10 @@ namespace InovarServices.AtualizarInformacaoRenovacaoService
 
     public partial class ConsentimentoRenovacao
     {
-        public int Id { get; set; }
-        public string Descricao { get; set; }
-        public bool Checked { get; set; }
     }
 
     public partial class InfoOutrosRenovacao
     {
-        public string Telefone { get; set; }
-        public string Telemovel { get; set; }
-        public bool AutorizaSairAcompanhado { get; set; }
-        public bool AutorizaSairFuros { get; set; }
-        public bool AutorizaSairIntervalos { get; set; }
-        public bool AutorizaSairLivre { get; set; }
-        public bool AutorizaSairTempo { get; set; }
-        public bool AutorizaSairAlmoco { get; set; }
-        public SaidasAlmoco SaidasAHoraDeAlmoco { get; set; }
     }
 
     /// <summary>For each weekday, whether the student may leave school at lunch time.</summary>
@@ -86,9 +74,5 @@ namespace InovarServices.AtualizarInformacaoRenovacaoService
 
     public partial class InfoMoradaRenovacao
     {
-        public string Residencia { get; set; }
-        /// <summary>Postal code as "NNNN-NNN".</summary>
-        public string CodigoPostal { get; set; }
-        public string Localidade { get; set; }
     }
 }

@@ -8,30 +8,19 @@ namespace Relatorios.Alunos
     /// <summary>Enrolment renewal form EB100 (basic education and vocational courses).</summary>
     public partial class EB100 : RelatorioBase
     {
-        public EB100() : base("EB100") { }
 
-        /// <summary>Fills the form; duasVias prints it twice (school's and family's copy).</summary>
-        public void SetFormula(Formula formula, bool duasVias)
-        {
-            SetToReport(formula);
-            if (duasVias) SetToReport(formula);
-        }
 
         public partial class Formula
         {
             public string Id { get; set; }
-            public string TituloExtra { get; set; }
             public bool BoletimNoTitulo { get; set; }
             public string Comentario { get; set; }
-            public string AnoLetivo { get; set; }
-            public string AnoLetivoSeguinte { get; set; }
             public byte[] Foto { get; set; }
             public string NumProcesso { get; set; }
             public string NomeAluno { get; set; }
             public string DataNascimento { get; set; }
             public string Naturalidade { get; set; }
             public string NumBI { get; set; }
-            public string DataValidadeBI { get; set; }
             public string NIF { get; set; }
             public string NISS { get; set; }
             public string NomePai { get; set; }
@@ -46,26 +35,11 @@ namespace Relatorios.Alunos
             public bool NEE { get; set; }
             public string TurmaAnterior { get; set; }
             public string AnoAnterior { get; set; }
-            public bool Transitou { get; set; }
-            public bool MostrarDadosAnoSeguinte { get; set; }
             public bool ApenasDadosAlunoEE { get; set; }
             public string LEI { get; set; }
             public string LEII { get; set; }
-            public string Curso10Ano1 { get; set; }
-            public string LinguaEstrangeira { get; set; }
-            public string Disciplina1 { get; set; }
-            public string Disciplina2 { get; set; }
-            public string Disciplina3 { get; set; }
             public SubEducacaoMoralReligiosa.Formula EducacaoMoralReligiosa { get; set; }
-            public string EmailEncNovo { get; set; }
-            public string Escola1 { get; set; }
-            public string Escola2 { get; set; }
-            public string Escola3 { get; set; }
-            public string Escola4 { get; set; }
-            public string Escola5 { get; set; }
-            public bool TemIrmaoNasEscolas { get; set; }
             public string NomeIrmao { get; set; }
-            public string AnoEscolaridadeIrmao { get; set; }
             public string IdadeIrmao { get; set; }
             public string EscolaIrmao { get; set; }
             public string TituloObservacoes { get; set; }
@@ -76,22 +50,7 @@ namespace Relatorios.Alunos
             public bool MostraEnquadramento { get; set; }
 
             // Changes the guardian asked for (empty when unchanged).
-            public string ParentescoEncNovo { get; set; }
-            public string NomeEncNovo { get; set; }
-            public string TelefoneEncNovo { get; set; }
-            public string TelemovelEncNovo { get; set; }
-            public string DataNascimentoEENovo { get; set; }
-            public string TipoDocumentoIdentificacaoEENovo { get; set; }
-            public string NumeroDocumentoIdentificacaoEENovo { get; set; }
-            public string NISSEENovo { get; set; }
-            public string SNSEENovo { get; set; }
-            public string EnquadramentoEENovo { get; set; }
             public List<Relatorios.Profissional.SubLegenda.Legenda> LegendaEnquadramento { get; set; }
-            public List<Relatorios.Profissional.SubConsentimentos.Consentimento> ConsentimentosEENovo { get; set; }
-            public string MoradaNovaEncNovo { get; set; }
-            public string MoradaAlunoNovo { get; set; }
-            public string TelefoneAlunoNovoAtualizacaoDados { get; set; }
-            public string TelemovelAlunoNovoAtualizacaoDados { get; set; }
             public SubAutorizacaoSaidaDaEscola.Formula AutorizacaoSaida { get; set; }
         }
     }

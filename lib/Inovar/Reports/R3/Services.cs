@@ -44,18 +44,10 @@ namespace InovarServices.EnsinoBasico
     public partial class MatriculaService
     {
 
-        /// <summary>Whether the student of the enrolment passed the year.</summary>
-        public bool VerificaAlunoTransitouPelaMatricula(int idMatricula) => new InovarDal.DALENSINOBASICO.Matricula(idMatricula).Transita;
     }
 
     public partial class TurmaService
     {
-        /// <summary>The class's school year as printed ("7º"); "" for an unknown class.</summary>
-        public string DaNomeAnoTurma(int idTurma)
-        {
-            var ano = Sql.Scalar(BdItem.basico, "SELECT Fk_Ano FROM Turma WHERE Pk_Turma = @p0", idTurma);
-            return ano == null ? "" : ano + "º";
-        }
     }
 
     public partial class AlunoService

@@ -13,8 +13,6 @@ namespace i9.Services.AtividadesExtra.Services { internal static class R4Marker 
 
 namespace InovarMais.Core.Shared
 {
-    /// <summary>How a printed document is delivered.</summary>
-    public enum DownloadContentType { Pdf, PDF = Pdf, PdfSaveDialog, Word, Excel }
 }
 
 namespace Relatorios.Alunos.Enums

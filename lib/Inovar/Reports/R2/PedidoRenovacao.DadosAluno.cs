@@ -5,7 +5,5 @@ namespace InovarServices.DALDTOs
 {
     public partial class PedidoAlteracaoIdentificacaoRenovacao
     {
-        /// <summary>The data the guardian asks to change.</summary>
-        public DadosAlunoRenovacao DadosAluno { get; set; } = new DadosAlunoRenovacao();
     }
 }
