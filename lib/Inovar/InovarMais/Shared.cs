@@ -12,8 +12,10 @@ namespace InovarMais.Core.Shared
         Api = 4,
         ApiLigacoesAssincronas = 5,
         ConsultaAlunos = 6,
+        Consulta = 6,
         Crs = 7,
         Clt = 8,
+        AnoLetivo = 9,
     }
 
     /// <summary>Profiles of the portal's admin accounts; the description is the role name.</summary>

@@ -196,7 +196,7 @@ namespace InovarServices.GLOBAL_
         public InovarDal.DALIDENT.IdentAluno LerIdentificacao(int alunoId) => new InovarDal.DALIDENT.IdentAluno(alunoId);
     }
 
-    public static partial class TurmaService
+    public partial class TurmaService
     {
         /// <summary>The class director (a teacher id) of a regular (Crs) or vocational (Clt) class; 0 when none.</summary>
         public static int GetIdDirectorTurma(AppItem app, int idTurma)

@@ -24,6 +24,7 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using TurmaService = InovarServices.EnsinoBasico.TurmaService;
+using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
 using UtilService = InovarServices.GLOBAL_.UtilService;
 
 namespace ConsultaAlunos.Models.Reports

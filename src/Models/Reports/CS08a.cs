@@ -16,6 +16,7 @@ using i9.relatorios.consulta;
 using UtilService = InovarServices.EnsinoBasico.UtilService;
 using Construtor = Relatorios.Alunos.S15.Construtor;
 using TurmaService = InovarServices.EnsinoBasico.TurmaService;
+using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
 
 namespace ConsultaAlunos.Models.Reports
 {

@@ -11,6 +11,7 @@ using InovarServices.Enumeracoes;
 using InovarServices.EnsinoBasico;
 using i9.Services.AtividadesExtra;
 using i9.Services.AtividadesExtra.Services;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Models.Reports
 {

@@ -41,6 +41,9 @@ namespace InovarServices.DALDTOs
         public string Distrito { get; set; }
         public string Concelho { get; set; }
         public string Freguesia { get; set; }
+        /// <summary>Born abroad, in NaturalidadePais.</summary>
+        public bool Estrangeiro { get; set; }
+        public string NaturalidadePais { get; set; }
     }
 
     public partial class DTOMoradaNaturalidadeAluno_Residencia
@@ -354,6 +357,8 @@ namespace InovarServices.EnsinoBasico
                     Distrito = new InovarDal.DALMISI.Distritos_Misi(aluno.Fk_DistritoNaturalidade).Distrito,
                     Concelho = new InovarDal.DALMISI.Concelhos_Misi(aluno.Fk_ConcelhoNaturalidade).Concelho,
                     Freguesia = new InovarDal.DALMISI.Freguesias_Misi(aluno.Fk_FreguesiaNaturalidade).Freguesia,
+                    Estrangeiro = aluno.GetColumnValue<bool>("NaturalidadeEstrangeiro"),
+                    NaturalidadePais = aluno.GetColumnValue<string>("NaturalidadePais") ?? "",
                 },
                 Residencia = new DTOMoradaNaturalidadeAluno_Residencia
                 {

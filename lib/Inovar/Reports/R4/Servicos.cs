@@ -12,13 +12,6 @@ using InovarServices.Enumeracoes;
 
 namespace InovarServices.DALDTOs
 {
-    /// <summary>The class team's overall appraisal and support measures for a student in a period.</summary>
-    public partial class EquipaPedagogicaSintese
-    {
-        public string ApreciacaoGlobal { get; set; } = "";
-        public string MedidasApoio { get; set; } = "";
-    }
-
     /// <summary>A guardian's name and address.</summary>
     public partial class DTOEncEducacao
     {
