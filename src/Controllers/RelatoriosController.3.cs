@@ -35,6 +35,7 @@ using Utils.Jwt;
 using InovarDal.Tipos.EnsinoSecundario.PedidosConsulta;
 using InovarServices.EnsinoSecundario;
 using static InovarServices.EnsinoSecundario.Impressao.EB020;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Controllers
 {

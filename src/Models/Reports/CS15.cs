@@ -20,6 +20,7 @@ using InovarServices.Semestres.Relatorios;
 using InovarMais.Core.Extensions.Data;
 using InovarDal.DataStructRegular;
 using static InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
+using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
 
 namespace ConsultaAlunos.Models.Reports
 {

@@ -26,6 +26,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
+using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
 
 namespace ConsultaAlunos.Models.Reports
 {
