@@ -40,6 +40,7 @@ using InovarMais.Reporting;
 using InovarServices.RoteiroService;
 using Relatorios.Profissional;
 using ServiceStack.Text;
+using TurmaService = InovarProfissionalDAL.DAL.TurmaService;
 
 namespace ConsultaAlunos.Models.Reports
 {

@@ -1,0 +1,10 @@
+CREATE TABLE IF NOT EXISTS M_RoteiroSybenia (Pk_RoteiroSybenia serial PRIMARY KEY);
+ALTER TABLE M_RoteiroSybenia ADD COLUMN IF NOT EXISTS Fk_Turma int NOT NULL DEFAULT 0;
+ALTER TABLE M_RoteiroSybenia ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
+ALTER TABLE M_RoteiroSybenia ADD COLUMN IF NOT EXISTS Fk_Modulo int NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS M_RoteiroSybeniaDetalhe (Pk_RoteiroSybeniaDetalhe serial PRIMARY KEY);
+ALTER TABLE M_RoteiroSybeniaDetalhe ADD COLUMN IF NOT EXISTS Fk_RoteiroSybenia int NOT NULL DEFAULT 0;
+ALTER TABLE M_RoteiroSybeniaDetalhe ADD COLUMN IF NOT EXISTS Ordem int NOT NULL DEFAULT 0;
+ALTER TABLE M_RoteiroSybeniaDetalhe ADD COLUMN IF NOT EXISTS Objetivo text;
+ALTER TABLE M_RoteiroSybeniaDetalhe ADD COLUMN IF NOT EXISTS Descritores text;
+ALTER TABLE M_RoteiroSybeniaDetalhe ADD COLUMN IF NOT EXISTS Instrumentos text;
