@@ -1,3 +1,4 @@
+using TurmaService = InovarProfissionalDAL.DAL.TurmaService;
 using InovarDal.DALIDENT;
 using static InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;
 using InovarDal.IdentOrmModel;
