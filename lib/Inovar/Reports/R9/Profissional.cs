@@ -177,7 +177,7 @@ namespace InovarServices.Profissional
         /// <summary>The parameters of a kind for the course and year (0 in the parameter: any) with the student's grade under the period key.</summary>
         internal static DataTable Parametros(int matriculaId, int tipo, int cursoId, int anoId, string chave, bool intercalar) =>
             Sql.Q(BdItem.profissional,
-                "SELECT p.Descricao AS Parametro, COALESCE(NULLIF(n.NotaDescritiva, ''), n.Nota, '') AS Avaliacao FROM ParametroAvaliacao p " +
+                "SELECT p.Descricao AS \"Parametro\", COALESCE(NULLIF(n.NotaDescritiva, ''), n.Nota, '') AS \"Avaliacao\" FROM ParametroAvaliacao p " +
                 "LEFT JOIN ParametroAvaliacaoNota n ON n.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND n.Fk_Matricula = @p0 AND n.Periodo = @p4 AND n.Intercalar = @p5 " +
                 "WHERE p.Tipo = @p1 AND p.Fk_Curso IN (0, @p2) AND p.Fk_Ano IN (0, @p3) ORDER BY p.Ordem, p.Descricao",
                 matriculaId, tipo, cursoId, anoId, chave, intercalar);
