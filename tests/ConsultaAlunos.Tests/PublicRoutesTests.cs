@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using ConsultaAlunos.Controllers;
 using System.Linq;
 using Faturacao.ExternalServices.WebServiceFaturacao;
 using InovarMais.Core;
@@ -47,6 +49,30 @@ namespace ConsultaAlunos.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/admin/conf/destaque", "{\"Titulo\":\"X\"}").Status);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/admin/conf/destaques/posicoes", "[]").Status);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("DELETE", "/api/admin/conf/destaques/8d1f2a8e-5b7c-4f7e-9a55-2f0b7c1d9e11").Status);
+        }
+
+        [Fact]
+        public void Destaques_AnAdminAddsReordersAndDeletes()
+        {
+            File.Delete(Path.Combine(new DefaultRootPathProvider().GetRootPath(), "App_Data", "Storage", "destaques.json"));
+            var admin = JWTCheck.CreateAccessToken(new LoginController.Auth
+            {
+                UserName = "admin", IsAdmin = true, IsValid = true, Claims = new[] { "Administrador" }
+            });
+
+            var semTitulo = JObject.Parse(Program.Send("POST", "/api/admin/conf/destaque", "{\"Titulo\":\"\"}", admin).Body);
+            Assert.Equal("Tem que indicar o título do destaque.", (string)semTitulo["Aviso"]);
+            var gravado = JObject.Parse(Program.Send("POST", "/api/admin/conf/destaque", "{\"Titulo\":\"Festa\",\"Data\":\"10/05/2025\"}", admin).Body);
+            var id = (string)gravado["Destaques"][0]["Id"];
+            Assert.True(Guid.TryParse(id, out _));
+
+            Assert.Equal("true", Program.Send("POST", "/api/admin/conf/destaques/posicoes", "[{\"Id\":\"" + id + "\",\"Posicao\":\"2\"}]", admin).Body);
+            Assert.Equal("2", (string)JArray.Parse(Program.Send("GET", "/api/admin/conf/destaques").Body)[0]["Posicao"]);
+
+            var aluno = JWTCheck.CreateAccessToken(new LoginController.Auth { UserName = "aluno", IsValid = true });
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("DELETE", "/api/admin/conf/destaques/" + id, token: aluno).Status);
+            Program.Send("DELETE", "/api/admin/conf/destaques/" + id, token: admin);
+            Assert.Equal("[]", Program.Send("GET", "/api/admin/conf/destaques").Body);
         }
 
         [Fact]
