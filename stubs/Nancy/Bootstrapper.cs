@@ -45,7 +45,9 @@ namespace Nancy
 
     public class DefaultRootPathProvider
     {
-        public string GetRootPath() => System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory;
+        // The ASP.NET host records the application root as the domain's ".appPath"; HostingEnvironment itself is not read, since
+        // touching it outside a host swaps the configuration for the web one.
+        public string GetRootPath() => AppDomain.CurrentDomain.GetData(".appPath") as string ?? AppDomain.CurrentDomain.BaseDirectory;
     }
 
     // The assemblies loaded in the AppDomain plus those in its folder and bin folder, scanned when they reference Nancy.

@@ -2,43 +2,29 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using InovarDal;
-using InovarDal.BDsUpdaterCommonObjects;
 using InovarMais.Core;
 using InovarMais.Core.Shared;
 using Nancy;
-using Nancy.Bootstrapper;
 
 namespace ConsultaAlunos.Tests
 {
     /// <summary>
-    /// Runs requests through the program's modules in-process, on the PostgreSQL databases scripts/db.sh makes, with the
-    /// connection strings and the schema set up as the program does at start.
+    /// Runs requests in-process through the program as its host starts it (CustomBootstrapper, Web.config), on the
+    /// PostgreSQL databases scripts/db.sh makes.
     /// </summary>
     public static class Program
     {
         private static INancyEngine engine;
 
-        public static readonly BdItem[] Bds = { BdItem.Mensagens, BdItem.basico, BdItem.profissional, BdItem.recorrentes, BdItem.misi, BdItem.imagens, BdItem.utilizadores };
-
-        private static readonly Dictionary<BdItem, string> nomes = new Dictionary<BdItem, string>
-        {
-            { BdItem.Mensagens, "ident" }, { BdItem.basico, "basico" }, { BdItem.profissional, "profissional" }, { BdItem.recorrentes, "recorrentes" },
-            { BdItem.misi, "misi" }, { BdItem.imagens, "imagens" }, { BdItem.utilizadores, "utilizadores" },
-        };
-
         public static INancyEngine Engine
         {
             get
             {
-                lock (nomes)
+                lock (typeof(Program))
                 {
                     if (engine == null)
                     {
-                        foreach (var bd in Bds) SQL.SetConnectionString(bd, $"Host=127.0.0.1;Username=consulta;Password=consulta;Database=consulta_{nomes[bd]}");
-                        SQL.SetConnectionString(BdItem.Ident, SQL.GetConnectionString(BdItem.Mensagens));
-                        new BDsUpdater(SistemaEnum.AgrupamentosEscolas, new[] { BdItem.Mensagens, BdItem.basico }).Run(0);
-                        var bootstrapper = new Bootstrapper();
+                        var bootstrapper = new CustomBootstrapper();
                         bootstrapper.Initialise();
                         engine = bootstrapper.GetEngine();
                     }
@@ -62,16 +48,6 @@ namespace ConsultaAlunos.Tests
             var body = new MemoryStream();
             ctx.Response.Contents(body);
             return (ctx.Response.StatusCode, Encoding.UTF8.GetString(body.ToArray()), ctx.Response);
-        }
-
-        /// <summary>The modules of the program, found as the host finds them, until its own bootstrapper joins the build.</summary>
-        private class Bootstrapper : DefaultNancyBootstrapper
-        {
-            static Bootstrapper()
-            {
-                // Loads the program's assembly so its modules are found.
-                GC.KeepAlive(typeof(ConsultaAlunos.Models.TipoEnsino));
-            }
         }
     }
 }

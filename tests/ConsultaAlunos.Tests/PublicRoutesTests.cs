@@ -68,6 +68,21 @@ namespace ConsultaAlunos.Tests
         }
 
         [Fact]
+        public void Escola_ComesFromTheIdentDatabase_WithItsLogo()
+        {
+            Escola("600063500");
+            Program.Clear(BdItem.imagens, "LogotiposRelatoriosEnsinoBasico");
+            SQL.Execute(BdItem.imagens, "INSERT INTO LogotiposRelatoriosEnsinoBasico (Fk_Escola, LogotipoEscola) VALUES (1, @p0)", new byte[] { 1, 2, 3 });
+
+            var escola = JObject.Parse(Program.Send("GET", "/api/entidade/escola").Body);
+            Assert.Equal("Escola A", (string)escola["Nome"]);
+            Assert.Equal("Rua A" + System.Environment.NewLine + "4700 - 123 Braga", (string)escola["Morada"]);
+            Assert.Equal("", (string)escola["Request_Logo"]);
+            Assert.Equal("data:image/png;base64,AQID", (string)JObject.Parse(Program.Send("GET", "/api/entidade/escolaComlogotipo").Body)["Request_Logo"]);
+            Assert.Equal("\"Escola A\"", Program.Send("GET", "/api/entidade/escola/nome").Body);
+        }
+
+        [Fact]
         public void TemFaturacao_AsksTheBillingServiceForTheSchoolsNif()
         {
             Escola("509999990");

@@ -80,11 +80,20 @@ namespace InovarServices.Consulta
 
         public StudentDetail GetStudentDetails(int matriculaId, TiposEnsino tipoEnsino)
         {
-            var rows = Sql.Q(BasesDados.De(tipoEnsino), "SELECT Fk_Aluno, Fk_Turma, AnoLectivo FROM Matricula WHERE Pk_Matricula = @p0", matriculaId);
+            var rows = Sql.Q(BasesDados.De(tipoEnsino),
+                "SELECT m.Fk_Aluno, m.Fk_Turma, m.AnoLectivo, t.Fk_Ano FROM Matricula m LEFT JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE m.Pk_Matricula = @p0", matriculaId);
             if (rows.Rows.Count == 0) return new StudentDetail { MatriculaId = matriculaId };
             var r = rows.Rows[0];
-            return new StudentDetail { MatriculaId = matriculaId, AlunoId = Convert.ToInt32(r["Fk_Aluno"]), TurmaId = Convert.ToInt32(r["Fk_Turma"]), AnoLectivo = Convert.ToInt32(r["AnoLectivo"]) };
+            return new StudentDetail
+            {
+                MatriculaId = matriculaId,
+                AlunoId = Convert.ToInt32(r["Fk_Aluno"]),
+                TurmaId = Convert.ToInt32(r["Fk_Turma"]),
+                AnoLectivo = Convert.ToInt32(r["AnoLectivo"]),
+                AnoId = r["Fk_Ano"] is DBNull ? 0 : Convert.ToInt32(r["Fk_Ano"]),
+            };
         }
+
 
         /// <summary>The subjects of the enrolment's class timetable and who teaches each.</summary>
         public List<DisciplinaMatricula> GetDisciplinasMatricula(int matriculaId, TiposEnsino tipoEnsino)
