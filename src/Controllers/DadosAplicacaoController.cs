@@ -8,7 +8,7 @@ using ConsultaAlunos.Controllers.Admin.Conf.MatriculasElectronicas;
 using ConsultaAlunos.Controllers.Aluno;
 using ConsultaAlunos.Controllers.Entidade;
 using ConsultaAlunos.Models.Admin.Conf;
-using ConsultaAlunos.Models.Admin.Conf.Menus;
+using static ConsultaAlunos.Models.Admin.Conf.Menus;
 using InovarServices.Enumeracoes;
 
 namespace ConsultaAlunos.Controllers

@@ -12,7 +12,7 @@ using System.Web;
 using i9.Services.AtividadesExtra.Services;
 using InovarServices.Consulta;
 using InovarServices.Consulta.Administracao;
-using InovarServices.Consulta.Administracao.Preferences;
+using static InovarServices.Consulta.Administracao.Preferences;
 using InovarServices.Enumeracoes;
 using InovarServices.Consulta.Atendimento;
 using InovarServices.GLOBAL_.Mensagens;

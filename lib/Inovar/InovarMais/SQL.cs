@@ -9,7 +9,9 @@ namespace InovarMais.Core.Shared
     /// <summary>The databases the program connects to; each one is a connection string and a SubSonic provider of the same name.</summary>
     public enum BdItem
     {
-        Ident, Mensagens, basico, sase, efa, fmodulares, imagens, misi, pessoal, profissional, recorrentes, utilizadores
+        Ident, Mensagens, basico, sase, efa, fmodulares, imagens, misi, pessoal, profissional, recorrentes, utilizadores,
+        /// <summary>Other names: Membership is the accounts database (utilizadores), GLOBAL_ the school-wide one (Ident).</summary>
+        Membership, GLOBAL_
     }
 }
 
@@ -31,6 +33,8 @@ namespace InovarMais.Core
         /// <summary>The string set for the database, else the Web.config connection string of its name (Mensagens is the Ident database).</summary>
         public static string GetConnectionString(BdItem bd)
         {
+            if (bd == BdItem.Membership) return GetConnectionString(BdItem.utilizadores);
+            if (bd == BdItem.GLOBAL_) return GetConnectionString(BdItem.Ident);
             lock (connections)
             {
                 if (connections.TryGetValue(bd, out var cs) && !string.IsNullOrWhiteSpace(cs)) return cs;

@@ -14,7 +14,10 @@ namespace InovarMais.Core.Shared
         ConsultaAlunos = 6,
         Consulta = 6,
         Crs = 7,
+        EnsinoBasico = 7,
         Clt = 8,
+        EnsinoSecundario = 8,
+        CursosProfissionais = 8,
         AnoLetivo = 9,
     }
 

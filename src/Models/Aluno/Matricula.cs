@@ -10,6 +10,7 @@ using InovarServices.Consulta.Administracao;
 using InovarServices.Consulta.Atendimento;
 using InovarServices.EnsinoBasico;
 using MatriculaService = InovarServices.Consulta.MatriculaService;
+using UtilizadoresService = InovarServices.GLOBAL_.UtilizadoresService;
 using InovarServices.Enumeracoes;
 using InovarServices.GLOBAL_;
 using InovarServices.GLOBAL_.Mensagens;
