@@ -24,6 +24,7 @@ namespace ConsultaAlunos.Tests
                 {
                     if (engine == null)
                     {
+                        AspNetConfig.Apply();
                         var bootstrapper = new CustomBootstrapper();
                         bootstrapper.Initialise();
                         engine = bootstrapper.GetEngine();
