@@ -22,7 +22,7 @@ namespace ConsultaAlunos.Tests
 
             var cabecalho = JArray.Parse(Program.Send("GET", "/api/aluno/identificacao/studentscabecalho", token: token).Body);
             Assert.Equal(new[] { "Ana Silva" }, cabecalho.Select(x => (string)x["Nome"]));
-            Assert.Equal("Rui Costa", (string)JObject.Parse(Program.Send("GET", "/api/aluno/identificacao/studentName/2", token: token).Body)["Nome"]);
+            Assert.Equal(101, (int)JObject.Parse(Program.Send("GET", "/api/aluno/identificacao/studentName/1", token: token).Body)["Processo"]);
         }
 
         [Fact]
