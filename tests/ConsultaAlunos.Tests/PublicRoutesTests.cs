@@ -109,6 +109,16 @@ namespace ConsultaAlunos.Tests
         }
 
         [Fact]
+        public void PodeCriarAcesso_FollowsThePortalSettings()
+        {
+            Program.Clear(BdItem.Mensagens, "ModelPersistence");
+            Assert.Equal("false", Program.Send("GET", "/api/podeCriarAcesso/").Body);
+
+            SQL.Execute(BdItem.Mensagens, "INSERT INTO ModelPersistence (Chave, Valor) VALUES ('CONFIGINOVARALUNOS', '{\"AutoServicoAcesso\":true}')");
+            Assert.Equal("true", Program.Send("GET", "/api/podeCriarAcesso/").Body);
+        }
+
+        [Fact]
         public void TemFaturacao_AsksTheBillingServiceForTheSchoolsNif()
         {
             Escola("509999990");
