@@ -33,8 +33,6 @@ ALTER TABLE EncarregadoEducacao ADD COLUMN IF NOT EXISTS Fk_CodigoPostal int;
 CREATE TABLE IF NOT EXISTS Enquadramento (Pk_Enquadramento serial PRIMARY KEY);
 ALTER TABLE Enquadramento ADD COLUMN IF NOT EXISTS Codigo varchar(10);
 ALTER TABLE Enquadramento ADD COLUMN IF NOT EXISTS Descricao varchar(200);
-CREATE TABLE IF NOT EXISTS ConfMatriculasElectronicas (Pk_ConfMatriculasElectronicas serial PRIMARY KEY);
-ALTER TABLE ConfMatriculasElectronicas ADD COLUMN IF NOT EXISTS AnoLectivoActivo int;
 CREATE TABLE IF NOT EXISTS DatasMatElec (Pk_DatasMatElec serial PRIMARY KEY);
 ALTER TABLE DatasMatElec ADD COLUMN IF NOT EXISTS AnoLectivo int;
 ALTER TABLE DatasMatElec ADD COLUMN IF NOT EXISTS AnoCurricular varchar(10);

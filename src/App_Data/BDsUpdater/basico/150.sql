@@ -23,15 +23,6 @@ ALTER TABLE SinteseEquipaPedagogica ADD COLUMN IF NOT EXISTS Periodo int NOT NUL
 ALTER TABLE SinteseEquipaPedagogica ADD COLUMN IF NOT EXISTS Intercalar boolean NOT NULL DEFAULT false;
 ALTER TABLE SinteseEquipaPedagogica ADD COLUMN IF NOT EXISTS ApreciacaoGlobal text;
 ALTER TABLE SinteseEquipaPedagogica ADD COLUMN IF NOT EXISTS MedidasApoio text;
-CREATE TABLE IF NOT EXISTS PeriodoLectivo (Pk_PeriodoLectivo serial PRIMARY KEY);
-ALTER TABLE PeriodoLectivo ADD COLUMN IF NOT EXISTS AnoLectivo int NOT NULL DEFAULT 0;
-ALTER TABLE PeriodoLectivo ADD COLUMN IF NOT EXISTS Periodo int NOT NULL DEFAULT 0;
-ALTER TABLE PeriodoLectivo ADD COLUMN IF NOT EXISTS Inicio date;
-ALTER TABLE PeriodoLectivo ADD COLUMN IF NOT EXISTS Fim date;
-CREATE TABLE IF NOT EXISTS TurmaMomentoAvaliacao (Pk_TurmaMomentoAvaliacao serial PRIMARY KEY);
-ALTER TABLE TurmaMomentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Turma int NOT NULL DEFAULT 0;
-ALTER TABLE TurmaMomentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_OrganizacaoPeriodo int NOT NULL DEFAULT 0;
-ALTER TABLE TurmaMomentoAvaliacao ADD COLUMN IF NOT EXISTS Publicar boolean NOT NULL DEFAULT false;
 CREATE TABLE IF NOT EXISTS Disciplina (Pk_Disciplina serial PRIMARY KEY);
 ALTER TABLE Disciplina ADD COLUMN IF NOT EXISTS Designacao varchar(200);
 ALTER TABLE Disciplina ADD COLUMN IF NOT EXISTS Ordem int NOT NULL DEFAULT 0;
