@@ -211,7 +211,7 @@ namespace ConsultaAlunos.Controllers
             return new RelatoriosController().BuildResponse(arr, nomeFicheiro, new ConsultaAlunos.Models.CustomResponse());
         }
 
-        private bool TurmaUsaAdenda(int turmaId, TiposEnsino tipoEnsino)
+        internal bool TurmaUsaAdenda(int turmaId, TiposEnsino tipoEnsino)
         {
             if (tipoEnsino == TiposEnsino.Recorrente) return false;
             return DadosExtraTurmaFactory.GetService(tipoEnsino == TiposEnsino.EnsinoRegular ? AppItem.Regular : AppItem.Profissional).Get<ConfigTurmaSumario>(turmaId).SumariosAdendas;

@@ -28,31 +28,35 @@ namespace ConsultaAlunos.Controllers
                 return config.AutoServicoAcesso;
             };
 
-            Get["api/temFaturacao/"] = _ =>
+            Get["api/temFaturacao/"] = _ => GetTemFaturacao();
+
+            Get["api/temCirculares/"] = _ => GetTemCirculares();
+        }
+
+        public bool GetTemFaturacao()
+        {
+            bool result = false;
+            // Always reads the school with key 1, the same record that GetInfoEscola loads.
+            string nif = new EscolaService().Get_DadosEscola(1).Nif;
+
+            // Any failure of the billing web service leaves the result false, so the endpoint
+            // still answers.
+            try
             {
-                bool result = false;
-                // Always reads the school with key 1, the same record that GetInfoEscola loads.
-                string nif = new EscolaService().Get_DadosEscola(1).Nif;
-
-                // Any failure of the billing web service leaves the result false, so the endpoint
-                // still answers.
-                try
-                {
-                    var faturacao = new WsGerais();
-                    result = faturacao.NifTemAcessoMenuFaturacao(nif.ToString());
-                }
-                catch (System.Exception)
-                {
-                    //Não se faz nada para não partir
-                }
-
-                return result;
-            };
-
-            Get["api/temCirculares/"] = _ =>
+                var faturacao = new WsGerais();
+                result = faturacao.NifTemAcessoMenuFaturacao(nif.ToString());
+            }
+            catch (System.Exception)
             {
-                return Controllers.Helpers.CircularesHelper.isAllowedNif(new EscolaService().Get_DadosEscola(1).Nif);
-            };
+                //Não se faz nada para não partir
+            }
+
+            return result;
+        }
+
+        public bool GetTemCirculares()
+        {
+            return Controllers.Helpers.CircularesHelper.isAllowedNif(new EscolaService().Get_DadosEscola(1).Nif);
         }
 
         public AppInfo GetAppInfo()

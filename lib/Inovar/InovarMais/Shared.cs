@@ -15,9 +15,11 @@ namespace InovarMais.Core.Shared
         Consulta = 6,
         Crs = 7,
         EnsinoBasico = 7,
+        Regular = 7,
         Clt = 8,
         EnsinoSecundario = 8,
         CursosProfissionais = 8,
+        Profissional = 8,
         AnoLetivo = 9,
     }
 

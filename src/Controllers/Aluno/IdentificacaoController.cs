@@ -50,17 +50,22 @@ namespace ConsultaAlunos.Controllers.Aluno
             
             Get["api/aluno/pic/"] = p =>
             {
-                InovarServices.EnsinoBasico.AlunoService service = new InovarServices.EnsinoBasico.AlunoService();
                 LoginController.Auth Auth = (LoginController.Auth)Context.CurrentUser;
-                byte[] foto = service.DaFoto(Auth.AlunoId);
-
-                if (foto == null || foto.Length == 0)
-                {
-                    foto = MyResources.GetImage(MyResources.Images.Avatars_Default);
-                }
-
-                return Response.AsJson(new PhotoPayload<byte[]>(foto));
+                return Response.AsJson(new PhotoPayload<byte[]>(GetAvatar(Auth.AlunoId)));
             };
+        }
+
+        public byte[] GetAvatar(int alunoId)
+        {
+            InovarServices.EnsinoBasico.AlunoService service = new InovarServices.EnsinoBasico.AlunoService();
+            byte[] foto = service.DaFoto(alunoId);
+
+            if (foto == null || foto.Length == 0)
+            {
+                foto = MyResources.GetImage(MyResources.Images.Avatars_Default);
+            }
+
+            return foto;
         }
 
         private Identificacao GetIdentificacao(int processo)

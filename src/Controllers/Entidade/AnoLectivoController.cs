@@ -22,7 +22,7 @@ namespace ConsultaAlunos.Controllers.Entidade
             };
         }
 
-        private AnoLectivo GetAnoLectivoActivo(TiposEnsino tipoEnsino)
+        internal AnoLectivo GetAnoLectivoActivo(TiposEnsino tipoEnsino)
         {
 
             if (tipoEnsino == TiposEnsino.Regular)
@@ -68,7 +68,7 @@ namespace ConsultaAlunos.Controllers.Entidade
             }
         }
         
-        class AnoLectivo
+        internal class AnoLectivo
         {
             public int Id { get; set; }
             public int Ano { get; set; }

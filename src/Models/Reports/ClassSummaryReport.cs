@@ -1,3 +1,4 @@
+using AnoLectivo = InovarProfissionalDAL.DAL.AnoLectivo;
 using TurmaService = InovarProfissionalDAL.DAL.TurmaService;
 using InovarDal.DALIDENT;
 using static InovarDal.DataStructRegular.ConfigTurmaAvaliacaoSemestres;

@@ -1,3 +1,4 @@
+using AnoLectivo = InovarProfissionalDAL.DAL.AnoLectivo;
 using System;
 using System.Data;
 using System.Linq;

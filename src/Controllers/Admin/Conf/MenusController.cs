@@ -50,7 +50,7 @@ namespace ConsultaAlunos.Controllers.Admin.Conf
 
         }
 
-        private List<View> GetViews()
+        internal List<View> GetViews()
         {
             var menus = new Menus();
             var all = menus.GetViews(true);

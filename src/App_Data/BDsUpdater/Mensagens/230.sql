@@ -1,0 +1,28 @@
+-- 230 (DadosAplicacao): the school year's name; addenda to lesson summaries, the students' reading of them and their conversations (Ident ORM model: Id keys).
+CREATE TABLE IF NOT EXISTS AnoLectivo (Pk_AnoLectivo serial PRIMARY KEY);
+ALTER TABLE AnoLectivo ADD COLUMN IF NOT EXISTS Ano int;
+ALTER TABLE AnoLectivo ADD COLUMN IF NOT EXISTS AnoLectivo varchar(20);
+ALTER TABLE AnoLectivo ADD COLUMN IF NOT EXISTS Activo boolean NOT NULL DEFAULT false;
+CREATE TABLE IF NOT EXISTS SumarioAdenda (Id serial PRIMARY KEY);
+ALTER TABLE SumarioAdenda ADD COLUMN IF NOT EXISTS IdSumario int NOT NULL DEFAULT 0;
+ALTER TABLE SumarioAdenda ADD COLUMN IF NOT EXISTS Aplicacao int NOT NULL DEFAULT 0;
+ALTER TABLE SumarioAdenda ADD COLUMN IF NOT EXISTS Tipo int NOT NULL DEFAULT 1;
+ALTER TABLE SumarioAdenda ADD COLUMN IF NOT EXISTS Descricao text NOT NULL DEFAULT '';
+ALTER TABLE SumarioAdenda ADD COLUMN IF NOT EXISTS ComResolucao boolean NOT NULL DEFAULT false;
+ALTER TABLE SumarioAdenda ADD COLUMN IF NOT EXISTS DataLimiteConsulta timestamp NOT NULL DEFAULT now();
+CREATE TABLE IF NOT EXISTS SumarioAdendaConsulta (Id serial PRIMARY KEY);
+ALTER TABLE SumarioAdendaConsulta ADD COLUMN IF NOT EXISTS IdSumarioAdenda int NOT NULL DEFAULT 0;
+ALTER TABLE SumarioAdendaConsulta ADD COLUMN IF NOT EXISTS IdAluno int NOT NULL DEFAULT 0;
+ALTER TABLE SumarioAdendaConsulta ADD COLUMN IF NOT EXISTS IdMatricula int NOT NULL DEFAULT 0;
+ALTER TABLE SumarioAdendaConsulta ADD COLUMN IF NOT EXISTS Data timestamp;
+ALTER TABLE SumarioAdendaConsulta ADD COLUMN IF NOT EXISTS MensagensEncerradas boolean NOT NULL DEFAULT false;
+CREATE TABLE IF NOT EXISTS SumarioAdendaMensagem (Id serial PRIMARY KEY);
+ALTER TABLE SumarioAdendaMensagem ADD COLUMN IF NOT EXISTS IdSumarioAdendaConsulta int NOT NULL DEFAULT 0;
+ALTER TABLE SumarioAdendaMensagem ADD COLUMN IF NOT EXISTS Texto text NOT NULL DEFAULT '';
+ALTER TABLE SumarioAdendaMensagem ADD COLUMN IF NOT EXISTS Data timestamp NOT NULL DEFAULT now();
+ALTER TABLE SumarioAdendaMensagem ADD COLUMN IF NOT EXISTS DoAluno boolean NOT NULL DEFAULT false;
+ALTER TABLE SumarioAdendaMensagem ADD COLUMN IF NOT EXISTS Lida boolean NOT NULL DEFAULT false;
+CREATE TABLE IF NOT EXISTS SumarioAdendaMensagemAnexo (Id serial PRIMARY KEY);
+ALTER TABLE SumarioAdendaMensagemAnexo ADD COLUMN IF NOT EXISTS IdSumarioAdendaMensagem int NOT NULL DEFAULT 0;
+ALTER TABLE SumarioAdendaMensagemAnexo ADD COLUMN IF NOT EXISTS Nome varchar(300);
+ALTER TABLE SumarioAdendaMensagemAnexo ADD COLUMN IF NOT EXISTS Conteudo bytea;
