@@ -69,12 +69,12 @@ namespace InovarDal.IdentOrmModel
         public static T FirstOrDefault<T>(Expression<Func<T, bool>> condicao) where T : new()
         {
             var valores = new List<object>();
-            var where = Sql(condicao.Body, valores);
+            var where = ParaSql(condicao.Body, valores);
             return Ler<T>(where + " ORDER BY Id LIMIT 1", valores.ToArray()).FirstOrDefault();
         }
 
         private static List<T> Ler<T>(string where, params object[] valores) where T : new() =>
-            InovarMais.Core.SQL.Q(BdItem.Ident, "SELECT * FROM " + typeof(T).Name + " WHERE " + where, valores).ToTypedList<T>();
+            Sql.Q(BdItem.Ident, "SELECT * FROM " + typeof(T).Name + " WHERE " + where, valores).ToTypedList<T>();
 
         private static readonly Dictionary<ExpressionType, string> Operadores = new Dictionary<ExpressionType, string>
         {
@@ -83,12 +83,12 @@ namespace InovarDal.IdentOrmModel
         };
 
         /// <summary>The condition as SQL: the row's properties become columns, anything else a parameter of its value.</summary>
-        private static string Sql(Expression e, List<object> valores)
+        private static string ParaSql(Expression e, List<object> valores)
         {
             if (e is BinaryExpression b && Operadores.TryGetValue(b.NodeType, out var op))
-                return "(" + Sql(b.Left, valores) + " " + op + " " + Sql(b.Right, valores) + ")";
+                return "(" + ParaSql(b.Left, valores) + " " + op + " " + ParaSql(b.Right, valores) + ")";
             if (e is UnaryExpression u && u.NodeType == ExpressionType.Convert)
-                return Sql(u.Operand, valores);
+                return ParaSql(u.Operand, valores);
             if (e is MemberExpression m && m.Expression is ParameterExpression)
                 return m.Member.Name;
             valores.Add(Expression.Lambda(e).Compile().DynamicInvoke());
