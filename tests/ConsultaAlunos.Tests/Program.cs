@@ -10,7 +10,7 @@ namespace ConsultaAlunos.Tests
 {
     /// <summary>
     /// Runs requests in-process through the program as its host starts it (CustomBootstrapper, Web.config), on the
-    /// PostgreSQL databases scripts/db.sh makes.
+    /// PostgreSQL databases scripts/db.sh makes, with the outside servers' stand-in serving where Web.config points.
     /// </summary>
     public static class Program
     {
@@ -25,6 +25,7 @@ namespace ConsultaAlunos.Tests
                     if (engine == null)
                     {
                         AspNetConfig.Apply();
+                        OutsideServersHost.Start();
                         var bootstrapper = new CustomBootstrapper();
                         bootstrapper.Initialise();
                         engine = bootstrapper.GetEngine();
