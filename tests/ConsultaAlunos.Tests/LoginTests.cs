@@ -100,6 +100,10 @@ namespace ConsultaAlunos.Tests
 
             Assert.Equal(1, SQL.Scalar(BdItem.Mensagens, "SELECT Tentativas FROM TentativasFalhadas WHERE Login = 'ana'"));
             Assert.Equal("sessao-1", SQL.Scalar(BdItem.Mensagens, "SELECT Sessao FROM RegistoFalhaEntradaConsulta"));
+
+            // An empty password is refused before any check, and counts nothing.
+            Assert.Equal(HttpStatusCode.Unauthorized, Login("ana", " ").Status);
+            Assert.Equal(1, SQL.Scalar(BdItem.Mensagens, "SELECT Tentativas FROM TentativasFalhadas WHERE Login = 'ana'"));
         }
 
         [Fact]
