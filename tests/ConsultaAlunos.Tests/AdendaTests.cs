@@ -24,9 +24,9 @@ namespace ConsultaAlunos.Tests
         {
             LoginTests.Dados();
             MenusControllerTests.Views();
-            Program.Clear(BdItem.basico, "Disciplina", "Sumario", "SumarioAnexo", "DadosExtraTurma");
+            Program.Clear(BdItem.basico, "Disciplina", "Sumario", "SumarioAnexo");
             Program.Clear(BdItem.Mensagens, "SumarioAdenda", "SumarioAdendaConsulta", "SumarioAdendaMensagem", "SumarioAdendaMensagemAnexo");
-            SQL.Execute(BdItem.basico, "INSERT INTO DadosExtraTurma (Fk_Turma, Tipo, Valor) VALUES (1, 'ConfigTurmaSumario', @p0)", "{\"SumariosAdendas\":" + (usaAdendas ? "true" : "false") + "}");
+            SQL.Execute(BdItem.basico, "UPDATE Turma SET DadosExtra = @p0 WHERE Pk_Turma = 1", "{\"ConfigSumariosFuturos\":{\"SumariosAdendas\":" + (usaAdendas ? "true" : "false") + "}}");
             SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (Designacao) VALUES ('Matemática'), ('Português')");
             SQL.Execute(BdItem.basico, "INSERT INTO Sumario (Fk_Turma, Fk_Disciplina, Data) VALUES (1, 1, '2025-03-10'), (1, 1, '2025-03-12'), (1, 2, '2025-03-11')");
             SQL.Execute(BdItem.basico, "INSERT INTO SumarioAnexo (Fk_Sumario, Nome, Descricao, Ficheiro) VALUES (1, 'ficha.pdf', 'Ficha 1', @p0)", new byte[] { 1, 2, 3 });

@@ -29,10 +29,9 @@ namespace ConsultaAlunos.Tests
         {
             LoginTests.Dados();
             Program.Clear(BdItem.Mensagens, "Escola");
-            Program.Clear(BdItem.basico, "DadosExtraTurma");
             SQL.Execute(BdItem.Mensagens, "INSERT INTO Escola (NomeImpressao, Nif) VALUES ('Escola A', '500000000')");
             Anos(BdItem.Mensagens);
-            SQL.Execute(BdItem.basico, "INSERT INTO DadosExtraTurma (Fk_Turma, Tipo, Valor) VALUES (1, 'ConfigTurmaSumario', '{\"SumariosAdendas\":true}')");
+            SQL.Execute(BdItem.basico, "UPDATE Turma SET DadosExtra = '{\"ConfigSumariosFuturos\":{\"SumariosAdendas\":true}}' WHERE Pk_Turma = 1");
             MenusControllerTests.Views(("3211D075::1", true));
             WsGerais.ConcedeAcessoParaTeste("500000000");
             var token = TokenAna();

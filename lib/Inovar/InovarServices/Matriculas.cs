@@ -6,7 +6,9 @@ using System.Linq;
 using InovarMais.Core;
 using InovarMais.Core.Shared;
 using InovarServices.Enumeracoes;
+using InovarDal.DataStructRegular;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace InovarServices.Enumeracoes
 {
@@ -25,19 +27,39 @@ namespace InovarServices
 
     public interface IDadosExtraTurmaService
     {
-        T Get<T>(int idTurma) where T : class;
+        /// <summary>The kinds of settings a class's extra data (Turma.DadosExtra) holds.</summary>
+        enum Key { ConfigSumariosFuturos, ConfigTurmaAvaliacao, ConfigMomentosAvTurma }
+
+        T Get<T>(int idTurma) where T : class, new();
+        T Get<T>(string dadosExtra) where T : class, new();
+        bool Exists(int idTurma, Key key);
+        bool Exists(string dadosExtra, Key key);
     }
 
-    /// <summary>Extra settings of a regular class, kept as JSON per class and kind.</summary>
+    /// <summary>
+    /// Extra settings of a regular class, kept in its Turma.DadosExtra column as one JSON object with an entry per kind (Key);
+    /// a kind the class hasn't set reads as its defaults.
+    /// </summary>
     public partial class DadosExtraTurmaService : IDadosExtraTurmaService
     {
         protected virtual BdItem Bd => BdItem.basico;
 
-        public T Get<T>(int idTurma) where T : class
-        {
-            var json = Sql.Scalar(Bd, "SELECT Valor FROM DadosExtraTurma WHERE Fk_Turma = @p0 AND Tipo = @p1", idTurma, typeof(T).Name) as string;
-            return string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<T>(json);
-        }
+        /// <summary>The key each settings class is kept under.</summary>
+        private static string Chave(Type tipo) =>
+            tipo == typeof(ConfigTurmaSumario) ? nameof(IDadosExtraTurmaService.Key.ConfigSumariosFuturos)
+            : tipo == typeof(ConfigTurmaAvaliacaoSemestres) ? nameof(IDadosExtraTurmaService.Key.ConfigMomentosAvTurma) : tipo.Name;
+
+        private string DadosExtra(int idTurma) => Sql.Scalar(Bd, "SELECT DadosExtra FROM Turma WHERE Pk_Turma = @p0", idTurma) as string;
+
+        private static JToken Entrada(string dadosExtra, string chave) => string.IsNullOrWhiteSpace(dadosExtra) ? null : JObject.Parse(dadosExtra)[chave];
+
+        public T Get<T>(int idTurma) where T : class, new() => Get<T>(DadosExtra(idTurma));
+
+        public T Get<T>(string dadosExtra) where T : class, new() => Entrada(dadosExtra, Chave(typeof(T)))?.ToObject<T>() ?? new T();
+
+        public bool Exists(int idTurma, IDadosExtraTurmaService.Key key) => Exists(DadosExtra(idTurma), key);
+
+        public bool Exists(string dadosExtra, IDadosExtraTurmaService.Key key) => Entrada(dadosExtra, key.ToString()) != null;
     }
 
     public partial class DadosExtraTurmaProfissionalService : DadosExtraTurmaService

@@ -41,6 +41,8 @@ namespace InovarDal.DALENSINOBASICO
         public int Pk_Turma { get => GetColumnValue<int>(Columns.Pk_Turma); set => SetColumnValue(Columns.Pk_Turma, value); }
         public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
         public int AnoLectivo { get => GetColumnValue<int>(Columns.AnoLectivo); set => SetColumnValue(Columns.AnoLectivo, value); }
+        /// <summary>The class's extra settings (JSON, read through DadosExtraTurmaService).</summary>
+        public string DadosExtra => GetColumnValue<string>("DadosExtra");
     }
 
     /// <summary>A subject of the regular school.</summary>

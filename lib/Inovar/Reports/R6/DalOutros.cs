@@ -108,6 +108,8 @@ namespace InovarProfissionalDAL.DAL
         public string Designacao { get => GetColumnValue<string>(Columns.Designacao); set => SetColumnValue(Columns.Designacao, value); }
         public int Fk_Ano { get => GetColumnValue<int>(Columns.Fk_Ano); set => SetColumnValue(Columns.Fk_Ano, value); }
         public int AnoLectivo { get => GetColumnValue<int>(Columns.AnoLectivo); set => SetColumnValue(Columns.AnoLectivo, value); }
+        /// <summary>The class's extra settings (JSON, read through DadosExtraTurmaProfissionalService).</summary>
+        public string DadosExtra => GetColumnValue<string>("DadosExtra");
     }
 }
 

@@ -4,4 +4,3 @@ CREATE TABLE IF NOT EXISTS Configuracao (Pk_Configuracao serial PRIMARY KEY, Fk_
 CREATE TABLE IF NOT EXISTS Turma (Pk_Turma serial PRIMARY KEY, Designacao varchar(50), Fk_Ano int NOT NULL, AnoLectivo int NOT NULL, Fk_DirectorTurma int NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS Matricula (Pk_Matricula serial PRIMARY KEY, Fk_Aluno int NOT NULL, Fk_Turma int NOT NULL, AnoLectivo int NOT NULL, Fk_Situacao int NOT NULL DEFAULT 1,
   DataMatricula timestamp NOT NULL, Transita boolean NOT NULL DEFAULT false, Escalao varchar(10));
-CREATE TABLE IF NOT EXISTS DadosExtraTurma (Fk_Turma int NOT NULL, Tipo varchar(100) NOT NULL, Valor text, PRIMARY KEY (Fk_Turma, Tipo));
