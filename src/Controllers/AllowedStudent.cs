@@ -26,6 +26,8 @@ namespace ConsultaAlunos.Controllers
                 throw new ConsultaAppException(HttpStatusCode.Unauthorized, "Unauthorized");
         }
 
+        public static void ByIdAluno(int idAluno, Nancy.Security.IUserIdentity u) => ByIdAluno(idAluno, (UserIdentity)u);
+
         public static void ByIdProcesso(int processo, UserIdentity u)
         {
             if (u.IsAdmin || u.IsInovar)

@@ -197,7 +197,7 @@ namespace ConsultaAlunos.Controllers
                 // empty or false values.
                 if (curso == null)
                 {
-                    int pkMatricula = new MatriculaService().GetPKMatricula(idAluno);
+                    int pkMatricula = new InovarServices.EnsinoBasico.MatriculaService().GetPKMatricula(idAluno);
                     Curso curso2 = new InovarServices.EnsinoSecundario.CurriculosService().DaCursoDaMatricula(pkMatricula);
 
                     curso = new DTOCursos(curso2.Pk_Curso, curso2.Nome, curso2.Abreviatura, curso2.DecretoLei, curso2.Fk_NivelEnsino, "", "", false, "", 0, false, false, curso2.AnoLectivoInicio, curso2.AnoLectivoFim, 0, curso2.Codigo_Interno, false);

@@ -15,6 +15,9 @@ namespace InovarServices.Enumeracoes
         Regular = 1, EnsinoRegular = 1, Basico = 1, Ensino_Básico = 1, EnsinoBasico = 1, ENSINO_BASICO = 1,
         Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2,
         CursosEFA = 3, Efa = 3, Recorrente = 3,
+        Normal = 1, RegimeRegular = 1, ProfissionalRecorrente = 3,
+        /// <summary>Regular secondary teaching, its own value where the code tells it from basic, vocational and recurrent.</summary>
+        Secundario = 4,
     }
 }
 

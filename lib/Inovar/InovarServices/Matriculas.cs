@@ -170,6 +170,9 @@ namespace InovarServices.EnsinoBasico
         Pre = 7, Jardim = 8, PREscolar = 9, CEF = 10, ENSINO_BASICO_3_CICLO = 11, ENSINO_BASICO_SECUNDARIO_3CICLO = 12,
         PreEscolar = 13, PréEscolar = 13, PrimeiroCiclo = 14, SegundoCiclo = 15, TerceiroCiclo = 16, CATL = 17,
         OpçãoCiclo9anos = 18, Opção10anos = 19, CursoIndividual__EAVCompetencias = 20,
+        // The steps of a student's path (Habilitacao.Nivel of the basic database).
+        _1Ciclo = 21, _2Ciclo = 22, _3Ciclo = 23, _Secundario = 24, _2CicloCEF = 25, _3CicloCEF = 26, _CEF4 = 27, _CEFCFC = 28, _CEF5 = 29, _CEF6 = 30,
+        _Vocaciona = 31,
     }
 
     public partial class TurmaServiceNovoLayout

@@ -51,7 +51,7 @@ namespace ConsultaAlunos.Controllers.Habilitacao
 
         private Habilitacao GetHabilitacao(int alunoId, int cursoId)
         {
-            var service = new AlunoService();
+            var service = new InovarServices.GLOBAL_.AlunoService();
             var servicoHabilitacao = new HabilitacoesService();
             var result = service.DaHabilitacoesSecundario(alunoId, cursoId);
 

@@ -14,7 +14,7 @@ namespace ConsultaAlunos.Models.Habilitacao
         {
             // A date containing 1900 is treated as not concluded, as is any unparsable string; a
             // null date throws here.
-            if (dataConclusao.Contains("1900") || !InovarMais.Core.Extensions.Dates.IsDate(dataConclusao))
+            if (dataConclusao.Contains("1900") || !InovarMais.Core.Extensions.Dates.DatesExt.IsDate(dataConclusao))
             {
                 return 0;
             }
@@ -70,7 +70,7 @@ namespace ConsultaAlunos.Models.Habilitacao
         /// </summary>
         public static double CalculaClassificacaoEscolar(string dataConclusao, int paf, int ect, int sociocultural, int cientifica, bool cefBasico)
         {
-            if (dataConclusao.Contains("1900") || !InovarMais.Core.Extensions.Dates.IsDate(dataConclusao))
+            if (dataConclusao.Contains("1900") || !InovarMais.Core.Extensions.Dates.DatesExt.IsDate(dataConclusao))
             {
                 return 0;
             }
@@ -106,7 +106,7 @@ namespace ConsultaAlunos.Models.Habilitacao
         /// </summary>
         public static double CalculaMediaAcesso(string dataConclusao, int paf, int ect, int sociocultural, int cientifica, int tecnologica)
         {
-            if(dataConclusao.Contains("1900") || !InovarMais.Core.Extensions.Dates.IsDate(dataConclusao))
+            if(dataConclusao.Contains("1900") || !InovarMais.Core.Extensions.Dates.DatesExt.IsDate(dataConclusao))
             {
                 return 0;
             }

@@ -21,6 +21,7 @@ using InovarServices.GLOBAL_;
 using AlunoService = InovarServices.EnsinoBasico.AlunoService;
 using UtilService = InovarServices.GLOBAL_.UtilService;
 using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
+using CurriculosService = InovarServices.EnsinoSecundario.CurriculosService;
 using InovarServices.EnumsIgefe;
 using FormulaSubEducacaoMoralReligiosa = Relatorios.Alunos.SubEducacaoMoralReligiosa.Formula;
 using LegendaEnquadramento = Relatorios.Profissional.SubLegenda.Legenda;

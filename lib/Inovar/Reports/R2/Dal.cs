@@ -63,7 +63,7 @@ namespace InovarDal.DALENSINOBASICO
             return table;
         }
 
-        public struct Columns
+        public partial struct Columns
         {
             public const string Pk_Curso = "Pk_Curso", Nome = "Nome";
         }

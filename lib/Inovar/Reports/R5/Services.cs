@@ -84,7 +84,7 @@ namespace InovarServices.EnsinoBasico
     {
     }
 
-    public static partial class UtilService
+    public partial class UtilService
     {
     }
 }

@@ -50,7 +50,7 @@ namespace InovarMais.Core.Extensions.Collections
 
 namespace InovarMais.Core.Extensions.Dates
 {
-    public static class DatesExt
+    public static partial class DatesExt
     {
         public static string To_ddmmyyyy_ZeroPadded(this DateTime date) => InovarMais.Core.Extensions.DateExt.To_ddmmyyyy_ZeroPadded(date);
     }

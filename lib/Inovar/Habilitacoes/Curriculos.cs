@@ -1,0 +1,240 @@
+using Sql = InovarMais.Core.SQL;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using InovarMais.Core.Shared;
+using InovarServices.DALDTOs;
+
+namespace InovarDal.DALENSINOBASICO
+{
+    public static partial class Tables
+    {
+        public const string Curso = "Curso";
+    }
+
+    /// <summary>A course of the basic database: its level (NivelEnsino), decree, years offered and kind.</summary>
+    public partial class Curso
+    {
+        public partial struct Columns
+        {
+            public const string Codigo_Interno = "Codigo_Interno", DecretoLei = "DecretoLei", CursoOficial = "CursoOficial";
+        }
+
+        public string Abreviatura => GetColumnValue<string>("Abreviatura");
+        public string DecretoLei => GetColumnValue<string>(Columns.DecretoLei);
+        public int Fk_NivelEnsino => GetColumnValue<int>("Fk_NivelEnsino");
+        public int AnoLectivoInicio => GetColumnValue<int>("AnoLectivoInicio");
+        public int AnoLectivoFim => GetColumnValue<int>("AnoLectivoFim");
+        public int Codigo_Interno => GetColumnValue<int>(Columns.Codigo_Interno);
+    }
+}
+
+namespace InovarServices.DALDTOs
+{
+    public partial class DTOCursos
+    {
+        public DTOCursos() { }
+
+        public DTOCursos(int pk_Curso, string nome, string abreviatura, string decretoLei, int fk_NivelEnsino, string nivelEnsino, string portaria, bool vocacional,
+            string codigoNivelEnsino, int numeroAnos, bool cef, bool secundario, int anoLectivoInicio, int anoLectivoFim, int ordem, int codigo_Interno, bool cursoOficial)
+        {
+            Pk_Curso = pk_Curso; Nome = nome; Abreviatura = abreviatura; DecretoLei = decretoLei; FK_NivelEnsino = fk_NivelEnsino; NivelEnsino = nivelEnsino;
+            Portaria = portaria; Vocacional = vocacional; CodigoNivelEnsino = codigoNivelEnsino; NumeroAnos = numeroAnos; CEF = cef; Secundario = secundario;
+            AnoLectivoInicio = anoLectivoInicio; AnoLectivoFim = anoLectivoFim; Ordem = ordem; Codigo_Interno = codigo_Interno; CursoOficial = cursoOficial;
+        }
+
+        public int Pk_Curso { get; set; }
+        public string Nome { get; set; }
+        public string Abreviatura { get; set; }
+        public string DecretoLei { get; set; }
+        public string Portaria { get; set; }
+        public int FK_NivelEnsino { get; set; }
+        /// <summary>The teaching level's name and code (NivelEnsino).</summary>
+        public string NivelEnsino { get; set; }
+        public string CodigoNivelEnsino { get; set; }
+        public bool Vocacional { get; set; }
+        public bool CEF { get; set; }
+        public bool Secundario { get; set; }
+        /// <summary>The years the course lasts.</summary>
+        public int NumeroAnos { get; set; }
+        /// <summary>The first and last school years the course is offered in.</summary>
+        public int AnoLectivoInicio { get; set; }
+        public int AnoLectivoFim { get; set; }
+        public int Ordem { get; set; }
+        public int Codigo_Interno { get; set; }
+        public bool CursoOficial { get; set; }
+
+        /// <summary>The basic database's courses offered in the school year (@p0) that meet the condition, with their level, in order.</summary>
+        internal static List<DTOCursos> Lista(string condicao, int anoLectivo, params object[] valores)
+        {
+            return Sql.Q(BdItem.basico,
+                "SELECT c.*, n.Designacao AS NivelEnsino, n.Codigo AS CodigoNivelEnsino FROM Curso c LEFT JOIN NivelEnsino n ON n.Pk_NivelEnsino = c.Fk_NivelEnsino " +
+                "WHERE @p0 BETWEEN c.AnoLectivoInicio AND c.AnoLectivoFim AND (" + condicao + ") ORDER BY c.Ordem, c.Nome", new object[] { anoLectivo }.Concat(valores).ToArray())
+                .Rows.Cast<DataRow>().Select(r => new DTOCursos(Convert.ToInt32(r["Pk_Curso"]), r["Nome"] as string ?? "", r["Abreviatura"] as string ?? "",
+                    r["DecretoLei"] as string ?? "", Convert.ToInt32(r["Fk_NivelEnsino"]), r["NivelEnsino"] as string ?? "", r["Portaria"] as string ?? "", (bool)r["Vocacional"],
+                    r["CodigoNivelEnsino"] as string ?? "", Convert.ToInt32(r["NumeroAnos"]), (bool)r["CEF"], (r["CodigoNivelEnsino"] as string) == "Secundario",
+                    Convert.ToInt32(r["AnoLectivoInicio"]), Convert.ToInt32(r["AnoLectivoFim"]), Convert.ToInt32(r["Ordem"]), Convert.ToInt32(r["Codigo_Interno"]),
+                    Convert.ToInt32(r["CursoOficial"]) != 0)).ToList();
+        }
+    }
+
+    /// <summary>A subject of a course's curriculum (MatrizCurricular): its option group and whether it is active.</summary>
+    public partial class DTODisciplinasCurriculo
+    {
+        public int Pk_Disciplina { get; set; }
+        public string Disciplina { get; set; }
+        public int FK_GrupoOpcaoDisciplinar { get; set; }
+        public bool Activo { get; set; }
+    }
+
+    /// <summary>A secondary subject of a course's curriculum and its type (TipoDisciplina).</summary>
+    public partial class DTODisciplinasSecundarioOferta
+    {
+        public int fk_disciplina { get; set; }
+        public string Disciplina { get; set; }
+        public int fk_grupoopcaodisciplinar { get; set; }
+        public int fk_tipodisciplina { get; set; }
+    }
+
+    /// <summary>A subject the school offers in a school grade (OfertaDisciplina).</summary>
+    public partial class DTODisciplinasOferta
+    {
+        public int IdDisciplina { get; set; }
+        public string Disciplina { get; set; }
+    }
+}
+
+namespace InovarServices.EnsinoBasico
+{
+    public partial class CurriculosServiceNovoLayout
+    {
+        /// <summary>The courses offered in the school year, of the kinds asked for: vocational (both levels), secondary and the other (basic) ones.</summary>
+        /// <param name="idEscola">The basic database serves one school.</param>
+        public List<DTOCursos> DaListaNivelEnsinoECursos(int idEscola, bool basico, bool vocacionais, bool secundario, int anoLectivo) =>
+            DTOCursos.Lista("CASE WHEN c.Vocacional THEN @p1 WHEN n.Codigo = 'Secundario' THEN @p3 ELSE @p2 END", anoLectivo, vocacionais, basico, secundario);
+    }
+
+    public partial class CurriculosService
+    {
+        /// <summary>The subjects of the course's curriculum, in order.</summary>
+        public List<DTODisciplinasCurriculo> DaListaDisciplinasDoCurriculo(int idCurso)
+        {
+            return Sql.Q(BdItem.basico,
+                "SELECT d.Pk_Disciplina, d.NomeExtenso, m.Fk_GrupoOpcaoDisciplinar, m.Activo FROM MatrizCurricular m JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
+                "WHERE m.Fk_Curso = @p0 ORDER BY d.Ordem, d.NomeExtenso", idCurso)
+                .Rows.Cast<DataRow>().Select(r => new DTODisciplinasCurriculo
+                {
+                    Pk_Disciplina = Convert.ToInt32(r["Pk_Disciplina"]),
+                    Disciplina = r["NomeExtenso"] as string ?? "",
+                    FK_GrupoOpcaoDisciplinar = Convert.ToInt32(r["Fk_GrupoOpcaoDisciplinar"]),
+                    Activo = (bool)r["Activo"],
+                }).ToList();
+        }
+    }
+
+    public partial class MatriculaService
+    {
+        /// <summary>The student's latest basic-database enrolment; 0 when none.</summary>
+        public int GetPKMatricula(int idAluno) =>
+            Convert.ToInt32(Sql.Scalar(BdItem.basico, "SELECT Pk_Matricula FROM Matricula WHERE Fk_Aluno = @p0 ORDER BY AnoLectivo DESC, Pk_Matricula DESC LIMIT 1", idAluno) ?? 0);
+    }
+}
+
+namespace InovarServices.EnsinoSecundario
+{
+    public partial class CurriculosService
+    {
+        /// <summary>The subjects of the secondary course's curriculum with their type.</summary>
+        public List<DTODisciplinasSecundarioOferta> DaListaDisciplinasSecundario(int idCurso) => Disciplinas(idCurso, false);
+
+        /// <summary>The subjects of the course's curriculum a student chooses among (those of an option group).</summary>
+        public List<DTODisciplinasSecundarioOferta> DaListaDisciplinasSecundarioOfertaDeEscolha(int idCurso) => Disciplinas(idCurso, true);
+
+        private static List<DTODisciplinasSecundarioOferta> Disciplinas(int idCurso, bool deEscolha)
+        {
+            return Sql.Q(BdItem.basico,
+                "SELECT m.Fk_Disciplina, d.NomeExtenso, m.Fk_GrupoOpcaoDisciplinar, COALESCE(t.Fk_TipoDisciplina, 0) AS Fk_TipoDisciplina FROM MatrizCurricular m " +
+                "JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina LEFT JOIN CorrespondenciaTipoDisciplinasSecundario t ON t.Fk_MatrizCurricular = m.Pk_MatrizCurricular " +
+                "WHERE m.Fk_Curso = @p0 AND m.Activo AND (NOT @p1 OR m.Fk_GrupoOpcaoDisciplinar > 0) ORDER BY d.Ordem, d.NomeExtenso", idCurso, deEscolha)
+                .Rows.Cast<DataRow>().Select(r => new DTODisciplinasSecundarioOferta
+                {
+                    fk_disciplina = Convert.ToInt32(r["Fk_Disciplina"]),
+                    Disciplina = r["NomeExtenso"] as string ?? "",
+                    fk_grupoopcaodisciplinar = Convert.ToInt32(r["Fk_GrupoOpcaoDisciplinar"]),
+                    fk_tipodisciplina = Convert.ToInt32(r["Fk_TipoDisciplina"]),
+                }).ToList();
+        }
+
+        /// <summary>The course of the enrolment's class.</summary>
+        public InovarDal.DALENSINOBASICO.Curso DaCursoDaMatricula(int idMatricula) => new InovarDal.DALENSINOBASICO.Curso(
+            Convert.ToInt32(Sql.Scalar(BdItem.basico, "SELECT t.Fk_Curso FROM Matricula m JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE m.Pk_Matricula = @p0", idMatricula) ?? 0));
+    }
+}
+
+namespace InovarServices.Consulta
+{
+    public partial class RenovaMatriculaService
+    {
+        /// <summary>The school's own offer (its curricular area) for the grade the student goes on to: the next one when transita.</summary>
+        public List<DTODisciplinasOferta> GetListaAreaCurricular(int anoLectivo, int ano, bool transita) => Oferta(anoLectivo, transita ? ano + 1 : ano, false, true);
+
+        /// <summary>The complementary offer of the school grade; apenasActivas leaves out those the school no longer offers.</summary>
+        public List<DTODisciplinasOferta> GetListaOfertaComplementar(int anoLectivo, int ano, bool apenasActivas) => Oferta(anoLectivo, ano, true, apenasActivas);
+
+        private static List<DTODisciplinasOferta> Oferta(int anoLectivo, int ano, bool complementar, bool apenasActivas)
+        {
+            return Sql.Q(BdItem.basico,
+                "SELECT o.Fk_Disciplina, d.NomeExtenso FROM OfertaDisciplina o JOIN Disciplina d ON d.Pk_Disciplina = o.Fk_Disciplina " +
+                "WHERE o.AnoLectivo = @p0 AND o.AnoEscolar = @p1 AND o.Complementar = @p2 AND (o.Activo OR NOT @p3) ORDER BY d.Ordem, d.NomeExtenso",
+                anoLectivo, ano, complementar, apenasActivas)
+                .Rows.Cast<DataRow>().Select(r => new DTODisciplinasOferta { IdDisciplina = Convert.ToInt32(r["Fk_Disciplina"]), Disciplina = r["NomeExtenso"] as string ?? "" }).ToList();
+        }
+    }
+
+    public partial class RenovaMatricula10anoService
+    {
+        /// <summary>
+        /// The secondary course of the student's qualification record the school year continues: the course of its latest marks
+        /// up to that year, when it is still offered then; null when there is none.
+        /// </summary>
+        public DTOCursos GetCursoSecundarioAtivoDasHabilitacoesAtivo(int idAluno, int anoLectivo)
+        {
+            var idCurso = Sql.Scalar(BdItem.basico,
+                "SELECT Fk_Curso FROM ClassificacaoSecundario WHERE Fk_Aluno = @p0 AND AnoLectivo <= @p1 AND Fk_Curso > 0 ORDER BY AnoLectivo DESC LIMIT 1", idAluno, anoLectivo);
+            return idCurso == null ? null : DTOCursos.Lista("c.Pk_Curso = @p1", anoLectivo, idCurso).FirstOrDefault();
+        }
+    }
+}
+
+namespace ConsultaAlunos.Controllers.ConsultaAlunosController
+{
+    /// <summary>The courses a student may enrol in for a school year, by kind.</summary>
+    public partial class CurriculoHelper
+    {
+        /// <summary>The vocational school's courses that start in the school year.</summary>
+        public List<DTOCursos> GetListaCursosProfissional(int anoLectivo)
+        {
+            return Sql.Q(BdItem.profissional, "SELECT Pk_Curso, Designacao, AnoInicio, AnoFim FROM Curso WHERE AnoInicio = @p0 ORDER BY Designacao", anoLectivo)
+                .Rows.Cast<DataRow>().Select(r => new DTOCursos
+                {
+                    Pk_Curso = Convert.ToInt32(r["Pk_Curso"]),
+                    Nome = r["Designacao"] as string ?? "",
+                    AnoLectivoInicio = Convert.ToInt32(r["AnoInicio"]),
+                    AnoLectivoFim = Convert.ToInt32(r["AnoFim"]),
+                    Secundario = true,
+                }).ToList();
+        }
+
+        public List<DTOCursos> GetListaCursosVocacional(int anoLectivo) => DTOCursos.Lista("c.Vocacional", anoLectivo);
+
+        public List<DTOCursos> GetListaCursosCEF(int anoLectivo) => DTOCursos.Lista("c.CEF", anoLectivo);
+    }
+
+    public static partial class CursoArtisticoHelper
+    {
+        /// <summary>Whether the class's course is of articulated artistic teaching (Curso.ArtisticoArticulado).</summary>
+        public static bool EArtisticoArticuladoByIdTurma(int idTurma) => Convert.ToBoolean(Sql.Scalar(BdItem.basico,
+            "SELECT count(*) > 0 FROM Turma t JOIN Curso c ON c.Pk_Curso = t.Fk_Curso WHERE t.Pk_Turma = @p0 AND c.ArtisticoArticulado", idTurma));
+    }
+}

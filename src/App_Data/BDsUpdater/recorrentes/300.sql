@@ -1,0 +1,24 @@
+-- 300 (Habilitacoes): the recurrent-education courses and the student's course records, their subjects and modules.
+CREATE TABLE IF NOT EXISTS Curso (Pk_Curso serial PRIMARY KEY);
+ALTER TABLE Curso ADD COLUMN IF NOT EXISTS Designacao varchar(200);
+CREATE TABLE IF NOT EXISTS Habilitacao (Pk_Habilitacao serial PRIMARY KEY);
+ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS Fk_Aluno int NOT NULL DEFAULT 0;
+ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS Fk_Curso int NOT NULL DEFAULT 0;
+ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS AnoLectivoConclusao varchar(10);
+ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS DataCartaCurso timestamp;
+ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS TermoLivro varchar(20);
+ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS TermoFolha varchar(20);
+ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS MediaCurso numeric NOT NULL DEFAULT 0;
+ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS MediaAcessoES numeric NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS HabilitacaoDisciplina (Pk_HabilitacaoDisciplina serial PRIMARY KEY);
+ALTER TABLE HabilitacaoDisciplina ADD COLUMN IF NOT EXISTS Fk_Habilitacao int NOT NULL DEFAULT 0;
+ALTER TABLE HabilitacaoDisciplina ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
+ALTER TABLE HabilitacaoDisciplina ADD COLUMN IF NOT EXISTS Fk_Componente int NOT NULL DEFAULT 0;
+ALTER TABLE HabilitacaoDisciplina ADD COLUMN IF NOT EXISTS ClassificacaoFinal int NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS HabilitacaoModulo (Pk_HabilitacaoModulo serial PRIMARY KEY);
+ALTER TABLE HabilitacaoModulo ADD COLUMN IF NOT EXISTS Fk_HabilitacaoDisciplina int NOT NULL DEFAULT 0;
+ALTER TABLE HabilitacaoModulo ADD COLUMN IF NOT EXISTS Designacao varchar(200);
+ALTER TABLE HabilitacaoModulo ADD COLUMN IF NOT EXISTS Nota int NOT NULL DEFAULT 0;
+ALTER TABLE HabilitacaoModulo ADD COLUMN IF NOT EXISTS DataNota timestamp;
+ALTER TABLE HabilitacaoModulo ADD COLUMN IF NOT EXISTS NotaEquivalencia boolean NOT NULL DEFAULT false;
+ALTER TABLE HabilitacaoModulo ADD COLUMN IF NOT EXISTS AprovacaoAdm boolean NOT NULL DEFAULT false;
