@@ -5,7 +5,7 @@ using InovarMais.Core.Extensions.Collections;
 using InovarMais.Core.Shared;
 using InovarServices;
 using InovarServices.Consulta;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.EnsinoBasico;
 using InovarServices.Enumeracoes;
 using InovarServices.Services;

@@ -84,7 +84,7 @@ namespace ConsultaAlunos.Controllers
 
         private Config GetConfig(int turmaId, TiposEnsino tipoEnsino)
         {
-            var turma = new InovarServices.Consulta.Conf.Turma(turmaId, tipoEnsino);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(turmaId, tipoEnsino);
             var conf = turma.Conf;
 
             return new Config

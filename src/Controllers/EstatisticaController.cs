@@ -57,7 +57,7 @@ namespace ConsultaAlunos.Controllers
 
                 var lst = new Estatistica();
 
-                var confTurma = new InovarServices.Consulta.Conf.Turma(turmaId, tipoEnsino);
+                var confTurma = new ConsultaAlunos.Models.Conf.Turma(turmaId, tipoEnsino);
 
                 // Returns empty lists rather than null when the term's scores may not be shown, so
                 // the client still gets the same JSON shape.

@@ -169,7 +169,7 @@ namespace ConsultaAlunos.Controllers
 
             var matricula = service.GetStudentDetails(matriculaId, TiposEnsino.ProfissionalN1);
 
-            var turma = new InovarServices.Consulta.Conf.Turma(matricula.TurmaId, TiposEnsino.ProfissionalN1);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(matricula.TurmaId, TiposEnsino.ProfissionalN1);
             // Classes configured by semesters use a separate window computation, so the term dates
             // and publication flags below are ignored for them.
             if (turma.Conf.UsaSemestres)
@@ -311,7 +311,7 @@ namespace ConsultaAlunos.Controllers
 
             var matricula = service.GetStudentDetails(matriculaId, TiposEnsino.ProfissionalN1);
 
-            var turma = new InovarServices.Consulta.Conf.Turma(matricula.TurmaId, TiposEnsino.ProfissionalN1);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(matricula.TurmaId, TiposEnsino.ProfissionalN1);
 
             var lpk_LinhaMatricula = daoMatricula.DaIDLinhaMatriculaPelaMatriculaDisciplina(matriculaId, disciplinaId);
             var lpk_OfertaCurricular = daoMatricula.DaIdOfertaCurricularPelaLinhaMatricula(lpk_LinhaMatricula);
@@ -503,7 +503,7 @@ namespace ConsultaAlunos.Controllers
             var result =
                 daoMatricula.ListarModulosENotasDoAlunoEDisciplina(lpk_LinhaMatriculaAluno, true);
 
-            var turma = new InovarServices.Consulta.Conf.Turma(matricula.TurmaId, TiposEnsino.BasicoN1);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(matricula.TurmaId, TiposEnsino.BasicoN1);
 
             var inicio = turma.Conf.Inicio1P;
             var termo = turma.Conf.Fim1P;

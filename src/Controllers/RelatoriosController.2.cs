@@ -3,7 +3,7 @@ using InovarDal.DALIDENT;
 using InovarMais.Reporting;
 using InovarServices;
 using InovarServices.Consulta;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Enumeracoes;
 using InovarServices.GLOBAL_;
 using Newtonsoft.Json;
@@ -28,11 +28,11 @@ namespace ConsultaAlunos.Controllers
             CustomFileResponse crp = new CustomFileResponse();
             crp.Aviso = status.Aviso;
             crp.Status = status.Status;
-            // Callers pass null with their own warning to refuse a report. Because this branch
-            // overrides Aviso, the caller's message is replaced by the generic "no records" text.
+            // Callers pass null with their own warning to refuse a report; an empty report without
+            // one gets the generic "no records" text.
             if (report == null || report.Length == 0)
             {
-                crp.Aviso = "Não existem registos para imprimir.";
+                crp.Aviso = string.IsNullOrEmpty(status.Aviso) ? "Não existem registos para imprimir." : status.Aviso;
                 crp.Status = InternalStatus.Warning;
                 return crp;
             }
@@ -53,11 +53,11 @@ namespace ConsultaAlunos.Controllers
             crp.Aviso = status.Aviso;
             crp.Status = status.Status;
 
-            // Same override as the other overload: an empty or null report always returns Warning
-            // with the "no records" message.
+            // As the other overload: an empty or null report returns Warning with the caller's
+            // message, else the "no records" one.
             if (report == null || report.Length == 0)
             {
-                crp.Aviso = "Não existem registos para imprimir.";
+                crp.Aviso = string.IsNullOrEmpty(status.Aviso) ? "Não existem registos para imprimir." : status.Aviso;
                 crp.Status = InternalStatus.Warning;
                 return crp;
             }

@@ -13,7 +13,7 @@ using InovarServices.Utils;
 using InovarServices.GLOBAL_;
 using InovarServices.Records;
 using Telerik.Reporting;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Consulta.Reports;
 using InovarServices.Dal;
 using Nancy;

@@ -2,7 +2,7 @@ using ConsultaAlunos.Models;
 using InovarMais.Core.Nancy;
 using InovarServices;
 using InovarServices.Consulta;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using System;
 using System.Linq;
 using InovarProfissionalDAL.DALDTOs;

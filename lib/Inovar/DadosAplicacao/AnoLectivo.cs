@@ -81,6 +81,18 @@ namespace InovarDal
         /// <summary>The year's name, e.g. "2024/2025".</summary>
         public string AnoLectivoX { get => GetColumnValue<string>(Columns.AnoLectivoX); set => SetColumnValue(Columns.AnoLectivoX, value); }
         public bool Activo { get => GetColumnValue<bool>(Columns.Activo); set => SetColumnValue(Columns.Activo, value); }
+        /// <summary>The terms' dates and the term under way (1-3).</summary>
+        public DateTime P1DataInicio => GetColumnValue<DateTime>("P1DataInicio");
+        public DateTime P2DataInicio => GetColumnValue<DateTime>("P2DataInicio");
+        public DateTime P3DataInicio => GetColumnValue<DateTime>("P3DataInicio");
+        public DateTime P1DataFim => GetColumnValue<DateTime>("P1DataFim");
+        public DateTime P2DataFim => GetColumnValue<DateTime>("P2DataFim");
+        public DateTime P3DataFim => GetColumnValue<DateTime>("P3DataFim");
+        public int PeriodoActivo => GetColumnValue<int>("PeriodoActivo");
+        /// <summary>The school publishes the term's marks on the portal.</summary>
+        public bool PublicarNotas1P => GetColumnValue<bool>("PublicarNotas1P");
+        public bool PublicarNotas2P => GetColumnValue<bool>("PublicarNotas2P");
+        public bool PublicarNotas3P => GetColumnValue<bool>("PublicarNotas3P");
     }
 }
 

@@ -106,6 +106,25 @@ namespace InovarRecorrenteDAL.DAL
         public static readonly TableSchema.Table Schema = BuildSchema(DB.Provider);
         public override TableSchema.Table GetSchema() => Schema;
     }
+    /// <summary>A class of the recurrent-education school.</summary>
+    public partial class Turma : ActiveRecord<Turma>
+    {
+        public Turma() { }
+        public Turma(object keyId) { LoadByKey(keyId); }
+
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public override TableSchema.Table GetSchema() => Schema;
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("Turma", DB.Provider);
+            table.AddColumn("Pk_Turma", DbType.Int32, true, true);
+            table.AddColumn("AnoLectivo", DbType.Int32);
+            return table;
+        }
+
+        public int AnoLectivo => GetColumnValue<int>("AnoLectivo");
+    }
 }
 
 namespace InovarDal.DALMISI

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Web;
 using ConsultaAlunos.Models.Avaliacao;
 using InovarServices.Angola;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using Nancy;
 using ConsultaAlunos.Models.Angola;
 using DisciplinaAvaliar = ConsultaAlunos.Models.Angola.DisciplinaAvaliar;

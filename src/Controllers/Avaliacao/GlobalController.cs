@@ -7,7 +7,7 @@ using InovarDal.DataStructRegular;
 using InovarDal.IdentOrmModel;
 using InovarMais.Core.Extensions;
 using InovarServices;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Enumeracoes;
 using InovarServices.Semestres.Consulta;
 using Nancy;
@@ -70,7 +70,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
         {
             var averbamentoAvaliacao = new AverbamentoAvaliacao();
             Matricula matriculaDal = new Matricula(matriculaId);
-            var turma = new InovarServices.Consulta.Conf.Turma(matriculaDal.Fk_Turma, TiposEnsino.BASICO);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(matriculaDal.Fk_Turma, TiposEnsino.BASICO);
             // Semester classes publish the final outcome through the extra configuration of the
             // period whose classic number is 3; a missing configuration, period or extra entry, or
             // an unpublished one, returns an empty result.
@@ -163,7 +163,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
             var svc = new InovarServices.Consulta.MatriculaService();
             var studentData = svc.GetStudentDetails(matriculaId, tipoEnsino);
 
-            var turmaCfg = new InovarServices.Consulta.Conf.Turma(studentData.TurmaId, tipoEnsino);
+            var turmaCfg = new ConsultaAlunos.Models.Conf.Turma(studentData.TurmaId, tipoEnsino);
 
             // Semester-based classes take a separate path that copies every grade as loaded,
             // without the per-period visibility checks below.
@@ -225,7 +225,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
             var svc = new InovarServices.Consulta.MatriculaService();
             var studentData = svc.GetStudentDetails(matriculaId, tipoEnsino);
 
-            var turmaCfg = new InovarServices.Consulta.Conf.Turma(studentData.TurmaId, tipoEnsino);
+            var turmaCfg = new ConsultaAlunos.Models.Conf.Turma(studentData.TurmaId, tipoEnsino);
 
             var classificacoes = loader.LoadFromAll(studentData.Processo.ToString(),
                 studentData.TurmaId, tipoEnsino, studentData.MatriculaId);
@@ -273,7 +273,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
             var svc = new InovarServices.Consulta.MatriculaService();
             var studentData = svc.GetStudentDetails(matriculaId, TiposEnsino.BASICO);
 
-            var turmaCfg = new InovarServices.Consulta.Conf.Turma(studentData.TurmaId, TiposEnsino.BASICO);
+            var turmaCfg = new ConsultaAlunos.Models.Conf.Turma(studentData.TurmaId, TiposEnsino.BASICO);
             var exames = new List<ClassificacaoExame>();
             // Entrance exam results are withheld entirely until third-period scores may be shown.
             if (!turmaCfg.CanShowScores3Periodo())

@@ -108,7 +108,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
 
 
                 var matriculaService = new InovarServices.Consulta.MatriculaService();
-                var atribuicao = new InovarServices.Consulta.Conf.Turma(matriculaService.GetStudentDetails(matriculaId, TiposEnsino.EnsinoBasico).TurmaId, TiposEnsino.EnsinoBasico);
+                var atribuicao = new ConsultaAlunos.Models.Conf.Turma(matriculaService.GetStudentDetails(matriculaId, TiposEnsino.EnsinoBasico).TurmaId, TiposEnsino.EnsinoBasico);
                 var parametros = new List<DTOParametroAvaliacaoNota>();
 
                 // When scores may not be shown for the period, an empty list is returned instead
@@ -149,7 +149,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
 
             var studentDetail = matriculaService.GetStudentDetails(matriculaId, TiposEnsino.EnsinoProfissional);
 
-            var turma = new InovarServices.Consulta.Conf.Turma(studentDetail.TurmaId, TiposEnsino.EnsinoProfissional);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(studentDetail.TurmaId, TiposEnsino.EnsinoProfissional);
 
             // Semester-based classes use configured semesters instead of the fixed three periods,
             // so they are handled separately.
@@ -228,7 +228,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
 
             var studentDetail = matriculaService.GetStudentDetails(matriculaId, TiposEnsino.EnsinoProfissional);
 
-            var turma = new InovarServices.Consulta.Conf.Turma(studentDetail.TurmaId, TiposEnsino.EnsinoProfissional);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(studentDetail.TurmaId, TiposEnsino.EnsinoProfissional);
 
             // Semester-based classes are handled by the interim semester variant instead of the
             // fixed three periods.
@@ -335,7 +335,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
 
             var studentDetail = matriculaService.GetStudentDetails(matriculaId, TiposEnsino.EnsinoProfissional);
 
-            var turma = new InovarServices.Consulta.Conf.Turma(studentDetail.TurmaId, TiposEnsino.EnsinoProfissional);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(studentDetail.TurmaId, TiposEnsino.EnsinoProfissional);
 
             // Keyed by semester id rather than by position; the column a semester lands in comes
             // from the ordered walk over the configuration, not from the id value.
@@ -448,7 +448,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
 
             var studentDetail = matriculaService.GetStudentDetails(matriculaId, TiposEnsino.EnsinoProfissional);
 
-            var turma = new InovarServices.Consulta.Conf.Turma(studentDetail.TurmaId, TiposEnsino.EnsinoProfissional);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(studentDetail.TurmaId, TiposEnsino.EnsinoProfissional);
 
             var sinteses = new Dictionary<int, List<InovarProfissionalDAL.DALDTOs.DTOAvaliacaoQualitativaIntercalar>>();
             var observacoes = new Dictionary<int, string>();
@@ -609,7 +609,7 @@ namespace ConsultaAlunos.Controllers.Avaliacao
             int anoId = ano.IdAno;
             int cursoId = ano.IdCurso;
 
-            var turma = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.EnsinoProfissional);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.EnsinoProfissional);
             var periodos = new List<int>();
             if (turma.Conf.UsaSemestres)
             {

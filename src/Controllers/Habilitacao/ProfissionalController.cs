@@ -79,7 +79,7 @@ namespace ConsultaAlunos.Controllers.Habilitacao
             InovarProfissionalDAL.DAL.Habilitacao _habilitacoes = new InovarProfissionalDAL.DAL.Habilitacao(InovarProfissionalDAL.DAL.Habilitacao.Columns.Fk_Matricula, matricula.MatriculaId);
             InovarProfissionalDAL.DAL.Configuracao conf = new InovarProfissionalDAL.DAL.Configuracao(InovarProfissionalDAL.DAL.Configuracao.Columns.Fk_Escola, 1);
 
-            InovarServices.Consulta.Conf.Turma ct = new InovarServices.Consulta.Conf.Turma(matricula.TurmaId, InovarServices.Enumeracoes.TiposEnsino.Profissional);
+            ConsultaAlunos.Models.Conf.Turma ct = new ConsultaAlunos.Models.Conf.Turma(matricula.TurmaId, InovarServices.Enumeracoes.TiposEnsino.Profissional);
 
             var lstDisciplinas = disciplinasFrequentadas
                 .Where(x => x.Pk_Disciplina != 323)

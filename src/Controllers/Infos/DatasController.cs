@@ -5,7 +5,7 @@ using InovarMais.Core.Shared;
 using InovarRecorrenteDAL.DAL;
 using InovarServices;
 using InovarServices.Consulta;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Enumeracoes;
 using Nancy;
 using System.Collections.Generic;

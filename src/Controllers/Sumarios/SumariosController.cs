@@ -119,7 +119,7 @@ namespace ConsultaAlunos.Controllers.Sumarios
                 idTurma = new TurmaService().DaIDTurmaPelaMatricula(matriculaId);
             }
             //Obter se está voice a mostrar todos os dias ou apenas até à data atual.
-            var turma = new InovarServices.Consulta.Conf.Turma(idTurma, tipoEnsino);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(idTurma, tipoEnsino);
             // When future summaries are allowed, the limit becomes the period's last date instead
             // of now.
             if (turma.Conf.MostraSumariosFuturos)

@@ -2,7 +2,7 @@ using InovarDal.DataStructRegular;
 using InovarDal.DALENSINOBASICO;
 
 using InovarServices.Consulta;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.DALDTOs;
 using InovarServices.DTODominiosEParametros;
 using InovarServices.EnsinoBasico;
@@ -38,7 +38,7 @@ namespace ConsultaAlunos.Models.Avaliacao
                 var ps = new InovarServices.EnsinoBasico.ProfessorService();
                 var ps2 = new InovarServices.EnsinoSecundario.ProfessorService();
 
-                var turma = new InovarServices.Consulta.Conf.Turma(aluno.TurmaId, tipoEnsino);
+                var turma = new ConsultaAlunos.Models.Conf.Turma(aluno.TurmaId, tipoEnsino);
                 // Classes organised in semesters use the semester rules, which depend on the
                 // period being published rather than on CanShowScores.
                 if (turma.Conf.UsaSemestres)
@@ -159,7 +159,7 @@ namespace ConsultaAlunos.Models.Avaliacao
                 return GetParametrosProfissional(matriculaId, periodo, true, disciplinaId, aluno.AlunoId, aluno.TurmaId);
             }
 
-            var turma = new InovarServices.Consulta.Conf.Turma(aluno.TurmaId, tipoEnsino);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(aluno.TurmaId, tipoEnsino);
             // Only regular teaching is redirected to semesters here, and it reuses the semester
             // query, not an interim one.
             if (tipoEnsino == TiposEnsino.Regular && turma.Conf.UsaSemestres)

@@ -9,7 +9,7 @@ using InovarMais.Core.Extensions.Data;
 using InovarServices;
 using InovarServices.Angola;
 using InovarServices.Consulta;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.DALDTOs;
 using InovarServices.EnsinoBasico;
 using InovarServices.GLOBAL_;

@@ -22,7 +22,7 @@ namespace ConsultaAlunos.Models.Conf
     {
         public Configuracao Conf { get; private set; }
 
-        public Turma(int turmaId, InovarServices.Enumeracoes.TiposEnsino tipoEnsino)
+        public Turma(int turmaId, InovarServices.Enumeracoes.TiposEnsino tipoEnsino = InovarServices.Enumeracoes.TiposEnsino.Regular)
         {
             switch (tipoEnsino)
             {

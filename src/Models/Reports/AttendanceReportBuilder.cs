@@ -30,7 +30,7 @@ namespace ConsultaAlunos.Models.Reports
         /// </summary>
         public byte[] Get(int alunoId, int matriculaId, int anoLectivo, int turmaId, int periodo, bool incluirSinteses)
         {
-            var turma = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico);
             if (turma.Conf.UsaSemestres)
                 return this.GetSemestres(alunoId, matriculaId, anoLectivo, turmaId, periodo, incluirSinteses);
 
@@ -156,7 +156,7 @@ namespace ConsultaAlunos.Models.Reports
 
             turmaService.VerificaNivel(anoEscolar.Fk_NivelEnsino);
 
-            var turmaConfigMomentos = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico).Conf.ConfigSemestres;
+            var turmaConfigMomentos = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico).Conf.ConfigSemestres;
             // If no configured moment matches the periodo id, FirstOrDefault returns a default
             // pair, and its Key is then passed to ListarA as it is.
             var momentoAplicado = turmaConfigMomentos.FirstOrDefault(x => x.Key.Id == periodo);

@@ -155,7 +155,7 @@ namespace ConsultaAlunos.Models.Reports
 
             string codigoPostalEE = encEducacao.CP4 + "-" + encEducacao.CP3 + " " + encEducacao.Localidade;
 
-            var job = new InovarServices.Consulta.Conf.Turma(turmaId, InovarServices.Enumeracoes.TiposEnsino.EnsinoBasico);
+            var job = new ConsultaAlunos.Models.Conf.Turma(turmaId, InovarServices.Enumeracoes.TiposEnsino.EnsinoBasico);
 
             // Looks up the semester whose Id equals periodo. If there is no match the pair is
             // default and pair.Key is null, so the next line throws.

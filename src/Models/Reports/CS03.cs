@@ -26,7 +26,7 @@ namespace ConsultaAlunos.Models.Reports
     {
         public byte[] Get(int alunoId, int matriculaId, int anoLectivo, int turmaId, int periodo, bool incluirSinteses)
         {
-            InovarServices.Consulta.Conf.Turma turmaConf = new InovarServices.Consulta.Conf.Turma(turmaId);
+            ConsultaAlunos.Models.Conf.Turma turmaConf = new ConsultaAlunos.Models.Conf.Turma(turmaId);
 
             // Classes set up for semesters take a separate path; from here on, periodo is a term
             // number (1, 2 or 3).
@@ -179,7 +179,7 @@ namespace ConsultaAlunos.Models.Reports
             MatriculaService matrSvc = new MatriculaService();
             MatriculasNovoLayoutService mnlSvc = new MatriculasNovoLayoutService();
 
-            var turmaConf = new InovarServices.Consulta.Conf.Turma(turmaId);
+            var turmaConf = new ConsultaAlunos.Models.Conf.Turma(turmaId);
 
             // If no semester matches, FirstOrDefault returns the default pair, so the calls below
             // that use periodoInfo.Key depend on a configured semester being passed.

@@ -37,7 +37,7 @@ namespace ConsultaAlunos.Models.Reports
     {
         public byte[] Get(int alunoId, int matriculaId, int anoLectivo, int turmaId, int periodo, bool incluirSinteses)
         {
-            var turmaConf = new InovarServices.Consulta.Conf.Turma(turmaId);
+            var turmaConf = new ConsultaAlunos.Models.Conf.Turma(turmaId);
 
             if (turmaConf.Conf.UsaSemestres)
                 return this.GetSemestres(alunoId, matriculaId, anoLectivo, turmaId, periodo, incluirSinteses);
@@ -178,7 +178,7 @@ namespace ConsultaAlunos.Models.Reports
 
             var configEscola = new InovarDal.DALENSINOBASICO.Configuracao(1);
 
-            var turmaConf = new InovarServices.Consulta.Conf.Turma(turmaId);
+            var turmaConf = new ConsultaAlunos.Models.Conf.Turma(turmaId);
             // With no matching semester the default pair comes back and periodoInfo.Key cannot be
             // used, so a configured semester id is expected.
             var periodoInfo = turmaConf.Conf.ConfigSemestres.FirstOrDefault(x => x.Key.Id == periodo);

@@ -9,7 +9,7 @@ using InovarMais.Core.Extensions.Data;
 using InovarMais.Reporting;
 using InovarServices;
 using InovarServices.Consulta;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Consulta.Model;
 using InovarServices.ControlPanel.Database;
 using InovarServices.DALDTOs;

@@ -7,7 +7,7 @@ using InovarMais.Core.Extensions.Data;
 using InovarMais.Reporting;
 using InovarServices;
 using InovarServices.ControlPanel.Database;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Consulta.Model;
 using InovarServices.DALDTOs;
 using InovarServices.Enumeracoes;
@@ -37,7 +37,7 @@ namespace ConsultaAlunos.Models.Reports
     {        
         public byte[] Get(int alunoId, int matriculaId, int anoLectivo, int turmaId, int periodo)
         {
-            var turmaEnsinoBasico = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico);
+            var turmaEnsinoBasico = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico);
 
             // The semester check must come first: the term path reads period data and sinteses by
             // the plain period number, which would not match a semester moment id.
@@ -159,7 +159,7 @@ namespace ConsultaAlunos.Models.Reports
             Configuracao configuracao = new Configuracao(1);
             AnoLectivoService als = new AnoLectivoService();
 
-            var infoTurma = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico);
+            var infoTurma = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico);
             // An id that is missing from ConfigSemestres yields a default pair, and the later
             // reads of periodoInfo.Key depend on that key being set.
             var periodoInfo = infoTurma.Conf.ConfigSemestres.FirstOrDefault(x => x.Key.Id == periodo);

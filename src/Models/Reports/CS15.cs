@@ -28,7 +28,7 @@ namespace ConsultaAlunos.Models.Reports
     {
         public byte[] Get(int alunoId, int matriculaId, int anoLectivo, int turmaId, int periodo)
         {
-            var confTurma = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.Regular);
+            var confTurma = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.Regular);
 
             // Classes organised by semesters are sent to GetSemestres, which names the period
             // through the semester configuration instead of "N.º Período". Every other class goes
@@ -160,7 +160,7 @@ namespace ConsultaAlunos.Models.Reports
             var service_MatriculaService = new InovarServices.EnsinoBasico.MatriculaService();
             var service_TurmaService = new InovarServices.EnsinoBasico.TurmaService();
 
-            var confTurma = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.Regular);
+            var confTurma = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.Regular);
 
             // FirstOrDefault yields a default pair when no semester configuration has this id, so
             // organizacao.Key is then null and the later uses of organizacao.Key.Id fail instead

@@ -140,7 +140,7 @@ namespace ConsultaAlunos.Models.Reports
             DadosExtraTurmaService dadosExtraTurmaService = new DadosExtraTurmaService();
             MatriculaService matriculaService = new MatriculaService();
             MatriculasNovoLayoutService matriculasNovoLayoutService = new MatriculasNovoLayoutService();
-            var turmaConf = new InovarServices.Consulta.Conf.Turma(turmaId);                
+            var turmaConf = new ConsultaAlunos.Models.Conf.Turma(turmaId);                
             // FirstOrDefault over key/value pairs returns a default pair when no semester matches,
             // so Key is then null and ListarA receives null.
             var periodoConfigApurament = turmaConf.Conf.ConfigSemestres.FirstOrDefault(x => x.Key.Id == periodo);            

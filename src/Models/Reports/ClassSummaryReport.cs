@@ -8,7 +8,7 @@ using InovarMais.Reporting;
 using InovarProfissionalDAL.DAL;
 using InovarProfissionalDAL.DALDTOs;
 using InovarServices;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Enumeracoes;
 using InovarServices.GLOBAL_;
 using InovarServices.GLOBAL_.Profissional;
@@ -68,7 +68,7 @@ namespace ConsultaAlunos.Models.Reports
 
             List<DTODisciplinasTurma> disciplinas = _turmaService.DaListaDisciplinasTurma(turmaId, 45d, false);
 
-            var turmaConf = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.PROFISSIONAL);
+            var turmaConf = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.PROFISSIONAL);
 
             DataTable sinteses = new DataTable();
             DataTable parametros = new DataTable();
@@ -186,7 +186,7 @@ namespace ConsultaAlunos.Models.Reports
             // with nothing published the window ends before the year begins.
             var dtFim = apenasDoAnoLectivo ? new DateTime(1900, 1, 1) : anoLetivo.P1DataInicio;
 
-            var config = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.PROFISSIONAL);
+            var config = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.PROFISSIONAL);
 
             if (config.Conf.UsaSemestres)
             {

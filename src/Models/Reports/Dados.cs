@@ -25,7 +25,7 @@ using InovarServices.Enumeracoes;
 using InovarServices.GLOBAL_.Profissional;
 using InovarServices.GLOBAL_;
 using InovarServices.Profissional;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Consulta.Impressao;
 using InovarServices.DataRetrieveAndConvertFunctions;
 using InovarMais.Core.Shared;

@@ -148,7 +148,7 @@ namespace ConsultaAlunos.Models.Reports
     {
         public byte[] Get(int alunoId, int matriculaId, int anoLetivo, int turmaId, int periodo)
         {
-            var turm = new InovarServices.Consulta.Conf.Turma(turmaId);
+            var turm = new ConsultaAlunos.Models.Conf.Turma(turmaId);
             // This check must run first, because the semester flow needs a different data source,
             // team-remarks call and period name.
             if (turm.Conf.UsaSemestres)
@@ -259,7 +259,7 @@ namespace ConsultaAlunos.Models.Reports
             var matricula = new Matricula(matriculaId);
             var nom = new NomeAnoEscolar(matricula.Fk_Nivel);
 
-            var cfgTurma = new InovarServices.Consulta.Conf.Turma(turmaId);
+            var cfgTurma = new ConsultaAlunos.Models.Conf.Turma(turmaId);
 
             // The period must equal the Id of one configured semester. If none matches,
             // FirstOrDefault yields the default pair, and that pair's Key is what is passed to
@@ -370,7 +370,7 @@ namespace ConsultaAlunos.Models.Reports
         /// </summary>
         public byte[] Get(int alunoId, int matriculaId, int anoLectivo, int turmaId, int periodo, bool incluirSinteses)
         {
-            var turm = new InovarServices.Consulta.Conf.Turma(turmaId);
+            var turm = new ConsultaAlunos.Models.Conf.Turma(turmaId);
             // Semester classes are routed before any other data is loaded.
             if (turm.Conf.UsaSemestres)
                 return GetSemestres(alunoId, matriculaId, anoLectivo, turmaId, periodo, incluirSinteses);
@@ -453,7 +453,7 @@ namespace ConsultaAlunos.Models.Reports
         /// </summary>
         public byte[] GetSemestres(int alunoId, int matriculaId, int anoLectivo, int turmaId, int periodo, bool incluirSinteses)
         {
-            var cfgTurma = new InovarServices.Consulta.Conf.Turma(turmaId);
+            var cfgTurma = new ConsultaAlunos.Models.Conf.Turma(turmaId);
             var service = new TurmaService();
             var anoLetivoService = new AnoLectivoService();
             var nivelEnsinoTurma = new TurmaServiceNovoLayout().DaNivelEnsinoTurma(turmaId);

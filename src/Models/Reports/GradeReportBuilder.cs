@@ -33,7 +33,7 @@ namespace ConsultaAlunos.Models.Reports
         /// </summary>
         public byte[] Get(int alunoId, int matriculaId, int anoLetivo, int turmaId, int periodo, bool incluirSinteses)
         {
-            var turma = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico);
+            var turma = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico);
             if (turma.Conf.UsaSemestres)
                 return this.GetSemestres(alunoId, matriculaId, anoLetivo, turmaId, periodo, incluirSinteses);
 
@@ -180,7 +180,7 @@ namespace ConsultaAlunos.Models.Reports
         {
             bool angola = new AppInfoController().GetIsAngola();
 
-            var turmaConfigMomentos = new InovarServices.Consulta.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico).Conf.ConfigSemestres;
+            var turmaConfigMomentos = new ConsultaAlunos.Models.Conf.Turma(turmaId, TiposEnsino.EnsinoBasico).Conf.ConfigSemestres;
             // If no configured moment matches periodo, FirstOrDefault returns a default pair, and
             // its Key is then dereferenced below.
             var momentoAplicado = turmaConfigMomentos.FirstOrDefault(x => x.Key.Id == periodo);

@@ -30,7 +30,7 @@ using InovarServices.Enumeracoes;
 using InovarServices.GLOBAL_;
 using InovarServices.GLOBAL_.Profissional;
 using InovarServices.Profissional;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Consulta.Impressao;
 using InovarServices.DataRetrieveAndConvertFunctions;
 using InovarMais.Core.Shared;
@@ -41,7 +41,7 @@ using IProviderProfissional = InovarProfissionalDAL.ImagensProvider.IFicheiroIma
 using IProvider = InovarDal.ImagensProvider.IFicheiroImagemProvider;
 using InovarMais.Reporting;
 using InovarServices.RoteiroService;
-using Turma = InovarServices.Consulta.Conf.Turma;
+using Turma = ConsultaAlunos.Models.Conf.Turma;
 using TurmaService = InovarProfissionalDAL.DAL.TurmaService;
 
 namespace ConsultaAlunos.Models.Reports

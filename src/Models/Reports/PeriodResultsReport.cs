@@ -5,7 +5,7 @@ using InovarDal.DALIDENT;
 using InovarMais.Core.Extensions;
 using InovarMais.Core.Extensions.Data;
 using InovarMais.Reporting;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.EnsinoBasico;
 using InovarServices.EnsinoSecundario;
 using InovarServices.GLOBAL_;
@@ -62,7 +62,7 @@ namespace ConsultaAlunos.Models.Reports
             ProfessorService ps = new ProfessorService();
             var equipaPedagogicaSintese = ps.DaEquipaPedagogicaSinteses(matriculaId, periodo);
             var turmaConfNoSinteses =
-                new InovarServices.Consulta.Conf.Turma(turmaId);
+                new ConsultaAlunos.Models.Conf.Turma(turmaId);
             // Syntheses are shown only when the class configuration allows them for this period;
             // otherwise both text fields are blank.
             var showSinteses = turmaConfNoSinteses.CanShowSinteses(periodo);
@@ -98,7 +98,7 @@ namespace ConsultaAlunos.Models.Reports
             string nivelEnsino = new TurmaServiceNovoLayout().DaNivelEnsinoTurma(turmaId);
             var t = new Turma(turmaId);
             Configuracao config = new Configuracao(1);
-            var turmaConf = new InovarServices.Consulta.Conf.Turma(turmaId);
+            var turmaConf = new ConsultaAlunos.Models.Conf.Turma(turmaId);
             // A missing semester entry gives a null Key, and the later Key.Id reads would then
             // throw.
             var periodoConfigApurament = turmaConf.Conf.ConfigSemestres.FirstOrDefault(x => x.Key.Id == periodo);

@@ -4,7 +4,7 @@ using InovarMais.Core.Extensions.Collections;
 using InovarMais.Core.Extensions.Enums;
 using InovarMais.Core.HTMLUtils;
 using InovarMais.Core.Shared;
-using InovarServices.Consulta.Conf;
+using ConsultaAlunos.Models.Conf;
 using InovarServices.Consulta.Impressao;
 using InovarServices.Enumeracoes;
 using InovarServices.EnsinoBasico.Impressao;

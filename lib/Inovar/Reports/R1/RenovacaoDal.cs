@@ -101,6 +101,8 @@ namespace InovarDal.DALENSINOBASICO
         public string TextoTopoBoletim { get => GetColumnValue<string>(Columns.TextoTopoBoletim); set => SetColumnValue(Columns.TextoTopoBoletim, value); }
         public string TituloRodape { get => GetColumnValue<string>(Columns.TituloRodape); set => SetColumnValue(Columns.TituloRodape, value); }
         public string TextoRodapeBoletimMatriculas { get => GetColumnValue<string>(Columns.TextoRodapeBoletimMatriculas); set => SetColumnValue(Columns.TextoRodapeBoletimMatriculas, value); }
+        /// <summary>First-cycle classes keep their support plans (PDAs) per subject.</summary>
+        public bool PDAsPriCicloPorDisciplina => GetColumnValue<bool>("PDAsPriCicloPorDisciplina");
     }
 
 

@@ -105,7 +105,7 @@ namespace InovarServices.EnsinoBasico.Impressao
     {
         public DataTable Listar(bool terceiroCiclo, int idTurma, int idMatricula, int periodo, bool calculaSumarios, bool dominios, bool intercalar, bool isLocPerco, bool inclDispensas, DateTime dtMax, DateTime dtEf)
         {
-            var inicio = Sql.Scalar(BdItem.basico, "SELECT P1DataInicio FROM AnoLectivo a JOIN Turma t ON t.AnoLectivo = a.Ano WHERE t.Pk_Turma = @p0", idTurma) as DateTime?;
+            var inicio = Sql.Scalar(BdItem.Ident, "SELECT P1DataInicio FROM AnoLectivo WHERE Ano = @p0", Sql.Scalar(BdItem.basico, "SELECT AnoLectivo FROM Turma WHERE Pk_Turma = @p0", idTurma)) as DateTime?;
             return ListagemAvaliacao.LayoutPautaAluno(ListagemAvaliacao.Ler(idMatricula, idTurma, periodo, intercalar, calculaSumarios, inicio, dtMax, dominios));
         }
 

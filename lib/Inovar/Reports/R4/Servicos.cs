@@ -96,7 +96,7 @@ namespace InovarServices.EnsinoBasico
         public List<DatasPeriodo> DaListaDatasPeriodos(int anoLectivo)
         {
             var lista = new List<DatasPeriodo>();
-            var rows = Sql.Q(BdItem.basico, "SELECT * FROM AnoLectivo WHERE Ano = @p0", anoLectivo);
+            var rows = Sql.Q(BdItem.Ident, "SELECT * FROM AnoLectivo WHERE Ano = @p0", anoLectivo);
             if (rows.Rows.Count == 0) return lista;
             var r = rows.Rows[0];
             for (int p = 1; p <= 3; p++)

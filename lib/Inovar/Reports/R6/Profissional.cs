@@ -36,6 +36,15 @@ namespace InovarProfissionalDAL.DAL
         public DateTime P1DataInicio => GetColumnValue<DateTime>("P1DataInicio");
         public DateTime P2DataInicio => GetColumnValue<DateTime>("P2DataInicio");
         public DateTime P3DataInicio => GetColumnValue<DateTime>("P3DataInicio");
+        public DateTime P1DataFim => GetColumnValue<DateTime>("P1DataFim");
+        public DateTime P2DataFim => GetColumnValue<DateTime>("P2DataFim");
+        public DateTime P3DataFim => GetColumnValue<DateTime>("P3DataFim");
+        /// <summary>The term under way (1-3).</summary>
+        public int PeriodoActivo => GetColumnValue<int>("PeriodoActivo");
+        /// <summary>The school publishes the term's marks on the portal.</summary>
+        public bool PublicarNotas1P => GetColumnValue<bool>("PublicarNotas1P");
+        public bool PublicarNotas2P => GetColumnValue<bool>("PublicarNotas2P");
+        public bool PublicarNotas3P => GetColumnValue<bool>("PublicarNotas3P");
     }
 
     public partial class TurmaService

@@ -39,30 +39,24 @@ namespace InovarDal.DataStructRegular
         public bool PublicarSinteses1P { get; set; }
         public bool PublicarSinteses2P { get; set; }
         public bool PublicarSinteses3P { get; set; }
+        public bool Publicar1PIntercalar { get; set; }
+        public bool Publicar2PIntercalar { get; set; }
+        public bool Publicar3PIntercalar { get; set; }
+        public bool PublicarSintesesIntercalares1P { get; set; }
+        public bool PublicarSintesesIntercalares2P { get; set; }
+        public bool PublicarSintesesIntercalares3P { get; set; }
+        public DateTime Inicio1P { get; set; }
+        public DateTime Inicio2P { get; set; }
+        public DateTime Inicio3P { get; set; }
+        public DateTime Fim1P { get; set; }
+        public DateTime Fim2P { get; set; }
+        public DateTime Fim3P { get; set; }
+        public DateTime Intercalar1P { get; set; }
+        public DateTime Intercalar2P { get; set; }
+        public DateTime Intercalar3P { get; set; }
     }
 
 }
-
-namespace InovarServices.Consulta.Conf
-{
-    public partial class Turma
-    {
-        /// <summary>The period dates of the class's school year (1900-01-01 when not set).</summary>
-        public partial class Configuracao
-        {
-            public DateTime Inicio1P { get; set; }
-            public DateTime Inicio2P { get; set; }
-            public DateTime Inicio3P { get; set; }
-            public DateTime Fim1P { get; set; }
-            public DateTime Fim2P { get; set; }
-            public DateTime Fim3P { get; set; }
-            public DateTime Intercalar1P { get; set; }
-            public DateTime Intercalar2P { get; set; }
-            public DateTime Intercalar3P { get; set; }
-        }
-    }
-}
-
 
 namespace InovarServices.Semestres.Relatorios
 {
@@ -72,7 +66,7 @@ namespace InovarServices.Semestres.Relatorios
         public DataTable Imprimir(int turmaId, int matriculaId, bool usaSumarios, bool intercalar, bool acumulado)
         {
             var table = new DataTable();
-            foreach (var periodo in new Consulta.Conf.Turma(turmaId).Conf.ConfigSemestres.Keys.Where(p => p.Intercalar == intercalar).OrderBy(p => p.Inicio))
+            foreach (var periodo in MomentosAvaliacaoHelper.PeriodosDaTurma(turmaId, AppItem.Regular).Where(p => p.Intercalar == intercalar).OrderBy(p => p.Inicio))
             {
                 var rows = new S16().Imprimir(matriculaId, turmaId, usaSumarios, intercalar, acumulado, periodo);
                 if (!rows.Columns.Contains("Periodo")) rows.Columns.Add("Periodo", typeof(string));
@@ -89,7 +83,7 @@ namespace InovarServices.Semestres.Relatorios
         public DataTable Imprimir(int matriculaId, int turmaId, bool usaSumarios, bool intercalar, bool acumulado, OrganizacaoPeriodo periodo)
         {
             if (periodo == null) return new DataTable();
-            var inicio = acumulado ? new Consulta.Conf.Turma(turmaId).Conf.ConfigSemestres.Keys.Select(p => p.Inicio).DefaultIfEmpty(periodo.Inicio).Min() : periodo.Inicio;
+            var inicio = acumulado ? MomentosAvaliacaoHelper.PeriodosDaTurma(turmaId, AppItem.Regular).Select(p => p.Inicio).DefaultIfEmpty(periodo.Inicio).Min() : periodo.Inicio;
             return EnsinoBasico.MapaAvaliacao.Listar(matriculaId, turmaId, periodo.Id, intercalar || periodo.Intercalar, inicio, periodo.Fim, usaSumarios);
         }
     }

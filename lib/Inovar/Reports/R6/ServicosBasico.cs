@@ -102,7 +102,7 @@ namespace InovarServices.EnsinoBasico
         private static List<DatasPeriodo> Datas(int anoLectivo, bool intercalar)
         {
             var lista = new List<DatasPeriodo>();
-            var rows = Sql.Q(BdItem.basico, "SELECT * FROM AnoLectivo WHERE Ano = @p0", anoLectivo);
+            var rows = Sql.Q(BdItem.Ident, "SELECT * FROM AnoLectivo WHERE Ano = @p0", anoLectivo);
             if (rows.Rows.Count == 0) return lista;
             var row = rows.Rows[0];
             for (int p = 1; p <= 3; p++)

@@ -24,7 +24,6 @@ namespace InovarProfissionalDAL.FiltrosPesquisa { internal static class R7Namesp
 namespace InovarServices.GLOBAL_.Profissional { internal static class R7NamespaceMarker { } }
 namespace InovarServices.Profissional { internal static class R7NamespaceMarker { } }
 namespace InovarServices.DataRetrieveAndConvertFunctions { internal static class R7NamespaceMarker { } }
-namespace InovarServices.Consulta.Conf { internal static class R7NamespaceMarker { } }
 namespace InovarServices.Consulta.Impressao { internal static class R7NamespaceMarker { } }
 namespace InovarServices.RoteiroService { internal static class R7NamespaceMarker { } }
 namespace i9.relatorios.consulta { internal static class R7NamespaceMarker { } }

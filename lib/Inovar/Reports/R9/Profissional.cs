@@ -128,8 +128,7 @@ namespace InovarServices.Semestres
         /// </summary>
         public static Tuple<DateTime, DateTime> GetInicioMomentoAtivoFimProximo(OrganizacaoPeriodo periodo, int idTurma, AppItem app)
         {
-            var tipo = app == AppItem.Clt || app == AppItem.AnoLetivo ? TiposEnsino.Profissional : TiposEnsino.Regular;
-            var proximo = new Consulta.Conf.Turma(idTurma, tipo).Conf.ConfigSemestres.Keys
+            var proximo = PeriodosDaTurma(idTurma, app)
                 .Where(x => !x.Intercalar && x.Inicio > periodo.Inicio).OrderBy(x => x.Inicio).FirstOrDefault();
             return Tuple.Create(periodo.Inicio, proximo != null ? proximo.Inicio.AddDays(-1) : periodo.Fim);
         }
@@ -169,7 +168,7 @@ namespace InovarServices.Profissional
         /// <summary>The global evaluation parameters of the course and year with the student's grade in the period (a term, or a moment id under semesters).</summary>
         public List<global::Relatorios.Alunos.ParametroAvaliacao.Formula> GetAvaliacaoGlobal(int matriculaId, int turmaId, int anoCurricularId, int cursoId, bool intercalar, int periodo)
         {
-            var chave = (new Consulta.Conf.Turma(turmaId, TiposEnsino.Profissional).Conf.UsaSemestres ? "SEME#" : "PERI#") + periodo;
+            var chave = (Semestres.MomentosAvaliacaoHelper.PeriodosDaTurma(turmaId, AppItem.Clt).Any() ? "SEME#" : "PERI#") + periodo;
             return Parametros(matriculaId, ParametroGlobal, cursoId, anoCurricularId, chave, intercalar).Rows.Cast<DataRow>()
                 .Select(r => new global::Relatorios.Alunos.ParametroAvaliacao.Formula { Parametro = r["Parametro"] as string ?? "", Nota = r["Avaliacao"] as string ?? "" }).ToList();
         }
