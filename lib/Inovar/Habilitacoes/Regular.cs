@@ -453,7 +453,7 @@ namespace InovarServices.Consulta
             var lista = Sql.Q(BdItem.basico,
                 "SELECT h.Nivel, GREATEST(EXTRACT(YEAR FROM h.DataConclusao)::int - 1, (SELECT MAX(n.AnoLectivo) FROM HabilitacaoNota n WHERE n.Fk_Habilitacao = h.Pk_Habilitacao), " +
                 "(SELECT MAX(c.AnoLectivo) FROM ClassificacaoSecundario c WHERE c.Fk_Aluno = h.Fk_Aluno AND c.Fk_Curso = h.Fk_Curso AND h.Nivel = @p1), 0) AS Ordem " +
-                "FROM Habilitacao h WHERE h.Fk_Aluno = @p0", alunoId, (int)NivelEnsino._Secundario)
+                "FROM Habilitacao h WHERE h.Fk_Aluno = @p0 ORDER BY h.Pk_Habilitacao", alunoId, (int)NivelEnsino._Secundario)
                 .Rows.Cast<DataRow>().Select(r => new Percurso { NivelEnsino = (NivelEnsino)Convert.ToInt32(r["Nivel"]), TipoEnsino = TiposEnsino.Regular, Ordem = Convert.ToInt32(r["Ordem"]) }).ToList();
             lista.AddRange(Sql.Q(BdItem.profissional,
                 "SELECT MAX(m.AnoLectivo) AS Ordem FROM Matricula m JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE m.Fk_Aluno = @p0 GROUP BY t.Fk_Curso", alunoId)
