@@ -27,7 +27,7 @@ namespace ConsultaAlunos.Controllers
     /// <summary>
     /// Controller do login e logout
     /// </summary>
-    public class LoginController : Nancy.NancyModule
+    public partial class LoginController : Nancy.NancyModule
     {
         internal static string GetCallerIPFromHeaders(Nancy.NancyContext context)
         {

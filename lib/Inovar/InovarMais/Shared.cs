@@ -16,6 +16,7 @@ namespace InovarMais.Core.Shared
         Crs = 7,
         EnsinoBasico = 7,
         Regular = 7,
+        BasicoSecundario = 7,
         Clt = 8,
         EnsinoSecundario = 8,
         CursosProfissionais = 8,

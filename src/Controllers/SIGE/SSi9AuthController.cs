@@ -4,12 +4,12 @@ using ConsultaAlunos.Models.SSO;
 using ConsultaAlunos.Models.SIGE;
 using InovarServices.EnsinoBasico;
 using Nancy;
-using LoginController;
+using static ConsultaAlunos.Controllers.LoginController;
 using Nancy.Responses.Negotiation;
 using System;
 using System.Web;
 using ServiceStack.Text;
-using InovarServices.UtilzadoresService;
+using static InovarServices.UtilzadoresService;
 using ConsultaAlunos.Controllers.Helpers;
 
 

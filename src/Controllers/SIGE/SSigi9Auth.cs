@@ -9,11 +9,11 @@ using InovarDal.DALIDENT;
 using Nancy;
 using Nancy.Responses.Negotiation;
 using ConsultaAlunos.Controllers.SIGE;
-using LoginController;
+using static ConsultaAlunos.Controllers.LoginController;
 using RestSharp;
 using InovarServices.EnsinoBasico;
 using ServiceStack.Text;
-using InovarServices.UtilzadoresService;
+using static InovarServices.UtilzadoresService;
 
 namespace ConsultaAlunos.Controllers.SIGE
 {

@@ -8,6 +8,8 @@ namespace ConsultaAlunos.Models.SIGE
 {
     public class ConfSige
     {
+        public string URL { get { return GetUrl(); } }
+
         /// <summary>
         /// Prefers the configured SIGE URL and falls back to the endpoint setting when it is blank.
         /// </summary>

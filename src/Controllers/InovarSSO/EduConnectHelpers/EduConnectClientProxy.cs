@@ -73,7 +73,7 @@ namespace ConsultaAlunos.Controllers.InovarSSO.EduConnectHelpers
 
         private static readonly EduConnectClientOptions _defaultOptions = new EduConnectClientOptions()
         {
-            Url = "https://educonnect.edubox.pt/API",
+            Url = System.Configuration.ConfigurationManager.AppSettings["EduConnect.Url"] ?? "https://educonnect.edubox.pt/API",
             Version = 1,
             TimeoutSeconds = 100,
             PlatformId = Guid.Parse("00000000-0000-0000-0000-000000000000"),
