@@ -49,7 +49,7 @@ namespace InovarServices.EnsinoBasico
         }
     }
 
-    public static partial class UtilService
+    public partial class UtilService
     {
         /// <summary>The school of the group: its key, name and MISI code.</summary>
         public partial class EscolaAgrupamento
