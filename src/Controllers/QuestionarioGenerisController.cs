@@ -6,7 +6,7 @@ using Nancy.Security;
 using InovarMais.Core.Extensions;
 using System.Linq;
 using InovarServices;
-using InovarServices.UtilzadoresService;
+using static InovarServices.UtilzadoresService;
 using InovarDal.QuestionariosCommonObjects;
 using InovarServices.EnsinoBasico;
 

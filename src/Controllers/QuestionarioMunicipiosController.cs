@@ -8,6 +8,7 @@ using InovarServices.GLOBAL_;
 using InovarServices.MatriculaQuestionarios;
 using Nancy.ModelBinding;
 using System.Collections.Generic;
+using AlunoService = InovarServices.GLOBAL_.AlunoService;
 
 namespace ConsultaAlunos.Controllers
 {

@@ -20,6 +20,10 @@ using ConsultaAlunos.Models.Reports;
 using ServiceStack.Text;
 using SubSonic;
 using LogRenovacaoMatricula = InovarDal.DALIMAGENS.LogRenovacaoMatricula;
+using RenovacaoMatricula = InovarServices.EnsinoBasico.Impressao.RenovacaoMatricula;
+using AlunoService = InovarServices.EnsinoBasico.AlunoService;
+using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
+using TurmaService = InovarServices.EnsinoBasico.TurmaService;
 
 namespace ConsultaAlunos.Controllers
 {

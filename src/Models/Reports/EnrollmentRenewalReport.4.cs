@@ -14,6 +14,7 @@ using InovarServices.EnsinoBasico;
 using InovarServices.EnsinoBasico.Impressao;
 using InovarServices.EnumsIgefe;
 using InovarServices.MatriculaQuestionarios;
+using RenovacaoMatricula = InovarDal.DALENSINOBASICO.RenovacaoMatricula;
 using ServiceStack.Text;
 using System;
 using System.Collections.Generic;

@@ -403,7 +403,7 @@ namespace InovarServices.EnsinoBasico
 
     public partial class ImpressoesServiceNovoLayout
     {
-        /// <summary>The data EB017 and EB100 print from the enrolment: its foreign languages (LEI, LEII) where set.</summary>
+        /// <summary>The data EB017 and EB100 print from the enrolment: its foreign languages (LEI, LEII; empty when unset).</summary>
         public Dictionary<string, string> DaDadosParaEB017eEB100(int idMatricula)
         {
             var dados = new Dictionary<string, string>();
@@ -411,7 +411,7 @@ namespace InovarServices.EnsinoBasico
                 "SELECT d1.NomeExtenso AS LEI, d2.NomeExtenso AS LEII FROM Matricula m LEFT JOIN Disciplina d1 ON d1.Pk_Disciplina = m.Fk_LEI " +
                 "LEFT JOIN Disciplina d2 ON d2.Pk_Disciplina = m.Fk_LEII WHERE m.Pk_Matricula = @p0", idMatricula);
             foreach (var chave in new[] { "LEI", "LEII" })
-                if (rows.Rows.Count > 0 && rows.Rows[0][chave] is string nome) dados[chave] = nome;
+                dados[chave] = rows.Rows.Count > 0 ? rows.Rows[0][chave] as string ?? "" : "";
             return dados;
         }
     }
@@ -450,7 +450,7 @@ namespace InovarServices.MatriculaQuestionarios
     /// <summary>An enrolment questionnaire of a teaching level and school year; its sections are kept as JSON.</summary>
     public partial class MatriculaDadosExtraQuestionario
     {
-        public int ID { get; set; }
+        public string ID { get; set; }
         public List<QSeccao> Seccoes { get; set; } = new List<QSeccao>();
 
         /// <summary>The questions of all sections, in order.</summary>
@@ -469,7 +469,7 @@ namespace InovarServices.MatriculaQuestionarios
             var seccoes = rows.Rows[0]["Seccoes"] as string;
             return new MatriculaDadosExtraQuestionario
             {
-                ID = Convert.ToInt32(rows.Rows[0]["Pk_MatriculaDadosExtraQuestionario"]),
+                ID = Convert.ToString(rows.Rows[0]["Pk_MatriculaDadosExtraQuestionario"]),
                 Seccoes = string.IsNullOrEmpty(seccoes) ? new List<QSeccao>() : JsonConvert.DeserializeObject<List<QSeccao>>(seccoes),
             };
         }

@@ -91,6 +91,7 @@ namespace InovarServices.Consulta
                 TurmaId = Convert.ToInt32(r["Fk_Turma"]),
                 AnoLectivo = Convert.ToInt32(r["AnoLectivo"]),
                 AnoId = r["Fk_Ano"] is DBNull ? 0 : Convert.ToInt32(r["Fk_Ano"]),
+                Processo = new InovarDal.DALIDENT.IdentAluno(Convert.ToInt32(r["Fk_Aluno"])).NumeroProcesso,
             };
         }
 
