@@ -78,13 +78,6 @@ namespace InovarServices.EnsinoBasico
             return anoLectivo;
         }
     }
-
-    public partial class AnoLectivoService
-    {
-        /// <summary>The active school year (its first calendar year) of the school; 0 when none is active.</summary>
-        /// <param name="tipoEnsino">The asking teaching type; the Ident years are the whole school's.</param>
-        public int GetAnoLectivoActivo(int tipoEnsino) => new Consulta.ConfMatriculasElectronicasService().GetAnoLectivoActivo();
-    }
 }
 
 namespace InovarServices.Consulta
