@@ -8,6 +8,6 @@ if ! pg_isready -q -h 127.0.0.1; then
 fi
 psql_() { su postgres -c "psql -v ON_ERROR_STOP=1 -qtA $*"; }
 [ "$(psql_ "-c \"SELECT 1 FROM pg_roles WHERE rolname='consulta'\"")" = 1 ] || psql_ "-c \"CREATE ROLE consulta LOGIN PASSWORD 'consulta'\""
-for db in ident basico profissional recorrentes misi imagens utilizadores; do
+for db in ident basico profissional recorrentes misi imagens utilizadores faturacao; do
   [ "$(psql_ "-c \"SELECT 1 FROM pg_database WHERE datname='consulta_$db'\"")" = 1 ] || psql_ "-c \"CREATE DATABASE consulta_$db OWNER consulta\""
 done

@@ -53,7 +53,7 @@ namespace ConsultaAlunos.Controllers
         /// </summary>
         /// <param name="idMatricula"></param>
         /// <param name="u"></param>
-        public static void ByIdMatricula(int idMatricula, UserIdentity u, InovarServices.Enumeracoes.TiposEnsino t)
+        public static void ByIdMatricula(int idMatricula, UserIdentity u, InovarServices.Enumeracoes.TiposEnsino t = InovarServices.Enumeracoes.TiposEnsino.Ensino_Básico)
         {
             // fkAluno 0 is only a placeholder here, since validaFkAluno is false and it is never
             // compared.

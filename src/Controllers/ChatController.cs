@@ -4,12 +4,10 @@ using Nancy.ModelBinding;
 using DalENSINO = InovarDal.DALENSINOBASICO;
 using DalSGD = InovarDal.DALSGD;
 using DalIDENT = InovarDal.DALIDENT;
-using Ctc = ConsultaAlunos.Controllers.CartoesController;
 using InovarServices;
 using InovarServices.Enumeracoes;
 using static InovarServices.SaveResult;
 using System.Web;
-using Inovar = InovarServices.InovarServices;
 namespace ConsultaAlunos.Controllers
 {
     public class ChatController : SecureNancyModule

@@ -9,7 +9,7 @@ using Faturacao;
 using System.Collections.Generic;
 using InovarServices.GLOBAL_;
 using ConsultaAlunos.Controllers.Helpers;
-using InovarServices.UtilzadoresService;
+using static InovarServices.UtilzadoresService;
 using InovarServices.QGenerisEnum;
 
 namespace ConsultaAlunos.Controllers

@@ -10,6 +10,7 @@ using InovarServices.Consulta;
 using InovarServices.DALDTOs;
 using InovarServices.EnsinoBasico;
 using InovarServices.Enumeracoes;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Models
 {

@@ -10,6 +10,8 @@ namespace InovarMais.Core.Shared
     public enum BdItem
     {
         Ident, Mensagens, basico, sase, efa, fmodulares, imagens, misi, pessoal, profissional, recorrentes, utilizadores,
+        /// <summary>The billing database (customer accounts and their documents).</summary>
+        FaturacaoTest,
         /// <summary>Other names: Membership is the accounts database (utilizadores), GLOBAL_ the school-wide one (Ident).</summary>
         Membership, GLOBAL_
     }

@@ -21,6 +21,8 @@ namespace InovarMais.Core.Shared
         CursosProfissionais = 8,
         Profissional = 8,
         AnoLetivo = 9,
+        InovarApp = 10,
+        InovarAppEnsinoSecundario = 11,
     }
 
     /// <summary>Profiles of the portal's admin accounts; the description is the role name.</summary>

@@ -15,6 +15,7 @@ namespace InovarServices.Enumeracoes
         Regular = 1, EnsinoRegular = 1, Basico = 1, Ensino_Básico = 1, EnsinoBasico = 1, ENSINO_BASICO = 1,
         Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2,
         CursosEFA = 3, Efa = 3, Recorrente = 3,
+        Secundario = 4,
     }
 }
 

@@ -44,7 +44,7 @@ namespace InovarDal
     {
         private static readonly Dictionary<SistemaEnum, BdItem[]> proprias = new Dictionary<SistemaEnum, BdItem[]>
         {
-            { SistemaEnum.AgrupamentosEscolas, new[] { BdItem.misi, BdItem.imagens, BdItem.utilizadores, BdItem.profissional, BdItem.recorrentes } },
+            { SistemaEnum.AgrupamentosEscolas, new[] { BdItem.misi, BdItem.imagens, BdItem.utilizadores, BdItem.profissional, BdItem.recorrentes, BdItem.FaturacaoTest } },
         };
 
         private readonly BdItem[] bds;
