@@ -26,7 +26,7 @@ namespace ConsultaAlunos.Tests
             new Menus().SetViews(views.Select(v => new Menus.View { Id = v.Id, Visible = v.Visible }).ToList());
         }
 
-        private static string Admin() => JWTCheck.CreateAccessToken(new LoginController.Auth { UserName = "admin", IsAdmin = true, IsValid = true, Claims = new[] { "Administrador" } });
+        internal static string Admin() => JWTCheck.CreateAccessToken(new LoginController.Auth { UserName = "admin", IsAdmin = true, IsValid = true, Claims = new[] { "Administrador" } });
 
         [Fact]
         public void Menus_ListTheStoredViews_AndHideExtraActivitiesUnlessTheSchoolUsesThem()

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Configuration;
 using System.Net.Mail;
+using System.Text;
 using InovarMais.Core.Extensions;
 using InovarMais.Core.Extensions.Data;
 using InovarMais.Core.Shared;
@@ -161,7 +162,7 @@ namespace InovarServices.Consulta.Atendimento
             {
                 foreach (var email in emails)
                 {
-                    using (var mail = new MailMessage(de, email, "Atendimento com o diretor de turma", TextoQRCode(atendimento)))
+                    using (var mail = new MailMessage(de, email, "Atendimento com o diretor de turma", TextoQRCode(atendimento)) { BodyEncoding = Encoding.UTF8 })
                     {
                         mail.Attachments.Add(new Attachment(new MemoryStream(pdf), "CodigoQRAcessoReuniao.pdf", "application/pdf"));
                         cliente.Send(mail);
