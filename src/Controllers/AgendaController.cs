@@ -9,7 +9,7 @@ using ConsultaAlunos.Models.Conf;
 using InovarServices.EnsinoBasico;
 using InovarServices.Enumeracoes;
 using InovarServices.Services;
-using InovarServices.UtilzadoresService;
+using static InovarServices.UtilzadoresService;
 using i9.Services.AtividadesExtra.Services;
 using i9.Services.Responses;
 using Nancy;
@@ -18,6 +18,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static InovarServices.Consulta.MatriculaService;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Controllers
 {

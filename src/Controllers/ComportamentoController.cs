@@ -10,6 +10,7 @@ using InovarServices.Enumeracoes;
 using InovarDal.DataStructRegular;
 using InovarMais.Core.Extensions;
 using ConsultaAlunos.Modules;
+using ProfessorService = InovarServices.EnsinoBasico.ProfessorService;
 
 namespace ConsultaAlunos.Controllers
 {

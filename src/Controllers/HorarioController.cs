@@ -15,6 +15,7 @@ using System.Linq;
 using DbIdent = InovarDal.DALIDENT.DB;
 using HorarioBd = InovarDal.DALIDENT.Horario;
 using Sala = InovarDal.DALIDENT.Sala;
+using UtilService = InovarServices.GLOBAL_.UtilService;
 
 namespace ConsultaAlunos.Controllers
 {

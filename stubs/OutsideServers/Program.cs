@@ -1,5 +1,5 @@
 // Stand-in for the outside servers the program calls: one HTTP server on 127.0.0.1 that answers as the sibling "Alunos"
-// school app (api/schoolapp/...) and as reCAPTCHA's verification (recaptcha/api/siteverify).
+// school app (api/schoolapp/..., api/blazorrequests) and as reCAPTCHA's verification (recaptcha/api/siteverify).
 // Usage: mono OutsideServers.exe <port> <reCAPTCHA secret> [pid to outlive: the server stops when that process ends]
 using System;
 using System.Diagnostics;
@@ -47,7 +47,8 @@ namespace OutsideServers
                 using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                 var path = ctx.Request.Url.AbsolutePath.Trim('/').ToLowerInvariant();
                 var method = ctx.Request.HttpMethod;
-                var answer = alunos.Handle(method, path, body) ?? recaptcha.Handle(method, path, body);
+                var answer = alunos.Handle(method, path, body) ?? recaptcha.Handle(method, path, body)
+                    ?? BlazorRequests.Handle(method, path, body);
                 if (answer == null) Write(ctx, 404, new { error = "not found: " + method + " /" + path });
                 else Write(ctx, 200, answer);
             }

@@ -21,6 +21,8 @@ namespace InovarMais.Core.Shared
         CursosProfissionais = 8,
         Profissional = 8,
         AnoLetivo = 9,
+        INOVAR = 0, alunos = 1, InovarMais = 8,
+        InovarRecorrente = 20,
     }
 
     /// <summary>Profiles of the portal's admin accounts; the description is the role name.</summary>

@@ -15,6 +15,9 @@ namespace InovarServices.Enumeracoes
         Regular = 1, EnsinoRegular = 1, Basico = 1, Ensino_Básico = 1, EnsinoBasico = 1, ENSINO_BASICO = 1,
         Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2,
         CursosEFA = 3, Efa = 3, Recorrente = 3,
+        BASICO = 1, Ensino_Regular = 1, EREGULAR = 1, Ensino_Recorrente_Por_Unidades_Capitalizaveis = 3,
+        /// <summary>Secondary courses of the regular school (their enrolments are in the regular database).</summary>
+        Secundario = 4,
     }
 }
 

@@ -28,7 +28,7 @@ namespace InovarServices
     public interface IDadosExtraTurmaService
     {
         /// <summary>The kinds of settings a class's extra data (Turma.DadosExtra) holds.</summary>
-        enum Key { ConfigSumariosFuturos, ConfigTurmaAvaliacao, ConfigMomentosAvTurma }
+        enum Key { ConfigSumariosFuturos, ConfigTurmaAvaliacao, ConfigMomentosAvTurma, Comportamento }
 
         T Get<T>(int idTurma) where T : class, new();
         T Get<T>(string dadosExtra) where T : class, new();
@@ -47,7 +47,8 @@ namespace InovarServices
         /// <summary>The key each settings class is kept under.</summary>
         private static string Chave(Type tipo) =>
             tipo == typeof(ConfigTurmaSumario) ? nameof(IDadosExtraTurmaService.Key.ConfigSumariosFuturos)
-            : tipo == typeof(ConfigTurmaAvaliacaoSemestres) ? nameof(IDadosExtraTurmaService.Key.ConfigMomentosAvTurma) : tipo.Name;
+            : tipo == typeof(ConfigTurmaAvaliacaoSemestres) ? nameof(IDadosExtraTurmaService.Key.ConfigMomentosAvTurma)
+            : tipo == typeof(ConfigTurmaComportamento) ? nameof(IDadosExtraTurmaService.Key.Comportamento) : tipo.Name;
 
         private string DadosExtra(int idTurma) => Sql.Scalar(Bd, "SELECT DadosExtra FROM Turma WHERE Pk_Turma = @p0", idTurma) as string;
 
@@ -170,6 +171,7 @@ namespace InovarServices.EnsinoBasico
         Pre = 7, Jardim = 8, PREscolar = 9, CEF = 10, ENSINO_BASICO_3_CICLO = 11, ENSINO_BASICO_SECUNDARIO_3CICLO = 12,
         PreEscolar = 13, PréEscolar = 13, PrimeiroCiclo = 14, SegundoCiclo = 15, TerceiroCiclo = 16, CATL = 17,
         OpçãoCiclo9anos = 18, Opção10anos = 19, CursoIndividual__EAVCompetencias = 20,
+        Preparatorio3Ano = 21,
     }
 
     public partial class TurmaServiceNovoLayout

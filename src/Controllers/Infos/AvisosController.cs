@@ -34,7 +34,7 @@ namespace ConsultaAlunos.Controllers.Infos
 
         private List<Aviso> GetComportamentos(int matriculaId, InovarServices.Enumeracoes.TiposEnsino tipoEnsino)
         {
-            var professorService = new InovarServices.Consulta.ProfessorService();
+            var professorService = new InovarServices.EnsinoBasico.ProfessorService();
             var matriculaService = new InovarServices.Consulta.MatriculaService();
             var matricula = matriculaService.GetStudentDetails(matriculaId, tipoEnsino);
 

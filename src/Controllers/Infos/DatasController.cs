@@ -5,7 +5,7 @@ using InovarMais.Core.Shared;
 using InovarRecorrenteDAL.DAL;
 using InovarServices;
 using InovarServices.Consulta;
-using ConsultaAlunos.Models.Conf;
+using Turma = ConsultaAlunos.Models.Conf.Turma;
 using InovarServices.Enumeracoes;
 using Nancy;
 using System.Collections.Generic;

@@ -13,6 +13,8 @@ using Nancy.Security;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MatriculaService = InovarServices.EnsinoBasico.MatriculaService;
+using TurmaService = InovarProfissionalDAL.DAL.TurmaService;
 
 namespace ConsultaAlunos.Controllers.Sumarios
 {

@@ -64,7 +64,9 @@ namespace InovarMais.Core.Extensions.Enums
     }
 }
 
-namespace InovarMais.Core.Extensions.Linq
+namespace InovarMais.Core.Extensions.Linq { internal static class NamespaceMarkerR6 { } }
+
+namespace InovarMais.Core.Extensions
 {
     public static class WeekExt
     {
