@@ -255,18 +255,6 @@ namespace i9.Services.AtividadesExtra.Services
     }
 }
 
-namespace InovarServices.Consulta
-{
-    public partial class MatriculaService
-    {
-        public partial class StudentDetail
-        {
-            /// <summary>The student's process number (Ident database); 0 when the enrolment has no student.</summary>
-            public int Processo => AlunoId == 0 ? 0 : new InovarDal.DALIDENT.IdentAluno(AlunoId).NumeroProcesso;
-        }
-    }
-}
-
 namespace InovarDal.DataStructRegular
 {
     public partial class ConfigTurmaSMS
