@@ -1,6 +1,7 @@
 // Stand-in for the outside servers the program calls: one HTTP server on 127.0.0.1 that answers as the sibling "Alunos"
 // school app (api/schoolapp/..., api/blazorrequests), reCAPTCHA's verification (recaptcha/api/siteverify), Edu-Connect's API
-// (educonnect/api/...), SIGE's single sign-on (sige/SSO/...) and the activity-plan app (api/questionary...).
+// (educonnect/api/...), SIGE's single sign-on (sige/SSO/...), the activity-plan app (api/questionary...) and the main app
+// (api/activities...).
 // Usage: mono OutsideServers.exe <port> <reCAPTCHA secret> [pid to outlive: the server stops when that process ends]
 using System;
 using System.Diagnostics;
@@ -52,7 +53,8 @@ namespace OutsideServers
                     ?? EduConnectApi.Handle(ctx.Request, path, body)
                     ?? SigeSso.Handle(ctx.Request, path, body)
                     ?? PaaApp.Handle(method, path, body)
-                    ?? BlazorRequests.Handle(method, path, body);
+                    ?? BlazorRequests.Handle(method, path, body)
+                    ?? MainApp.Handle(method, path, body);
                 if (answer == null) Write(ctx, 404, new { error = "not found: " + method + " /" + path });
                 else if (answer is Resposta r) Write(ctx, r.Status, r.Corpo);
                 else Write(ctx, 200, answer);

@@ -90,6 +90,17 @@ namespace ConsultaAlunos.Tests
             var pro = Get("/api/agendaProf/1/2/5", DadosAplicacaoTests.TokenAna())[0];
             Assert.Equal("Projeto (Programação)", (string)pro["Evento"]);
             Assert.EndsWith("(09:00-10:30)", (string)pro["PrettyDate"]);
+
+            // The annual plan's activities come from the main app, by the student's process number (a new one: the app keeps what it is sent).
+            var processo = new System.Random().Next(100000, 999999);
+            SQL.Execute(BdItem.Mensagens, "UPDATE IdentAluno SET NumeroProcesso = @p0 WHERE Pk_IdentAluno = 1", processo);
+            using (var client = new System.Net.WebClient())
+                client.UploadString(System.Configuration.ConfigurationManager.AppSettings["Ligacoes.Main"] + "api/activities", new JObject
+                {
+                    ["processo"] = processo.ToString(), ["anoLetivo"] = 2024, ["NomeAtividade"] = "Visita de estudo",
+                    ["lDatas"] = new JArray(new JObject { ["data"] = System.DateTime.Today.AddDays(30), ["inicio"] = "09:00", ["termo"] = "17:30" }),
+                }.ToString());
+            Assert.Equal("Visita de estudo (Plano anual de atividades)", (string)Get("/api/agendaProf/1/1/1", DadosAplicacaoTests.TokenAna())[0]["Evento"]);
         }
 
         [Fact]
