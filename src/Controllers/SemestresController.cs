@@ -88,10 +88,10 @@ namespace ConsultaAlunos.Controllers
             var escola = new InovarDal.DALIDENT.Escola(1);
 
             // Falls back to three fixed terms when the school has no semesters, the class's year
-            // predates AnoInicialSemestres, or the class has no saved configuration. A tipoEnsino
+            // predates AnoInicialSemestres, or the class has no saved configuration (no organisation). A tipoEnsino
             // other than Profissional or Regular leaves turmaAnoLetivo at 0, which is below any
             // positive start year.
-            if (!escola.UsaSemestres || (escola.UsaSemestres && turmaAnoLetivo < escola.AnoInicialSemestres) || config == null)
+            if (!escola.UsaSemestres || (escola.UsaSemestres && turmaAnoLetivo < escola.AnoInicialSemestres) || config == null || config.IdOrganizacao <= 0)
             {
                 var inter = "Trimestre";
                 var reg = "Período";

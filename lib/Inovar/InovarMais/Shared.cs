@@ -20,7 +20,11 @@ namespace InovarMais.Core.Shared
         EnsinoSecundario = 8,
         CursosProfissionais = 8,
         Profissional = 8,
+        IINovaProfissional = 8,
         AnoLetivo = 9,
+        /// <summary>No one app: the settings the whole school shares (e.g. the automatic links' addresses).</summary>
+        GLOBAL_ = 10,
+        Cantina = 11,
     }
 
     /// <summary>Profiles of the portal's admin accounts; the description is the role name.</summary>

@@ -78,7 +78,16 @@ namespace InovarDal
 
 namespace i9.endpoint.api
 {
-    /// <summary>The addresses of the sibling school apps (appSettings "Ligacoes.{App}") and the key this portal sends them.</summary>
+    /// <summary>The addresses of the sibling school apps and the key each link uses.</summary>
+    public partial class LigacoesAutomaticas
+    {
+        public List<LigacoesAutoService.Endereco> lEnderecos { get; set; } = new List<LigacoesAutoService.Endereco>();
+    }
+
+    /// <summary>
+    /// The addresses of the sibling school apps: those the admin saved (table LigacaoAutomatica of the Ident database), else
+    /// the app's appSettings "Ligacoes.{App}"; and the key this portal sends them.
+    /// </summary>
     public partial class LigacoesAutoService
     {
         public partial class Endereco
@@ -87,18 +96,13 @@ namespace i9.endpoint.api
             public string URL { get; set; }
         }
 
-        public partial class Enderecos
+        public static LigacoesAutomaticas GetEnderecos(AppItem origem)
         {
-            public List<Endereco> lEnderecos { get; set; } = new List<Endereco>();
-        }
-
-        public static Enderecos GetEnderecos(AppItem origem)
-        {
-            var enderecos = new Enderecos();
-            foreach (AppItem app in Enum.GetValues(typeof(AppItem)))
+            var enderecos = new LigacoesAutomaticas { lEnderecos = Guardados() };
+            foreach (var app in Enum.GetValues(typeof(AppItem)).Cast<AppItem>().Distinct())
             {
                 var url = ConfigurationManager.AppSettings["Ligacoes." + app];
-                if (!string.IsNullOrWhiteSpace(url)) enderecos.lEnderecos.Add(new Endereco { AppId = (int)app, URL = url });
+                if (!string.IsNullOrWhiteSpace(url) && !enderecos.lEnderecos.Any(x => x.AppId == (int)app)) enderecos.lEnderecos.Add(new Endereco { AppId = (int)app, URL = url });
             }
             return enderecos;
         }

@@ -1,0 +1,9 @@
+CREATE TABLE IF NOT EXISTS Organizacao (Pk_Organizacao serial PRIMARY KEY);
+ALTER TABLE Organizacao ADD COLUMN IF NOT EXISTS Designacao varchar(100);
+ALTER TABLE Organizacao ADD COLUMN IF NOT EXISTS Tipo int NOT NULL DEFAULT 1;
+CREATE TABLE IF NOT EXISTS LigacaoAutomatica (Pk_LigacaoAutomatica serial PRIMARY KEY);
+ALTER TABLE LigacaoAutomatica ADD COLUMN IF NOT EXISTS AppId int NOT NULL DEFAULT 0;
+ALTER TABLE LigacaoAutomatica ADD COLUMN IF NOT EXISTS URL varchar(500);
+ALTER TABLE LigacaoAutomatica ADD COLUMN IF NOT EXISTS Chave varchar(100);
+CREATE TABLE IF NOT EXISTS AnoLectivo (Pk_AnoLectivo serial PRIMARY KEY);
+ALTER TABLE AnoLectivo ADD COLUMN IF NOT EXISTS DisponivelConsulta boolean NOT NULL DEFAULT false;
