@@ -42,10 +42,6 @@ namespace InovarServices.Consulta.Administracao
 
         /// <summary>The class comparisons are hidden from students and guardians.</summary>
         public bool OcultarComparacoes { get; set; }
-        /// <summary>The guardians signed up for a meeting are shown to the others.</summary>
-        public bool ReunioesVisivel { get; set; }
-        /// <summary>Meetings are shown only for the students whose guardians were notified by e-mail.</summary>
-        public bool UsaValidacaoEmail { get; set; }
     }
 
     public partial class API

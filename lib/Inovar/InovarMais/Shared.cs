@@ -23,9 +23,11 @@ namespace InovarMais.Core.Shared
         Profissional = 8,
         IINovaProfissional = 8,
         AnoLetivo = 9,
+        InovarApp = 10,
+        InovarAppEnsinoSecundario = 11,
         /// <summary>No one app: the settings the whole school shares (e.g. the automatic links' addresses).</summary>
-        GLOBAL_ = 10,
-        Cantina = 11,
+        GLOBAL_ = 12,
+        Cantina = 13,
     }
 
     /// <summary>Profiles of the portal's admin accounts; the description is the role name.</summary>
