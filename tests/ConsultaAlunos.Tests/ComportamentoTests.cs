@@ -7,12 +7,12 @@ using Xunit;
 
 namespace ConsultaAlunos.Tests
 {
-    /// <summary>Behaviour records (api/comportamento/...) and the notices of new ones (api/infos/avisos/...).</summary>
+    /// <summary>Behaviour records (api/comportamento/...).</summary>
     [Collection("database")]
     public class ComportamentoTests
     {
         /// <summary>AgendaTests.Dados with Ana's records: two of 3 days ago (grades 2 and 5), one of 30 days ago; and one of Rui's.</summary>
-        private static void Dados()
+        internal static void Dados()
         {
             AgendaTests.Dados();
             SQL.Execute(BdItem.basico, "INSERT INTO Comportamento (Fk_Matricula, Fk_Disciplina, Fk_Professor, Data, HoraInicio, HoraTermo, Grau, Descricao) VALUES " +
@@ -51,16 +51,6 @@ namespace ConsultaAlunos.Tests
             var pagina = Get("/api/comportamento/1/2");
             Assert.Equal("Bom trabalho", (string)pagina["Comportamentos"].Single()["Descricao"]);
             Assert.Equal("Para classificar o grau de comportamento, é usada uma escala de 1 a 6.", (string)pagina["Legenda"]);
-        }
-
-        [Fact]
-        public void Avisos_TheBehaviourRecordsOfTheLastWeek()
-        {
-            Dados();
-            var avisos = (JArray)Get("/api/infos/avisos/1/1");
-            Assert.Equal(2, avisos.Count);
-            Assert.All(avisos, a => Assert.Equal("Novo registo de comportamento", (string)a["Descricao"]));
-            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/infos/avisos/2/1", token: DadosAplicacaoTests.TokenAna()).Status);
         }
     }
 }
