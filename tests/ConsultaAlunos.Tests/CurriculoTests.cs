@@ -14,13 +14,14 @@ namespace ConsultaAlunos.Tests
         /// <summary>
         /// Courses of the basic database offered up to 2030: 1 basic (level 3), 2 secondary under a decree the official course
         /// table keeps, 3 secondary not official, 4 vocational, 5 CEF, 6 articulated music (class 2). Curricula: course 1 has
-        /// foreign languages (group 24, one inactive), course 2 secondary subjects of types 1, 2, 4 and 5.
+        /// foreign languages (group 24, one inactive), course 2 secondary subjects of types 1, 2, 4 and 5 (CursoDisciplina).
         /// </summary>
         private static void Dados()
         {
             LoginTests.Dados();
-            Program.Clear(BdItem.basico, "Disciplina", "Curso", "NivelEnsino", "MatrizCurricular", "CorrespondenciaTipoDisciplinasSecundario", "OfertaDisciplina", "ClassificacaoSecundario");
+            Program.Clear(BdItem.basico, "Disciplina", "Curso", "NivelEnsino", "CursoDisciplina", "OfertaMatriculasElectronicas", "OfertaComplementar", "ClassificacaoSecundario");
             SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (NomeExtenso, Ordem) VALUES ('Português', 1), ('Inglês', 2), ('Alemão', 3), ('Geografia', 4), ('Música', 5), ('Francês', 6)");
+            SQL.Execute(BdItem.basico, "UPDATE Disciplina SET Nome = NomeExtenso");
             SQL.Execute(BdItem.basico, "INSERT INTO NivelEnsino (Pk_NivelEnsino, Designacao, Codigo) VALUES (3, 'Básico', 'Basico'), (5, 'Secundário', 'Secundario')");
             SQL.Execute(BdItem.basico, "INSERT INTO Curso (Nome, Fk_NivelEnsino, DecretoLei, CursoOficial, Vocacional, CEF, ArtisticoArticulado, AnoLectivoInicio, AnoLectivoFim, Ordem) VALUES " +
                 "('Básico', 3, 'DL 55/2018', 1, false, false, false, 2000, 2030, 1), ('Ciências', 5, 'DL 139/2012', 1, false, false, false, 2000, 2030, 2), " +
@@ -28,9 +29,8 @@ namespace ConsultaAlunos.Tests
                 "('CEF Cozinha', 3, '', 0, false, true, false, 2000, 2024, 5), ('Música', 3, '', 0, false, false, true, 2000, 2030, 6)");
             SQL.Execute(BdItem.basico, "UPDATE Curso SET Codigo_Interno = Pk_Curso + 600");
             SQL.Execute(BdItem.basico, "INSERT INTO Turma (Designacao, Fk_Ano, AnoLectivo, Fk_Curso) VALUES ('M', 5, 2024, 6)");
-            SQL.Execute(BdItem.basico, "INSERT INTO MatrizCurricular (Fk_Curso, Fk_Disciplina, Fk_GrupoOpcaoDisciplinar, Activo) VALUES (1, 2, 24, true), (1, 3, 24, true), (1, 6, 24, false), " +
-                "(1, 1, 0, true), (2, 1, 0, true), (2, 2, 1, true), (2, 4, 2, true), (2, 5, 3, true)");
-            SQL.Execute(BdItem.basico, "INSERT INTO CorrespondenciaTipoDisciplinasSecundario (Fk_MatrizCurricular, Fk_TipoDisciplina) VALUES (5, 1), (6, 2), (7, 4), (8, 5)");
+            SQL.Execute(BdItem.basico, "INSERT INTO CursoDisciplina (Fk_Curso, Fk_Disciplina, Fk_TipoDisciplina, Fk_GrupoOpcaoDisciplinar, Activo) VALUES (1, 2, 0, 24, true), " +
+                "(1, 3, 0, 24, true), (1, 6, 0, 24, false), (1, 1, 0, 0, true), (2, 1, 1, 0, true), (2, 2, 2, 1, true), (2, 4, 4, 2, true), (2, 5, 5, 3, true)");
         }
 
         private static JToken Get(string rota, string token = null) => JToken.Parse(Program.Send("GET", "/api/curriculos/" + rota, token: token ?? DadosAplicacaoTests.TokenAna()).Body);
@@ -67,12 +67,13 @@ namespace ConsultaAlunos.Tests
         public void OfertaBasico_IsTheSchoolsOfferOfTheNextYearsGrade()
         {
             Dados();
-            SQL.Execute(BdItem.basico, "INSERT INTO OfertaDisciplina (AnoLectivo, AnoEscolar, Fk_Disciplina, Complementar, Activo) VALUES " +
-                "(2025, 6, 4, false, true), (2025, 5, 5, false, true), (2025, 6, 5, true, true), (2025, 6, 6, true, false), (2024, 6, 1, false, true)");
+            SQL.Execute(BdItem.basico, "INSERT INTO OfertaMatriculasElectronicas (AnoLectivo, Fk_Curso, Fk_Disciplina, AnoEscolar) VALUES " +
+                "(2025, 0, 4, 6), (2025, 0, 5, 5), (2025, 0, 3, 0), (2025, 2, 4, 0), (2024, 0, 1, 6)");
+            SQL.Execute(BdItem.basico, "INSERT INTO OfertaComplementar (AnoLectivo, AnoEscolar, Fk_Disciplina, Activo) VALUES (2025, 6, 5, true), (2025, 6, 6, false)");
 
-            // Grade id 9 is the 5.º year; a student who passes goes on to the 6.º.
-            Assert.Equal("Geografia", Nomes(Get("OfertaEscolaBasico/2024/9/true"), "Disciplina"));
-            Assert.Equal("Música", Nomes(Get("OfertaEscolaBasico/2024/9/false"), "Disciplina"));
+            // Grade id 9 is the 5.º year; a student who passes goes on to the 6.º. Alemão is offered for every grade.
+            Assert.Equal("Alemão,Geografia", Nomes(Get("OfertaEscolaBasico/2024/9/true"), "Disciplina"));
+            Assert.Equal("Alemão,Música", Nomes(Get("OfertaEscolaBasico/2024/9/false"), "Disciplina"));
             Assert.Equal("Música", Nomes(Get("OfertaComplementarBasico/2024/9"), "Disciplina"));
         }
 

@@ -27,14 +27,14 @@ namespace ConsultaAlunos.Tests
             var token = DadosAplicacaoTests.TokenAna();
 
             var conta = JObject.Parse(Program.Send("GET", "/api/getInfo/1/1/1", token: token).Body);
-            Assert.Equal(new[] { "F1 150.00 € True", "R1 0.00 € True", "F7 150.00 € False" }, conta["listagem"].Select(l => $"{l["documentoId"]} {l["saldo"]} {l["pago"]}"));
-            Assert.Equal(("300.00 €", "150.00 €", "150.00 €"), ((string)conta["totalDebito"], (string)conta["totalCredito"], (string)conta["totalSaldo"]));
+            Assert.Equal(new[] { "F1 150,00 € True", "R1 0,00 € True", "F7 150,00 € False" }, conta["listagem"].Select(l => $"{l["documentoId"]} {l["saldo"]} {l["pago"]}"));
+            Assert.Equal(("300,00 €", "150,00 €", "150,00 €"), ((string)conta["totalDebito"], (string)conta["totalCredito"], (string)conta["totalSaldo"]));
 
             string Documento(string id) => new JObject { ["documentoId"] = id, ["alunoId"] = 1, ["tipoDocumento"] = "FT", ["documento"] = "FT 2024/7" }.ToString();
             var pdf = JObject.Parse(Program.Send("POST", "/api/getDocumento/", Documento("F7"), token).Body);
             var texto = Encoding.GetEncoding("ISO-8859-1").GetString(System.Convert.FromBase64String((string)pdf["rpt"]));
             Assert.Equal("FT 20247.pdf", (string)pdf["nomeRpt"]);
-            Assert.All(new[] { "(Documento: FT 2024/7)", "(Pendente: 150.00)", "(NIB: PT50 0001)" }, s => Assert.Contains(s, texto));
+            Assert.All(new[] { "(Documento: FT 2024/7)", "(Pendente: 150,00)", "(NIB: PT50 0001)" }, s => Assert.Contains(s, texto));
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/getDocumento/", Documento("F2"), token).Status);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/getInfo/2/2/1", token: token).Status);
         }

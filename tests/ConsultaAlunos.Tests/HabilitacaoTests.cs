@@ -29,10 +29,10 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.basico, "INSERT INTO NivelEnsino (Pk_NivelEnsino, Designacao, Codigo) VALUES (3, 'Básico', 'Basico'), (5, 'Secundário', 'Secundario')");
             SQL.Execute(BdItem.basico, "INSERT INTO TipoDisciplina (Pk_TipoDisciplina, Componente, Grupo) VALUES (1, 'Geral', 'Trienal'), (4, 'Específica', 'Bienal')");
             SQL.Execute(BdItem.basico, "INSERT INTO Habilitacao (Fk_Aluno, Nivel, Fk_Curso, DataConclusao, DataDiploma, Livro, Folha, NotaMedia, NotaMediaComEF, NotaMediaAcessoComEF, " +
-                "MediaSociocultural, MediaCientifica, MediaTecnologica, ECT, PAF) VALUES (1, 21, 1, '2016-06-30', NULL, NULL, NULL, 0, 0, 0, 0, 0, 0, 0, 0), " +
-                "(1, 23, 1, '2021-06-30', '2021-07-15', 'L3', '12', 3.8, 0, 0, 0, 0, 0, 0, 0), (1, 24, 2, NULL, '2024-07-20', 'L7', '40', 0, 15.8, 158, 0, 0, 0, 0, 0), " +
-                "(1, 26, 4, '2021-06-30', NULL, NULL, NULL, 0, 0, 0, 4, 3, 4, 4, 3), (1, 29, 4, '2023-06-30', NULL, NULL, NULL, 0, 0, 0, 14, 13, 15, 16, 12), " +
-                "(1, 28, 4, '2025-06-30', NULL, NULL, NULL, 0, 0, 0, 12, 14, 0, 8, 15), (2, 26, 4, NULL, NULL, NULL, NULL, 0, 0, 0, 4, 3, 4, 4, 3)");
+                "MediaSociocultural, MediaCientifica, MediaTecnologica, ECT, PAF) VALUES (1, 101, 1, '2016-06-30', NULL, NULL, NULL, 0, 0, 0, 0, 0, 0, 0, 0), " +
+                "(1, 103, 1, '2021-06-30', '2021-07-15', 'L3', '12', 3.8, 0, 0, 0, 0, 0, 0, 0), (1, 104, 2, NULL, '2024-07-20', 'L7', '40', 0, 15.8, 158, 0, 0, 0, 0, 0), " +
+                "(1, 106, 4, '2021-06-30', NULL, NULL, NULL, 0, 0, 0, 4, 3, 4, 4, 3), (1, 109, 4, '2023-06-30', NULL, NULL, NULL, 0, 0, 0, 14, 13, 15, 16, 12), " +
+                "(1, 108, 4, '2025-06-30', NULL, NULL, NULL, 0, 0, 0, 12, 14, 0, 8, 15), (2, 106, 4, NULL, NULL, NULL, NULL, 0, 0, 0, 4, 3, 4, 4, 3)");
             SQL.Execute(BdItem.basico, "INSERT INTO HabilitacaoNota (Fk_Habilitacao, Fk_Disciplina, AnoLectivo, AnoEscolar, Nota, Exame) VALUES " +
                 "(1, 2, 2015, 4, 'Muito Bom', NULL), (1, 1, 2015, 4, 'Bom', NULL), (1, 1, 2012, 1, '', NULL), (1, 1, 2013, 2, '', NULL), (1, 1, 2014, 3, '', NULL), " +
                 "(2, 1, 2019, 8, '4', NULL), (2, 1, 2020, 9, '4', '3'), (4, 1, 2019, 8, '3', NULL), (4, 1, 2020, 9, '4', '0'), (5, 1, 2022, 12, '15', '13'), (6, 3, 2023, 0, '14', NULL)");
@@ -55,7 +55,7 @@ namespace ConsultaAlunos.Tests
 
             var terceiro = Get("terceiro/1");
             Assert.Equal("4|4|3", string.Join("|", terceiro["Disciplinas"][0]["Nota8"], terceiro["Disciplinas"][0]["Nota9"], terceiro["Disciplinas"][0]["Exame"]));
-            Assert.Equal("15/07/2021 L3 12 3.8", $"{terceiro["Diploma"]} {terceiro["Livro"]} {terceiro["Folha"]} {terceiro["Media"]}");
+            Assert.Equal("15/07/2021 L3 12 3,8", $"{terceiro["Diploma"]} {terceiro["Livro"]} {terceiro["Folha"]} {terceiro["Media"]}");
             Assert.Equal(new[] { "", "2019", "2020" }, terceiro["AnosConclusao"].Select(a => (string)a["AnoLectivo"]));
 
             var segundo = Get("segundo/1");
@@ -90,7 +90,7 @@ namespace ConsultaAlunos.Tests
             Assert.Equal(new[] { "Português|Geral|Trienal|14||16|15|14|15|2023/24|False", "Geografia|Específica|Bienal|||||12|12|2022/23|True" },
                 hab["Disciplinas"].Select(d => string.Join("|", d["NomeDisciplina"], d["Componente"], d["Grupo"], d["Nota10"], d["Nota11"], d["Nota12"], d["CIF"], d["NotaExame"],
                     d["NotaFinal"], d["AnoConclusao"], d["Externo"])));
-            Assert.Equal("2021|2023|15.8|158|20/07/2024", $"{hab["AnoLectivo10"]}|{hab["AnoLectivo12"]}|{hab["MediaFinalComEF"]}|{hab["MediaAcessoComEF"]}|{hab["DataDiploma"]}");
+            Assert.Equal("2021|2023|15,8|158|20/07/2024", $"{hab["AnoLectivo10"]}|{hab["AnoLectivo12"]}|{hab["MediaFinalComEF"]}|{hab["MediaAcessoComEF"]}|{hab["DataDiploma"]}");
             Assert.True((bool)hab["ShowMediasSemEF"] && (bool)hab["ShowMediasAcesso"]);
             SQL.Execute(BdItem.Mensagens, "INSERT INTO Escola (NomeImpressao, Nif) VALUES ('Escola de testes', '500000000')");
             Assert.False((bool)Get("secundario/1/2")["ShowMediasAcesso"]);
@@ -113,14 +113,14 @@ namespace ConsultaAlunos.Tests
 
             // ECT and PAF passed (3 on the basic scale): a professional qualification, so no school mark; practical 0.7 ECT + 0.3 PAF.
             var terceiro = Get("cef/terceiro/1");
-            Assert.Equal("3.8||3.7|4||", $"{terceiro["ClassFinalCurso"]}|{terceiro["ClassEscolar"]}|{terceiro["MediaPratica"]}|{terceiro["Disciplinas"][0]["Nota9"]}|{terceiro["Disciplinas"][0]["NotaExame"]}|{terceiro["DataDipliomaPrettyPrint"]}");
+            Assert.Equal("3,8||3,7|4||", $"{terceiro["ClassFinalCurso"]}|{terceiro["ClassEscolar"]}|{terceiro["MediaPratica"]}|{terceiro["Disciplinas"][0]["Nota9"]}|{terceiro["Disciplinas"][0]["NotaExame"]}|{terceiro["DataDipliomaPrettyPrint"]}");
 
             var quisex = Get("cef/quisex/1");
-            Assert.Equal("14.6|14.4|14.8|15|13", $"{quisex["MediaFinal"]}|{quisex["MediaAcesso"]}|{quisex["MediaPratica"]}|{quisex["Disciplinas"][0]["Nota12"]}|{quisex["Disciplinas"][0]["NotaExame"]}");
+            Assert.Equal("14,6|14,4|14,8|15|13", $"{quisex["MediaFinal"]}|{quisex["MediaAcesso"]}|{quisex["MediaPratica"]}|{quisex["Disciplinas"][0]["Nota12"]}|{quisex["Disciplinas"][0]["NotaExame"]}");
 
             // ECT below 10: no professional qualification, the school mark is the sociocultural and scientific mean.
             var cfc = Get("cef/quacfc/1");
-            Assert.Equal("13|10.1|Geografia:14", $"{cfc["ClassEscolar"]}|{cfc["MediaPratica"]}|{cfc["Disciplinas"][0]["NomeDisciplina"]}:{cfc["Disciplinas"][0]["Nota"]}");
+            Assert.Equal("13|10,1|Geografia:14", $"{cfc["ClassEscolar"]}|{cfc["MediaPratica"]}|{cfc["Disciplinas"][0]["NomeDisciplina"]}:{cfc["Disciplinas"][0]["Nota"]}");
 
             // Not concluded: no final mark.
             var rui = JObject.Parse(Program.Send("GET", "/api/habilitacao/cef/terceiro/2", token: LoginTests.Token("admin", "segredo3")).Body);
@@ -132,7 +132,7 @@ namespace ConsultaAlunos.Tests
         public void Vocacional_GivesTheCoursesSubjectsAndModules()
         {
             Dados();
-            SQL.Execute(BdItem.basico, "INSERT INTO Habilitacao (Fk_Aluno, Nivel, Fk_Curso, DataConclusao, PAF, MediaCurso, MediaCursoDL139) VALUES (1, 31, 5, '2020-07-01', 4, 3.7, 3.5)");
+            SQL.Execute(BdItem.basico, "INSERT INTO Habilitacao (Fk_Aluno, Nivel, Fk_Curso, DataConclusao, PAF, MediaCurso, MediaCursoDL139) VALUES (1, 111, 5, '2020-07-01', 4, 3.7, 3.5)");
             SQL.Execute(BdItem.basico, "INSERT INTO HabilitacaoNota (Fk_Habilitacao, Fk_Disciplina, Fk_TipoDisciplina, AnoEscolar, Nota, Exame) VALUES (8, 1, 1, 9, '3.5', '')");
             SQL.Execute(BdItem.basico, "INSERT INTO HabilitacaoModulo (Fk_Habilitacao, Fk_Disciplina, AnoEscolar, Designacao, Nota, DataNota) VALUES " +
                 "(8, 1, 9, 'M2', '4', '2019-06-01'), (8, 1, 8, 'M1', '3', '2019-01-15')");
@@ -141,7 +141,7 @@ namespace ConsultaAlunos.Tests
                 .Select(c => $"{c["Id"]}:{c["Nome"]}")));
             var hab = Get("vocacional/1/5");
             Assert.Equal("2019/2020|01/07/2020|4|37|35|True", $"{hab["AnoLectivoConclusao"]}|{hab["DataConclusao"]}|{hab["PAF"]}|{hab["MediaCursoEmPontos"]}|{hab["MediaCursoDL139EmPontos"]}|{hab["IsBasico"]}");
-            Assert.Equal("Português|Geral|3.5|M1 8.º 3 15/01/2019,M2 9.º 4 01/06/2019", string.Join("|", hab["Disciplinas"][0]["NomeDisciplina"], hab["Disciplinas"][0]["Componente"],
+            Assert.Equal("Português|Geral|3,5|M1 8.º 3 15/01/2019,M2 9.º 4 01/06/2019", string.Join("|", hab["Disciplinas"][0]["NomeDisciplina"], hab["Disciplinas"][0]["Componente"],
                 hab["Disciplinas"][0]["Media"], string.Join(",", hab["Disciplinas"][0]["Modulos"].Select(m => $"{m["NomeModulo"]} {m["Ano"]} {m["Nota"]} {m["Data"]}"))));
             Assert.Equal(JTokenType.Null, Get("vocacional/1/2")["Disciplinas"].Type);
         }
@@ -166,7 +166,7 @@ namespace ConsultaAlunos.Tests
             Assert.Equal("1-1-2022-0-0-2-2024-2022-2025:Técnico de Informática", $"{curso["Id"]}:{curso["Nome"]}");
 
             var hab = Get("profissional/1/" + curso["Id"]);
-            Assert.Equal("17|16.1|2024/2025|20/07/2025|Programação:16", $"{hab["PAP"]}|{hab["MediaCurso"]}|{hab["AnoLectivoConclusao"]}|{hab["DataCartaCurso"]}|{hab["Disciplinas"][0]["NomeDisciplina"]}:{hab["Disciplinas"][0]["ClassFinal"]}");
+            Assert.Equal("17|16,1|2024/2025|20/07/2025|Programação:16", $"{hab["PAP"]}|{hab["MediaCurso"]}|{hab["AnoLectivoConclusao"]}|{hab["DataCartaCurso"]}|{hab["Disciplinas"][0]["NomeDisciplina"]}:{hab["Disciplinas"][0]["ClassFinal"]}");
             Assert.Equal(new[] { "1 - Algoritmia|10.º|14|2023-01-20|True", "2 - Bases de dados|12.º|||False" },
                 hab["Disciplinas"][0]["Modulos"].Select(m => string.Join("|", m["NomeModulo"], m["Ano"], m["Nota"], m["Data"], m["NotaEquivalencia"])));
 
@@ -189,7 +189,7 @@ namespace ConsultaAlunos.Tests
             Assert.Equal("1:EFA Secundário", string.Join(",", JArray.Parse(Program.Send("GET", "/api/habilitacao/recorrente/cursos/1", token: DadosAplicacaoTests.TokenAna()).Body)
                 .Select(c => $"{c["Id"]}:{c["Nome"]}")));
             var hab = Get("recorrente/1/1");
-            Assert.Equal("14.5|145|2019/2020|01/07/2020", $"{hab["MediaFinalCurso"]}|{hab["MediaFinalCursoPontos"]}|{hab["AnoLectivoConclusao"]}|{hab["DataCartaCurso"]}");
+            Assert.Equal("14,5|145|2019/2020|01/07/2020", $"{hab["MediaFinalCurso"]}|{hab["MediaFinalCursoPontos"]}|{hab["AnoLectivoConclusao"]}|{hab["DataCartaCurso"]}");
             Assert.Equal(new[] { "Ciência|E|14|STC5 14 02/02/2020 True", "Cidadania|G|15|CP1 15  False" }, hab["Disciplinas"].Select(d => string.Join("|", d["NomeDisciplina"], d["Formacao"],
                 d["ClassFinal"], string.Join(",", d["Modulos"].Select(m => $"{m["NomeModulo"]} {m["Nota"]} {m["Data"]} {m["AprovacaoAdm"]}")))));
             Assert.Equal(JTokenType.Null, Get("recorrente/1/2")["Disciplinas"].Type);

@@ -36,41 +36,40 @@ namespace InovarServices.DALDTOs
     {
         public DTOCursos() { }
 
-        public DTOCursos(int pk_Curso, string nome, string abreviatura, string decretoLei, int fk_NivelEnsino, string nivelEnsino, string portaria, bool vocacional,
+        public DTOCursos(int idCurso, string nome, string abreviatura, string decretoLei, int fk_NivelEnsino, string nivelEnsino, string portaria, bool vocacional,
             string codigoNivelEnsino, int numeroAnos, bool cef, bool secundario, int anoLectivoInicio, int anoLectivoFim, int ordem, int codigo_Interno, bool cursoOficial)
         {
-            Pk_Curso = pk_Curso; Nome = nome; Abreviatura = abreviatura; DecretoLei = decretoLei; FK_NivelEnsino = fk_NivelEnsino; NivelEnsino = nivelEnsino;
+            IdCurso = idCurso; Nome = nome; Abreviatura = abreviatura; DecretoLei = decretoLei; FK_NivelEnsino = fk_NivelEnsino; NivelEnsino = nivelEnsino;
             Portaria = portaria; Vocacional = vocacional; CodigoNivelEnsino = codigoNivelEnsino; NumeroAnos = numeroAnos; CEF = cef; Secundario = secundario;
             AnoLectivoInicio = anoLectivoInicio; AnoLectivoFim = anoLectivoFim; Ordem = ordem; Codigo_Interno = codigo_Interno; CursoOficial = cursoOficial;
         }
 
-        public int Pk_Curso { get; set; }
-        public string Nome { get; set; }
         public string Abreviatura { get; set; }
         public string DecretoLei { get; set; }
         public string Portaria { get; set; }
-        public int FK_NivelEnsino { get; set; }
         /// <summary>The teaching level's name and code (NivelEnsino).</summary>
         public string NivelEnsino { get; set; }
         public string CodigoNivelEnsino { get; set; }
         public bool Vocacional { get; set; }
         public bool CEF { get; set; }
-        public bool Secundario { get; set; }
         /// <summary>The years the course lasts.</summary>
         public int NumeroAnos { get; set; }
-        /// <summary>The first and last school years the course is offered in.</summary>
+        /// <summary>The first and last school years the course is offered in (0 for no end).</summary>
         public int AnoLectivoInicio { get; set; }
         public int AnoLectivoFim { get; set; }
         public int Ordem { get; set; }
         public int Codigo_Interno { get; set; }
         public bool CursoOficial { get; set; }
 
-        /// <summary>The basic database's courses offered in the school year (@p0) that meet the condition, with their level, in order.</summary>
+        /// <summary>The condition of a course offered in the school year @p0.</summary>
+        internal const string EmCurso = "c.AnoLectivoInicio <= @p0 AND (c.AnoLectivoFim = 0 OR c.AnoLectivoFim >= @p0)";
+
+        /// <summary>The basic database's courses that meet the condition (on the school year @p0 and the other values), with their level, in order.</summary>
         internal static List<DTOCursos> Lista(string condicao, int anoLectivo, params object[] valores)
         {
             return Sql.Q(BdItem.basico,
                 "SELECT c.*, n.Designacao AS NivelEnsino, n.Codigo AS CodigoNivelEnsino FROM Curso c LEFT JOIN NivelEnsino n ON n.Pk_NivelEnsino = c.Fk_NivelEnsino " +
-                "WHERE @p0 BETWEEN c.AnoLectivoInicio AND c.AnoLectivoFim AND (" + condicao + ") ORDER BY c.Ordem, c.Nome", new object[] { anoLectivo }.Concat(valores).ToArray())
+                "WHERE " + condicao + " ORDER BY c.Ordem, c.Nome", new object[] { anoLectivo }.Concat(valores).ToArray())
                 .Rows.Cast<DataRow>().Select(r => new DTOCursos(Convert.ToInt32(r["Pk_Curso"]), r["Nome"] as string ?? "", r["Abreviatura"] as string ?? "",
                     r["DecretoLei"] as string ?? "", Convert.ToInt32(r["Fk_NivelEnsino"]), r["NivelEnsino"] as string ?? "", r["Portaria"] as string ?? "", (bool)r["Vocacional"],
                     r["CodigoNivelEnsino"] as string ?? "", Convert.ToInt32(r["NumeroAnos"]), (bool)r["CEF"], (r["CodigoNivelEnsino"] as string) == "Secundario",
@@ -79,7 +78,7 @@ namespace InovarServices.DALDTOs
         }
     }
 
-    /// <summary>A subject of a course's curriculum (MatrizCurricular): its option group and whether it is active.</summary>
+    /// <summary>A subject of a course's curriculum (CursoDisciplina): its option group and whether it is active.</summary>
     public partial class DTODisciplinasCurriculo
     {
         public int Pk_Disciplina { get; set; }
@@ -88,31 +87,20 @@ namespace InovarServices.DALDTOs
         public bool Activo { get; set; }
     }
 
-    /// <summary>A secondary subject of a course's curriculum and its type (TipoDisciplina).</summary>
-    public partial class DTODisciplinasSecundarioOferta
-    {
-        public int fk_disciplina { get; set; }
-        public string Disciplina { get; set; }
-        public int fk_grupoopcaodisciplinar { get; set; }
-        public int fk_tipodisciplina { get; set; }
-    }
-
-    /// <summary>A subject the school offers in a school grade (OfertaDisciplina).</summary>
-    public partial class DTODisciplinasOferta
-    {
-        public int IdDisciplina { get; set; }
-        public string Disciplina { get; set; }
-    }
 }
 
 namespace InovarServices.EnsinoBasico
 {
     public partial class CurriculosServiceNovoLayout
     {
-        /// <summary>The courses offered in the school year, of the kinds asked for: vocational (both levels), secondary and the other (basic) ones.</summary>
+        /// <summary>
+        /// The courses with their teaching level: the basic ones, the vocational ones (both levels) and the secondary ones as asked;
+        /// activos only those offered in the school year.
+        /// </summary>
         /// <param name="idEscola">The basic database serves one school.</param>
-        public List<DTOCursos> DaListaNivelEnsinoECursos(int idEscola, bool basico, bool vocacionais, bool secundario, int anoLectivo) =>
-            DTOCursos.Lista("CASE WHEN c.Vocacional THEN @p1 WHEN n.Codigo = 'Secundario' THEN @p3 ELSE @p2 END", anoLectivo, vocacionais, basico, secundario);
+        public List<DTOCursos> DaListaNivelEnsinoECursos(int idEscola, bool activos, bool vocacionais, bool secundario, int anoLectivo) =>
+            DTOCursos.Lista("(NOT @p1 OR " + DTOCursos.EmCurso + ") AND CASE WHEN c.Vocacional THEN @p2 WHEN n.Codigo = 'Secundario' THEN @p3 ELSE true END",
+                anoLectivo, activos, vocacionais, secundario);
     }
 
     public partial class CurriculosService
@@ -121,7 +109,7 @@ namespace InovarServices.EnsinoBasico
         public List<DTODisciplinasCurriculo> DaListaDisciplinasDoCurriculo(int idCurso)
         {
             return Sql.Q(BdItem.basico,
-                "SELECT d.Pk_Disciplina, d.NomeExtenso, m.Fk_GrupoOpcaoDisciplinar, m.Activo FROM MatrizCurricular m JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
+                "SELECT d.Pk_Disciplina, d.NomeExtenso, m.Fk_GrupoOpcaoDisciplinar, m.Activo FROM CursoDisciplina m JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
                 "WHERE m.Fk_Curso = @p0 ORDER BY d.Ordem, d.NomeExtenso", idCurso)
                 .Rows.Cast<DataRow>().Select(r => new DTODisciplinasCurriculo
                 {
@@ -145,23 +133,17 @@ namespace InovarServices.EnsinoSecundario
 {
     public partial class CurriculosService
     {
-        /// <summary>The subjects of the secondary course's curriculum with their type.</summary>
-        public List<DTODisciplinasSecundarioOferta> DaListaDisciplinasSecundario(int idCurso) => Disciplinas(idCurso, false);
-
-        /// <summary>The subjects of the course's curriculum a student chooses among (those of an option group).</summary>
-        public List<DTODisciplinasSecundarioOferta> DaListaDisciplinasSecundarioOfertaDeEscolha(int idCurso) => Disciplinas(idCurso, true);
-
-        private static List<DTODisciplinasSecundarioOferta> Disciplinas(int idCurso, bool deEscolha)
+        /// <summary>The active subjects of the secondary course's curriculum (CursoDisciplina) with their type.</summary>
+        public List<DTODisciplinasSecundarioOferta> DaListaDisciplinasSecundario(int idCurso)
         {
             return Sql.Q(BdItem.basico,
-                "SELECT m.Fk_Disciplina, d.NomeExtenso, m.Fk_GrupoOpcaoDisciplinar, COALESCE(t.Fk_TipoDisciplina, 0) AS Fk_TipoDisciplina FROM MatrizCurricular m " +
-                "JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina LEFT JOIN CorrespondenciaTipoDisciplinasSecundario t ON t.Fk_MatrizCurricular = m.Pk_MatrizCurricular " +
-                "WHERE m.Fk_Curso = @p0 AND m.Activo AND (NOT @p1 OR m.Fk_GrupoOpcaoDisciplinar > 0) ORDER BY d.Ordem, d.NomeExtenso", idCurso, deEscolha)
+                "SELECT m.Fk_Disciplina, d.NomeExtenso, m.Fk_TipoDisciplina FROM CursoDisciplina m JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
+                "WHERE m.Fk_Curso = @p0 AND m.Activo ORDER BY d.Ordem, d.NomeExtenso", idCurso)
                 .Rows.Cast<DataRow>().Select(r => new DTODisciplinasSecundarioOferta
                 {
-                    fk_disciplina = Convert.ToInt32(r["Fk_Disciplina"]),
+                    IdCurso = idCurso,
+                    IdDisciplina = Convert.ToInt32(r["Fk_Disciplina"]),
                     Disciplina = r["NomeExtenso"] as string ?? "",
-                    fk_grupoopcaodisciplinar = Convert.ToInt32(r["Fk_GrupoOpcaoDisciplinar"]),
                     fk_tipodisciplina = Convert.ToInt32(r["Fk_TipoDisciplina"]),
                 }).ToList();
         }
@@ -176,20 +158,21 @@ namespace InovarServices.Consulta
 {
     public partial class RenovaMatriculaService
     {
-        /// <summary>The school's own offer (its curricular area) for the grade the student goes on to: the next one when transita.</summary>
-        public List<DTODisciplinasOferta> GetListaAreaCurricular(int anoLectivo, int ano, bool transita) => Oferta(anoLectivo, transita ? ano + 1 : ano, false, true);
+        /// <summary>
+        /// The school's own offer (OfertaMatriculasElectronicas of no course) for the grade the student goes on to, the next one when
+        /// transita: the subjects offered for that grade or for every grade (AnoEscolar 0).
+        /// </summary>
+        public List<DTODisciplinasOferta> GetListaAreaCurricular(int anoLectivo, int ano, bool transita) => Lista(
+            "SELECT o.Fk_Disciplina, d.NomeExtenso FROM OfertaMatriculasElectronicas o JOIN Disciplina d ON d.Pk_Disciplina = o.Fk_Disciplina " +
+            "WHERE o.AnoLectivo = @p0 AND o.Fk_Curso = 0 AND o.AnoEscolar IN (0, @p1) ORDER BY d.Ordem, d.NomeExtenso", anoLectivo, transita ? ano + 1 : ano);
 
-        /// <summary>The complementary offer of the school grade; apenasActivas leaves out those the school no longer offers.</summary>
-        public List<DTODisciplinasOferta> GetListaOfertaComplementar(int anoLectivo, int ano, bool apenasActivas) => Oferta(anoLectivo, ano, true, apenasActivas);
+        /// <summary>The complementary offer of the school grade (OfertaComplementar); apenasActivas leaves out those the school no longer offers.</summary>
+        public List<DTODisciplinasOferta> GetListaOfertaComplementar(int anoLectivo, int ano, bool apenasActivas) => Lista(
+            "SELECT o.Fk_Disciplina, d.NomeExtenso FROM OfertaComplementar o JOIN Disciplina d ON d.Pk_Disciplina = o.Fk_Disciplina " +
+            "WHERE o.AnoLectivo = @p0 AND o.AnoEscolar = @p1 AND (o.Activo OR NOT @p2) ORDER BY d.Ordem, d.NomeExtenso", anoLectivo, ano, apenasActivas);
 
-        private static List<DTODisciplinasOferta> Oferta(int anoLectivo, int ano, bool complementar, bool apenasActivas)
-        {
-            return Sql.Q(BdItem.basico,
-                "SELECT o.Fk_Disciplina, d.NomeExtenso FROM OfertaDisciplina o JOIN Disciplina d ON d.Pk_Disciplina = o.Fk_Disciplina " +
-                "WHERE o.AnoLectivo = @p0 AND o.AnoEscolar = @p1 AND o.Complementar = @p2 AND (o.Activo OR NOT @p3) ORDER BY d.Ordem, d.NomeExtenso",
-                anoLectivo, ano, complementar, apenasActivas)
-                .Rows.Cast<DataRow>().Select(r => new DTODisciplinasOferta { IdDisciplina = Convert.ToInt32(r["Fk_Disciplina"]), Disciplina = r["NomeExtenso"] as string ?? "" }).ToList();
-        }
+        private static List<DTODisciplinasOferta> Lista(string sql, params object[] valores) => Sql.Q(BdItem.basico, sql, valores).Rows.Cast<DataRow>()
+            .Select(r => new DTODisciplinasOferta { IdDisciplina = Convert.ToInt32(r["Fk_Disciplina"]), Disciplina = r["NomeExtenso"] as string ?? "", Oferta = true }).ToList();
     }
 
     public partial class RenovaMatricula10anoService
@@ -202,7 +185,7 @@ namespace InovarServices.Consulta
         {
             var idCurso = Sql.Scalar(BdItem.basico,
                 "SELECT Fk_Curso FROM ClassificacaoSecundario WHERE Fk_Aluno = @p0 AND AnoLectivo <= @p1 AND Fk_Curso > 0 ORDER BY AnoLectivo DESC LIMIT 1", idAluno, anoLectivo);
-            return idCurso == null ? null : DTOCursos.Lista("c.Pk_Curso = @p1", anoLectivo, idCurso).FirstOrDefault();
+            return idCurso == null ? null : DTOCursos.Lista(DTOCursos.EmCurso + " AND c.Pk_Curso = @p1", anoLectivo, idCurso).FirstOrDefault();
         }
     }
 }
@@ -218,7 +201,7 @@ namespace ConsultaAlunos.Controllers.ConsultaAlunosController
             return Sql.Q(BdItem.profissional, "SELECT Pk_Curso, Designacao, AnoInicio, AnoFim FROM Curso WHERE AnoInicio = @p0 ORDER BY Designacao", anoLectivo)
                 .Rows.Cast<DataRow>().Select(r => new DTOCursos
                 {
-                    Pk_Curso = Convert.ToInt32(r["Pk_Curso"]),
+                    IdCurso = Convert.ToInt32(r["Pk_Curso"]),
                     Nome = r["Designacao"] as string ?? "",
                     AnoLectivoInicio = Convert.ToInt32(r["AnoInicio"]),
                     AnoLectivoFim = Convert.ToInt32(r["AnoFim"]),
@@ -226,9 +209,9 @@ namespace ConsultaAlunos.Controllers.ConsultaAlunosController
                 }).ToList();
         }
 
-        public List<DTOCursos> GetListaCursosVocacional(int anoLectivo) => DTOCursos.Lista("c.Vocacional", anoLectivo);
+        public List<DTOCursos> GetListaCursosVocacional(int anoLectivo) => DTOCursos.Lista(DTOCursos.EmCurso + " AND c.Vocacional", anoLectivo);
 
-        public List<DTOCursos> GetListaCursosCEF(int anoLectivo) => DTOCursos.Lista("c.CEF", anoLectivo);
+        public List<DTOCursos> GetListaCursosCEF(int anoLectivo) => DTOCursos.Lista(DTOCursos.EmCurso + " AND c.CEF", anoLectivo);
     }
 
     public static partial class CursoArtisticoHelper

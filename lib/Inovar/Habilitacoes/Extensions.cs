@@ -29,7 +29,7 @@ namespace InovarMais.Core.Extensions.Dates
 
 namespace InovarMais.Core.Extensions.Data
 {
-    public static class DataTables
+    public static class DataTableDicionarios
     {
         /// <summary>The table's rows as key column (a whole number) → value column (its text).</summary>
         public static Dictionary<int, string> ToDictionary(this DataTable table, string chave, string valor)

@@ -16,7 +16,8 @@ namespace InovarServices.Enumeracoes
         Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2,
         CursosEFA = 3, Efa = 3, Recorrente = 3, Formacao = 3,
         Normal = 1, RegimeRegular = 1, ProfissionalRecorrente = 3,
-        /// <summary>Regular secondary teaching, its own value where the code tells it from basic, vocational and recurrent.</summary>
+        BASICO = 1, Ensino_Regular = 1, EREGULAR = 1, Ensino_Recorrente_Por_Unidades_Capitalizaveis = 3,
+        /// <summary>Secondary courses of the regular school (their enrolments are in the regular database).</summary>
         Secundario = 4,
     }
 }

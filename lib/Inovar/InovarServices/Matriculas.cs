@@ -28,7 +28,7 @@ namespace InovarServices
     public interface IDadosExtraTurmaService
     {
         /// <summary>The kinds of settings a class's extra data (Turma.DadosExtra) holds.</summary>
-        enum Key { ConfigSumariosFuturos, ConfigTurmaAvaliacao, ConfigMomentosAvTurma }
+        enum Key { ConfigSumariosFuturos, ConfigTurmaAvaliacao, ConfigMomentosAvTurma, Comportamento }
 
         T Get<T>(int idTurma) where T : class, new();
         T Get<T>(string dadosExtra) where T : class, new();
@@ -47,7 +47,8 @@ namespace InovarServices
         /// <summary>The key each settings class is kept under.</summary>
         private static string Chave(Type tipo) =>
             tipo == typeof(ConfigTurmaSumario) ? nameof(IDadosExtraTurmaService.Key.ConfigSumariosFuturos)
-            : tipo == typeof(ConfigTurmaAvaliacaoSemestres) ? nameof(IDadosExtraTurmaService.Key.ConfigMomentosAvTurma) : tipo.Name;
+            : tipo == typeof(ConfigTurmaAvaliacaoSemestres) ? nameof(IDadosExtraTurmaService.Key.ConfigMomentosAvTurma)
+            : tipo == typeof(ConfigTurmaComportamento) ? nameof(IDadosExtraTurmaService.Key.Comportamento) : tipo.Name;
 
         private string DadosExtra(int idTurma) => Sql.Scalar(Bd, "SELECT DadosExtra FROM Turma WHERE Pk_Turma = @p0", idTurma) as string;
 
@@ -170,9 +171,10 @@ namespace InovarServices.EnsinoBasico
         Pre = 7, Jardim = 8, PREscolar = 9, CEF = 10, ENSINO_BASICO_3_CICLO = 11, ENSINO_BASICO_SECUNDARIO_3CICLO = 12,
         PreEscolar = 13, PréEscolar = 13, PrimeiroCiclo = 14, SegundoCiclo = 15, TerceiroCiclo = 16, CATL = 17,
         OpçãoCiclo9anos = 18, Opção10anos = 19, CursoIndividual__EAVCompetencias = 20,
+        Preparatorio3Ano = 21,
         // The steps of a student's path (Habilitacao.Nivel of the basic database).
-        _1Ciclo = 21, _2Ciclo = 22, _3Ciclo = 23, _Secundario = 24, _2CicloCEF = 25, _3CicloCEF = 26, _CEF4 = 27, _CEFCFC = 28, _CEF5 = 29, _CEF6 = 30,
-        _Vocaciona = 31,
+        _1Ciclo = 101, _2Ciclo = 102, _3Ciclo = 103, _Secundario = 104, _2CicloCEF = 105, _3CicloCEF = 106, _CEF4 = 107, _CEFCFC = 108, _CEF5 = 109,
+        _CEF6 = 110, _Vocaciona = 111,
     }
 
     public partial class TurmaServiceNovoLayout

@@ -1,6 +1,7 @@
 -- 300 (Habilitacoes): the student's qualification records per cycle or course (Habilitacao, Nivel one of the path steps),
 -- their subjects' marks per school grade (HabilitacaoNota; the secondary ones in ClassificacaoSecundario) and modules;
--- the subjects' types, the courses, their curricula (MatrizCurricular) and the school's offer per school grade.
+-- the subjects' types, the courses, their curricula (CursoDisciplina: option group, active), the grade of the school's offer
+-- (AnoEscolar, 0 for every grade) and the complementary offer per school grade.
 CREATE TABLE IF NOT EXISTS Habilitacao (Pk_Habilitacao serial PRIMARY KEY);
 ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS Fk_Aluno int NOT NULL DEFAULT 0;
 ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS Nivel int NOT NULL DEFAULT 0;
@@ -59,21 +60,20 @@ ALTER TABLE Curso ADD COLUMN IF NOT EXISTS Vocacional boolean NOT NULL DEFAULT f
 ALTER TABLE Curso ADD COLUMN IF NOT EXISTS CEF boolean NOT NULL DEFAULT false;
 ALTER TABLE Curso ADD COLUMN IF NOT EXISTS ArtisticoArticulado boolean NOT NULL DEFAULT false;
 ALTER TABLE Curso ADD COLUMN IF NOT EXISTS AnoLectivoInicio int NOT NULL DEFAULT 0;
-ALTER TABLE Curso ADD COLUMN IF NOT EXISTS AnoLectivoFim int NOT NULL DEFAULT 9999;
+ALTER TABLE Curso ADD COLUMN IF NOT EXISTS AnoLectivoFim int NOT NULL DEFAULT 0;
 ALTER TABLE Curso ADD COLUMN IF NOT EXISTS Ordem int NOT NULL DEFAULT 0;
 ALTER TABLE Curso ADD COLUMN IF NOT EXISTS Codigo_Interno int NOT NULL DEFAULT 0;
 ALTER TABLE Curso ADD COLUMN IF NOT EXISTS CursoOficial int NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS MatrizCurricular (Pk_MatrizCurricular serial PRIMARY KEY);
-ALTER TABLE MatrizCurricular ADD COLUMN IF NOT EXISTS Fk_Curso int NOT NULL DEFAULT 0;
-ALTER TABLE MatrizCurricular ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
-ALTER TABLE MatrizCurricular ADD COLUMN IF NOT EXISTS Fk_GrupoOpcaoDisciplinar int NOT NULL DEFAULT 0;
-ALTER TABLE MatrizCurricular ADD COLUMN IF NOT EXISTS Activo boolean NOT NULL DEFAULT true;
-CREATE TABLE IF NOT EXISTS CorrespondenciaTipoDisciplinasSecundario (Pk_CorrespondenciaTipoDisciplinasSecundario serial PRIMARY KEY);
-ALTER TABLE CorrespondenciaTipoDisciplinasSecundario ADD COLUMN IF NOT EXISTS Fk_MatrizCurricular int NOT NULL DEFAULT 0;
-ALTER TABLE CorrespondenciaTipoDisciplinasSecundario ADD COLUMN IF NOT EXISTS Fk_TipoDisciplina int NOT NULL DEFAULT 0;
-CREATE TABLE IF NOT EXISTS OfertaDisciplina (Pk_OfertaDisciplina serial PRIMARY KEY);
-ALTER TABLE OfertaDisciplina ADD COLUMN IF NOT EXISTS AnoLectivo int NOT NULL DEFAULT 0;
-ALTER TABLE OfertaDisciplina ADD COLUMN IF NOT EXISTS AnoEscolar int NOT NULL DEFAULT 0;
-ALTER TABLE OfertaDisciplina ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
-ALTER TABLE OfertaDisciplina ADD COLUMN IF NOT EXISTS Complementar boolean NOT NULL DEFAULT false;
-ALTER TABLE OfertaDisciplina ADD COLUMN IF NOT EXISTS Activo boolean NOT NULL DEFAULT true;
+CREATE TABLE IF NOT EXISTS CursoDisciplina (Pk_CursoDisciplina serial PRIMARY KEY);
+ALTER TABLE CursoDisciplina ADD COLUMN IF NOT EXISTS Fk_Curso int NOT NULL DEFAULT 0;
+ALTER TABLE CursoDisciplina ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
+ALTER TABLE CursoDisciplina ADD COLUMN IF NOT EXISTS Fk_TipoDisciplina int NOT NULL DEFAULT 0;
+ALTER TABLE CursoDisciplina ADD COLUMN IF NOT EXISTS Fk_GrupoOpcaoDisciplinar int NOT NULL DEFAULT 0;
+ALTER TABLE CursoDisciplina ADD COLUMN IF NOT EXISTS Activo boolean NOT NULL DEFAULT true;
+CREATE TABLE IF NOT EXISTS OfertaMatriculasElectronicas (Pk_OfertaMatriculasElectronicas serial PRIMARY KEY);
+ALTER TABLE OfertaMatriculasElectronicas ADD COLUMN IF NOT EXISTS AnoEscolar int NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS OfertaComplementar (Pk_OfertaComplementar serial PRIMARY KEY);
+ALTER TABLE OfertaComplementar ADD COLUMN IF NOT EXISTS AnoLectivo int NOT NULL DEFAULT 0;
+ALTER TABLE OfertaComplementar ADD COLUMN IF NOT EXISTS AnoEscolar int NOT NULL DEFAULT 0;
+ALTER TABLE OfertaComplementar ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
+ALTER TABLE OfertaComplementar ADD COLUMN IF NOT EXISTS Activo boolean NOT NULL DEFAULT true;
