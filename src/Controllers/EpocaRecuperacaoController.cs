@@ -22,6 +22,8 @@ using SubSonic;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DB = InovarDal.DALIDENT.DB;
+using Escola = InovarDal.DALIDENT.Escola;
 
 
 namespace ConsultaAlunos.Controllers
@@ -425,7 +427,6 @@ namespace ConsultaAlunos.Controllers
             };    
         }
 
-    }
 
     /// <summary>
     /// Subject as sent to the client, with its modules sorted by module code.
@@ -497,4 +498,5 @@ namespace ConsultaAlunos.Controllers
     }
 
     
+    }
 }

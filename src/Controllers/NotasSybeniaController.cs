@@ -12,6 +12,8 @@ using Nancy;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Enumeracoes = InovarServices.Enumeracoes;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Controllers
 {
@@ -52,7 +54,7 @@ namespace ConsultaAlunos.Controllers
             MatriculaService vMatriculaService = new MatriculaService();
             TestesLoader vTestesLoader = new TestesLoader();
             Escalas escalas = new Escalas();
-            Avaliacao avaliacao = new Avaliacao();
+            Models.Instrumentos.Avaliacao avaliacao = new Models.Instrumentos.Avaliacao();
             List<MediaDominioTransvesal> res = new List<MediaDominioTransvesal>();
 
             MatriculaService.StudentDetail studentDetail = vMatriculaService.GetStudentDetails(matriculaId, Enumeracoes.TiposEnsino.Profissional);

@@ -6,6 +6,7 @@ using ConsultaAlunos.Models.Conf;
 using System;
 using System.Linq;
 using InovarProfissionalDAL.DALDTOs;
+using Enumeracoes = InovarServices.Enumeracoes;
 
 namespace ConsultaAlunos.Controllers
 {

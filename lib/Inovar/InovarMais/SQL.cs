@@ -10,8 +10,8 @@ namespace InovarMais.Core.Shared
     public enum BdItem
     {
         Ident, Mensagens, basico, sase, efa, fmodulares, imagens, misi, pessoal, profissional, recorrentes, utilizadores,
-        /// <summary>Other names: Membership is the accounts database (utilizadores), GLOBAL_ the school-wide one (Ident).</summary>
-        Membership, GLOBAL_
+        /// <summary>Other names: Membership is the accounts database (utilizadores), GLOBAL_ the school-wide one (Ident), Profissional the vocational one.</summary>
+        Membership, GLOBAL_, Profissional
     }
 }
 
@@ -35,6 +35,7 @@ namespace InovarMais.Core
         {
             if (bd == BdItem.Membership) return GetConnectionString(BdItem.utilizadores);
             if (bd == BdItem.GLOBAL_) return GetConnectionString(BdItem.Ident);
+            if (bd == BdItem.Profissional) return GetConnectionString(BdItem.profissional);
             lock (connections)
             {
                 if (connections.TryGetValue(bd, out var cs) && !string.IsNullOrWhiteSpace(cs)) return cs;
@@ -65,7 +66,10 @@ namespace InovarMais.Core
             return cnn;
         }
 
-        /// <summary>Runs a query and returns its rows; values are passed as @p0, @p1...</summary>
+        /// <summary>A value passed under its own name (@name in the SQL).</summary>
+        public static NpgsqlParameter Parameter(string name, object value) => new NpgsqlParameter(name, value ?? DBNull.Value);
+
+        /// <summary>Runs a query and returns its rows; values are passed as @p0, @p1... (a Parameter under its own name).</summary>
         public static DataTable Q(BdItem bd, string sql, params object[] values)
         {
             using (var cnn = Open(bd))
@@ -102,7 +106,8 @@ namespace InovarMais.Core
             var cmd = new NpgsqlCommand(sql, cnn);
             for (int i = 0; i < values.Length; i++)
             {
-                cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+                if (values[i] is NpgsqlParameter named) cmd.Parameters.Add(named);
+                else cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
             }
             return cmd;
         }

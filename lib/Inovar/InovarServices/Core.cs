@@ -12,8 +12,10 @@ namespace InovarServices.Enumeracoes
     /// <summary>The teaching types; the number is the subsystem (1 regular, 2 vocational, 3 adult/recurrent).</summary>
     public enum TiposEnsino
     {
-        Regular = 1, EnsinoRegular = 1, Basico = 1, Ensino_Básico = 1, EnsinoBasico = 1, ENSINO_BASICO = 1,
-        Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2,
+        Regular = 1, EnsinoRegular = 1, Basico = 1, Ensino_Básico = 1, EnsinoBasico = 1, ENSINO_BASICO = 1, BASICO = 1, BasicoN1 = 1, Primario = 1,
+        /// <summary>Secondary education of the regular school (its enrolments are in the regular database).</summary>
+        SECUNDARIO = 1,
+        Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2, EnsinoProfissional = 2, ProfissionalN1 = 2, Curso = 2,
         CursosEFA = 3, Efa = 3, Recorrente = 3,
     }
 }

@@ -46,7 +46,7 @@ namespace InovarServices
 namespace Pedagogico.Common { internal static class TmpMarker {} }
 namespace InovarServices.EnsinoBasico.ParametroAvaliacao
 {
-    public enum TipoParametro { Todos = 0, Quantitativa = 1, QualitativaSim = 2, QualitativaNao = 3, Global = 4, Avaliacao = 4 }
+    public enum TipoParametro { Todos = 0, Nenhum = 0, Quantitativa = 1, QualitativaSim = 2, QualitativaNao = 3, Global = 4, Avaliacao = 4 }
 }
 
 namespace InovarServices.EnsinoBasico

@@ -67,7 +67,7 @@ namespace ConsultaAlunos.Controllers.Admin
             var svcAlunos = new InovarServices.Consulta.MatriculaService();
             var loaderTestes = new InovarServices.Consulta.TestesLoader();
             var testesGlobais = new Escalas();
-            var notasProvas = new Avaliacao();
+            var notasProvas = new Models.Instrumentos.Avaliacao();
             var grafico = new MyGrafico();
 
             grafico.serieNameEu = "Eu";
@@ -364,7 +364,7 @@ namespace ConsultaAlunos.Controllers.Admin
             var svcAlunos = new InovarServices.Consulta.MatriculaService();
             var loaderTestes = new InovarServices.Consulta.TestesLoader();
             var testesGlobais = new Escalas();
-            var notasProvas = new Avaliacao();
+            var notasProvas = new Models.Instrumentos.Avaliacao();
             var grafico = new MyGrafico();
 
             grafico.serieNameEu = "Eu";

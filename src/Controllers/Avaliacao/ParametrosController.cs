@@ -5,6 +5,7 @@ using InovarServices.Enumeracoes;
 using Nancy;
 using System.Collections.Generic;
 using System.Linq;
+using DTOParametroAvaliacaoNota = InovarServices.DALDTOs.DTOParametroAvaliacaoNota;
 
 namespace ConsultaAlunos.Controllers.Avaliacao
 {

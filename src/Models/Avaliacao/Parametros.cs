@@ -12,6 +12,7 @@ using InovarServices.Enumeracoes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Models.Avaliacao
 {
@@ -36,7 +37,7 @@ namespace ConsultaAlunos.Models.Avaliacao
             else
             {
                 var ps = new InovarServices.EnsinoBasico.ProfessorService();
-                var ps2 = new InovarServices.EnsinoSecundario.ProfessorService();
+                var ps2 = new InovarServices.EnsinoBasico.ProfessorService();
 
                 var turma = new ConsultaAlunos.Models.Conf.Turma(aluno.TurmaId, tipoEnsino);
                 // Classes organised in semesters use the semester rules, which depend on the
@@ -90,7 +91,7 @@ namespace ConsultaAlunos.Models.Avaliacao
         {
             var ms = new MatriculaService();
             var ps = new InovarServices.EnsinoBasico.ProfessorService();
-            var ps2 = new InovarServices.EnsinoSecundario.ProfessorService();
+            var ps2 = new InovarServices.EnsinoBasico.ProfessorService();
 
             var aluno = ms.GetStudentDetails(matriculaId, tipoEnsino);
 
@@ -168,7 +169,7 @@ namespace ConsultaAlunos.Models.Avaliacao
             }
 
             var ps = new InovarServices.EnsinoBasico.ProfessorService();
-            var ps2 = new InovarServices.EnsinoSecundario.ProfessorService();
+            var ps2 = new InovarServices.EnsinoBasico.ProfessorService();
 
             var anoLetivo = aluno.AnoLectivo;
             var anoId = aluno.AnoId;

@@ -9,7 +9,6 @@ using InovarMais.Core.Extensions.Data;
 using InovarServices;
 using InovarServices.Angola;
 using InovarServices.Consulta;
-using ConsultaAlunos.Models.Conf;
 using InovarServices.DALDTOs;
 using InovarServices.EnsinoBasico;
 using InovarServices.GLOBAL_;
@@ -18,6 +17,8 @@ using InovarServices.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Enumeracoes = InovarServices.Enumeracoes;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Models.Avaliacao
 {

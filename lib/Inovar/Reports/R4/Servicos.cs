@@ -123,6 +123,13 @@ namespace InovarServices.EnsinoBasico
         public bool PorDia(int idTurma) => Sql.Scalar(BdItem.basico, "SELECT PDAsPorDia FROM Turma WHERE Pk_Turma = @p0", idTurma) is bool b && b;
     }
 
+}
+
+// The portal's assessment reads (the term reports' absences and syntheses, the extra activities' assessments).
+namespace i9.Services.AtividadesExtra.Services
+{
+    using InovarMais.Core.Shared;
+
     public static partial class ConsultaService
     {
         /// <summary>

@@ -6,6 +6,7 @@ using InovarServices.Enumeracoes;
 using Nancy;
 using System.Collections.Generic;
 using System.Linq;
+using MatriculaService = InovarServices.Consulta.MatriculaService;
 
 namespace ConsultaAlunos.Controllers.Aluno.Matricula
 {

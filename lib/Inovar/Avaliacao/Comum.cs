@@ -1,0 +1,197 @@
+using Sql = InovarMais.Core.SQL;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using InovarMais.Core.Shared;
+using SubSonic;
+
+// Namespaces the assessment files import before any of their types is used.
+namespace ConsultaAlunos.Helpers { internal static class AvaliacaoMarker { } }
+namespace ConsultaAlunos.CustomAuthenticationModule { internal static class AvaliacaoMarker { } }
+namespace ConsultaAlunos.Models.Global { internal static class AvaliacaoMarker { } }
+namespace InovarMais.Core.Nancy { internal static class AvaliacaoMarker { } }
+namespace InovarDal.IdentOrmModel.Escalas { internal static class AvaliacaoMarker { } }
+namespace InovarServices.DOCENTES { internal static class AvaliacaoMarker { } }
+namespace InovarServices.Utils { internal static class AvaliacaoMarker { } }
+namespace InovarServices.GLOBAL_.Administracao { internal static class AvaliacaoMarker { } }
+namespace InovarServices.Semestres.Consulta { internal static class AvaliacaoMarker { } }
+namespace i9.API.Core.Identity { internal static class AvaliacaoMarker { } }
+namespace i9.Proprietary.Map { internal static class AvaliacaoMarker { } }
+namespace MembershipRolesProfiles.DAL { internal static class AvaliacaoMarker { } }
+
+namespace InovarMais.Core.Extensions
+{
+    public static partial class StringExt
+    {
+        /// <summary>True when the text is made of digits only (no sign, separator or space).</summary>
+        public static bool IsOnlyNumeric(this string value) => !string.IsNullOrEmpty(value) && value.All(char.IsDigit);
+    }
+
+    public static partial class DateExt
+    {
+        /// <summary>The date lies between the two, both included.</summary>
+        public static bool IsBetween(this DateTime date, DateTime inicio, DateTime fim) => date >= inicio && date <= fim;
+    }
+}
+
+namespace InovarMais.Core.Extensions.Statistical
+{
+    public static class StatisticsExt
+    {
+        public static double Mean(this IEnumerable<double> values) => values.Average();
+
+        /// <summary>The population standard deviation (the spread of the values themselves).</summary>
+        public static double StandardDeviation(this IEnumerable<double> values)
+        {
+            var lista = values.ToList();
+            var media = lista.Average();
+            return Math.Sqrt(lista.Sum(v => (v - media) * (v - media)) / lista.Count);
+        }
+    }
+}
+
+namespace InovarMais.Core.Data
+{
+    public static class DataTables
+    {
+        /// <summary>The distinct whole numbers of a column, in the order they first appear.</summary>
+        public static List<int> Distinct(DataTable table, string column) =>
+            table.Rows.Cast<DataRow>().Where(r => r[column] != DBNull.Value).Select(r => Convert.ToInt32(r[column])).Distinct().ToList();
+    }
+}
+
+namespace i9.Proprietary
+{
+    public static class Dates
+    {
+        /// <summary>The date lies between the two, both included.</summary>
+        public static bool IsBetween(DateTime date, DateTime inicio, DateTime fim) => date >= inicio && date <= fim;
+
+        /// <summary>dd/MM/yyyy, or the text given for no date.</summary>
+        public static string To_ddmmyyyy_ZeroPadded(DateTime? date, string semData) =>
+            date.HasValue ? date.Value.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) : semData;
+    }
+}
+
+namespace InovarServices.GLOBAL_
+{
+    public partial class UtilService
+    {
+        /// <summary>The whole numbers from x to y (both included).</summary>
+        public List<int> ForXtoY(int x, int y) => x > y ? new List<int>() : Enumerable.Range(x, y - x + 1).ToList();
+
+        /// <summary>A dd/MM/yyyy (or ISO) date; null for empty text or text that is no date.</summary>
+        public static DateTime? CDateMinhaNullable(string data) => InovarMais.Core.Extensions.StringExt.ToDate(data);
+    }
+}
+
+namespace InovarServices
+{
+    using InovarDal.DataStructRegular;
+    using InovarServices.Enumeracoes;
+
+    /// <summary>Which classic terms (1 to 3) a class publishes its marks of, final or interim.</summary>
+    public static partial class PublicacaoNotas
+    {
+        /// <summary>
+        /// The school year's flags (the regular years are the Ident database's, the vocational ones the vocational database's),
+        /// replaced by the class's own evaluation settings (ConfigTurmaAvaliacao) when it has them.
+        /// </summary>
+        public static bool[] Periodos(int idTurma, TiposEnsino tipo, bool intercalar = false)
+        {
+            var bd = BasesDados.De(tipo);
+            var turma = Sql.Q(bd, "SELECT AnoLectivo, DadosExtra FROM Turma WHERE Pk_Turma = @p0", idTurma);
+            var publica = new bool[4];
+            if (turma.Rows.Count == 0) return publica;
+            var ano = Sql.Q(bd == BdItem.basico ? BdItem.Ident : bd, "SELECT PublicarNotas1P, PublicarNotas2P, PublicarNotas3P FROM AnoLectivo WHERE Ano = @p0", turma.Rows[0]["AnoLectivo"]);
+            for (int p = 1; p <= 3 && ano.Rows.Count > 0; p++) publica[p] = ano.Rows[0][p - 1] is bool b && b;
+            var dadosExtra = turma.Rows[0]["DadosExtra"] as string;
+            IDadosExtraTurmaService servico = new DadosExtraTurmaService();
+            if (servico.Exists(dadosExtra, IDadosExtraTurmaService.Key.ConfigTurmaAvaliacao))
+            {
+                var config = servico.Get<ConfigTurmaAvaliacao>(dadosExtra);
+                publica = intercalar
+                    ? new[] { false, config.Publicar1PIntercalar, config.Publicar2PIntercalar, config.Publicar3PIntercalar }
+                    : new[] { false, config.Publicar1P, config.Publicar2P, config.Publicar3P };
+            }
+            return publica;
+        }
+    }
+}
+
+namespace InovarDal.DALENSINOBASICO
+{
+    /// <summary>The table names of the regular database.</summary>
+    public static partial class Tables
+    {
+        public const string Turma = "Turma";
+    }
+
+    public partial class Matricula
+    {
+        public static TableSchema.TableColumn Pk_MatriculaColumn => Schema.GetColumn(Columns.Pk_Matricula);
+    }
+
+    public partial class Turma
+    {
+        public static TableSchema.TableColumn Pk_TurmaColumn => Schema.GetColumn(Columns.Pk_Turma);
+    }
+
+    public partial class TurmaCollection : ActiveList<Turma, TurmaCollection> { }
+
+    /// <summary>A subject line of an enrolment (a view over MatriculaDisciplina) and the offer (class subject) it is in.</summary>
+    public partial class LinhaMatricula
+    {
+        public static readonly TableSchema.Table Schema = Tabela("LinhaMatricula", "Pk_LinhaMatricula", "Fk_Matricula", "Fk_OfertaTurno");
+        public static TableSchema.TableColumn Pk_LinhaMatriculaColumn => Schema.GetColumn("Pk_LinhaMatricula");
+        public static TableSchema.TableColumn Fk_MatriculaColumn => Schema.GetColumn("Fk_Matricula");
+        public static TableSchema.TableColumn Fk_OfertaTurnoColumn => Schema.GetColumn("Fk_OfertaTurno");
+
+        internal static TableSchema.Table Tabela(string nome, params string[] colunas)
+        {
+            var table = new TableSchema.Table(nome, DB.Provider);
+            table.AddColumn(colunas[0], DbType.Int32, true, true);
+            foreach (var c in colunas.Skip(1)) table.AddColumn(c, DbType.Int32);
+            return table;
+        }
+    }
+
+    /// <summary>The shift of an offer a subject line is in.</summary>
+    public partial class OfertaTurno
+    {
+        public static readonly TableSchema.Table Schema = LinhaMatricula.Tabela("OfertaTurno", "Pk_OfertaTurno", "Fk_OfertaCurricular");
+        public static TableSchema.TableColumn Pk_OfertaTurnoColumn => Schema.GetColumn("Pk_OfertaTurno");
+        public static TableSchema.TableColumn Fk_OfertaCurricularColumn => Schema.GetColumn("Fk_OfertaCurricular");
+    }
+
+    /// <summary>A subject offered in a class.</summary>
+    public partial class OfertaCurricular
+    {
+        public static readonly TableSchema.Table Schema = LinhaMatricula.Tabela("OfertaCurricular", "Pk_OfertaCurricular", "Fk_Turma", "Fk_Disciplina");
+        public static TableSchema.TableColumn Pk_OfertaCurricularColumn => Schema.GetColumn("Pk_OfertaCurricular");
+        public static TableSchema.TableColumn Fk_TurmaColumn => Schema.GetColumn("Fk_Turma");
+    }
+
+    /// <summary>The marks record of a subject line.</summary>
+    public partial class LinhaMatriculaNota
+    {
+        public static readonly TableSchema.Table Schema = LinhaMatricula.Tabela("LinhaMatriculaNota", "Pk_LinhaMatriculaNota", "Fk_LinhaMatricula");
+        public static TableSchema.TableColumn Fk_LinhaMatriculaColumn => Schema.GetColumn("Fk_LinhaMatricula");
+
+        public struct Columns
+        {
+            public const string Pk_LinhaMatriculaNota = "Pk_LinhaMatriculaNota", Fk_LinhaMatricula = "Fk_LinhaMatricula";
+        }
+    }
+}
+
+namespace InovarDal.IdentOrmModel
+{
+    public partial class OrganizacaoPeriodo
+    {
+        /// <summary>The moment has a real end date (not an empty or placeholder one).</summary>
+        public bool TemDataFim() => Fim > DateTime.MinValue && Fim.Year > 1900;
+    }
+}

@@ -1,0 +1,84 @@
+-- 290 (marks and assessment): a subject line of an enrolment may name its own class, option group and shift;
+-- the line views below read the enrolment's subjects (MatriculaDisciplina) under the names the assessment code joins.
+ALTER TABLE MatriculaDisciplina ADD COLUMN IF NOT EXISTS Fk_Turma int NOT NULL DEFAULT 0;
+ALTER TABLE MatriculaDisciplina ADD COLUMN IF NOT EXISTS Fk_GrupoOpcaoDisciplinar int NOT NULL DEFAULT 0;
+ALTER TABLE MatriculaDisciplina ADD COLUMN IF NOT EXISTS Turno int NOT NULL DEFAULT 0;
+CREATE OR REPLACE VIEW OfertaCurricular AS SELECT md.Pk_MatriculaDisciplina AS Pk_OfertaCurricular, COALESCE(NULLIF(md.Fk_Turma, 0), m.Fk_Turma) AS Fk_Turma,
+  md.Fk_Disciplina, md.Fk_GrupoOpcaoDisciplinar FROM MatriculaDisciplina md JOIN Matricula m ON m.Pk_Matricula = md.Fk_Matricula;
+CREATE OR REPLACE VIEW OfertaTurno AS SELECT Pk_MatriculaDisciplina AS Pk_OfertaTurno, Pk_MatriculaDisciplina AS Fk_OfertaCurricular, Turno FROM MatriculaDisciplina;
+CREATE OR REPLACE VIEW LinhaMatricula AS SELECT Pk_MatriculaDisciplina AS Pk_LinhaMatricula, Fk_Matricula, Pk_MatriculaDisciplina AS Fk_OfertaTurno FROM MatriculaDisciplina;
+CREATE OR REPLACE VIEW LinhaMatriculaNota AS SELECT Pk_MatriculaDisciplina AS Pk_LinhaMatriculaNota, Pk_MatriculaDisciplina AS Fk_LinhaMatricula FROM MatriculaDisciplina;
+-- Syntheses and parameter grades of interim assessments.
+ALTER TABLE SinteseAluno ADD COLUMN IF NOT EXISTS Intercalar boolean NOT NULL DEFAULT false;
+ALTER TABLE ParametroAvaliacaoNota ADD COLUMN IF NOT EXISTS Intercalar boolean NOT NULL DEFAULT false;
+ALTER TABLE ParametroAvaliacaoNota DROP CONSTRAINT IF EXISTS parametroavaliacaonota_pkey;
+ALTER TABLE ParametroAvaliacaoNota ADD PRIMARY KEY (Fk_ParametroAvaliacao, Fk_Matricula, Periodo, Intercalar);
+-- The final outcome's clause and the school's text for students admitted to exams; hours-based counts.
+ALTER TABLE Matricula ADD COLUMN IF NOT EXISTS Fk_AlineaAverbamento int NOT NULL DEFAULT 0;
+ALTER TABLE Alinea ADD COLUMN IF NOT EXISTS Valor varchar(20);
+ALTER TABLE Configuracao ADD COLUMN IF NOT EXISTS AverbamentoFinalNovoAno varchar(200);
+ALTER TABLE Configuracao ADD COLUMN IF NOT EXISTS CalculaContagemPelasHoras boolean NOT NULL DEFAULT false;
+-- Assessment instruments (tests, works) of a class's subject and each student's mark.
+CREATE TABLE IF NOT EXISTS InstrumentoAvaliacao (Pk_InstrumentoAvaliacao serial PRIMARY KEY);
+ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Turma int NOT NULL DEFAULT 0;
+ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
+ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Periodo int NOT NULL DEFAULT 0;
+ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Descricao varchar(200);
+ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Data timestamp;
+CREATE TABLE IF NOT EXISTS InstrumentoAvaliacaoNota (Pk_InstrumentoAvaliacaoNota serial PRIMARY KEY);
+ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_InstrumentoAvaliacao int NOT NULL DEFAULT 0;
+ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
+ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Nota varchar(20);
+-- The mentions (qualitative bands) of a teaching level; Curso marks the course's own bands.
+CREATE TABLE IF NOT EXISTS MencaoNivelEnsino (Pk_MencaoNivelEnsino serial PRIMARY KEY);
+ALTER TABLE MencaoNivelEnsino ADD COLUMN IF NOT EXISTS Fk_NivelEnsino int NOT NULL DEFAULT 0;
+ALTER TABLE MencaoNivelEnsino ADD COLUMN IF NOT EXISTS Valor varchar(50);
+ALTER TABLE MencaoNivelEnsino ADD COLUMN IF NOT EXISTS Descricao varchar(200);
+ALTER TABLE MencaoNivelEnsino ADD COLUMN IF NOT EXISTS Ordem int NOT NULL DEFAULT 0;
+ALTER TABLE MencaoNivelEnsino ADD COLUMN IF NOT EXISTS Inicio numeric NOT NULL DEFAULT 0;
+ALTER TABLE MencaoNivelEnsino ADD COLUMN IF NOT EXISTS Fim numeric NOT NULL DEFAULT 0;
+ALTER TABLE MencaoNivelEnsino ADD COLUMN IF NOT EXISTS Positiva boolean NOT NULL DEFAULT false;
+ALTER TABLE MencaoNivelEnsino ADD COLUMN IF NOT EXISTS Curso boolean NOT NULL DEFAULT false;
+-- The modules of a basic vocational course's subject and the marks of a subject line in them.
+CREATE TABLE IF NOT EXISTS ModuloVocacional (Pk_ModuloVocacional serial PRIMARY KEY);
+ALTER TABLE ModuloVocacional ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
+ALTER TABLE ModuloVocacional ADD COLUMN IF NOT EXISTS Ordem int NOT NULL DEFAULT 0;
+ALTER TABLE ModuloVocacional ADD COLUMN IF NOT EXISTS Designacao varchar(200);
+CREATE TABLE IF NOT EXISTS ModuloVocacionalNota (Pk_ModuloVocacionalNota serial PRIMARY KEY);
+ALTER TABLE ModuloVocacionalNota ADD COLUMN IF NOT EXISTS Fk_LinhaMatricula int NOT NULL DEFAULT 0;
+ALTER TABLE ModuloVocacionalNota ADD COLUMN IF NOT EXISTS Fk_ModuloVocacional int NOT NULL DEFAULT 0;
+ALTER TABLE ModuloVocacionalNota ADD COLUMN IF NOT EXISTS Nota varchar(20);
+ALTER TABLE ModuloVocacionalNota ADD COLUMN IF NOT EXISTS DataNota timestamp;
+-- National exams a secondary student sat (Ingresso: used as entrance exam), grades in points (0-200; -1 missed, -3 suspended).
+CREATE TABLE IF NOT EXISTS ExameNacional (Pk_ExameNacional serial PRIMARY KEY);
+ALTER TABLE ExameNacional ADD COLUMN IF NOT EXISTS Fk_Aluno int NOT NULL DEFAULT 0;
+ALTER TABLE ExameNacional ADD COLUMN IF NOT EXISTS AnoLectivo int NOT NULL DEFAULT 0;
+ALTER TABLE ExameNacional ADD COLUMN IF NOT EXISTS Exame varchar(200);
+ALTER TABLE ExameNacional ADD COLUMN IF NOT EXISTS Ingresso boolean NOT NULL DEFAULT false;
+ALTER TABLE ExameNacional ADD COLUMN IF NOT EXISTS Fase1 varchar(10);
+ALTER TABLE ExameNacional ADD COLUMN IF NOT EXISTS Fase1Reapreciacao varchar(10);
+ALTER TABLE ExameNacional ADD COLUMN IF NOT EXISTS Fase2 varchar(10);
+ALTER TABLE ExameNacional ADD COLUMN IF NOT EXISTS Fase2Reapreciacao varchar(10);
+-- Angolan term assessment of a subject: continuous (MAC), test (CPP), term grade (CT), final components (CAP, CPE, CF), absences.
+CREATE TABLE IF NOT EXISTS AvaliacaoAngola (Pk_AvaliacaoAngola serial PRIMARY KEY);
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS Fk_GrupoOpcaoDisciplinar int NOT NULL DEFAULT 0;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS Componente varchar(100);
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS Trimestre int NOT NULL DEFAULT 0;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS MAC numeric;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS CPP numeric;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS CT varchar(20);
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS CAP numeric;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS CPE numeric;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS CF numeric;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS FJ int NOT NULL DEFAULT 0;
+ALTER TABLE AvaliacaoAngola ADD COLUMN IF NOT EXISTS FI int NOT NULL DEFAULT 0;
+-- The assessment (synthesis) of a student in an extra activity.
+CREATE TABLE IF NOT EXISTS AtividadeExtraAvaliacao (Pk_AtividadeExtraAvaliacao serial PRIMARY KEY);
+ALTER TABLE AtividadeExtraAvaliacao ADD COLUMN IF NOT EXISTS Fk_Aluno int NOT NULL DEFAULT 0;
+ALTER TABLE AtividadeExtraAvaliacao ADD COLUMN IF NOT EXISTS AnoLectivo int NOT NULL DEFAULT 0;
+ALTER TABLE AtividadeExtraAvaliacao ADD COLUMN IF NOT EXISTS Periodo int NOT NULL DEFAULT 0;
+ALTER TABLE AtividadeExtraAvaliacao ADD COLUMN IF NOT EXISTS Atividade varchar(200);
+ALTER TABLE AtividadeExtraAvaliacao ADD COLUMN IF NOT EXISTS Sintese text;
+ALTER TABLE AtividadeExtraAvaliacao ADD COLUMN IF NOT EXISTS Data timestamp;
