@@ -16,7 +16,6 @@ namespace InovarDal.IdentOrmModel.Escalas { internal static class AvaliacaoMarke
 namespace InovarServices.DOCENTES { internal static class AvaliacaoMarker { } }
 namespace InovarServices.Utils { internal static class AvaliacaoMarker { } }
 namespace InovarServices.GLOBAL_.Administracao { internal static class AvaliacaoMarker { } }
-namespace InovarServices.Semestres.Consulta { internal static class AvaliacaoMarker { } }
 namespace i9.API.Core.Identity { internal static class AvaliacaoMarker { } }
 namespace i9.Proprietary.Map { internal static class AvaliacaoMarker { } }
 namespace MembershipRolesProfiles.DAL { internal static class AvaliacaoMarker { } }
