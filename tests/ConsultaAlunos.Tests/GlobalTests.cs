@@ -91,7 +91,7 @@ namespace ConsultaAlunos.Tests
         }
 
         [Fact]
-        public void Disciplinas_ListTheEnrolmentsSubjects_WithTheirWeeklyLoadAndTeachers()
+        public void Disciplinas_ListTheSubjectsOfTheEnrolmentsTimetable_WithTheirWeeklyLoadAndTeachers()
         {
             NotasTests.Dados();
             Program.Clear(BdItem.Mensagens, "Professor");
@@ -100,8 +100,8 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.profissional, "INSERT INTO Horario (Fk_Turma, Fk_Disciplina, Fk_Professor, DiaSemana, HoraInicio, HoraTermo) VALUES (1, 2, 2, 2, '14:00', '16:00')");
             string Linhas(string path) => string.Join(";", NotasTests.Get(path).Select(d => $"{d["Nome"]}|{d["Tempos"]} {d["UnidadeTempos"]}|{d["Professores"]}"));
 
-            Assert.Equal("Português|2 Nº tempos semanais|Maria Sousa, João Reis;Matemática|0 Nº tempos semanais|", Linhas("/api/aluno/matricula/disciplinas/1/1"));
-            Assert.Equal("Redes|0 Horas|;Programação|2 Horas|João Reis", Linhas("/api/aluno/matricula/disciplinas/1/2"));
+            Assert.Equal("Português|2 Nº tempos semanais|Maria Sousa, João Reis", Linhas("/api/aluno/matricula/disciplinas/1/1"));
+            Assert.Equal("Programação|2 Horas|João Reis", Linhas("/api/aluno/matricula/disciplinas/1/2"));
             Assert.Equal(HttpStatusCode.Unauthorized, NotasTests.Status("/api/aluno/matricula/disciplinas/2/1"));
         }
     }

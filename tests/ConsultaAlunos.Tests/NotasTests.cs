@@ -13,7 +13,7 @@ namespace ConsultaAlunos.Tests
     {
         /// <summary>
         /// LoginTests.Dados, the 2024 year (only its 1st term published), subjects Português and Matemática of Ana's (1) and Rui's (2)
-        /// regular enrolments, and both students in vocational class 1 (enrolments 1 Ana, 2 Rui) with subjects Redes and Programação;
+        /// regular enrolments (lines 1 and 2 Ana's, 3 Rui's), and both students in vocational class 1 (enrolments 1 Ana, 2 Rui) with subjects Redes and Programação;
         /// the marks menus shown for regular and vocational students.
         /// </summary>
         internal static void Dados()
@@ -23,11 +23,14 @@ namespace ConsultaAlunos.Tests
             const string ano = "INSERT INTO AnoLectivo (Ano, AnoLectivo, Activo, P1DataInicio, P1DataFim, P2DataInicio, P2DataFim, P3DataInicio, P3DataFim, PublicarNotas1P) " +
                 "VALUES (2024, '2024/2025', true, '2024-09-12', '2024-12-17', '2025-01-06', '2025-04-04', '2025-04-22', '2025-06-20', true)";
             SQL.Execute(BdItem.Mensagens, ano);
-            Program.Clear(BdItem.basico, "Disciplina", "MatriculaDisciplina", "AvaliacaoDisciplina", "SinteseAluno", "EquipaPedagogicaSintese", "AvaliacaoDominio",
+            Program.Clear(BdItem.basico, "Disciplina", "LinhaMatricula", "OfertaTurno", "OfertaCurricular", "MatrizCurricular", "AvaliacaoDisciplina", "SinteseAluno", "EquipaPedagogicaSintese", "AvaliacaoDominio",
                 "ParametroAvaliacao", "ParametroAvaliacaoNota", "InstrumentoAvaliacao", "InstrumentoAvaliacaoNota", "ModuloVocacional", "ModuloVocacionalNota",
                 "ExameNacional", "ClassificacaoSecundario", "Alinea", "AvaliacaoAngola", "AtividadeExtraAvaliacao", "Horario", "Configuracao");
-            SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (Nome, Abreviatura, Ordem) VALUES ('Português', 'PT', 1), ('Matemática', 'MAT', 2)");
-            SQL.Execute(BdItem.basico, "INSERT INTO MatriculaDisciplina (Fk_Matricula, Fk_Disciplina) VALUES (1, 1), (1, 2), (2, 1)");
+            SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (Nome, Designacao, Abreviatura, Ordem) VALUES ('Português', 'Português', 'PT', 1), ('Matemática', 'Matemática', 'MAT', 2)");
+            SQL.Execute(BdItem.basico, "INSERT INTO MatrizCurricular (Fk_Disciplina, Fk_GrupoOpcaoDisciplinar) VALUES (1, 0), (2, 0)");
+            SQL.Execute(BdItem.basico, "INSERT INTO OfertaCurricular (Fk_Turma, Fk_MatrizCurricular) VALUES (1, 1), (1, 2)");
+            SQL.Execute(BdItem.basico, "INSERT INTO OfertaTurno (Fk_OfertaCurricular, Numero) VALUES (1, 1), (2, 1)");
+            SQL.Execute(BdItem.basico, "INSERT INTO LinhaMatricula (Fk_Matricula, Fk_OfertaTurno) VALUES (1, 1), (1, 2), (2, 1)");
             Program.Clear(BdItem.profissional, "Configuracao", "AnoLectivo", "Turma", "Matricula", "Disciplina", "TurmaDisciplina", "LinhaMatricula", "Modulo",
                 "ModuloAvaliacao", "SinteseDisciplina", "SinteseAluno", "ParametroAvaliacao", "ParametroAvaliacaoNota", "InstrumentoAvaliacao", "InstrumentoAvaliacaoNota",
                 "DominiosParaCriteriosProfissional", "CriterioInstrumento", "EpocaRecuperacao", "ProvaRecuperacao", "Notificacao", "C_ComponenteFormacao", "Horario");
@@ -80,8 +83,8 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.basico, "INSERT INTO InstrumentoAvaliacaoNota (Fk_InstrumentoAvaliacao, Fk_Matricula, Nota) VALUES (1, 1, '10'), (1, 2, '14'), (1, 2, 'Faltou'), (2, 1, 'Bom')");
 
             var estatistica = Get("/api/notas/estatistica/1/2024");
-            Assert.Equal("12.00", (string)estatistica["Media"]);
-            Assert.Equal("2.00", (string)estatistica["DesvioPadrao"]);
+            Assert.Equal("12,00", (string)estatistica["Media"]);
+            Assert.Equal("2,00", (string)estatistica["DesvioPadrao"]);
             Assert.Equal(JTokenType.Null, Get("/api/notas/estatistica/2/2024")["Media"].Type);
             Assert.Equal(JTokenType.Null, Get("/api/notas/estatistica/1/2023")["Media"].Type);
         }

@@ -22,12 +22,6 @@ namespace MembershipRolesProfiles.DAL { internal static class AvaliacaoMarker { 
 
 namespace InovarMais.Core.Extensions
 {
-    public static partial class StringExt
-    {
-        /// <summary>True when the text is made of digits only (no sign, separator or space).</summary>
-        public static bool IsOnlyNumeric(this string value) => !string.IsNullOrEmpty(value) && value.All(char.IsDigit);
-    }
-
     public static partial class DateExt
     {
         /// <summary>The date lies between the two, both included.</summary>
@@ -78,9 +72,6 @@ namespace InovarServices.GLOBAL_
 {
     public partial class UtilService
     {
-        /// <summary>The whole numbers from x to y (both included).</summary>
-        public List<int> ForXtoY(int x, int y) => x > y ? new List<int>() : Enumerable.Range(x, y - x + 1).ToList();
-
         /// <summary>A dd/MM/yyyy (or ISO) date; null for empty text or text that is no date.</summary>
         public static DateTime? CDateMinhaNullable(string data) => InovarMais.Core.Extensions.StringExt.ToDate(data);
     }
@@ -140,44 +131,37 @@ namespace InovarDal.DALENSINOBASICO
 
     public partial class TurmaCollection : ActiveList<Turma, TurmaCollection> { }
 
-    /// <summary>A subject line of an enrolment (a view over MatriculaDisciplina) and the offer (class subject) it is in.</summary>
     public partial class LinhaMatricula
     {
-        public static readonly TableSchema.Table Schema = Tabela("LinhaMatricula", "Pk_LinhaMatricula", "Fk_Matricula", "Fk_OfertaTurno");
-        public static TableSchema.TableColumn Pk_LinhaMatriculaColumn => Schema.GetColumn("Pk_LinhaMatricula");
-        public static TableSchema.TableColumn Fk_MatriculaColumn => Schema.GetColumn("Fk_Matricula");
-        public static TableSchema.TableColumn Fk_OfertaTurnoColumn => Schema.GetColumn("Fk_OfertaTurno");
+        public static TableSchema.TableColumn Pk_LinhaMatriculaColumn => Schema.GetColumn(Columns.Pk_LinhaMatricula);
+        public static TableSchema.TableColumn Fk_MatriculaColumn => Schema.GetColumn(Columns.Fk_Matricula);
 
-        internal static TableSchema.Table Tabela(string nome, params string[] colunas)
-        {
-            var table = new TableSchema.Table(nome, DB.Provider);
-            table.AddColumn(colunas[0], DbType.Int32, true, true);
-            foreach (var c in colunas.Skip(1)) table.AddColumn(c, DbType.Int32);
-            return table;
-        }
+        /// <summary>The subject lines of the regular database: each line with its enrolment, class, subject, option group, shift and kind of subject.</summary>
+        internal const string Linhas =
+            "SELECT l.Pk_LinhaMatricula, l.Fk_Matricula, oc.Fk_Turma, mc.Fk_Disciplina, mc.Fk_GrupoOpcaoDisciplinar, ot.Numero AS Turno, " +
+            "COALESCE((SELECT c.Fk_TipoDisciplina FROM CorrespondenciaTipoDisciplinasSecundario c WHERE c.Fk_MatrizCurricular = mc.Pk_MatrizCurricular LIMIT 1), 0) AS Fk_TipoDisciplina " +
+            "FROM LinhaMatricula l JOIN OfertaTurno ot ON ot.Pk_OfertaTurno = l.Fk_OfertaTurno JOIN OfertaCurricular oc ON oc.Pk_OfertaCurricular = ot.Fk_OfertaCurricular " +
+            "JOIN MatrizCurricular mc ON mc.Pk_MatrizCurricular = oc.Fk_MatrizCurricular";
     }
 
-    /// <summary>The shift of an offer a subject line is in.</summary>
-    public partial class OfertaTurno
-    {
-        public static readonly TableSchema.Table Schema = LinhaMatricula.Tabela("OfertaTurno", "Pk_OfertaTurno", "Fk_OfertaCurricular");
-        public static TableSchema.TableColumn Pk_OfertaTurnoColumn => Schema.GetColumn("Pk_OfertaTurno");
-        public static TableSchema.TableColumn Fk_OfertaCurricularColumn => Schema.GetColumn("Fk_OfertaCurricular");
-    }
-
-    /// <summary>A subject offered in a class.</summary>
     public partial class OfertaCurricular
     {
-        public static readonly TableSchema.Table Schema = LinhaMatricula.Tabela("OfertaCurricular", "Pk_OfertaCurricular", "Fk_Turma", "Fk_Disciplina");
-        public static TableSchema.TableColumn Pk_OfertaCurricularColumn => Schema.GetColumn("Pk_OfertaCurricular");
-        public static TableSchema.TableColumn Fk_TurmaColumn => Schema.GetColumn("Fk_Turma");
+        public static TableSchema.TableColumn Fk_TurmaColumn => Schema.GetColumn(Columns.Fk_Turma);
     }
 
-    /// <summary>The marks record of a subject line.</summary>
+    /// <summary>The marks record of a subject line (a view over LinhaMatricula: the line itself).</summary>
     public partial class LinhaMatriculaNota
     {
-        public static readonly TableSchema.Table Schema = LinhaMatricula.Tabela("LinhaMatriculaNota", "Pk_LinhaMatriculaNota", "Fk_LinhaMatricula");
-        public static TableSchema.TableColumn Fk_LinhaMatriculaColumn => Schema.GetColumn("Fk_LinhaMatricula");
+        public static readonly TableSchema.Table Schema = BuildSchema();
+        public static TableSchema.TableColumn Fk_LinhaMatriculaColumn => Schema.GetColumn(Columns.Fk_LinhaMatricula);
+
+        private static TableSchema.Table BuildSchema()
+        {
+            var table = new TableSchema.Table("LinhaMatriculaNota", DB.Provider);
+            table.AddColumn(Columns.Pk_LinhaMatriculaNota, DbType.Int32, true, true);
+            table.AddColumn(Columns.Fk_LinhaMatricula, DbType.Int32);
+            return table;
+        }
 
         public struct Columns
         {

@@ -19,8 +19,6 @@ namespace InovarDal.DALENSINOBASICO
     {
         /// <summary>The outcome shown to a 12th-year student admitted to exams.</summary>
         public string AverbamentoFinalNovoAno => GetColumnValue<string>("AverbamentoFinalNovoAno");
-        /// <summary>Subject loads are counted in hours (else in weekly lessons).</summary>
-        public bool CalculaContagemPelasHoras => GetColumnValue<bool>("CalculaContagemPelasHoras");
     }
 }
 
@@ -44,66 +42,8 @@ namespace InovarServices.EnsinoBasico
     }
 }
 
-namespace InovarServices.EnsinoBasico.Configuracao
-{
-    /// <summary>The regular school's settings.</summary>
-    public partial class Escola
-    {
-        public InovarDal.DALENSINOBASICO.Configuracao Listar(int idEscola) =>
-            new InovarDal.DALENSINOBASICO.Configuracao(InovarDal.DALENSINOBASICO.Configuracao.Columns.Fk_Escola, idEscola);
-    }
-}
-
 namespace InovarServices.Consulta
 {
-    public partial class MatriculaService
-    {
-        public partial class StudentDetail
-        {
-            /// <summary>The student's process number; 0 when the enrolment has no student.</summary>
-            public int Processo => AlunoId == 0 ? 0 : new InovarDal.DALIDENT.IdentAluno(AlunoId).NumeroProcesso;
-        }
-
-        public partial class DisciplinaMatricula
-        {
-            public int DisciplinaId { get; set; }
-            public int GrupoOpcaoDisciplinarId { get; set; }
-            /// <summary>Weekly lessons of the class timetable and their length in hours.</summary>
-            public int Tempos { get; set; }
-            public double Horas { get; set; }
-            public int Turno { get; set; }
-        }
-
-        /// <summary>
-        /// The enrolment's subjects (the regular enrolment's lines, the class's subjects in the other databases) whose name contains the
-        /// filter given, with the weekly lessons and hours of the class timetable and who teaches them.
-        /// </summary>
-        public List<DisciplinaMatricula> GetDisciplinasMatricula(int matriculaId, TiposEnsino tipoEnsino, string filtro)
-        {
-            var bd = BasesDados.De(tipoEnsino);
-            var linhas = bd == BdItem.basico
-                ? "SELECT md.Fk_Disciplina, md.Fk_GrupoOpcaoDisciplinar, md.Turno FROM MatriculaDisciplina md WHERE md.Fk_Matricula = @p0"
-                : "SELECT td.Fk_Disciplina, 0 AS Fk_GrupoOpcaoDisciplinar, 0 AS Turno FROM TurmaDisciplina td JOIN Matricula m ON m.Fk_Turma = td.Fk_Turma WHERE m.Pk_Matricula = @p0";
-            var rows = Sql.Q(bd,
-                $"SELECT l.Fk_Disciplina, l.Fk_GrupoOpcaoDisciplinar, l.Turno, d.{Disciplinas.Nome(bd)} AS Nome, " +
-                "(SELECT count(*) FROM Horario h WHERE h.Fk_Turma = m.Fk_Turma AND h.Fk_Disciplina = l.Fk_Disciplina)::int AS Tempos, " +
-                "(SELECT COALESCE(sum(EXTRACT(EPOCH FROM h.HoraTermo - h.HoraInicio)), 0) / 3600 FROM Horario h WHERE h.Fk_Turma = m.Fk_Turma AND h.Fk_Disciplina = l.Fk_Disciplina)::float8 AS Horas, " +
-                "(SELECT array_agg(DISTINCT h.Fk_Professor) FROM Horario h WHERE h.Fk_Turma = m.Fk_Turma AND h.Fk_Disciplina = l.Fk_Disciplina) AS Professores " +
-                $"FROM ({linhas}) l JOIN Matricula m ON m.Pk_Matricula = @p0 JOIN Disciplina d ON d.Pk_Disciplina = l.Fk_Disciplina " +
-                $"WHERE @p1 = '' OR d.{Disciplinas.Nome(bd)} ILIKE '%' || @p1 || '%' ORDER BY d.Ordem, Nome", matriculaId, filtro ?? "");
-            return rows.Rows.Cast<DataRow>().Select(r => new DisciplinaMatricula
-            {
-                DisciplinaId = Convert.ToInt32(r["Fk_Disciplina"]),
-                GrupoOpcaoDisciplinarId = Convert.ToInt32(r["Fk_GrupoOpcaoDisciplinar"]),
-                Disciplina = r["Nome"] as string ?? "",
-                Turno = Convert.ToInt32(r["Turno"]),
-                Tempos = Convert.ToInt32(r["Tempos"]),
-                Horas = Math.Round(Convert.ToDouble(r["Horas"]), 2),
-                Professores = (r["Professores"] as int[] ?? new int[0]).ToDictionary(id => id, id => new InovarDal.DALIDENT.Professor(id).Nome ?? ""),
-            }).ToList();
-        }
-    }
-
     /// <summary>A module mark as the global assessment shows it.</summary>
     public partial class NotaModulo
     {
@@ -157,10 +97,11 @@ namespace InovarServices.Consulta
         private static List<ClassificacaoDisciplina> Regular(int matriculaId)
         {
             var rows = Sql.Q(BdItem.basico,
-                "SELECT d.Pk_Disciplina, d.Nome, (SELECT Pk_MatriculaDisciplina FROM MatriculaDisciplina md WHERE md.Fk_Matricula = m.Pk_Matricula AND md.Fk_Disciplina = d.Pk_Disciplina LIMIT 1) AS Linha, " +
+                "WITH l AS (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + " WHERE l.Fk_Matricula = @p0) " +
+                "SELECT d.Pk_Disciplina, d.Nome, (SELECT min(l.Pk_LinhaMatricula) FROM l WHERE l.Fk_Disciplina = d.Pk_Disciplina) AS Linha, " +
                 "(SELECT json_object_agg(a.Periodo, a.Classificacao) FROM AvaliacaoDisciplina a WHERE a.Fk_Matricula = m.Pk_Matricula AND a.Fk_Disciplina = d.Pk_Disciplina AND NOT a.Intercalar)::text AS Notas, " +
                 "c.Nota AS CIF, c.Exame, c.Final FROM Matricula m JOIN Disciplina d ON d.Pk_Disciplina IN " +
-                "(SELECT Fk_Disciplina FROM MatriculaDisciplina WHERE Fk_Matricula = m.Pk_Matricula UNION SELECT Fk_Disciplina FROM AvaliacaoDisciplina WHERE Fk_Matricula = m.Pk_Matricula) " +
+                "(SELECT Fk_Disciplina FROM l UNION SELECT Fk_Disciplina FROM AvaliacaoDisciplina WHERE Fk_Matricula = m.Pk_Matricula) " +
                 "LEFT JOIN ClassificacaoSecundario c ON c.Fk_Aluno = m.Fk_Aluno AND c.AnoLectivo = m.AnoLectivo AND c.Fk_Disciplina = d.Pk_Disciplina " +
                 "WHERE m.Pk_Matricula = @p0 ORDER BY d.Ordem, d.Nome", matriculaId);
             var modulos = new EnsinoBasico.Vocacional.MatriculaService();

@@ -13,20 +13,12 @@ namespace InovarServices
     {
         internal static string Nome(BdItem bd) => bd == BdItem.basico ? "Nome" : "Designacao";
     }
+}
 
-    /// <summary>Assessment instruments (tests, works) and the marks the students got in them.</summary>
+namespace InovarServices.ModelosDeInstrumentosDeAvaliacao
+{
     public static partial class InstrumentosDeAvaliacao
     {
-        /// <summary>A qualitative band: its mention, the marks it covers and whether it is a pass.</summary>
-        public partial class AvaliacaoQualitativa
-        {
-            public string Mencao { get; set; }
-            public string DescricaoMensao { get; set; }
-            public int Ordem { get; set; }
-            public List<int> Notas { get; set; }
-            public bool Positiva { get; set; }
-        }
-
         public partial class NotaAluno
         {
             public int MatriculaId { get; set; }
@@ -49,63 +41,6 @@ namespace InovarServices
                 "JOIN Turma t ON t.Pk_Turma = i.Fk_Turma WHERE i.Pk_InstrumentoAvaliacao = @p0 AND t.AnoLectivo = @p1 ORDER BY n.Fk_Matricula", instrumentoId, anoLetivo)
                 .Rows.Cast<DataRow>().Select(r => new NotaAluno { MatriculaId = Convert.ToInt32(r["Fk_Matricula"]), Nota = r["Nota"] as string ?? "" }).ToList(),
         };
-
-        /// <summary>The teaching level (NivelEnsino) of the class's school year; 0 when unknown.</summary>
-        public static int GetIDNivelEnsinoTurma(int turmaId, AppItem app)
-        {
-            var ano = Sql.Scalar(app == AppItem.Clt ? BdItem.profissional : BdItem.basico, "SELECT Fk_Ano FROM Turma WHERE Pk_Turma = @p0", turmaId);
-            var nivel = ano == null ? null : Sql.Scalar(BdItem.basico, "SELECT Fk_NivelEnsino FROM NomeAnoEscolar WHERE Pk_NomeAnoEscolar = @p0", ano);
-            return nivel == null ? 0 : Convert.ToInt32(nivel);
-        }
-
-        /// <summary>The course's own qualitative bands for the teaching level (MencaoNivelEnsino rows marked Curso), in order.</summary>
-        public static List<AvaliacaoQualitativa> DaAvaliacaoQualitativaCurso(int escolaId, int nivelEnsinoId, bool soPositivas) =>
-            ModelosDeInstrumentosDeAvaliacao.MencoesInstrumentosDeAvaliacao.Ler(nivelEnsinoId, true)
-                .Where(m => !soPositivas || m.Positiva)
-                .Select(m => new AvaliacaoQualitativa { Mencao = m.Valor, DescricaoMensao = m.Descricao, Ordem = m.Ordem, Positiva = m.Positiva }).ToList();
-    }
-}
-
-namespace InovarServices.ModelosDeInstrumentosDeAvaliacao
-{
-    /// <summary>A teaching level (NivelEnsino row of the regular database).</summary>
-    public partial class NivelDeEnsino
-    {
-        public int Id { get; set; }
-        public string Designacao { get; set; }
-        public string Codigo { get; set; }
-
-        /// <summary>The level of the class's school year (none when the year has no level).</summary>
-        public static List<NivelDeEnsino> GetNivelEnsinoTurma(int turmaId, AppItem app)
-        {
-            var id = InstrumentosDeAvaliacao.GetIDNivelEnsinoTurma(turmaId, app);
-            return Sql.Q(BdItem.basico, "SELECT Pk_NivelEnsino, Designacao, Codigo FROM NivelEnsino WHERE Pk_NivelEnsino = @p0", id).Rows.Cast<DataRow>()
-                .Select(r => new NivelDeEnsino { Id = id, Designacao = r["Designacao"] as string ?? "", Codigo = r["Codigo"] as string ?? "" }).ToList();
-        }
-    }
-
-    /// <summary>The mentions of a teaching level: each covers the marks from Inicio to Fim.</summary>
-    public static partial class MencoesInstrumentosDeAvaliacao
-    {
-        public partial class Mencao
-        {
-            public string Valor { get; set; }
-            public string Descricao { get; set; }
-            public int Ordem { get; set; }
-            public decimal Inicio { get; set; }
-            public decimal Fim { get; set; }
-            public bool Positiva { get; set; }
-        }
-
-        public static List<Mencao> Get(NivelDeEnsino nivel) => Ler(nivel.Id, false);
-
-        internal static List<Mencao> Ler(int nivelId, bool curso) =>
-            Sql.Q(BdItem.basico, "SELECT Valor, Descricao, Ordem, Inicio, Fim, Positiva FROM MencaoNivelEnsino WHERE Fk_NivelEnsino = @p0 AND Curso = @p1 ORDER BY Ordem", nivelId, curso)
-                .Rows.Cast<DataRow>().Select(r => new Mencao
-                {
-                    Valor = r["Valor"] as string ?? "", Descricao = r["Descricao"] as string ?? "", Ordem = Convert.ToInt32(r["Ordem"]),
-                    Inicio = Convert.ToDecimal(r["Inicio"]), Fim = Convert.ToDecimal(r["Fim"]), Positiva = (bool)r["Positiva"],
-                }).ToList();
     }
 }
 
@@ -199,20 +134,13 @@ namespace InovarServices.Consulta
 
 namespace InovarServices.EnsinoBasico
 {
-    public partial class TurmaService
-    {
-        /// <summary>The class's school year (Ident database).</summary>
-        public InovarDal.DALIDENT.AnoLectivo Get_AnoLectivo(int idTurma) =>
-            new InovarDal.DALIDENT.AnoLectivo(InovarDal.DALIDENT.AnoLectivo.Columns.Ano, new InovarDal.DALENSINOBASICO.Turma(idTurma).AnoLectivo);
-    }
-
     public partial class MatriculaService
     {
-        /// <summary>The enrolment's line (MatriculaDisciplina) of the subject in that option group; 0 when none.</summary>
+        /// <summary>The enrolment's line (LinhaMatricula) of the subject in that option group; 0 when none.</summary>
         public int DaIDLinhaMatriculaAlunoPelaMatriculaDisciplina(int idMatricula, int idDisciplina, int idGrupoOpcao)
         {
-            var pk = Sql.Scalar(BdItem.basico, "SELECT Pk_MatriculaDisciplina FROM MatriculaDisciplina WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Fk_GrupoOpcaoDisciplinar = @p2",
-                idMatricula, idDisciplina, idGrupoOpcao);
+            var pk = Sql.Scalar(BdItem.basico, "SELECT Pk_LinhaMatricula FROM (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + ") l " +
+                "WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Fk_GrupoOpcaoDisciplinar = @p2", idMatricula, idDisciplina, idGrupoOpcao);
             return pk == null ? 0 : Convert.ToInt32(pk);
         }
     }
@@ -234,9 +162,9 @@ namespace InovarServices.EnsinoBasico.Vocacional
         /// <summary>The modules of the line's subject with the line's marks in them; soComNota leaves out the modules not yet marked.</summary>
         public List<DTOModuloNotaVocacional> ListarModulosENotasDoAlunoEDisciplina(int idLinhaMatricula, bool soComNota) =>
             Sql.Q(BdItem.basico,
-                "SELECT mv.Ordem, mv.Designacao, n.Nota, n.DataNota FROM MatriculaDisciplina md JOIN ModuloVocacional mv ON mv.Fk_Disciplina = md.Fk_Disciplina " +
-                "LEFT JOIN ModuloVocacionalNota n ON n.Fk_ModuloVocacional = mv.Pk_ModuloVocacional AND n.Fk_LinhaMatricula = md.Pk_MatriculaDisciplina " +
-                "WHERE md.Pk_MatriculaDisciplina = @p0 AND (NOT @p1 OR n.Pk_ModuloVocacionalNota IS NOT NULL) ORDER BY mv.Ordem", idLinhaMatricula, soComNota)
+                "SELECT mv.Ordem, mv.Designacao, n.Nota, n.DataNota FROM (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + ") l JOIN ModuloVocacional mv ON mv.Fk_Disciplina = l.Fk_Disciplina " +
+                "LEFT JOIN ModuloVocacionalNota n ON n.Fk_ModuloVocacional = mv.Pk_ModuloVocacional AND n.Fk_LinhaMatricula = l.Pk_LinhaMatricula " +
+                "WHERE l.Pk_LinhaMatricula = @p0 AND (NOT @p1 OR n.Pk_ModuloVocacionalNota IS NOT NULL) ORDER BY mv.Ordem", idLinhaMatricula, soComNota)
                 .Rows.Cast<DataRow>().Select(r => new DTOModuloNotaVocacional
                 {
                     OrdemModulo = Convert.ToInt32(r["Ordem"]), ModuloVocacional = r["Designacao"] as string ?? "", Nota = r["Nota"] as string ?? "", DataNota = r["DataNota"] as DateTime?,

@@ -40,6 +40,7 @@ namespace InovarServices.DTODominiosEParametros
 
 namespace InovarServices.EnsinoBasico
 {
+    using InovarDal.DALENSINOBASICO;
     using InovarServices.EnsinoBasico.ParametroAvaliacao;
 
     public partial class ParametroAvaliacaoService
@@ -74,7 +75,7 @@ namespace InovarServices.EnsinoBasico
         /// <summary>The enrolment and subject of a subject line.</summary>
         internal static Tuple<int, int> Linha(int idLinha)
         {
-            var rows = Sql.Q(BdItem.basico, "SELECT Fk_Matricula, Fk_Disciplina FROM MatriculaDisciplina WHERE Pk_MatriculaDisciplina = @p0", idLinha);
+            var rows = Sql.Q(BdItem.basico, "SELECT Fk_Matricula, Fk_Disciplina FROM (" + LinhaMatricula.Linhas + ") l WHERE Pk_LinhaMatricula = @p0", idLinha);
             return rows.Rows.Count == 0 ? Tuple.Create(0, 0) : Tuple.Create(Convert.ToInt32(rows.Rows[0][0]), Convert.ToInt32(rows.Rows[0][1]));
         }
     }

@@ -61,11 +61,11 @@ namespace InovarServices.EnsinoBasico
 
     public partial class TurmaServiceNovoLayout
     {
-        /// <summary>The subjects the enrolment's lines have in the class (a line names its class, else it is the enrolment's), in order.</summary>
+        /// <summary>The subjects of the enrolment's lines in the class's offers, in order.</summary>
         public List<DTODisciplinaAluno> DaListaDisciplinasAlunoRegAvaliacoes(int idTurma, int idMatricula, bool regAvaliacoes) =>
             Sql.Q(BdItem.basico,
-                "SELECT md.Fk_Disciplina, md.Fk_GrupoOpcaoDisciplinar, md.Fk_TipoDisciplina, d.Nome FROM MatriculaDisciplina md JOIN Matricula m ON m.Pk_Matricula = md.Fk_Matricula " +
-                "JOIN Disciplina d ON d.Pk_Disciplina = md.Fk_Disciplina WHERE md.Fk_Matricula = @p0 AND COALESCE(NULLIF(md.Fk_Turma, 0), m.Fk_Turma) = @p1 ORDER BY d.Ordem, d.Nome",
+                "SELECT l.Fk_Disciplina, l.Fk_GrupoOpcaoDisciplinar, l.Fk_TipoDisciplina, d.Nome FROM (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + ") l " +
+                "JOIN Disciplina d ON d.Pk_Disciplina = l.Fk_Disciplina WHERE l.Fk_Matricula = @p0 AND l.Fk_Turma = @p1 ORDER BY d.Ordem, d.Nome, l.Fk_GrupoOpcaoDisciplinar",
                 idMatricula, idTurma).Rows.Cast<DataRow>().Select(r => new DTODisciplinaAluno
                 {
                     Pk_Disciplina = Convert.ToInt32(r["Fk_Disciplina"]), Fk_GrupoOpcaoDisciplinar = Convert.ToInt32(r["Fk_GrupoOpcaoDisciplinar"]),

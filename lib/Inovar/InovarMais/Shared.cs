@@ -16,11 +16,20 @@ namespace InovarMais.Core.Shared
         Crs = 7,
         EnsinoBasico = 7,
         Regular = 7,
+        BasicoSecundario = 7,
         Clt = 8,
         EnsinoSecundario = 8,
         CursosProfissionais = 8,
         Profissional = 8,
+        IINovaProfissional = 8,
         AnoLetivo = 9,
+        InovarApp = 10,
+        InovarAppEnsinoSecundario = 11,
+        /// <summary>No one app: the settings the whole school shares (e.g. the automatic links' addresses).</summary>
+        GLOBAL_ = 12,
+        Cantina = 13,
+        INOVAR = 0, alunos = 1, InovarMais = 8,
+        InovarRecorrente = 20,
     }
 
     /// <summary>Profiles of the portal's admin accounts; the description is the role name.</summary>

@@ -12,11 +12,15 @@ namespace InovarServices.Enumeracoes
     /// <summary>The teaching types; the number is the subsystem (1 regular, 2 vocational, 3 adult/recurrent).</summary>
     public enum TiposEnsino
     {
-        Regular = 1, EnsinoRegular = 1, Basico = 1, Ensino_Básico = 1, EnsinoBasico = 1, ENSINO_BASICO = 1, BASICO = 1, BasicoN1 = 1, Primario = 1,
-        /// <summary>Secondary education of the regular school (its enrolments are in the regular database).</summary>
+        Regular = 1, EnsinoRegular = 1, Basico = 1, Ensino_Básico = 1, EnsinoBasico = 1, ENSINO_BASICO = 1,
+        Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2,
+        CursosEFA = 3, Efa = 3, Recorrente = 3, Formacao = 3,
+        BASICO = 1, Ensino_Regular = 1, EREGULAR = 1, Ensino_Recorrente_Por_Unidades_Capitalizaveis = 3, BasicoN1 = 1, Primario = 1,
+        EnsinoProfissional = 2, ProfissionalN1 = 2, Curso = 2,
+        /// <summary>Secondary education as the exams' access check names it: its enrolments are in the regular database.</summary>
         SECUNDARIO = 1,
-        Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2, EnsinoProfissional = 2, ProfissionalN1 = 2, Curso = 2,
-        CursosEFA = 3, Efa = 3, Recorrente = 3,
+        /// <summary>Secondary courses of the regular school (their enrolments are in the regular database).</summary>
+        Secundario = 4,
     }
 }
 

@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Enumeracoes = InovarServices.Enumeracoes;
 using MatriculaService = InovarServices.Consulta.MatriculaService;
+using DataTables = InovarMais.Core.Data.DataTables;
 
 namespace ConsultaAlunos.Models.Avaliacao
 {

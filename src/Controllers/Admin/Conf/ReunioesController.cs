@@ -32,7 +32,7 @@ namespace ConsultaAlunos.Controllers.Admin.Conf {
 
         private Reuniao GetReuniao()
         {
-            var reunioes = new Reunioes();
+            var reunioes = new ConsultaAlunos.Models.Admin.Conf.Reunioes();
             var conf = reunioes.GetConf();
             return conf;
         }
