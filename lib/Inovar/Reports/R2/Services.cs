@@ -81,11 +81,11 @@ namespace InovarServices.EnsinoBasico
 
     public partial class TurmaService
     {
-        /// <summary>The class's school year as printed, e.g. "5º Ano".</summary>
+        /// <summary>The class's school year (NomeAnoEscolar) as printed, e.g. "5º Ano"; a pre-school year by its name alone.</summary>
         public string DaNomeAnoTurma(int idTurma)
         {
-            var ano = new InovarDal.DALENSINOBASICO.Turma(idTurma).Fk_Ano;
-            return ano == 0 ? "" : ano + "º Ano";
+            var ano = new InovarDal.DALIDENT.NomeAnoEscolar(new InovarDal.DALENSINOBASICO.Turma(idTurma).Fk_Ano);
+            return !ano.IsLoaded ? "" : ano.Designacao + (ano.Fk_NivelEnsino > 1 ? "º Ano" : "");
         }
     }
 

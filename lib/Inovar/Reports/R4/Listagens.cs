@@ -21,20 +21,16 @@ namespace InovarServices.EnsinoBasico.Impressao
         public static DataTable Ler(int idMatricula, int idTurma, int momento, bool intercalar, bool sumarios, DateTime? inicio, DateTime? fim, bool dominios = false, bool parametros = false)
         {
             var porSumarios = sumarios && inicio.HasValue && fim.HasValue;
-            var sql = "SELECT d.Nome AS Disciplina, COALESCE(a.Classificacao, '') AS Classificacao, COALESCE(a.Alinea, '') AS Alinea, a.APrevistas, " +
-                "CASE WHEN @p3 THEN (SELECT count(*) FROM Sumario s WHERE s.Fk_Turma = @p4 AND s.Fk_Disciplina = a.Fk_Disciplina AND s.Data >= @p5 AND s.Data <= @p6)::int ELSE a.ADadas END AS ADadas, " +
-                "a.AAssistidas, a.FJustificadas, a.FInjustificadas, COALESCE(si.Sintese, '') AS SinteseDescritiva, COALESCE(si.AvaliacaoQualitativa, '') AS AvaliacaoQualitativa" +
+            var sql = "SELECT av.Disciplina, av.Classificacao, av.Alinea, av.APrevistas, av.ADadas, av.AAssistidas, av.FJustificadas, av.FInjustificadas, " +
+                "av.SinteseDescritiva, av.Mencao AS AvaliacaoQualitativa" +
                 (dominios ? ", COALESCE(o.Dominio, '') AS Dominio, COALESCE(o.Classificacao, '') AS ClassifDominio" : "") +
                 (parametros ? ", COALESCE(p.Descricao, '') AS Parametro, COALESCE(pn.NotaDescricao, '') AS NotaParametro" : "") +
-                " FROM AvaliacaoDisciplina a JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina " +
-                "LEFT JOIN SinteseAluno si ON si.Fk_Matricula = a.Fk_Matricula AND si.Fk_Disciplina = a.Fk_Disciplina AND si.Periodo = a.Periodo " +
-                (dominios ? "LEFT JOIN AvaliacaoDominio o ON o.Fk_AvaliacaoDisciplina = a.Pk_AvaliacaoDisciplina " : "") +
-                (parametros ? "LEFT JOIN ParametroAvaliacao p ON p.Fk_Disciplina = a.Fk_Disciplina AND (p.Fk_Turma = 0 OR p.Fk_Turma = @p4) " +
-                    "LEFT JOIN ParametroAvaliacaoNota pn ON pn.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND pn.Fk_Matricula = a.Fk_Matricula AND pn.Periodo = a.Periodo " : "") +
-                "WHERE a.Fk_Matricula = @p0 AND a.Periodo = @p1 AND a.Intercalar = @p2 ORDER BY d.Ordem, d.Nome" +
-                (dominios ? ", o.Ordem" : "") + (parametros ? ", p.Ordem" : "");
-            return Sql.Q(BdItem.basico, sql, idMatricula, momento, intercalar, porSumarios, idTurma,
-                (object)inicio ?? DBNull.Value, (object)fim ?? DBNull.Value);
+                " FROM av " +
+                (dominios ? "LEFT JOIN AvaliacaoDominio o ON o.Fk_AvaliacaoPeriodo = av.Pk_AvaliacaoPeriodo " : "") +
+                (parametros ? "LEFT JOIN ParametroAvaliacao p ON p.Fk_Disciplina = av.Fk_Disciplina AND (p.Fk_Turma = 0 OR p.Fk_Turma = @p7) " +
+                    "LEFT JOIN ParametroAvaliacaoNota pn ON pn.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND pn.Fk_Matricula = @p0 AND pn.Periodo = @p1 " : "") +
+                "ORDER BY av.Ordem, av.Disciplina" + (dominios ? ", o.Ordem" : "") + (parametros ? ", p.Ordem" : "");
+            return Avaliacoes.Q(sql, Avaliacoes.Valores(idMatricula, momento, momento, intercalar, inicio, fim, porSumarios, idTurma));
         }
 
         /// <summary>Renames columns (pairs of old, new name) and adds the total of absences under the given name.</summary>
@@ -198,10 +194,16 @@ namespace InovarServices.Consulta.Impressao
             var aluno = new InovarDal.DALIDENT.IdentAluno(input.AlunoId);
             var turma = new InovarDal.DALENSINOBASICO.Turma(input.TurmaId);
             var relatorio = new RelatorioBase(input.Id, new { Relatorio = input.Id, Aluno = aluno.Nome, Processo = aluno.NumeroProcesso, Turma = turma.Designacao, AnoLetivo = turma.AnoLectivo });
-            relatorio.AddSource(Sql.Q(BdItem.basico,
-                "SELECT a.Periodo, d.Nome AS Disciplina, a.Classificacao, a.FJustificadas, a.FInjustificadas FROM AvaliacaoDisciplina a " +
-                "JOIN Matricula m ON m.Pk_Matricula = a.Fk_Matricula JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina " +
-                "WHERE m.Fk_Aluno = @p0 AND m.Fk_Turma = @p1 AND NOT a.Intercalar ORDER BY d.Ordem, d.Nome, a.Periodo", input.AlunoId, input.TurmaId));
+            var idMatricula = Convert.ToInt32(Sql.Scalar(BdItem.basico, "SELECT COALESCE(max(Pk_Matricula), 0) FROM Matricula WHERE Fk_Aluno = @p0 AND Fk_Turma = @p1", input.AlunoId, input.TurmaId));
+            var datas = new EnsinoBasico.AnoLectivoService().DaListaDatasPeriodos(turma.AnoLectivo);
+            var tabela = new DataTable();
+            for (int periodo = 1; periodo <= 3; periodo++)
+            {
+                var dp = datas.Find(x => x.Periodo == periodo);
+                tabela.Merge(InovarServices.EnsinoBasico.Impressao.Avaliacoes.Q("SELECT @p1 AS Periodo, av.Disciplina, av.Classificacao, av.FJustificadas, av.FInjustificadas FROM av ORDER BY av.Ordem, av.Disciplina",
+                    InovarServices.EnsinoBasico.Impressao.Avaliacoes.Valores(idMatricula, periodo, periodo, false, dp?.Inicio, dp?.Fim, false)));
+            }
+            relatorio.AddSource(tabela);
             return relatorio.ToPDF();
         }
     }

@@ -42,12 +42,13 @@ namespace InovarServices.EnsinoBasico
     {
         /// <summary>The name of the class's teaching level (e.g. "2.º Ciclo").</summary>
         public string DaNivelEnsinoTurma(int idTurma) =>
-            Sql.Scalar(BdItem.basico, "SELECT n.Designacao FROM Turma t JOIN NomeAnoEscolar a ON a.Pk_NomeAnoEscolar = t.Fk_Ano JOIN NivelEnsino n ON n.Pk_NivelEnsino = a.Fk_NivelEnsino WHERE t.Pk_Turma = @p0", idTurma) as string ?? "";
+            Sql.Scalar(BdItem.Ident, "SELECT n.Designacao FROM NomeAnoEscolar a JOIN NivelEnsino n ON n.Pk_NivelEnsino = a.Fk_NivelEnsino WHERE a.Pk_NomeAnoEscolar = @p0",
+                new InovarDal.DALENSINOBASICO.Turma(idTurma).Fk_Ano) as string ?? "";
 
         /// <summary>Every level, true for the one the given teaching level (NivelEnsino row) is, by its Codigo.</summary>
         public Dictionary<NivelEnsino, bool> VerificaNivel(int idNivelEnsino)
         {
-            var codigo = Sql.Scalar(BdItem.basico, "SELECT Codigo FROM NivelEnsino WHERE Pk_NivelEnsino = @p0", idNivelEnsino) as string ?? "";
+            var codigo = Sql.Scalar(BdItem.Ident, "SELECT Codigo FROM NivelEnsino WHERE Pk_NivelEnsino = @p0", idNivelEnsino) as string ?? "";
             return Enum.GetValues(typeof(NivelEnsino)).Cast<NivelEnsino>().Distinct()
                 .ToDictionary(n => n, n => string.Equals(n.ToString(), codigo, StringComparison.OrdinalIgnoreCase));
         }
@@ -62,7 +63,7 @@ namespace InovarServices.EnsinoBasico
 
         private static string Designacao(int idAno, string pre, string primeiro, string outro)
         {
-            var codigo = Sql.Scalar(BdItem.basico, "SELECT n.Codigo FROM NomeAnoEscolar a JOIN NivelEnsino n ON n.Pk_NivelEnsino = a.Fk_NivelEnsino WHERE a.Pk_NomeAnoEscolar = @p0", idAno) as string ?? "";
+            var codigo = Sql.Scalar(BdItem.Ident, "SELECT n.Codigo FROM NomeAnoEscolar a JOIN NivelEnsino n ON n.Pk_NivelEnsino = a.Fk_NivelEnsino WHERE a.Pk_NomeAnoEscolar = @p0", idAno) as string ?? "";
             if (codigo == "PreEscolar" || codigo == "PréEscolar") return pre;
             return codigo == "PrimeiroCiclo" ? primeiro : outro;
         }
@@ -133,14 +134,14 @@ namespace InovarServices.EnsinoBasico
             string colDisciplina, string colSintese, string colQualitativa, string colFJ, string colFI, string colFT)
         {
             var faltas = Sql.Q(BdItem.basico,
-                "SELECT d.Nome, count(*) FILTER (WHERE f.Justificada) AS FJ, count(*) FILTER (WHERE NOT f.Justificada) AS FI FROM Falta f " +
+                "SELECT d.Designacao, count(*) FILTER (WHERE f.Justificada) AS FJ, count(*) FILTER (WHERE NOT f.Justificada) AS FI FROM Falta f " +
                 "JOIN Matricula m ON m.Pk_Matricula = f.Fk_Matricula JOIN Disciplina d ON d.Pk_Disciplina = f.Fk_Disciplina " +
-                "WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 AND f.Data >= @p2 AND f.Data <= @p3 GROUP BY d.Nome", idAluno, anoLectivo, inicio, termo)
-                .Rows.Cast<DataRow>().ToDictionary(r => (string)r["Nome"], r => new[] { Convert.ToInt32(r["FJ"]), Convert.ToInt32(r["FI"]) });
+                "WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 AND f.Data >= @p2 AND f.Data <= @p3 GROUP BY d.Designacao", idAluno, anoLectivo, inicio, termo)
+                .Rows.Cast<DataRow>().ToDictionary(r => (string)r["Designacao"], r => new[] { Convert.ToInt32(r["FJ"]), Convert.ToInt32(r["FI"]) });
             var textos = Sql.Q(BdItem.basico,
-                "SELECT d.Nome, s.Sintese, s.AvaliacaoQualitativa FROM SinteseAluno s JOIN Matricula m ON m.Pk_Matricula = s.Fk_Matricula JOIN Disciplina d ON d.Pk_Disciplina = s.Fk_Disciplina " +
-                "WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 AND s.Periodo = @p2", idAluno, anoLectivo, periodo)
-                .Rows.Cast<DataRow>().GroupBy(r => (string)r["Nome"]).ToDictionary(g => g.Key, g => g.First());
+                "SELECT d.Designacao, a.SinteseDescritiva, a.Mencao FROM AvaliacaoPeriodo a JOIN Matricula m ON m.Pk_Matricula = a.Fk_Matricula JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina " +
+                "WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 AND a.Periodo = @p2 AND NOT a.Intercalar", idAluno, anoLectivo, periodo)
+                .Rows.Cast<DataRow>().GroupBy(r => (string)r["Designacao"]).ToDictionary(g => g.Key, g => g.First());
             foreach (var col in new[] { colSintese, colQualitativa, colFJ, colFI, colFT })
                 if (!tabela.Columns.Contains(col)) tabela.Columns.Add(col, typeof(string));
             foreach (DataRow row in tabela.Rows)
@@ -152,8 +153,8 @@ namespace InovarServices.EnsinoBasico
                 row[colFT] = (f[0] + f[1]).ToString();
                 if (sinteses && textos.TryGetValue(disciplina, out var texto))
                 {
-                    row[colSintese] = texto["Sintese"] as string ?? "";
-                    row[colQualitativa] = texto["AvaliacaoQualitativa"] as string ?? "";
+                    row[colSintese] = texto["SinteseDescritiva"] as string ?? "";
+                    row[colQualitativa] = texto["Mencao"] as string ?? "";
                 }
             }
         }
@@ -182,17 +183,8 @@ namespace InovarServices.EnsinoBasico
     // Belongs to InovarServices.EnsinoBasico.MatriculaService (CS15 names it there): it moves with the rest of the class.
     public partial class MatriculaService
     {
-        public DTOEncEducacao DaDadosEncarregadoEducacao(int idEncarregado)
-        {
-            var rows = Sql.Q(BdItem.basico, "SELECT Nome, Residencia, CP4, CP3, Localidade FROM EncarregadoEducacao WHERE Pk_EncarregadoEducacao = @p0", idEncarregado);
-            if (rows.Rows.Count == 0) return new DTOEncEducacao();
-            var r = rows.Rows[0];
-            return new DTOEncEducacao
-            {
-                Nome = r["Nome"] as string ?? "", Residencia = r["Residencia"] as string ?? "",
-                CP4 = r["CP4"] as string ?? "", CP3 = r["CP3"] as string ?? "", Localidade = r["Localidade"] as string ?? "",
-            };
-        }
+        /// <summary>The guardian's name and address (the Ident database's guardians).</summary>
+        public DTOEncEducacao DaDadosEncarregadoEducacao(int idEncarregado) => new EnsinoSecundario.MatriculaService().DaDadosEncarregadoEducacao(idEncarregado);
 
         /// <summary>The latest record (type, text, date) written on the enrolment up to the period; empty texts when none.</summary>
         public Tuple<string, string, DateTime?> ListarAverbamentoDoAluno(int idMatricula, int periodo)

@@ -19,36 +19,27 @@ namespace InovarServices.EnsinoBasico.Impressao
     internal static class RegistoAvaliacao
     {
         private const string Consulta = @"
-WITH c AS (SELECT Fk_Disciplina, sum(AulasPrevistas) AS P, sum(AulasDadas) AS D, sum(FaltasJustificadas) AS FJ, sum(FaltasInjustificadas) AS FI
-           FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND Fk_Turma = @p1 AND Intercalar = @p3 AND Periodo BETWEEN @p4 AND @p2 GROUP BY Fk_Disciplina),
-a AS (SELECT a.Pk_AvaliacaoPeriodo, d.Designacao, d.Ordem, a.Classificacao, a.Mencao, a.SinteseDescritiva, c.P, c.FJ, c.FI,
-             CASE WHEN @p5 THEN (SELECT count(*) FROM Sumario s WHERE s.Fk_Turma = a.Fk_Turma AND s.Fk_Disciplina = a.Fk_Disciplina AND s.Data BETWEEN @p6 AND @p7) ELSE c.D END AS D
-      FROM AvaliacaoPeriodo a JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina JOIN c ON c.Fk_Disciplina = a.Fk_Disciplina
-      WHERE a.Fk_Matricula = @p0 AND a.Fk_Turma = @p1 AND a.Periodo = @p2 AND a.Intercalar = @p3),
-t AS (SELECT sum(P) AS P, sum(D) AS D, sum(FJ) AS FJ, sum(FI) AS FI FROM a)
-SELECT (SELECT string_agg(Texto, '; ' ORDER BY Ordem) FROM Alinea WHERE Fk_Nivel = @p8) AS Alinea,
-       a.Designacao AS Disc1, dm.Dominio, dm.Parametro, dm.Classificacao AS Classif_Dominio, a.Classificacao AS Classif_Disc, a.Mencao AS Classificacao,
-       a.SinteseDescritiva AS SD1, a.SinteseDescritiva,
-       a.P AS APrevistas, a.D AS ADadas, a.D - a.FJ - a.FI AS AAssistidas, a.FJ AS FJustificadas, a.FI AS FInjustificadas, a.FJ + a.FI AS Total,
+, t AS (SELECT sum(APrevistas) AS P, sum(ADadas) AS D, sum(FJustificadas) AS FJ, sum(FInjustificadas) AS FI FROM av)
+SELECT av.Alinea, av.Disciplina AS Disc1, dm.Dominio, dm.Parametro, dm.Classificacao AS Classif_Dominio, av.Classificacao AS Classif_Disc, av.Mencao AS Classificacao,
+       av.SinteseDescritiva AS SD1, av.SinteseDescritiva,
+       av.APrevistas, av.ADadas, av.AAssistidas, av.FJustificadas, av.FInjustificadas, av.FJustificadas + av.FInjustificadas AS Total,
        t.P AS A_Previstas, t.D AS A_Dadas, t.D - t.FJ - t.FI AS A_Assistidas, t.FJ AS F_Justificadas, t.FI AS F_InJustificadas
-FROM a CROSS JOIN t LEFT JOIN AvaliacaoDominio dm ON dm.Fk_AvaliacaoPeriodo = a.Pk_AvaliacaoPeriodo AND @p9
-ORDER BY a.Ordem, a.Designacao, dm.Ordem";
+FROM av CROSS JOIN t LEFT JOIN AvaliacaoDominio dm ON dm.Fk_AvaliacaoPeriodo = av.Pk_AvaliacaoPeriodo AND @p7
+ORDER BY av.Ordem, av.Disciplina, dm.Ordem";
 
         /// <param name="periodo">The period (or the semester moment's id) whose grades are shown.</param>
         /// <param name="desdePeriodo">Lessons and absences are summed from this period to periodo.</param>
         /// <param name="porSumarios">Lessons given are the class's lesson summaries of the subject between inicio and fim.</param>
         public static DataTable Listar(int idMatricula, int idTurma, int idNivel, int periodo, int desdePeriodo, bool intercalar, bool porSumarios, DateTime inicio, DateTime fim, bool comDominios)
         {
-            var table = Sql.Q(BdItem.basico, Consulta, idMatricula, idTurma, periodo, intercalar, desdePeriodo, porSumarios, inicio, fim, idNivel, comDominios);
-            foreach (DataColumn column in table.Columns) column.ReadOnly = false;
-            return table;
+            return Avaliacoes.Q(Consulta, Avaliacoes.Valores(idMatricula, periodo, desdePeriodo, intercalar, inicio, fim, porSumarios, comDominios));
         }
 
         /// <summary>The dates of the period in the school year of the enrolment (from the first period when acumulado).</summary>
         public static Tuple<DateTime, DateTime> Datas(List<DatasPeriodo> datas, int periodo, bool acumulado)
         {
             var ate = datas.Where(d => d.Periodo <= periodo && (acumulado || d.Periodo == periodo)).ToList();
-            return ate.Count == 0 ? Tuple.Create(DateTime.MinValue, DateTime.MinValue) : Tuple.Create(ate.Min(d => d.Inicio), ate.Max(d => d.Fim));
+            return ate.Count == 0 ? Tuple.Create(DateTime.MinValue, DateTime.MaxValue) : Tuple.Create(ate.Min(d => d.Inicio), ate.Max(d => d.Fim));
         }
 
         public static DataTable ListarPeriodo(int idMatricula, int idTurma, int idNivel, int periodo, bool intercalar, bool porSumarios, bool comDominios)

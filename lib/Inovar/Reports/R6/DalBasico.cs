@@ -26,9 +26,6 @@ namespace InovarDal.DALENSINOBASICO
 
 
 
-
-        /// <summary>The legend of the progression clauses printed under the term reports.</summary>
-        public string LegendaAlineas { get => GetColumnValue<string>("LegendaAlineas"); set => SetColumnValue("LegendaAlineas", value); }
     }
 
     /// <summary>A progression result (e.g. "Transita").</summary>

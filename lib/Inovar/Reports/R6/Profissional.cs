@@ -112,8 +112,8 @@ namespace InovarServices.Profissional
     public partial class P051
     {
         /// <summary>
-        /// The student's module grades dated in the interval, by subject, and the interim appraisal stored under the period key
-        /// (AvaliacaoIntercalar.Periodo, "PERI#n" or "SEME#id"), as a PDF.
+        /// The student's module grades dated in the interval, by subject, and the interim observations stored under the period key
+        /// (SinteseAluno.Periodo, "PERI#n" or "SEME#id"), as a PDF.
         /// </summary>
         public byte[] ImprimeP051I(int turmaId, int matriculaId, int fkEscola, int alunoId, DateTime inicio, DateTime fim, bool ordemNaturalModulos, bool anoCurricular123,
             string numeroProcessoImpresso, string periodoBD, string areaDisciplinar, string anoLetivo, string designacaoPeriodo, string orientador, string nomeRelatorio,
@@ -135,7 +135,7 @@ namespace InovarServices.Profissional
                 "JOIN Modulo m ON m.Pk_Modulo = a.Fk_Modulo JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
                 "WHERE a.Fk_Matricula = @p0 AND a.Data BETWEEN @p1 AND @p2 ORDER BY d.Ordem, d.Designacao, " + (ordemNaturalModulos ? "m.Numero" : "a.Data"),
                 matriculaId, inicio, fim));
-            relatorio.AddSource(Sql.Q(BdItem.profissional, "SELECT Apreciacao FROM AvaliacaoIntercalar WHERE Fk_Matricula = @p0 AND Periodo = @p1", matriculaId, periodoBD));
+            relatorio.AddSource(Sql.Q(BdItem.profissional, "SELECT Observacoes FROM SinteseAluno WHERE Fk_Matricula = @p0 AND Periodo = @p1 AND Intercalar", matriculaId, periodoBD));
             return relatorio.ToPDF();
         }
     }

@@ -206,21 +206,12 @@ namespace InovarServices.EnsinoBasico
     {
         /// <summary>
         /// One row per subject with a grade of the enrolment in the period (Disciplina, Classificacao), its absences
-        /// (FJustificadas, FInjustificadas) and lessons given per the summaries (ADadas, 0 without summaries) between the dates,
-        /// and the school's clause legend (Alinea).
+        /// (FJustificadas, FInjustificadas) and lessons given (ADadas) between the dates, and the clause legend (Alinea).
         /// </summary>
         internal static DataTable Listar(int matriculaId, int turmaId, int periodo, bool intercalar, DateTime inicio, DateTime fim, bool usaSumarios)
         {
-            var table = Sql.Q(BdItem.basico,
-                "SELECT d.Designacao AS Disciplina, n.Nota AS Classificacao, " +
-                "(SELECT COUNT(*) FROM Falta f WHERE f.Fk_Matricula = @p0 AND f.Fk_Disciplina = d.Pk_Disciplina AND f.Justificada AND f.Data BETWEEN @p4 AND @p5)::int AS FJustificadas, " +
-                "(SELECT COUNT(*) FROM Falta f WHERE f.Fk_Matricula = @p0 AND f.Fk_Disciplina = d.Pk_Disciplina AND NOT f.Justificada AND f.Data BETWEEN @p4 AND @p5)::int AS FInjustificadas, " +
-                "CASE WHEN @p6 THEN (SELECT COUNT(*) FROM Sumario s WHERE s.Fk_Turma = @p1 AND s.Fk_Disciplina = d.Pk_Disciplina AND s.Data BETWEEN @p4 AND @p5) ELSE 0 END::int AS ADadas, " +
-                "COALESCE((SELECT LegendaAlineas FROM Configuracao WHERE Pk_Configuracao = 1), '') AS Alinea " +
-                "FROM NotaPeriodo n JOIN Disciplina d ON d.Pk_Disciplina = n.Fk_Disciplina " +
-                "WHERE n.Fk_Matricula = @p0 AND n.Fk_Turma = @p1 AND n.Periodo = @p2 AND n.Intercalar = @p3 ORDER BY d.Ordem, d.Designacao",
-                matriculaId, turmaId, periodo, intercalar, inicio, fim, usaSumarios);
-            return table;
+            return Impressao.Avaliacoes.Q("SELECT av.Disciplina, av.Classificacao, av.FJustificadas, av.FInjustificadas, av.ADadas, av.Alinea FROM av ORDER BY av.Ordem, av.Disciplina",
+                Impressao.Avaliacoes.Valores(matriculaId, periodo, periodo, intercalar, inicio, fim, usaSumarios));
         }
     }
 }

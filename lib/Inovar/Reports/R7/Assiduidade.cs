@@ -47,7 +47,7 @@ namespace InovarServices.EnsinoBasico
         public DataTable ImprimirMapa0160(int matriculaId, DateTime dataInicio, DateTime dataFim)
         {
             return Sql.Q(BdItem.basico,
-                "SELECT to_char(f.Data, 'DD/MM/YYYY') AS Data, COALESCE(f.Hora, '') AS Hora, d.Nome AS Disciplina, " +
+                "SELECT to_char(f.Data, 'DD/MM/YYYY') AS Data, COALESCE(f.Hora, '') AS Hora, d.Designacao AS Disciplina, " +
                 "CASE WHEN f.Justificada THEN 'Justificada' ELSE 'Injustificada' END AS Faltas " +
                 "FROM Falta f LEFT JOIN Disciplina d ON d.Pk_Disciplina = f.Fk_Disciplina " +
                 "WHERE f.Fk_Matricula = @p0 AND f.Data >= @p1 AND f.Data < @p2 ORDER BY f.Data, f.Hora", matriculaId, dataInicio.Date, dataFim.Date.AddDays(1));
@@ -59,7 +59,7 @@ namespace InovarServices.EnsinoBasico
         /// <summary>The class director's name; abreviado keeps the first and last names. Empty when the class has none.</summary>
         public string DaNomeDT(int idTurma, bool abreviado)
         {
-            var nome = Sql.Scalar(BdItem.basico, "SELECT p.Nome FROM Turma t JOIN Professor p ON p.Pk_Professor = t.Fk_DirectorTurma WHERE t.Pk_Turma = @p0", idTurma) as string ?? "";
+            var nome = new InovarDal.DALIDENT.Professor(GLOBAL_.TurmaService.GetIdDirectorTurma(AppItem.Crs, idTurma)).Nome ?? "";
             var partes = nome.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             return abreviado && partes.Length > 2 ? partes[0] + " " + partes[partes.Length - 1] : nome.Trim();
         }
@@ -68,7 +68,7 @@ namespace InovarServices.EnsinoBasico
         public Dictionary<int, string> DaNomeTurmasComAno(List<int> idsTurma)
         {
             return Sql.Q(BdItem.basico, "SELECT Pk_Turma, Fk_Ano, Designacao FROM Turma WHERE Pk_Turma = ANY(@p0)", idsTurma.ToArray()).Rows.Cast<DataRow>()
-                .ToDictionary(r => Convert.ToInt32(r["Pk_Turma"]), r => $"{r["Fk_Ano"]}º {r["Designacao"]}");
+                .ToDictionary(r => Convert.ToInt32(r["Pk_Turma"]), r => $"{NomeAnoEscolarService.GetNomeAnoAbreviadoTurma(Convert.ToInt32(r["Fk_Ano"]))} {r["Designacao"]}");
         }
     }
 }

@@ -42,7 +42,7 @@ namespace InovarServices.Consulta.Impressao
                 Nome = aluno.Nome,
                 NumeroProcesso = aluno.NumeroProcesso,
                 DataNascimento = aluno.IsNew ? "" : aluno.Nascimento.ToString("dd/MM/yyyy"),
-                Turma = t == null ? "" : $"{t["Fk_Ano"]}º {t["Designacao"]}",
+                Turma = t == null ? "" : $"{NomeAnoEscolarService.GetNomeAnoAbreviadoTurma(Convert.ToInt32(t["Fk_Ano"]))} {t["Designacao"]}",
                 AnoLetivo = t == null ? "" : $"{t["AnoLectivo"]}/{Convert.ToInt32(t["AnoLectivo"]) + 1}",
             };
             return new RelatorioBase(input.Id, ficha).ToPDF();

@@ -19,9 +19,6 @@ namespace InovarDal.ImagensOrmModel
     /// <summary>A request filed on the portal, with the form values it was printed with (JSON).</summary>
     public partial class PedidosConsulta
     {
-        public int Id { get; set; }
-        public int IdMatricula { get; set; }
-        public int IdAluno { get; set; }
         public int TipoRequerimento { get; set; }
         public DateTime Data { get; set; }
         public string EmailEE { get; set; }
@@ -106,9 +103,9 @@ namespace InovarServices.EnsinoSecundario
             var r = rows.Rows[0];
             return new InovarDal.ImagensOrmModel.PedidosConsulta
             {
-                Id = Convert.ToInt32(r["Pk_PedidosConsulta"]),
-                IdMatricula = Convert.ToInt32(r["Fk_Matricula"]),
-                IdAluno = Convert.ToInt32(r["Fk_Aluno"]),
+                Pk_PedidosConsulta = Convert.ToInt32(r["Pk_PedidosConsulta"]),
+                Fk_Matricula = Convert.ToInt32(r["Fk_Matricula"]),
+                Fk_Aluno = Convert.ToInt32(r["Fk_Aluno"]),
                 TipoRequerimento = Convert.ToInt32(r["TipoRequerimento"]),
                 Data = Convert.ToDateTime(r["Data"]),
                 EmailEE = r["EmailEE"] as string ?? "",
@@ -124,12 +121,12 @@ namespace InovarServices.EnsinoSecundario
         }
 
         /// <summary>Files a request with its form values; the guardian's e-mail is the student's EmailEE. Returns the new id.</summary>
-        internal static int Guardar(int idMatricula, int idAluno, int tipoRequerimento, DateTime data, object formula)
+        internal static int Guardar(int idMatricula, int idAluno, int tipoRequerimento, TiposEnsino tipoEnsino, string utilizador, DateTime data, object formula)
         {
             var email = Sql.Scalar(BdItem.Ident, "SELECT EmailEE FROM IdentAluno WHERE Pk_IdentAluno = @p0", idAluno) as string;
             return Convert.ToInt32(Sql.Scalar(BdItem.imagens,
-                "INSERT INTO PedidosConsulta (Fk_Matricula, Fk_Aluno, TipoRequerimento, Data, EmailEE, JsonData) VALUES (@p0, @p1, @p2, @p3, @p4, @p5) RETURNING Pk_PedidosConsulta",
-                idMatricula, idAluno, tipoRequerimento, data, email ?? "", JsonConvert.SerializeObject(formula)));
+                "INSERT INTO PedidosConsulta (Fk_Matricula, Fk_Aluno, TipoRequerimento, TipoEnsino, Utilizador, Data, EmailEE, JsonData) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7) RETURNING Pk_PedidosConsulta",
+                idMatricula, idAluno, tipoRequerimento, (int)tipoEnsino, utilizador, data, email ?? "", JsonConvert.SerializeObject(formula)));
         }
 
         /// <summary>Fills the fields every request prints, from the student and the class (in the database of the teaching type).</summary>
@@ -143,7 +140,7 @@ namespace InovarServices.EnsinoSecundario
             f.TipoOrgaoGestao = tipoOrgaoGestao;
             f.NomeAluno = aluno.Nome;
             f.NumeroProcesso = aluno.NumeroProcesso;
-            f.Turma = turma.Rows.Count == 0 ? "" : $"{turma.Rows[0]["Fk_Ano"]}º {turma.Rows[0]["Designacao"]}";
+            f.Turma = turma.Rows.Count == 0 ? "" : $"{NomeAnoEscolarService.GetNomeAnoAbreviadoTurma(Convert.ToInt32(turma.Rows[0]["Fk_Ano"]))} {turma.Rows[0]["Designacao"]}";
             f.AnoLetivo = anoLectivo + "/" + (anoLectivo + 1);
             f.Motivo = incluirMotivo ? textoMotivo : "";
             f.Localidade = localidadeEscola;
@@ -206,7 +203,7 @@ namespace InovarServices.EnsinoSecundario.Impressao
             Relatorios.Alunos.EB020.PedidoConsulta pedido = null;
             if (guardarPedido)
             {
-                var id = PedidosConsultaService.Guardar(fkMatricula, fkAluno, (int)tipo, data, formula);
+                var id = PedidosConsultaService.Guardar(fkMatricula, fkAluno, (int)tipo, tipoEnsino, user, data, formula);
                 var guardado = PedidosConsultaService.GetPedidoConsulta(id);
                 pedido = new Relatorios.Alunos.EB020.PedidoConsulta(guardado.Data.ToString("dd-MM-yyyy HH:mm"), guardado.EmailEE);
             }
@@ -220,10 +217,14 @@ namespace InovarServices.EnsinoSecundario.Impressao
         /// <summary>The subjects of an enrolment (columns Disciplinas and Turma).</summary>
         public DataTable GetDisciplinas(int matriculaId)
         {
-            return Sql.Q(BdItem.basico,
-                "SELECT d.Nome AS Disciplinas, CONCAT(t.Fk_Ano, 'º ', t.Designacao) AS Turma FROM MatriculaDisciplina md " +
+            var tabela = Sql.Q(BdItem.basico,
+                "SELECT d.Designacao AS Disciplinas, t.Designacao AS Turma, t.Fk_Ano FROM MatriculaDisciplina md " +
                 "JOIN Disciplina d ON d.Pk_Disciplina = md.Fk_Disciplina JOIN Matricula m ON m.Pk_Matricula = md.Fk_Matricula JOIN Turma t ON t.Pk_Turma = m.Fk_Turma " +
-                "WHERE md.Fk_Matricula = @p0 ORDER BY d.Nome", matriculaId);
+                "WHERE md.Fk_Matricula = @p0 ORDER BY d.Designacao", matriculaId);
+            tabela.Columns["Turma"].ReadOnly = false;
+            foreach (DataRow r in tabela.Rows) r["Turma"] = $"{NomeAnoEscolarService.GetNomeAnoAbreviadoTurma(Convert.ToInt32(r["Fk_Ano"]))} {r["Turma"]}";
+            tabela.Columns.Remove("Fk_Ano");
+            return tabela;
         }
 
         /// <summary>Prints a request to drop the subjects in dt (columns Disciplinas and Turma); guardarPedido files it on the portal.</summary>
@@ -244,7 +245,7 @@ namespace InovarServices.EnsinoSecundario.Impressao
             Relatorios.Alunos.EB020.PedidoConsulta pedido = null;
             if (guardarPedido)
             {
-                var id = PedidosConsultaService.Guardar(fkMatricula, fkAluno, (int)InovarDal.Tipo.DisciplinasESolicitacoesParaExcluir, data, formula);
+                var id = PedidosConsultaService.Guardar(fkMatricula, fkAluno, (int)InovarDal.Tipo.DisciplinasESolicitacoesParaExcluir, TiposEnsino.Regular, user, data, formula);
                 var guardado = PedidosConsultaService.GetPedidoConsulta(id);
                 pedido = new Relatorios.Alunos.EB020.PedidoConsulta(guardado.Data.ToString("dd-MM-yyyy HH:mm"), guardado.EmailEE);
             }

@@ -18,7 +18,7 @@ namespace InovarServices.EnsinoBasico.Impressao
         {
             var aluno = new InovarDal.DALIDENT.IdentAluno(alunoId);
             var matricula = Sql.Q(BdItem.basico,
-                "SELECT m.Pk_Matricula, t.Designacao, t.Fk_Ano FROM Matricula m JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 ORDER BY m.Pk_Matricula DESC",
+                "SELECT Pk_Matricula, Fk_Turma FROM Matricula WHERE Fk_Aluno = @p0 AND AnoLectivo = @p1 ORDER BY Pk_Matricula DESC",
                 alunoId, anoLectivo);
             var idMatricula = matricula.Rows.Count > 0 ? Convert.ToInt32(matricula.Rows[0]["Pk_Matricula"]) : 0;
 
@@ -26,14 +26,12 @@ namespace InovarServices.EnsinoBasico.Impressao
             {
                 Nome = aluno.Nome,
                 NumeroProcesso = aluno.NumeroProcesso,
-                Turma = matricula.Rows.Count > 0 ? $"{matricula.Rows[0]["Fk_Ano"]}º {matricula.Rows[0]["Designacao"]}" : "",
+                Turma = matricula.Rows.Count > 0 ? new TurmaService().DaNomeTurmaComAno(Convert.ToInt32(matricula.Rows[0]["Fk_Turma"]), true) : "",
                 AnoLectivo = $"{anoLectivo}/{anoLectivo + 1}",
                 Periodo = avaliacaoFinal ? $"{periodo}º Período" : $"{periodo}º Período (intercalar)",
             });
-            AddSource(Sql.Q(BdItem.basico,
-                "SELECT d.Nome AS Disciplina, a.Classificacao FROM AvaliacaoDisciplina a JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina " +
-                "WHERE a.Fk_Matricula = @p0 AND a.Periodo = @p1 AND a.Intercalar = @p2 ORDER BY d.Ordem, d.Nome",
-                idMatricula, periodo, !avaliacaoFinal));
+            AddSource(Avaliacoes.Q("SELECT av.Disciplina, av.Classificacao FROM av ORDER BY av.Ordem, av.Disciplina",
+                Avaliacoes.Valores(idMatricula, periodo, periodo, !avaliacaoFinal, null, null, false)));
             return this;
         }
 
