@@ -105,10 +105,11 @@ namespace InovarServices.EnsinoBasico.Impressao
             return ListagemAvaliacao.LayoutPautaAluno(ListagemAvaliacao.Ler(idMatricula, idTurma, periodo, intercalar, calculaSumarios, inicio, dtMax, dominios));
         }
 
-        /// <summary>The interim sheet; comParametros gives a row per assessment parameter of each subject.</summary>
+        /// <summary>The interim sheet (lessons and absences from the period's start to its interim date); comParametros gives a row per assessment parameter of each subject.</summary>
         public DataTable ListarA(int idTurma, int idMatricula, int periodo, bool usaSumarios, bool comParametros)
         {
-            return ListagemAvaliacao.LayoutPautaAluno(ListagemAvaliacao.Ler(idMatricula, idTurma, periodo, true, false, null, null, true, comParametros));
+            var limites = ListagemAvaliacao.Datas(new AnoLectivoService().DaListaDatasPeriodosAnoLectivoIntercalar(new InovarDal.DALENSINOBASICO.Turma(idTurma).AnoLectivo), periodo, true);
+            return ListagemAvaliacao.LayoutPautaAluno(ListagemAvaliacao.Ler(idMatricula, idTurma, periodo, true, usaSumarios, limites.Item1, limites.Item2, true, comParametros));
         }
     }
 

@@ -15,7 +15,8 @@ namespace InovarDal.DALENSINOBASICO
 
 
 
-        public int Fk_ProfessorDirectorTurma { get => GetColumnValue<int>("Fk_ProfessorDirectorTurma"); set => SetColumnValue("Fk_ProfessorDirectorTurma", value); }
+        /// <summary>The class director (column Fk_DirectorTurma).</summary>
+        public int Fk_ProfessorDirectorTurma { get => GetColumnValue<int>("Fk_DirectorTurma"); set => SetColumnValue("Fk_DirectorTurma", value); }
     }
 
     /// <summary>The regular school's report settings.</summary>

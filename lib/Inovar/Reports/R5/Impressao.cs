@@ -42,9 +42,12 @@ ORDER BY av.Ordem, av.Disciplina, dm.Ordem";
             return ate.Count == 0 ? Tuple.Create(DateTime.MinValue, DateTime.MaxValue) : Tuple.Create(ate.Min(d => d.Inicio), ate.Max(d => d.Fim));
         }
 
+        /// <summary>The period's rows; an interim one counts lessons and absences up to the period's interim date.</summary>
         public static DataTable ListarPeriodo(int idMatricula, int idTurma, int idNivel, int periodo, bool intercalar, bool porSumarios, bool comDominios)
         {
-            var datas = Datas(new AnoLectivoService().DaListaDatasPeriodos(new Matricula(idMatricula).AnoLectivo), periodo, false);
+            var anoLectivo = new Matricula(idMatricula).AnoLectivo;
+            var anoLectivoService = new AnoLectivoService();
+            var datas = Datas(intercalar ? anoLectivoService.DaListaDatasPeriodosAnoLectivoIntercalar(anoLectivo) : anoLectivoService.DaListaDatasPeriodos(anoLectivo), periodo, false);
             return Listar(idMatricula, idTurma, idNivel, periodo, periodo, intercalar, porSumarios, datas.Item1, datas.Item2, comDominios);
         }
 
