@@ -84,9 +84,10 @@ namespace ConsultaAlunos.Tests
         {
             var admin = Admin();
             const string Ofertas = "/api/admin/conf/matriculasElectronicas/ofertas/";
-            Program.Clear(BdItem.basico, "Disciplina", "Curso", "CursoDisciplina", "NivelEnsino", "OfertaMatriculasElectronicas");
-            SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (Nome) VALUES ('Português'), ('Francês'), ('Geometria Descritiva A')");
-            SQL.Execute(BdItem.basico, "INSERT INTO NivelEnsino (Codigo) VALUES ('Secundario'), ('TerceiroCiclo')");
+            Program.Clear(BdItem.basico, "Disciplina", "Curso", "CursoDisciplina", "OfertaMatriculasElectronicas");
+            Program.Clear(BdItem.Mensagens, "NivelEnsino");
+            SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (Designacao) VALUES ('Português'), ('Francês'), ('Geometria Descritiva A')");
+            SQL.Execute(BdItem.Mensagens, "INSERT INTO NivelEnsino (Codigo) VALUES ('Secundario'), ('TerceiroCiclo')");
             SQL.Execute(BdItem.basico, "INSERT INTO Curso (Nome, Fk_NivelEnsino, AnoLectivoInicio, AnoLectivoFim) VALUES ('Ciências', 1, 2020, 0), ('Básico', 2, 2020, 0), ('Antigo', 1, 2010, 2015)");
             SQL.Execute(BdItem.basico, "INSERT INTO CursoDisciplina (Fk_Curso, Fk_Disciplina, Fk_TipoDisciplina) VALUES (1, 1, 1), (1, 2, 2), (1, 3, 5)");
 

@@ -28,11 +28,10 @@ namespace ConsultaAlunos.Tests
         private static void Dados(string nif = "600081320")
         {
             LoginTests.Dados();
-            Program.Clear(BdItem.Mensagens, "Escola", "AnoLectivo", "Log");
-            Program.Clear(BdItem.basico, "EncarregadoEducacao");
+            Program.Clear(BdItem.Mensagens, "Escola", "AnoLectivo", "Log", "EncarregadoEducacao");
             SQL.Execute(BdItem.Mensagens, "INSERT INTO Escola (NomeImpressao, Nif, CodigoEscola, CodigoEscolaMISI) VALUES ('Escola Sede', @p0, 'AG123', '123456')", nif);
             SQL.Execute(BdItem.Mensagens, "INSERT INTO AnoLectivo (Ano, AnoLectivo, Activo) VALUES (2024, '2024/2025', true)");
-            SQL.Execute(BdItem.basico, "INSERT INTO EncarregadoEducacao (Nome) VALUES ('Maria Silva')");
+            SQL.Execute(BdItem.Mensagens, "INSERT INTO EncarregadoEducacao (Nome) VALUES ('Maria Silva')");
             SQL.Execute(BdItem.basico, "UPDATE Matricula SET Fk_EncarregadoEducacao = 1 WHERE Fk_Aluno = 1");
             typeof(InovarSSOController).GetField("_nifEscola", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Http("POST", "registo/plataforma", null, null, $"{{PlatformId:'{Nosso}',Name:'Consulta',ClientSecret:'CLIENT_SECRET_PLACEHOLDER',Url:'http://portal/ligacao',Groups:[{{GroupId:'{GrupoNosso}',Name:'AG123',SchoolMISICodes:['123456']}}]}}");

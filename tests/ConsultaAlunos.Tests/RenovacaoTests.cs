@@ -17,14 +17,14 @@ namespace ConsultaAlunos.Tests
         internal static string Dados()
         {
             LoginTests.Dados();
-            Program.Clear(BdItem.basico, "Disciplina", "AvaliacaoDisciplina", "RenovacaoMatricula", "EncarregadoEducacao", "Configuracao");
+            Program.Clear(BdItem.basico, "Disciplina", "AvaliacaoPeriodo", "RenovacaoMatricula", "EncarregadoEducacao", "Configuracao");
             Program.Clear(BdItem.imagens, "LogRenovacaoMatricula");
             Program.Clear(BdItem.Mensagens, "QRenovacao", "QRenovacaoResposta", "PreMatricula");
             SQL.Execute(BdItem.Mensagens, "UPDATE ModelPersistence SET Valor = @p0 WHERE Chave = 'PREFERENCIASCONSULTA'",
                 "{\"AnoLetivosDisponiveis\":[{\"Ano\":2024,\"Tipo\":1}],\"MostraEMRRenovacao\":true}");
             SQL.Execute(BdItem.basico, "UPDATE Matricula SET Fk_Nivel = 6, Transita = true, TransitaExtenso = 'Transita' WHERE Pk_Matricula = 1");
             SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (NomeExtenso) VALUES ('Matematica'), ('Portugues'), ('Ingles')");
-            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDisciplina (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 3, '2'), (1, 2, 3, '4'), (1, 3, 3, '1'), (1, 2, 2, '2')");
+            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 3, '2'), (1, 2, 3, '4'), (1, 3, 3, '1'), (1, 2, 2, '2')");
             SQL.Execute(BdItem.basico, "INSERT INTO EncarregadoEducacao (Fk_Matricula, Nome) VALUES (1, 'Maria Silva')");
             SQL.Execute(BdItem.basico, "INSERT INTO Configuracao (Fk_Escola, TextoTopoBoletim) VALUES (1, 'Topo')");
             return LoginTests.Token("mae@ex.pt", "segredo2");

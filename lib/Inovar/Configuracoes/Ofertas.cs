@@ -53,7 +53,7 @@ namespace InovarServices.Consulta
         public List<DTODisciplinasOferta> GetInfoDisciplinasOferta(int anoLectivo, List<int> disciplinas, bool todas)
         {
             return Sql.Q(BdItem.basico,
-                "SELECT d.Pk_Disciplina, COALESCE(d.Nome, d.Designacao) AS Nome, EXISTS (SELECT 1 FROM OfertaMatriculasElectronicas o " +
+                "SELECT d.Pk_Disciplina, d.Designacao AS Nome, EXISTS (SELECT 1 FROM OfertaMatriculasElectronicas o " +
                 "WHERE o.AnoLectivo = @p0 AND o.Fk_Curso = 0 AND o.Fk_Disciplina = d.Pk_Disciplina) AS Oferta FROM Disciplina d WHERE d.Pk_Disciplina = ANY(@p1)",
                 anoLectivo, disciplinas.ToArray()).Rows.Cast<DataRow>()
                 .Select(r => new DTODisciplinasOferta { IdDisciplina = Convert.ToInt32(r["Pk_Disciplina"]), Disciplina = r["Nome"] as string ?? "", Oferta = (bool)r["Oferta"] })
@@ -99,16 +99,17 @@ namespace InovarServices.EnsinoSecundario
         /// </summary>
         public List<DTOCursos> DaListaCursosParaConfiguracaoConsulta(int idEscola, bool activos, bool vocacionais, bool secundario, int anoLectivo)
         {
+            // The teaching levels are the Ident database's.
+            var secundarios = new HashSet<int>(Sql.Q(BdItem.Ident, "SELECT Pk_NivelEnsino FROM NivelEnsino WHERE Codigo = 'Secundario'").Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])));
             return Sql.Q(BdItem.basico,
-                "SELECT c.Pk_Curso, c.Nome, c.Fk_NivelEnsino, COALESCE(n.Codigo = 'Secundario', false) AS Secundario FROM Curso c " +
-                "LEFT JOIN NivelEnsino n ON n.Pk_NivelEnsino = c.Fk_NivelEnsino " +
+                "SELECT c.Pk_Curso, c.Nome, c.Fk_NivelEnsino FROM Curso c " +
                 "WHERE NOT @p0 OR (c.AnoLectivoInicio <= @p1 AND (c.AnoLectivoFim = 0 OR c.AnoLectivoFim >= @p1)) ORDER BY c.Nome", activos, anoLectivo)
                 .Rows.Cast<DataRow>().Select(r => new DTOCursos
                 {
                     IdCurso = Convert.ToInt32(r["Pk_Curso"]),
                     Nome = r["Nome"] as string ?? "",
                     FK_NivelEnsino = Convert.ToInt32(r["Fk_NivelEnsino"]),
-                    Secundario = (bool)r["Secundario"],
+                    Secundario = secundarios.Contains(Convert.ToInt32(r["Fk_NivelEnsino"])),
                 }).ToList();
         }
 
@@ -120,7 +121,7 @@ namespace InovarServices.EnsinoSecundario
         {
             var ano = new Consulta.ConfMatriculasElectronicasService().AnoDasMatriculas();
             return Sql.Q(BdItem.basico,
-                "SELECT cd.Fk_Disciplina, cd.Fk_TipoDisciplina, COALESCE(d.Nome, d.Designacao) AS Nome, EXISTS (SELECT 1 FROM OfertaMatriculasElectronicas o " +
+                "SELECT cd.Fk_Disciplina, cd.Fk_TipoDisciplina, d.Designacao AS Nome, EXISTS (SELECT 1 FROM OfertaMatriculasElectronicas o " +
                 "WHERE o.AnoLectivo = @p1 AND o.Fk_Curso = cd.Fk_Curso AND o.Fk_Disciplina = cd.Fk_Disciplina) AS Oferta " +
                 "FROM CursoDisciplina cd JOIN Disciplina d ON d.Pk_Disciplina = cd.Fk_Disciplina WHERE cd.Fk_Curso = @p0 AND cd.Fk_TipoDisciplina = ANY(@p2)",
                 idCurso, ano, TiposDeEscolha).Rows.Cast<DataRow>().Select(r => new DTODisciplinasSecundarioOferta

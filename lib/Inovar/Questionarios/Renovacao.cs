@@ -129,8 +129,8 @@ namespace InovarServices.Consulta
         public List<string> GetDisciplinasReprovado(int idMatricula)
         {
             return Sql.Q(BdItem.basico,
-                "SELECT d.NomeExtenso, a.Classificacao FROM AvaliacaoDisciplina a JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina " +
-                "WHERE a.Fk_Matricula = @p0 AND NOT a.Intercalar AND a.Periodo = (SELECT max(Periodo) FROM AvaliacaoDisciplina WHERE Fk_Matricula = @p0 AND NOT Intercalar) " +
+                "SELECT d.NomeExtenso, a.Classificacao FROM AvaliacaoPeriodo a JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina " +
+                "WHERE a.Fk_Matricula = @p0 AND NOT a.Intercalar AND a.Periodo = (SELECT max(Periodo) FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND NOT Intercalar) " +
                 "ORDER BY d.NomeExtenso", idMatricula)
                 .Rows.Cast<DataRow>().Where(r => int.TryParse(r["Classificacao"] as string, out var nota) && nota < 3)
                 .Select(r => r["NomeExtenso"] as string ?? "").ToList();
