@@ -127,7 +127,6 @@ public class CustomBootstrapper : DefaultNancyBootstrapper
 
     private void RunUpdates()
     {
-        new ConsultaAlunos.Models.Migrations.Menus.Runner().Run();
         var lstBds = new System.Collections.Generic.List<BdItem>();
 
         lstBds.Add(BdItem.Mensagens);
@@ -138,6 +137,7 @@ public class CustomBootstrapper : DefaultNancyBootstrapper
         }
 
         new BDsUpdater(SistemaEnum.AgrupamentosEscolas, lstBds.ToArray()).Run(0);
+        new ConsultaAlunos.Models.Migrations.Menus.Runner().Run();
     }
 
     private void EnableCORS(IPipelines pipelines)
