@@ -18,7 +18,7 @@ namespace ConsultaAlunos.Tests
         public void Global_GivesEachSubjectsTermExamAndModuleMarks_OfThePublishedTerms()
         {
             NotasTests.Dados();
-            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDisciplina (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 1, '4'), (1, 1, 2, '5'), (1, 2, 1, '3')");
+            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 1, '4'), (1, 1, 2, '5'), (1, 2, 1, '3')");
             SQL.Execute(BdItem.basico, "INSERT INTO ClassificacaoSecundario (Fk_Aluno, AnoLectivo, Fk_Disciplina, Nota, Exame, Final) VALUES (1, 2024, 1, '15', '12', '14')");
             SQL.Execute(BdItem.basico, "INSERT INTO ModuloVocacional (Fk_Disciplina, Ordem, Designacao) VALUES (1, 1, 'Módulo A'), (1, 2, 'Módulo B')");
             SQL.Execute(BdItem.basico, "INSERT INTO ModuloVocacionalNota (Fk_LinhaMatricula, Fk_ModuloVocacional, Nota, DataNota) VALUES (1, 1, '14', '2024-11-10'), (1, 2, '12', '2025-02-01')");

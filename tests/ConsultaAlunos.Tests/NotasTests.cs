@@ -23,16 +23,16 @@ namespace ConsultaAlunos.Tests
             const string ano = "INSERT INTO AnoLectivo (Ano, AnoLectivo, Activo, P1DataInicio, P1DataFim, P2DataInicio, P2DataFim, P3DataInicio, P3DataFim, PublicarNotas1P) " +
                 "VALUES (2024, '2024/2025', true, '2024-09-12', '2024-12-17', '2025-01-06', '2025-04-04', '2025-04-22', '2025-06-20', true)";
             SQL.Execute(BdItem.Mensagens, ano);
-            Program.Clear(BdItem.basico, "Disciplina", "LinhaMatricula", "OfertaTurno", "OfertaCurricular", "MatrizCurricular", "AvaliacaoDisciplina", "SinteseAluno", "EquipaPedagogicaSintese", "AvaliacaoDominio",
-                "ParametroAvaliacao", "ParametroAvaliacaoNota", "InstrumentoAvaliacao", "InstrumentoAvaliacaoNota", "ModuloVocacional", "ModuloVocacionalNota",
+            Program.Clear(BdItem.basico, "Disciplina", "LinhaMatricula", "OfertaTurno", "OfertaCurricular", "MatrizCurricular", "AvaliacaoPeriodo", "EquipaPedagogicaSintese", "AvaliacaoDominio",
+                "ParametroAvaliacao", "ParametroAvaliacaoNota", "MarcacaoAvaliacao", "MarcacaoAvaliacaoNota", "ModuloVocacional", "ModuloVocacionalNota",
                 "ExameNacional", "ClassificacaoSecundario", "Alinea", "AvaliacaoAngola", "AtividadeExtraAvaliacao", "Horario", "Configuracao");
-            SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (Nome, Designacao, Abreviatura, Ordem) VALUES ('Português', 'Português', 'PT', 1), ('Matemática', 'Matemática', 'MAT', 2)");
+            SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (Designacao, Abreviatura, Ordem) VALUES ('Português', 'PT', 1), ('Matemática', 'MAT', 2)");
             SQL.Execute(BdItem.basico, "INSERT INTO MatrizCurricular (Fk_Disciplina, Fk_GrupoOpcaoDisciplinar) VALUES (1, 0), (2, 0)");
             SQL.Execute(BdItem.basico, "INSERT INTO OfertaCurricular (Fk_Turma, Fk_MatrizCurricular) VALUES (1, 1), (1, 2)");
             SQL.Execute(BdItem.basico, "INSERT INTO OfertaTurno (Fk_OfertaCurricular, Numero) VALUES (1, 1), (2, 1)");
             SQL.Execute(BdItem.basico, "INSERT INTO LinhaMatricula (Fk_Matricula, Fk_OfertaTurno) VALUES (1, 1), (1, 2), (2, 1)");
             Program.Clear(BdItem.profissional, "Configuracao", "AnoLectivo", "Turma", "Matricula", "Disciplina", "TurmaDisciplina", "LinhaMatricula", "Modulo",
-                "ModuloAvaliacao", "SinteseDisciplina", "SinteseAluno", "ParametroAvaliacao", "ParametroAvaliacaoNota", "InstrumentoAvaliacao", "InstrumentoAvaliacaoNota",
+                "ModuloAvaliacao", "SinteseDisciplina", "SinteseAluno", "ParametroAvaliacao", "ParametroAvaliacaoNota", "MarcacaoAvaliacao", "MarcacaoAvaliacaoNota",
                 "DominiosParaCriteriosProfissional", "CriterioInstrumento", "EpocaRecuperacao", "ProvaRecuperacao", "Notificacao", "C_ComponenteFormacao", "Horario");
             SQL.Execute(BdItem.profissional, ano);
             SQL.Execute(BdItem.profissional, "INSERT INTO Configuracao (Fk_Escola, UsaObjetivosDeAvaliacao, OrdemNaturalModulos) VALUES (1, true, true)");
@@ -58,11 +58,11 @@ namespace ConsultaAlunos.Tests
                 "\"Fim2P\":\"2025-04-04\",\"Inicio3P\":\"2025-04-22\",\"Intercalar3P\":\"2025-05-20\",\"Fim3P\":\"2025-06-20\"}}");
 
         [Fact]
-        public void Notas_ListTheInstrumentMarksOfTheTermsTheClassPublishes()
+        public void Notas_ListTheAssessmentMarksOfTheTermsTheClassPublishes()
         {
             Dados();
-            SQL.Execute(BdItem.basico, "INSERT INTO InstrumentoAvaliacao (Fk_Turma, Fk_Disciplina, Periodo, Descricao, Data) VALUES (1, 1, 1, 'Teste 1', '2024-10-20'), (1, 2, 2, 'Teste 2', '2025-02-10')");
-            SQL.Execute(BdItem.basico, "INSERT INTO InstrumentoAvaliacaoNota (Fk_InstrumentoAvaliacao, Fk_Matricula, Nota) VALUES (1, 1, '14'), (1, 2, '10'), (2, 1, '16')");
+            SQL.Execute(BdItem.basico, "INSERT INTO MarcacaoAvaliacao (Fk_Turma, Fk_Disciplina, TipoAvaliacao, DataAvaliacao) VALUES (1, 1, 'Teste 1', '2024-10-20'), (1, 2, 'Teste 2', '2025-02-10')");
+            SQL.Execute(BdItem.basico, "INSERT INTO MarcacaoAvaliacaoNota (Fk_MarcacaoAvaliacao, Fk_Matricula, Nota) VALUES (1, 1, '14'), (1, 2, '10'), (2, 1, '16')");
 
             var notas = Get("/api/notas/1/1");
             Assert.Equal("Português|Teste 1|14", string.Join(";", notas.Select(n => $"{n["Disciplina"]}|{n["Instrumento"]}|{n["Classificacao"]}")));
@@ -79,8 +79,8 @@ namespace ConsultaAlunos.Tests
         public void Estatistica_OfAnInstrument_IsOverItsNumericMarks()
         {
             Dados();
-            SQL.Execute(BdItem.basico, "INSERT INTO InstrumentoAvaliacao (Fk_Turma, Fk_Disciplina, Periodo, Descricao) VALUES (1, 1, 1, 'Teste 1'), (1, 1, 1, 'Oral')");
-            SQL.Execute(BdItem.basico, "INSERT INTO InstrumentoAvaliacaoNota (Fk_InstrumentoAvaliacao, Fk_Matricula, Nota) VALUES (1, 1, '10'), (1, 2, '14'), (1, 2, 'Faltou'), (2, 1, 'Bom')");
+            SQL.Execute(BdItem.basico, "INSERT INTO MarcacaoAvaliacao (Fk_Turma, Fk_Disciplina, TipoAvaliacao) VALUES (1, 1, 'Teste 1'), (1, 1, 'Oral')");
+            SQL.Execute(BdItem.basico, "INSERT INTO MarcacaoAvaliacaoNota (Fk_MarcacaoAvaliacao, Fk_Matricula, Nota) VALUES (1, 1, '10'), (1, 2, '14'), (1, 2, 'Faltou'), (2, 1, 'Bom')");
 
             var estatistica = Get("/api/notas/estatistica/1/2024");
             Assert.Equal("12,00", (string)estatistica["Media"]);
@@ -119,9 +119,9 @@ namespace ConsultaAlunos.Tests
             Dados();
             SQL.Execute(BdItem.profissional, "INSERT INTO DominiosParaCriteriosProfissional (Fk_Curso, Designacao, Transversal) VALUES (1, 'Comunicação', true), (1, 'Técnico', false)");
             SQL.Execute(BdItem.profissional, "INSERT INTO CriterioInstrumento (Fk_DominiosParaCriteriosProfissional, Instrumento) VALUES (1, 'Relatório'), (1, 'Apresentação'), (2, 'Prática')");
-            SQL.Execute(BdItem.profissional, "INSERT INTO InstrumentoAvaliacao (Fk_Turma, Fk_Disciplina, Fk_Dominio, Descricao, Data) VALUES " +
+            SQL.Execute(BdItem.profissional, "INSERT INTO MarcacaoAvaliacao (Fk_Turma, Fk_Disciplina, Fk_Dominio, TipoAvaliacao, DataAvaliacao) VALUES " +
                 "(1, 1, 1, 'Relatório', '2024-10-10'), (1, 2, 1, 'Relatório', '2024-11-20'), (1, 1, 2, 'Prática', '2024-11-25'), (1, 1, 1, 'Apresentação', '2025-02-15')");
-            SQL.Execute(BdItem.profissional, "INSERT INTO InstrumentoAvaliacaoNota (Fk_InstrumentoAvaliacao, Fk_Matricula, Nota) VALUES (1, 1, '16'), (2, 1, '13'), (3, 1, '18'), (4, 1, '12'), (1, 2, '10')");
+            SQL.Execute(BdItem.profissional, "INSERT INTO MarcacaoAvaliacaoNota (Fk_MarcacaoAvaliacao, Fk_Matricula, Nota) VALUES (1, 1, '16'), (2, 1, '13'), (3, 1, '18'), (4, 1, '12'), (1, 2, '10')");
 
             var competencias = Get("/api/compentencias/1");
             Assert.Equal(new[] { "Apresentação  12", "Relatório 14,5 " }, competencias.Select(c => $"{c["Dominio"]} {c["Media1p"]} {c["Media2p"]}"));
@@ -164,7 +164,7 @@ namespace ConsultaAlunos.Tests
             Dados();
             SQL.Execute(BdItem.basico, "INSERT INTO Turma (Designacao, Fk_Ano, AnoLectivo) VALUES ('B', 8, 2024)");
             SQL.Execute(BdItem.basico, "INSERT INTO Matricula (Fk_Aluno, Fk_Turma, AnoLectivo, DataMatricula) VALUES (3, 2, 2024, now())");
-            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDisciplina (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES " +
+            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES " +
                 "(1, 1, 1, '4'), (1, 2, 1, '3'), (2, 1, 1, '2'), (3, 1, 1, '5'), (2, 2, 1, 'NA'), (1, 1, 2, '5')");
 
             var estatistica = Get("/api/estatistica/101/1/1/1");

@@ -16,8 +16,8 @@ namespace ConsultaAlunos.Tests
         public void Parametros_ListTheSubjectsDomainAndParameterMarksOfAPublishedTerm()
         {
             NotasTests.Dados();
-            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDisciplina (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 1, '4'), (1, 1, 2, '5')");
-            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDominio (Fk_AvaliacaoDisciplina, Dominio, Classificacao, Ordem) VALUES (1, '» Escrita', '3', 2), (1, '» Oralidade', '4', 1), (2, 'Leitura', '5', 1)");
+            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 1, '4'), (1, 1, 2, '5')");
+            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDominio (Fk_AvaliacaoPeriodo, Dominio, Classificacao, Ordem) VALUES (1, '» Escrita', '3', 2), (1, '» Oralidade', '4', 1), (2, 'Leitura', '5', 1)");
             SQL.Execute(BdItem.basico, "INSERT INTO ParametroAvaliacao (Descricao, Tipo, Fk_Disciplina, Ordem) VALUES ('Comportamento', 1, 0, 1), ('Caderno', 1, 1, 2), ('Sem nota', 1, 1, 3)");
             SQL.Execute(BdItem.basico, "INSERT INTO ParametroAvaliacaoNota (Fk_ParametroAvaliacao, Fk_Matricula, Periodo, Intercalar, NotaDescricao) VALUES " +
                 "(2, 1, 1, false, 'Bom'), (1, 1, 1, false, 'Satisfaz'), (1, 1, 1, true, 'Pouco'), (3, 1, 1, false, '')");

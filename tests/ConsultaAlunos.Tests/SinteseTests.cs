@@ -19,10 +19,8 @@ namespace ConsultaAlunos.Tests
         {
             NotasTests.Dados();
             SQL.Execute(BdItem.basico, "UPDATE Turma SET DadosExtra = '{\"ConfigTurmaAvaliacao\":{\"Publicar1P\":true,\"PublicarSinteses1P\":true,\"Publicar1PIntercalar\":true}}' WHERE Pk_Turma = 1");
-            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDisciplina (Fk_Matricula, Fk_Disciplina, Periodo, Intercalar, Classificacao, Alinea) VALUES " +
-                "(1, 1, 1, false, '4', ''), (1, 2, 1, false, '3', 'b)'), (1, 1, 1, true, 'Bom', '')");
-            SQL.Execute(BdItem.basico, "INSERT INTO SinteseAluno (Fk_Matricula, Fk_Disciplina, Periodo, Intercalar, Sintese, AvaliacaoQualitativa) VALUES " +
-                "(1, 1, 1, false, 'Participa', 'Suficiente'), (1, 1, 1, true, 'Bom começo', '')");
+            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Intercalar, Classificacao, Alinea, Mencao, SinteseDescritiva) VALUES " +
+                "(1, 1, 1, false, '4', '', 'Suficiente', 'Participa'), (1, 2, 1, false, '3', 'b)', '', ''), (1, 1, 1, true, 'Bom', '', '', 'Bom começo')");
             SQL.Execute(BdItem.basico, "INSERT INTO EquipaPedagogicaSintese (Fk_Matricula, Periodo, Intercalar, ApreciacaoGlobal, MedidasApoio) VALUES (1, 1, false, 'Empenhada', 'Nenhuma'), (1, 1, true, 'Adaptou-se', 'Tutoria')");
             SQL.Execute(BdItem.basico, "INSERT INTO AtividadeExtraAvaliacao (Fk_Aluno, AnoLectivo, Periodo, Atividade, Sintese, Data) VALUES (1, 2024, 1, 'Xadrez', 'Interessada', '2024-12-01')");
 
@@ -40,8 +38,7 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.basico, "UPDATE Turma SET DadosExtra = @p0 WHERE Pk_Turma = 1", "{\"ConfigMomentosAvTurma\":{\"IdOrganizacao\":1,\"Periodos\":[" +
                 "{\"Id\":7,\"Inicio\":\"2024-09-12\",\"Fim\":\"2025-01-31\",\"PeriodoClassico\":1},{\"Id\":8,\"Inicio\":\"2025-02-01\",\"Fim\":\"2025-06-20\",\"PeriodoClassico\":3}]," +
                 "\"ConfigExtra\":[{\"IdPeriodo\":7,\"Publicar\":true,\"PublicarSinteses\":true},{\"IdPeriodo\":8,\"Publicar\":false}]}}");
-            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDisciplina (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 7, '15'), (1, 1, 8, '17')");
-            SQL.Execute(BdItem.basico, "INSERT INTO SinteseAluno (Fk_Matricula, Fk_Disciplina, Periodo, Sintese) VALUES (1, 1, 7, 'Bom semestre')");
+            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao, SinteseDescritiva) VALUES (1, 1, 7, '15', 'Bom semestre'), (1, 1, 8, '17', '')");
             SQL.Execute(BdItem.basico, "INSERT INTO EquipaPedagogicaSintese (Fk_Matricula, Periodo, ApreciacaoGlobal, MedidasApoio) VALUES (1, 7, 'Regular', '')");
             try
             {

@@ -86,7 +86,7 @@ namespace InovarServices.Consulta
         public AvaliacoesPorDisciplinaLoader(TiposEnsino tipoEnsino) { this.tipoEnsino = tipoEnsino; }
 
         /// <summary>
-        /// Regular enrolments: each subject's term marks (AvaliacaoDisciplina), the secondary internal mark, exam and final mark
+        /// Regular enrolments: each subject's term marks (AvaliacaoPeriodo), the secondary internal mark, exam and final mark
         /// (ClassificacaoSecundario: CIF, Ex1, NF; a final of 10 or more passes) and the vocational modules' marks.
         /// Vocational enrolments: each class subject with the student's module marks of every year; the final mark is the rounded
         /// mean of the modules once every module of the subject is passed.
@@ -98,12 +98,12 @@ namespace InovarServices.Consulta
         {
             var rows = Sql.Q(BdItem.basico,
                 "WITH l AS (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + " WHERE l.Fk_Matricula = @p0) " +
-                "SELECT d.Pk_Disciplina, d.Nome, (SELECT min(l.Pk_LinhaMatricula) FROM l WHERE l.Fk_Disciplina = d.Pk_Disciplina) AS Linha, " +
-                "(SELECT json_object_agg(a.Periodo, a.Classificacao) FROM AvaliacaoDisciplina a WHERE a.Fk_Matricula = m.Pk_Matricula AND a.Fk_Disciplina = d.Pk_Disciplina AND NOT a.Intercalar)::text AS Notas, " +
+                "SELECT d.Pk_Disciplina, d.Designacao, (SELECT min(l.Pk_LinhaMatricula) FROM l WHERE l.Fk_Disciplina = d.Pk_Disciplina) AS Linha, " +
+                "(SELECT json_object_agg(a.Periodo, a.Classificacao) FROM AvaliacaoPeriodo a WHERE a.Fk_Matricula = m.Pk_Matricula AND a.Fk_Disciplina = d.Pk_Disciplina AND NOT a.Intercalar)::text AS Notas, " +
                 "c.Nota AS CIF, c.Exame, c.Final FROM Matricula m JOIN Disciplina d ON d.Pk_Disciplina IN " +
-                "(SELECT Fk_Disciplina FROM l UNION SELECT Fk_Disciplina FROM AvaliacaoDisciplina WHERE Fk_Matricula = m.Pk_Matricula) " +
+                "(SELECT Fk_Disciplina FROM l UNION SELECT Fk_Disciplina FROM AvaliacaoPeriodo WHERE Fk_Matricula = m.Pk_Matricula) " +
                 "LEFT JOIN ClassificacaoSecundario c ON c.Fk_Aluno = m.Fk_Aluno AND c.AnoLectivo = m.AnoLectivo AND c.Fk_Disciplina = d.Pk_Disciplina " +
-                "WHERE m.Pk_Matricula = @p0 ORDER BY d.Ordem, d.Nome", matriculaId);
+                "WHERE m.Pk_Matricula = @p0 ORDER BY d.Ordem, d.Designacao", matriculaId);
             var modulos = new EnsinoBasico.Vocacional.MatriculaService();
             var ano = Convert.ToString(Sql.Scalar(BdItem.basico, "SELECT t.Fk_Ano FROM Turma t JOIN Matricula m ON m.Fk_Turma = t.Pk_Turma WHERE m.Pk_Matricula = @p0", matriculaId));
             return rows.Rows.Cast<DataRow>().Select(r =>
@@ -113,7 +113,7 @@ namespace InovarServices.Consulta
                 var final = r["Final"] as string ?? "";
                 return new ClassificacaoDisciplina
                 {
-                    DisciplinaId = Convert.ToInt32(r["Pk_Disciplina"]), Disciplina = r["Nome"] as string ?? "", P1 = P(1), P2 = P(2), P3 = P(3),
+                    DisciplinaId = Convert.ToInt32(r["Pk_Disciplina"]), Disciplina = r["Designacao"] as string ?? "", P1 = P(1), P2 = P(2), P3 = P(3),
                     CIF = r["CIF"] as string ?? "", Ex1 = r["Exame"] as string ?? "", NF = final,
                     Situacao = Numero(final) is double f ? (f >= 10 ? "Aprovado" : "Não aprovado") : "",
                     NotasPorModulo = r["Linha"] == DBNull.Value ? new List<NotaModulo>() : modulos.ListarModulosENotasDoAlunoEDisciplina(Convert.ToInt32(r["Linha"]), true)
@@ -182,7 +182,7 @@ namespace InovarServices.Semestres.Consulta
             foreach (var c in lista)
             {
                 string Nota(InovarDal.IdentOrmModel.OrganizacaoPeriodo p) => p == null ? "" : Sql.Scalar(BdItem.basico,
-                    "SELECT Classificacao FROM AvaliacaoDisciplina WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND Intercalar = @p3", matriculaId, c.DisciplinaId, p.Id, p.Intercalar) as string ?? "";
+                    "SELECT Classificacao FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND Intercalar = @p3", matriculaId, c.DisciplinaId, p.Id, p.Intercalar) as string ?? "";
                 c.S1 = Nota(semestres.ElementAtOrDefault(0));
                 c.S2 = Nota(semestres.ElementAtOrDefault(1));
                 c.T1 = Nota(intercalares.ElementAtOrDefault(0));
@@ -286,7 +286,7 @@ namespace InovarServices.Angola
             if (matricula.Rows.Count == 0) return aluno;
             aluno.TurmaId = Convert.ToInt32(matricula.Rows[0]["Fk_Turma"]);
             var rows = Sql.Q(BdItem.basico,
-                "SELECT a.*, d.Nome FROM AvaliacaoAngola a JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina WHERE a.Fk_Matricula = @p0 ORDER BY d.Ordem, d.Nome, a.Trimestre",
+                "SELECT a.*, d.Designacao FROM AvaliacaoAngola a JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina WHERE a.Fk_Matricula = @p0 ORDER BY d.Ordem, d.Designacao, a.Trimestre",
                 matricula.Rows[0]["Pk_Matricula"]).Rows.Cast<DataRow>();
             foreach (var g in rows.GroupBy(r => Tuple.Create(Convert.ToInt32(r["Fk_Disciplina"]), Convert.ToInt32(r["Fk_GrupoOpcaoDisciplinar"]))))
             {
@@ -296,7 +296,7 @@ namespace InovarServices.Angola
                 int I(int t, string c) => T(t) == null ? 0 : Convert.ToInt32(T(t)[c]);
                 aluno.Disciplinas.Add(new DisciplinaAngola
                 {
-                    DisciplinaId = g.Key.Item1, GrupoId = g.Key.Item2, Disciplina = g.First()["Nome"] as string ?? "", Componente = g.First()["Componente"] as string ?? "",
+                    DisciplinaId = g.Key.Item1, GrupoId = g.Key.Item2, Disciplina = g.First()["Designacao"] as string ?? "", Componente = g.First()["Componente"] as string ?? "",
                     MAC1 = D(1, "MAC"), CPP1 = D(1, "CPP"), CT1 = S(1), FJ1 = I(1, "FJ"), FI1 = I(1, "FI"),
                     MAC2 = D(2, "MAC"), CPP2 = D(2, "CPP"), CT2 = S(2), FJ2 = I(2, "FJ"), FI2 = I(2, "FI"),
                     MAC3 = D(3, "MAC"), CPP3 = D(3, "CPP"), CT3 = S(3), CAP3 = D(3, "CAP"), CPE3 = D(3, "CPE"), CF3 = D(3, "CF"), FJ3 = I(3, "FJ"), FI3 = I(3, "FI"),

@@ -6,15 +6,6 @@ using System.Linq;
 using InovarMais.Core.Shared;
 using InovarServices.Enumeracoes;
 
-namespace InovarServices
-{
-    /// <summary>The name column of the subjects of a teaching type's database (Nome in the regular one, Designacao in the others).</summary>
-    internal static partial class Disciplinas
-    {
-        internal static string Nome(BdItem bd) => bd == BdItem.basico ? "Nome" : "Designacao";
-    }
-}
-
 namespace InovarServices.ModelosDeInstrumentosDeAvaliacao
 {
     public static partial class InstrumentosDeAvaliacao
@@ -32,13 +23,13 @@ namespace InovarServices.ModelosDeInstrumentosDeAvaliacao
             public List<NotaAluno> Notas { get; set; } = new List<NotaAluno>();
         }
 
-        /// <summary>The marks given in a regular class's instrument of that school year; none when the instrument is of another year.</summary>
+        /// <summary>The marks given in a regular class's assessment (MarcacaoAvaliacao) of that school year; none when the assessment is of another year.</summary>
         public static MarcacaoInstrumento Marcacao(int instrumentoId, int anoLetivo) => new MarcacaoInstrumento
         {
             InstrumentoId = instrumentoId,
             Notas = Sql.Q(BdItem.basico,
-                "SELECT n.Fk_Matricula, n.Nota FROM InstrumentoAvaliacaoNota n JOIN InstrumentoAvaliacao i ON i.Pk_InstrumentoAvaliacao = n.Fk_InstrumentoAvaliacao " +
-                "JOIN Turma t ON t.Pk_Turma = i.Fk_Turma WHERE i.Pk_InstrumentoAvaliacao = @p0 AND t.AnoLectivo = @p1 ORDER BY n.Fk_Matricula", instrumentoId, anoLetivo)
+                "SELECT n.Fk_Matricula, n.Nota FROM MarcacaoAvaliacaoNota n JOIN MarcacaoAvaliacao i ON i.Pk_MarcacaoAvaliacao = n.Fk_MarcacaoAvaliacao " +
+                "JOIN Turma t ON t.Pk_Turma = i.Fk_Turma WHERE i.Pk_MarcacaoAvaliacao = @p0 AND t.AnoLectivo = @p1 ORDER BY n.Fk_Matricula", instrumentoId, anoLetivo)
                 .Rows.Cast<DataRow>().Select(r => new NotaAluno { MatriculaId = Convert.ToInt32(r["Fk_Matricula"]), Nota = r["Nota"] as string ?? "" }).ToList(),
         };
     }
@@ -46,7 +37,7 @@ namespace InovarServices.ModelosDeInstrumentosDeAvaliacao
 
 namespace InovarServices.Consulta
 {
-    /// <summary>A student's marks in the assessment instruments of the subjects.</summary>
+    /// <summary>A student's marks in the class's assessments (tests, works: MarcacaoAvaliacao) of each subject.</summary>
     public static partial class InstrumentosCriteriosService
     {
         public partial class Nota
@@ -59,25 +50,31 @@ namespace InovarServices.Consulta
             public string Classificacao { get; set; }
         }
 
-        /// <summary>The enrolment's instrument marks by subject and term, only of the terms its class publishes.</summary>
+        /// <summary>
+        /// The enrolment's assessment marks by subject and term (the term the assessment's date falls in, by the school year's term
+        /// starts), only of the terms its class publishes.
+        /// </summary>
         public static List<Nota> GetNotas(int matriculaId, TiposEnsino tipoEnsino)
         {
             var bd = BasesDados.De(tipoEnsino);
-            var turma = Sql.Scalar(bd, "SELECT Fk_Turma FROM Matricula WHERE Pk_Matricula = @p0", matriculaId);
-            if (turma == null) return new List<Nota>();
-            var publica = PublicacaoNotas.Periodos(Convert.ToInt32(turma), tipoEnsino);
+            var turma = Sql.Q(bd, "SELECT t.Pk_Turma, t.AnoLectivo FROM Matricula m JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE m.Pk_Matricula = @p0", matriculaId);
+            if (turma.Rows.Count == 0) return new List<Nota>();
+            var publica = PublicacaoNotas.Periodos(Convert.ToInt32(turma.Rows[0]["Pk_Turma"]), tipoEnsino);
+            var inicios = Sql.Q(bd == BdItem.basico ? BdItem.Ident : bd, "SELECT P2DataInicio, P3DataInicio FROM AnoLectivo WHERE Ano = @p0", turma.Rows[0]["AnoLectivo"]);
+            object Inicio(int i) => inicios.Rows.Count == 0 || inicios.Rows[0][i] == DBNull.Value ? (object)DateTime.MaxValue : inicios.Rows[0][i];
             return Sql.Q(bd,
-                $"SELECT i.Pk_InstrumentoAvaliacao, d.{Disciplinas.Nome(bd)} AS Disciplina, i.Periodo, i.Descricao, i.Data, n.Nota FROM InstrumentoAvaliacaoNota n " +
-                "JOIN InstrumentoAvaliacao i ON i.Pk_InstrumentoAvaliacao = n.Fk_InstrumentoAvaliacao JOIN Disciplina d ON d.Pk_Disciplina = i.Fk_Disciplina " +
-                $"WHERE n.Fk_Matricula = @p0 ORDER BY d.Ordem, d.{Disciplinas.Nome(bd)}, i.Periodo, i.Data", matriculaId)
-                .Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["Periodo"]) is int p && p >= 1 && p <= 3 && publica[p])
+                "SELECT i.Pk_MarcacaoAvaliacao, d.Designacao, i.TipoAvaliacao, i.DataAvaliacao, n.Nota, " +
+                "CASE WHEN i.DataAvaliacao >= @p2 THEN 3 WHEN i.DataAvaliacao >= @p1 THEN 2 ELSE 1 END AS Periodo FROM MarcacaoAvaliacaoNota n " +
+                "JOIN MarcacaoAvaliacao i ON i.Pk_MarcacaoAvaliacao = n.Fk_MarcacaoAvaliacao JOIN Disciplina d ON d.Pk_Disciplina = i.Fk_Disciplina " +
+                "WHERE n.Fk_Matricula = @p0 ORDER BY d.Ordem, d.Designacao, i.DataAvaliacao", matriculaId, Inicio(0), Inicio(1))
+                .Rows.Cast<DataRow>().Where(r => publica[Convert.ToInt32(r["Periodo"])])
                 .Select(r => new Nota
                 {
-                    InstrumentoId = Convert.ToInt32(r["Pk_InstrumentoAvaliacao"]),
-                    Disciplina = r["Disciplina"] as string ?? "",
+                    InstrumentoId = Convert.ToInt32(r["Pk_MarcacaoAvaliacao"]),
+                    Disciplina = r["Designacao"] as string ?? "",
                     Periodo = Convert.ToInt32(r["Periodo"]),
-                    Instrumento = r["Descricao"] as string ?? "",
-                    Data = r["Data"] as DateTime?,
+                    Instrumento = r["TipoAvaliacao"] as string ?? "",
+                    Data = r["DataAvaliacao"] as DateTime?,
                     Classificacao = r["Nota"] as string ?? "",
                 }).ToList();
         }
@@ -101,7 +98,7 @@ namespace InovarServices.Consulta
     public partial class EstatisticaLoader
     {
         /// <summary>
-        /// The term's numeric final marks (AvaliacaoDisciplina) of each subject the student (by process number) has one in: the
+        /// The term's numeric final marks (AvaliacaoPeriodo) of each subject the student (by process number) has one in: the
         /// student's, the class's average and the average of the school year's classes of the same year; null when the student has none.
         /// </summary>
         public NotasAluno GetGraficoNotas(int anoLectivo, int processo, int periodo, TiposEnsino tipoEnsino, int turmaId)
@@ -109,20 +106,20 @@ namespace InovarServices.Consulta
             var aluno = Sql.Scalar(BdItem.Ident, "SELECT Pk_IdentAluno FROM IdentAluno WHERE NumeroProcesso = @p0", processo);
             if (aluno == null) return null;
             var rows = Sql.Q(BdItem.basico,
-                "WITH n AS (SELECT a.Fk_Disciplina, m.Fk_Aluno, m.Fk_Turma, t.Fk_Ano, replace(a.Classificacao, ',', '.')::numeric AS v FROM AvaliacaoDisciplina a " +
+                "WITH n AS (SELECT a.Fk_Disciplina, m.Fk_Aluno, m.Fk_Turma, t.Fk_Ano, replace(a.Classificacao, ',', '.')::numeric AS v FROM AvaliacaoPeriodo a " +
                 "JOIN Matricula m ON m.Pk_Matricula = a.Fk_Matricula JOIN Turma t ON t.Pk_Turma = m.Fk_Turma " +
                 "WHERE t.AnoLectivo = @p0 AND a.Periodo = @p1 AND NOT a.Intercalar AND a.Classificacao ~ '^[0-9]+([.,][0-9]+)?$') " +
-                "SELECT d.Nome, d.Abreviatura, avg(v) FILTER (WHERE n.Fk_Aluno = @p2) AS Aluno, avg(v) FILTER (WHERE n.Fk_Turma = @p3) AS Turma, " +
+                "SELECT d.Designacao, d.Abreviatura, avg(v) FILTER (WHERE n.Fk_Aluno = @p2) AS Aluno, avg(v) FILTER (WHERE n.Fk_Turma = @p3) AS Turma, " +
                 "avg(v) FILTER (WHERE n.Fk_Ano = (SELECT Fk_Ano FROM Turma WHERE Pk_Turma = @p3)) AS Ano FROM n JOIN Disciplina d ON d.Pk_Disciplina = n.Fk_Disciplina " +
-                "GROUP BY d.Pk_Disciplina, d.Nome, d.Abreviatura, d.Ordem HAVING count(*) FILTER (WHERE n.Fk_Aluno = @p2) > 0 ORDER BY d.Ordem, d.Nome",
+                "GROUP BY d.Pk_Disciplina, d.Designacao, d.Abreviatura, d.Ordem HAVING count(*) FILTER (WHERE n.Fk_Aluno = @p2) > 0 ORDER BY d.Ordem, d.Designacao",
                 anoLectivo, periodo, Convert.ToInt32(aluno), turmaId);
             if (rows.Rows.Count == 0) return null;
             double Media(object v) => v == DBNull.Value ? 0 : Math.Round(Convert.ToDouble(v), 2);
             var notas = new NotasAluno();
             foreach (DataRow r in rows.Rows)
             {
-                notas.Disciplinas.Add(r["Nome"] as string ?? "");
-                notas.DisciplinasAbreviaturas.Add(r["Abreviatura"] as string ?? r["Nome"] as string ?? "");
+                notas.Disciplinas.Add(r["Designacao"] as string ?? "");
+                notas.DisciplinasAbreviaturas.Add(r["Abreviatura"] as string ?? r["Designacao"] as string ?? "");
                 notas.DadosAluno.Medias.Add(Media(r["Aluno"]));
                 notas.DadosTurma.Medias.Add(Media(r["Turma"]));
                 notas.DadosAno.Medias.Add(Media(r["Ano"]));

@@ -58,11 +58,11 @@ namespace InovarServices.EnsinoBasico
     /// <summary>The domains and parameters of a regular subject and an enrolment's marks in them.</summary>
     internal static class DominiosParametros
     {
-        /// <summary>The domain marks of the subject's mark (AvaliacaoDominio), then the subject's parameters (of every class or the enrolment's) with a grade.</summary>
+        /// <summary>The domain marks of the subject's mark (AvaliacaoDominio of its AvaliacaoPeriodo), then the subject's parameters (of every class or the enrolment's) with a grade.</summary>
         internal static List<DTOSintesesParametrosDominiosAvaliacao> Ler(int idMatricula, int idDisciplina, int periodo, bool intercalar) =>
             Sql.Q(BdItem.basico,
                 "SELECT o.Pk_AvaliacaoDominio AS Pk, o.Dominio AS Nome, o.Classificacao AS Valor, true AS EDominio, o.Ordem FROM AvaliacaoDominio o " +
-                "JOIN AvaliacaoDisciplina a ON a.Pk_AvaliacaoDisciplina = o.Fk_AvaliacaoDisciplina WHERE a.Fk_Matricula = @p0 AND a.Fk_Disciplina = @p1 AND a.Periodo = @p2 AND a.Intercalar = @p3 " +
+                "JOIN AvaliacaoPeriodo a ON a.Pk_AvaliacaoPeriodo = o.Fk_AvaliacaoPeriodo WHERE a.Fk_Matricula = @p0 AND a.Fk_Disciplina = @p1 AND a.Periodo = @p2 AND a.Intercalar = @p3 " +
                 "UNION ALL SELECT p.Pk_ParametroAvaliacao, p.Descricao, n.NotaDescricao, false, 1000 + p.Ordem FROM ParametroAvaliacao p " +
                 "JOIN ParametroAvaliacaoNota n ON n.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND n.Fk_Matricula = @p0 AND n.Periodo = @p2 AND n.Intercalar = @p3 " +
                 "WHERE p.Fk_Disciplina = @p1 AND p.Fk_Turma IN (0, (SELECT Fk_Turma FROM Matricula WHERE Pk_Matricula = @p0)) ORDER BY 5",
@@ -98,7 +98,7 @@ namespace InovarServices.EnsinoBasico
         /// <summary>The subject line's marks record and its interim descriptive synthesis of the period ("" when none).</summary>
         public Tuple<int, string> DaSinteseDescritivaAlunoIntercalar(int idMatricula, int idDisciplina, int periodo, int idGrupoOpcao) => Tuple.Create(
             GetIdLinhaMatriculaNota(idMatricula, idDisciplina, idGrupoOpcao),
-            Sql.Scalar(BdItem.basico, "SELECT Sintese FROM SinteseAluno WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND Intercalar", idMatricula, idDisciplina, periodo) as string ?? "");
+            Sql.Scalar(BdItem.basico, "SELECT SinteseDescritiva FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND Intercalar", idMatricula, idDisciplina, periodo) as string ?? "");
     }
 }
 

@@ -64,12 +64,12 @@ namespace InovarServices.EnsinoBasico
         /// <summary>The subjects of the enrolment's lines in the class's offers, in order.</summary>
         public List<DTODisciplinaAluno> DaListaDisciplinasAlunoRegAvaliacoes(int idTurma, int idMatricula, bool regAvaliacoes) =>
             Sql.Q(BdItem.basico,
-                "SELECT l.Fk_Disciplina, l.Fk_GrupoOpcaoDisciplinar, l.Fk_TipoDisciplina, d.Nome FROM (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + ") l " +
-                "JOIN Disciplina d ON d.Pk_Disciplina = l.Fk_Disciplina WHERE l.Fk_Matricula = @p0 AND l.Fk_Turma = @p1 ORDER BY d.Ordem, d.Nome, l.Fk_GrupoOpcaoDisciplinar",
+                "SELECT l.Fk_Disciplina, l.Fk_GrupoOpcaoDisciplinar, l.Fk_TipoDisciplina, d.Designacao FROM (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + ") l " +
+                "JOIN Disciplina d ON d.Pk_Disciplina = l.Fk_Disciplina WHERE l.Fk_Matricula = @p0 AND l.Fk_Turma = @p1 ORDER BY d.Ordem, d.Designacao, l.Fk_GrupoOpcaoDisciplinar",
                 idMatricula, idTurma).Rows.Cast<DataRow>().Select(r => new DTODisciplinaAluno
                 {
                     Pk_Disciplina = Convert.ToInt32(r["Fk_Disciplina"]), Fk_GrupoOpcaoDisciplinar = Convert.ToInt32(r["Fk_GrupoOpcaoDisciplinar"]),
-                    IdTipoDisciplina = Convert.ToInt32(r["Fk_TipoDisciplina"]), NomeDisciplina = r["Nome"] as string ?? "",
+                    IdTipoDisciplina = Convert.ToInt32(r["Fk_TipoDisciplina"]), NomeDisciplina = r["Designacao"] as string ?? "",
                 }).ToList();
     }
 
@@ -82,16 +82,15 @@ namespace InovarServices.EnsinoBasico
             Notas(idMatricula, disciplinas, periodo, true, comSintese, true);
 
         /// <summary>
-        /// One row per subject asked (subject, option group): its mark in the period (AvaliacaoDisciplina) with the clause and the
-        /// qualitative assessment as description, and the descriptive synthesis (SinteseAluno); empty texts where there are none.
+        /// One row per subject asked (subject, option group): its mark in the period (AvaliacaoPeriodo) with the clause and the
+        /// qualitative mention as description, and the descriptive synthesis; empty texts where there are none.
         /// </summary>
         private static List<DTONotaAlineaSinteseAlunoDisciplina> Notas(int idMatricula, IEnumerable<Tuple<int, int>> disciplinas, int periodo, bool intercalar, bool comSintese, bool comAlinea)
         {
             var pedidas = disciplinas.ToList();
             var rows = Sql.Q(BdItem.basico,
-                "SELECT d.Pk_Disciplina, a.Classificacao, a.Alinea, s.Sintese, s.AvaliacaoQualitativa FROM Disciplina d " +
-                "LEFT JOIN AvaliacaoDisciplina a ON a.Fk_Disciplina = d.Pk_Disciplina AND a.Fk_Matricula = @p0 AND a.Periodo = @p1 AND a.Intercalar = @p2 " +
-                "LEFT JOIN SinteseAluno s ON s.Fk_Disciplina = d.Pk_Disciplina AND s.Fk_Matricula = @p0 AND s.Periodo = @p1 AND s.Intercalar = @p2 " +
+                "SELECT d.Pk_Disciplina, a.Classificacao, a.Alinea, a.SinteseDescritiva, a.Mencao FROM Disciplina d " +
+                "LEFT JOIN AvaliacaoPeriodo a ON a.Fk_Disciplina = d.Pk_Disciplina AND a.Fk_Matricula = @p0 AND a.Periodo = @p1 AND a.Intercalar = @p2 " +
                 "WHERE d.Pk_Disciplina = ANY(@p3)", idMatricula, periodo, intercalar, pedidas.Select(x => x.Item1).ToArray())
                 .Rows.Cast<DataRow>().GroupBy(r => Convert.ToInt32(r["Pk_Disciplina"])).ToDictionary(g => g.Key, g => g.First());
             return pedidas.Select(x =>
@@ -102,7 +101,7 @@ namespace InovarServices.EnsinoBasico
                 return new DTONotaAlineaSinteseAlunoDisciplina
                 {
                     PK_Disciplina = x.Item1, PK_GrupoOpcaoDisciplinar = x.Item2,
-                    Valor = Texto("Classificacao"), Descricao = Texto("AvaliacaoQualitativa"), Sintese = comSintese ? Texto("Sintese") : "",
+                    Valor = Texto("Classificacao"), Descricao = Texto("Mencao"), Sintese = comSintese ? Texto("SinteseDescritiva") : "",
                     IsNota = Texto("Classificacao") != "", NotaIsAlinea = alinea != "", AlineaValor = alinea, AlineaDescricao = alinea,
                 };
             }).ToList();
@@ -122,8 +121,7 @@ namespace InovarServices.Semestres
             foreach (var p in periodos.Where(x => x != null))
             {
                 var rows = Sql.Q(BdItem.basico,
-                    "SELECT a.Classificacao, a.Alinea, s.AvaliacaoQualitativa FROM AvaliacaoDisciplina a LEFT JOIN SinteseAluno s ON s.Fk_Matricula = a.Fk_Matricula " +
-                    "AND s.Fk_Disciplina = a.Fk_Disciplina AND s.Periodo = a.Periodo AND s.Intercalar = a.Intercalar WHERE a.Fk_Matricula = @p0 AND a.Fk_Disciplina = @p1 AND a.Periodo = @p2 AND a.Intercalar = @p3",
+                    "SELECT Classificacao, Alinea, Mencao FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND Intercalar = @p3",
                     idMatricula, idDisciplina, p.Id, p.Intercalar);
                 if (rows.Rows.Count == 0) continue;
                 var r = rows.Rows[0];
@@ -131,7 +129,7 @@ namespace InovarServices.Semestres
                 var alinea = comAlinea ? r["Alinea"] as string ?? "" : "";
                 lista.Add(new DTONotasFaltasMomento
                 {
-                    IdPeriodo = p.Id, TemNota = nota != "", Nota = nota, NotaDescricao = r["AvaliacaoQualitativa"] as string ?? "",
+                    IdPeriodo = p.Id, TemNota = nota != "", Nota = nota, NotaDescricao = r["Mencao"] as string ?? "",
                     NotaIsAlinea = alinea != "", AlineaAbreviatura = alinea, AlineaDescricao = alinea,
                 });
             }
@@ -143,7 +141,7 @@ namespace InovarServices.Semestres
     {
         /// <summary>The subject's descriptive synthesis of the enrolment in the moment; "" when none.</summary>
         public static string GetSintesesDescritiva(int idMatricula, int idDisciplina, int periodo, int idGrupoOpcao, int idTipoDisciplina, int anoLectivo, string separador, string vazio) =>
-            Sql.Scalar(BdItem.basico, "SELECT Sintese FROM SinteseAluno WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND NOT Intercalar", idMatricula, idDisciplina, periodo) as string ?? "";
+            Sql.Scalar(BdItem.basico, "SELECT SinteseDescritiva FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND NOT Intercalar", idMatricula, idDisciplina, periodo) as string ?? "";
     }
 }
 

@@ -43,12 +43,12 @@ namespace InovarServices.Consulta
 {
     using InovarServices.Profissional;
 
-    /// <summary>The vocational instrument marks (InstrumentoAvaliacao with a domain) of a student, a class or a school year.</summary>
+    /// <summary>The vocational assessment marks (MarcacaoAvaliacao of a competence domain) of a student, a class or a school year.</summary>
     public partial class TestesLoader
     {
-        private const string Sql0 = "SELECT i.Pk_InstrumentoAvaliacao, n.Fk_Matricula, i.Fk_Dominio, i.Descricao, i.Data, n.Nota FROM InstrumentoAvaliacaoNota n " +
-            "JOIN InstrumentoAvaliacao i ON i.Pk_InstrumentoAvaliacao = n.Fk_InstrumentoAvaliacao JOIN Matricula m ON m.Pk_Matricula = n.Fk_Matricula " +
-            "JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE i.Fk_Dominio <> 0 AND i.Data IS NOT NULL AND ";
+        private const string Sql0 = "SELECT i.Pk_MarcacaoAvaliacao, n.Fk_Matricula, i.Fk_Dominio, i.TipoAvaliacao, i.DataAvaliacao, n.Nota FROM MarcacaoAvaliacaoNota n " +
+            "JOIN MarcacaoAvaliacao i ON i.Pk_MarcacaoAvaliacao = n.Fk_MarcacaoAvaliacao JOIN Matricula m ON m.Pk_Matricula = n.Fk_Matricula " +
+            "JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE i.Fk_Dominio <> 0 AND i.DataAvaliacao IS NOT NULL AND ";
 
         public List<InstrumentoDeAvaliacaoSybenia> LoadFromSessionForSybenia(int idMatricula) => Ler("m.Pk_Matricula = @p0", idMatricula);
 
@@ -59,10 +59,10 @@ namespace InovarServices.Consulta
             Ler("(t.Fk_Ano, t.AnoLectivo) = (SELECT Fk_Ano, AnoLectivo FROM Turma WHERE Pk_Turma = @p0)", idTurma);
 
         private static List<InstrumentoDeAvaliacaoSybenia> Ler(string condicao, int id) =>
-            Sql.Q(BdItem.profissional, Sql0 + condicao + " ORDER BY i.Data", id).Rows.Cast<DataRow>().Select(r => new InstrumentoDeAvaliacaoSybenia
+            Sql.Q(BdItem.profissional, Sql0 + condicao + " ORDER BY i.DataAvaliacao", id).Rows.Cast<DataRow>().Select(r => new InstrumentoDeAvaliacaoSybenia
             {
                 IdInstrumento = Convert.ToInt32(r[0]), IdMatricula = Convert.ToInt32(r["Fk_Matricula"]), IdDominio = Convert.ToInt32(r["Fk_Dominio"]),
-                Descricao = r["Descricao"] as string ?? "", Data = Convert.ToDateTime(r["Data"]), Nota = r["Nota"] as string,
+                Descricao = r["TipoAvaliacao"] as string ?? "", Data = Convert.ToDateTime(r["DataAvaliacao"]), Nota = r["Nota"] as string,
             }).ToList();
     }
 }

@@ -1,7 +1,7 @@
 -- 290 (marks and assessment): the marks record of a subject line is the line itself.
 CREATE OR REPLACE VIEW LinhaMatriculaNota AS SELECT Pk_LinhaMatricula AS Pk_LinhaMatriculaNota, Pk_LinhaMatricula AS Fk_LinhaMatricula FROM LinhaMatricula;
--- Syntheses and parameter grades of interim assessments.
-ALTER TABLE SinteseAluno ADD COLUMN IF NOT EXISTS Intercalar boolean NOT NULL DEFAULT false;
+-- The clause given with a mark; parameter grades of interim assessments.
+ALTER TABLE AvaliacaoPeriodo ADD COLUMN IF NOT EXISTS Alinea varchar(50);
 ALTER TABLE ParametroAvaliacaoNota ADD COLUMN IF NOT EXISTS Intercalar boolean NOT NULL DEFAULT false;
 ALTER TABLE ParametroAvaliacaoNota DROP CONSTRAINT IF EXISTS parametroavaliacaonota_pkey;
 ALTER TABLE ParametroAvaliacaoNota ADD PRIMARY KEY (Fk_ParametroAvaliacao, Fk_Matricula, Periodo, Intercalar);
@@ -9,17 +9,11 @@ ALTER TABLE ParametroAvaliacaoNota ADD PRIMARY KEY (Fk_ParametroAvaliacao, Fk_Ma
 ALTER TABLE Matricula ADD COLUMN IF NOT EXISTS Fk_AlineaAverbamento int NOT NULL DEFAULT 0;
 ALTER TABLE Alinea ADD COLUMN IF NOT EXISTS Valor varchar(20);
 ALTER TABLE Configuracao ADD COLUMN IF NOT EXISTS AverbamentoFinalNovoAno varchar(200);
--- Assessment instruments (tests, works) of a class's subject and each student's mark.
-CREATE TABLE IF NOT EXISTS InstrumentoAvaliacao (Pk_InstrumentoAvaliacao serial PRIMARY KEY);
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Turma int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Periodo int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Descricao varchar(200);
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Data timestamp;
-CREATE TABLE IF NOT EXISTS InstrumentoAvaliacaoNota (Pk_InstrumentoAvaliacaoNota serial PRIMARY KEY);
-ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_InstrumentoAvaliacao int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Nota varchar(20);
+-- Each student's mark in a class's assessment (MarcacaoAvaliacao).
+CREATE TABLE IF NOT EXISTS MarcacaoAvaliacaoNota (Pk_MarcacaoAvaliacaoNota serial PRIMARY KEY);
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_MarcacaoAvaliacao int NOT NULL DEFAULT 0;
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Nota varchar(20);
 -- The modules of a basic vocational course's subject and the marks of a subject line in them.
 CREATE TABLE IF NOT EXISTS ModuloVocacional (Pk_ModuloVocacional serial PRIMARY KEY);
 ALTER TABLE ModuloVocacional ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;

@@ -16,18 +16,12 @@ ALTER TABLE SinteseDisciplina ADD COLUMN IF NOT EXISTS Estrategias text;
 -- Parameters of a subject: Tipo 3 a domain, Tipo 4 a parameter (of the domain Fk_Dominio).
 ALTER TABLE ParametroAvaliacao ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
 ALTER TABLE ParametroAvaliacao ADD COLUMN IF NOT EXISTS Fk_Dominio int NOT NULL DEFAULT 0;
--- Assessment instruments of a class's subject (Fk_Dominio: the competence domain assessed) and each student's mark.
-CREATE TABLE IF NOT EXISTS InstrumentoAvaliacao (Pk_InstrumentoAvaliacao serial PRIMARY KEY);
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Turma int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Dominio int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Periodo int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Descricao varchar(200);
-ALTER TABLE InstrumentoAvaliacao ADD COLUMN IF NOT EXISTS Data timestamp;
-CREATE TABLE IF NOT EXISTS InstrumentoAvaliacaoNota (Pk_InstrumentoAvaliacaoNota serial PRIMARY KEY);
-ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_InstrumentoAvaliacao int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
-ALTER TABLE InstrumentoAvaliacaoNota ADD COLUMN IF NOT EXISTS Nota varchar(20);
+-- The competence domain a class's assessment (MarcacaoAvaliacao) assesses, and each student's mark in it.
+ALTER TABLE MarcacaoAvaliacao ADD COLUMN IF NOT EXISTS Fk_Dominio int NOT NULL DEFAULT 0;
+CREATE TABLE IF NOT EXISTS MarcacaoAvaliacaoNota (Pk_MarcacaoAvaliacaoNota serial PRIMARY KEY);
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_MarcacaoAvaliacao int NOT NULL DEFAULT 0;
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Nota varchar(20);
 -- The competence domains of a course's assessment criteria (Transversal: common to every subject) and the instruments each uses.
 CREATE TABLE IF NOT EXISTS DominiosParaCriteriosProfissional (Pk_DominiosParaCriteriosProfissional serial PRIMARY KEY);
 ALTER TABLE DominiosParaCriteriosProfissional ADD COLUMN IF NOT EXISTS Fk_Curso int NOT NULL DEFAULT 0;
