@@ -16,6 +16,7 @@ using Telerik.Reporting.Processing;
 using ConsultaAlunos.Helpers;
 using System.Web.Security;
 using InovarServices.Enumeracoes;
+using InstrumentosDeAvaliacao = InovarServices.ModelosDeInstrumentosDeAvaliacao.InstrumentosDeAvaliacao;
 
 namespace ConsultaAlunos.Controllers
 {

@@ -19,10 +19,10 @@ namespace ConsultaAlunos.Tests
         private static void Dados()
         {
             LoginTests.Dados();
-            Program.Clear(BdItem.basico, "Disciplina", "Curso", "NivelEnsino", "CursoDisciplina", "OfertaMatriculasElectronicas", "OfertaComplementar", "ClassificacaoSecundario");
-            SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (NomeExtenso, Ordem) VALUES ('Português', 1), ('Inglês', 2), ('Alemão', 3), ('Geografia', 4), ('Música', 5), ('Francês', 6)");
-            SQL.Execute(BdItem.basico, "UPDATE Disciplina SET Nome = NomeExtenso");
-            SQL.Execute(BdItem.basico, "INSERT INTO NivelEnsino (Pk_NivelEnsino, Designacao, Codigo) VALUES (3, 'Básico', 'Basico'), (5, 'Secundário', 'Secundario')");
+            Program.Clear(BdItem.Mensagens, "NivelEnsino");
+            Program.Clear(BdItem.basico, "Disciplina", "Curso", "CursoDisciplina", "OfertaMatriculasElectronicas", "OfertaComplementar", "ClassificacaoSecundario");
+            SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (Designacao, Ordem) VALUES ('Português', 1), ('Inglês', 2), ('Alemão', 3), ('Geografia', 4), ('Música', 5), ('Francês', 6)");
+            SQL.Execute(BdItem.Mensagens, "INSERT INTO NivelEnsino (Pk_NivelEnsino, Designacao, Codigo) VALUES (3, 'Básico', 'Basico'), (5, 'Secundário', 'Secundario')");
             SQL.Execute(BdItem.basico, "INSERT INTO Curso (Nome, Fk_NivelEnsino, DecretoLei, CursoOficial, Vocacional, CEF, ArtisticoArticulado, AnoLectivoInicio, AnoLectivoFim, Ordem) VALUES " +
                 "('Básico', 3, 'DL 55/2018', 1, false, false, false, 2000, 2030, 1), ('Ciências', 5, 'DL 139/2012', 1, false, false, false, 2000, 2030, 2), " +
                 "('Humanidades', 5, '', 0, false, false, false, 2000, 2030, 3), ('Vocacional', 3, '', 0, true, false, false, 2000, 2030, 4), " +

@@ -21,12 +21,12 @@ namespace ConsultaAlunos.Tests
             LoginTests.Dados();
             MenusControllerTests.Views(("D80CDED0::1", true), ("D80CDED0::2", true), ("D80CDED0::3", true), ("D80CDED0::4", true));
             MenuAuthorizer.ReloadViewsConfiguration();
-            Program.Clear(BdItem.Mensagens, "Escola");
-            Program.Clear(BdItem.basico, "Disciplina", "Curso", "NivelEnsino", "Habilitacao", "HabilitacaoNota", "HabilitacaoModulo", "ClassificacaoSecundario", "TipoDisciplina");
+            Program.Clear(BdItem.Mensagens, "Escola", "NivelEnsino");
+            Program.Clear(BdItem.basico, "Disciplina", "Curso", "Habilitacao", "HabilitacaoNota", "HabilitacaoModulo", "ClassificacaoSecundario", "TipoDisciplina");
             SQL.Execute(BdItem.basico, "INSERT INTO Disciplina (NomeExtenso, Ordem) VALUES ('Português', 1), ('Matemática', 2), ('Geografia', 3)");
             SQL.Execute(BdItem.basico, "INSERT INTO Curso (Nome, DecretoLei, Codigo_Interno, Fk_NivelEnsino) VALUES ('1.º Ciclo', '', 0, 3), " +
                 "('Ciências e Tecnologias', 'DL 139/2012', 620, 5), ('Línguas e Humanidades', 'DL 55/2018', 640, 5), ('CEF Cozinha', '', 0, 4), ('Vocacional Informática', '', 0, 3)");
-            SQL.Execute(BdItem.basico, "INSERT INTO NivelEnsino (Pk_NivelEnsino, Designacao, Codigo) VALUES (3, 'Básico', 'Basico'), (5, 'Secundário', 'Secundario')");
+            SQL.Execute(BdItem.Mensagens, "INSERT INTO NivelEnsino (Pk_NivelEnsino, Designacao, Codigo) VALUES (3, 'Básico', 'Basico'), (5, 'Secundário', 'Secundario')");
             SQL.Execute(BdItem.basico, "INSERT INTO TipoDisciplina (Pk_TipoDisciplina, Componente, Grupo) VALUES (1, 'Geral', 'Trienal'), (4, 'Específica', 'Bienal')");
             SQL.Execute(BdItem.basico, "INSERT INTO Habilitacao (Fk_Aluno, Nivel, Fk_Curso, DataConclusao, DataDiploma, Livro, Folha, NotaMedia, NotaMediaComEF, NotaMediaAcessoComEF, " +
                 "MediaSociocultural, MediaCientifica, MediaTecnologica, ECT, PAF) VALUES (1, 101, 1, '2016-06-30', NULL, NULL, NULL, 0, 0, 0, 0, 0, 0, 0, 0), " +
@@ -158,7 +158,7 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.profissional, "INSERT INTO Disciplina (NomeExtenso) VALUES ('Programação')");
             SQL.Execute(BdItem.profissional, "INSERT INTO TurmaDisciplina (Fk_Turma, Fk_Disciplina) VALUES (2, 1)");
             SQL.Execute(BdItem.profissional, "INSERT INTO Modulo (Fk_Disciplina, Numero, Designacao) VALUES (1, 1, 'Algoritmia'), (1, 2, 'Bases de dados')");
-            SQL.Execute(BdItem.profissional, "INSERT INTO ModuloAvaliacao (Fk_Matricula, Fk_Modulo, Nota, Data, NotaEquivalencia) VALUES (1, 1, '14', '2023-01-20', true), (2, 2, '18', '2025-02-15', false)");
+            SQL.Execute(BdItem.profissional, "INSERT INTO ModuloAvaliacao (Fk_Matricula, Fk_Modulo, Nota, Data, Equivalencia) VALUES (1, 1, '14', '2023-01-20', true), (2, 2, '18', '2025-02-15', false)");
             SQL.Execute(BdItem.profissional, "INSERT INTO LinhaMatricula (Fk_Matricula, Fk_Disciplina, ClassificacaoFinal) VALUES (2, 1, 16)");
             SQL.Execute(BdItem.profissional, "INSERT INTO Habilitacao (Fk_Matricula, Pap, MediaCurso, AnoLectivoConclusao, DataCartaCurso) VALUES (2, 17, 16.1, '2024', '2025-07-20')");
 

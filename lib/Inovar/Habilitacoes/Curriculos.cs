@@ -64,17 +64,24 @@ namespace InovarServices.DALDTOs
         /// <summary>The condition of a course offered in the school year @p0.</summary>
         internal const string EmCurso = "c.AnoLectivoInicio <= @p0 AND (c.AnoLectivoFim = 0 OR c.AnoLectivoFim >= @p0)";
 
-        /// <summary>The basic database's courses that meet the condition (on the school year @p0 and the other values), with their level, in order.</summary>
+        /// <summary>
+        /// The basic database's courses that meet the condition (on the school year @p0, the secondary levels' keys @p1 and the other
+        /// values from @p2), in order, with their teaching level (NivelEnsino of the Ident database).
+        /// </summary>
         internal static List<DTOCursos> Lista(string condicao, int anoLectivo, params object[] valores)
         {
-            return Sql.Q(BdItem.basico,
-                "SELECT c.*, n.Designacao AS NivelEnsino, n.Codigo AS CodigoNivelEnsino FROM Curso c LEFT JOIN NivelEnsino n ON n.Pk_NivelEnsino = c.Fk_NivelEnsino " +
-                "WHERE " + condicao + " ORDER BY c.Ordem, c.Nome", new object[] { anoLectivo }.Concat(valores).ToArray())
-                .Rows.Cast<DataRow>().Select(r => new DTOCursos(Convert.ToInt32(r["Pk_Curso"]), r["Nome"] as string ?? "", r["Abreviatura"] as string ?? "",
-                    r["DecretoLei"] as string ?? "", Convert.ToInt32(r["Fk_NivelEnsino"]), r["NivelEnsino"] as string ?? "", r["Portaria"] as string ?? "", (bool)r["Vocacional"],
-                    r["CodigoNivelEnsino"] as string ?? "", Convert.ToInt32(r["NumeroAnos"]), (bool)r["CEF"], (r["CodigoNivelEnsino"] as string) == "Secundario",
-                    Convert.ToInt32(r["AnoLectivoInicio"]), Convert.ToInt32(r["AnoLectivoFim"]), Convert.ToInt32(r["Ordem"]), Convert.ToInt32(r["Codigo_Interno"]),
-                    Convert.ToInt32(r["CursoOficial"]) != 0)).ToList();
+            var niveis = Sql.Q(BdItem.Ident, "SELECT Pk_NivelEnsino, Designacao, Codigo FROM NivelEnsino").Rows.Cast<DataRow>()
+                .ToDictionary(r => Convert.ToInt32(r["Pk_NivelEnsino"]), r => (Designacao: r["Designacao"] as string ?? "", Codigo: r["Codigo"] as string ?? ""));
+            var secundarios = niveis.Where(n => n.Value.Codigo == "Secundario").Select(n => n.Key).ToArray();
+            return Sql.Q(BdItem.basico, "SELECT c.* FROM Curso c WHERE " + condicao + " ORDER BY c.Ordem, c.Nome", new object[] { anoLectivo, secundarios }.Concat(valores).ToArray())
+                .Rows.Cast<DataRow>().Select(r =>
+                {
+                    var nivel = niveis.TryGetValue(Convert.ToInt32(r["Fk_NivelEnsino"]), out var n) ? n : (Designacao: "", Codigo: "");
+                    return new DTOCursos(Convert.ToInt32(r["Pk_Curso"]), r["Nome"] as string ?? "", r["Abreviatura"] as string ?? "", r["DecretoLei"] as string ?? "",
+                        Convert.ToInt32(r["Fk_NivelEnsino"]), nivel.Designacao, r["Portaria"] as string ?? "", (bool)r["Vocacional"], nivel.Codigo, Convert.ToInt32(r["NumeroAnos"]),
+                        (bool)r["CEF"], nivel.Codigo == "Secundario", Convert.ToInt32(r["AnoLectivoInicio"]), Convert.ToInt32(r["AnoLectivoFim"]), Convert.ToInt32(r["Ordem"]),
+                        Convert.ToInt32(r["Codigo_Interno"]), Convert.ToInt32(r["CursoOficial"]) != 0);
+                }).ToList();
         }
     }
 
@@ -99,7 +106,7 @@ namespace InovarServices.EnsinoBasico
         /// </summary>
         /// <param name="idEscola">The basic database serves one school.</param>
         public List<DTOCursos> DaListaNivelEnsinoECursos(int idEscola, bool activos, bool vocacionais, bool secundario, int anoLectivo) =>
-            DTOCursos.Lista("(NOT @p1 OR " + DTOCursos.EmCurso + ") AND CASE WHEN c.Vocacional THEN @p2 WHEN n.Codigo = 'Secundario' THEN @p3 ELSE true END",
+            DTOCursos.Lista("(NOT @p2 OR " + DTOCursos.EmCurso + ") AND CASE WHEN c.Vocacional THEN @p3 WHEN c.Fk_NivelEnsino = ANY(@p1) THEN @p4 ELSE true END",
                 anoLectivo, activos, vocacionais, secundario);
     }
 
@@ -109,12 +116,12 @@ namespace InovarServices.EnsinoBasico
         public List<DTODisciplinasCurriculo> DaListaDisciplinasDoCurriculo(int idCurso)
         {
             return Sql.Q(BdItem.basico,
-                "SELECT d.Pk_Disciplina, d.NomeExtenso, m.Fk_GrupoOpcaoDisciplinar, m.Activo FROM CursoDisciplina m JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
-                "WHERE m.Fk_Curso = @p0 ORDER BY d.Ordem, d.NomeExtenso", idCurso)
+                "SELECT d.Pk_Disciplina, d.Designacao, m.Fk_GrupoOpcaoDisciplinar, m.Activo FROM CursoDisciplina m JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
+                "WHERE m.Fk_Curso = @p0 ORDER BY d.Ordem, d.Designacao", idCurso)
                 .Rows.Cast<DataRow>().Select(r => new DTODisciplinasCurriculo
                 {
                     Pk_Disciplina = Convert.ToInt32(r["Pk_Disciplina"]),
-                    Disciplina = r["NomeExtenso"] as string ?? "",
+                    Disciplina = r["Designacao"] as string ?? "",
                     FK_GrupoOpcaoDisciplinar = Convert.ToInt32(r["Fk_GrupoOpcaoDisciplinar"]),
                     Activo = (bool)r["Activo"],
                 }).ToList();
@@ -137,13 +144,13 @@ namespace InovarServices.EnsinoSecundario
         public List<DTODisciplinasSecundarioOferta> DaListaDisciplinasSecundario(int idCurso)
         {
             return Sql.Q(BdItem.basico,
-                "SELECT m.Fk_Disciplina, d.NomeExtenso, m.Fk_TipoDisciplina FROM CursoDisciplina m JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
-                "WHERE m.Fk_Curso = @p0 AND m.Activo ORDER BY d.Ordem, d.NomeExtenso", idCurso)
+                "SELECT m.Fk_Disciplina, d.Designacao, m.Fk_TipoDisciplina FROM CursoDisciplina m JOIN Disciplina d ON d.Pk_Disciplina = m.Fk_Disciplina " +
+                "WHERE m.Fk_Curso = @p0 AND m.Activo ORDER BY d.Ordem, d.Designacao", idCurso)
                 .Rows.Cast<DataRow>().Select(r => new DTODisciplinasSecundarioOferta
                 {
                     IdCurso = idCurso,
                     IdDisciplina = Convert.ToInt32(r["Fk_Disciplina"]),
-                    Disciplina = r["NomeExtenso"] as string ?? "",
+                    Disciplina = r["Designacao"] as string ?? "",
                     fk_tipodisciplina = Convert.ToInt32(r["Fk_TipoDisciplina"]),
                 }).ToList();
         }
@@ -163,16 +170,16 @@ namespace InovarServices.Consulta
         /// transita: the subjects offered for that grade or for every grade (AnoEscolar 0).
         /// </summary>
         public List<DTODisciplinasOferta> GetListaAreaCurricular(int anoLectivo, int ano, bool transita) => Lista(
-            "SELECT o.Fk_Disciplina, d.NomeExtenso FROM OfertaMatriculasElectronicas o JOIN Disciplina d ON d.Pk_Disciplina = o.Fk_Disciplina " +
-            "WHERE o.AnoLectivo = @p0 AND o.Fk_Curso = 0 AND o.AnoEscolar IN (0, @p1) ORDER BY d.Ordem, d.NomeExtenso", anoLectivo, transita ? ano + 1 : ano);
+            "SELECT o.Fk_Disciplina, d.Designacao FROM OfertaMatriculasElectronicas o JOIN Disciplina d ON d.Pk_Disciplina = o.Fk_Disciplina " +
+            "WHERE o.AnoLectivo = @p0 AND o.Fk_Curso = 0 AND o.AnoEscolar IN (0, @p1) ORDER BY d.Ordem, d.Designacao", anoLectivo, transita ? ano + 1 : ano);
 
         /// <summary>The complementary offer of the school grade (OfertaComplementar); apenasActivas leaves out those the school no longer offers.</summary>
         public List<DTODisciplinasOferta> GetListaOfertaComplementar(int anoLectivo, int ano, bool apenasActivas) => Lista(
-            "SELECT o.Fk_Disciplina, d.NomeExtenso FROM OfertaComplementar o JOIN Disciplina d ON d.Pk_Disciplina = o.Fk_Disciplina " +
-            "WHERE o.AnoLectivo = @p0 AND o.AnoEscolar = @p1 AND (o.Activo OR NOT @p2) ORDER BY d.Ordem, d.NomeExtenso", anoLectivo, ano, apenasActivas);
+            "SELECT o.Fk_Disciplina, d.Designacao FROM OfertaComplementar o JOIN Disciplina d ON d.Pk_Disciplina = o.Fk_Disciplina " +
+            "WHERE o.AnoLectivo = @p0 AND o.AnoEscolar = @p1 AND (o.Activo OR NOT @p2) ORDER BY d.Ordem, d.Designacao", anoLectivo, ano, apenasActivas);
 
         private static List<DTODisciplinasOferta> Lista(string sql, params object[] valores) => Sql.Q(BdItem.basico, sql, valores).Rows.Cast<DataRow>()
-            .Select(r => new DTODisciplinasOferta { IdDisciplina = Convert.ToInt32(r["Fk_Disciplina"]), Disciplina = r["NomeExtenso"] as string ?? "", Oferta = true }).ToList();
+            .Select(r => new DTODisciplinasOferta { IdDisciplina = Convert.ToInt32(r["Fk_Disciplina"]), Disciplina = r["Designacao"] as string ?? "", Oferta = true }).ToList();
     }
 
     public partial class RenovaMatricula10anoService
@@ -185,7 +192,7 @@ namespace InovarServices.Consulta
         {
             var idCurso = Sql.Scalar(BdItem.basico,
                 "SELECT Fk_Curso FROM ClassificacaoSecundario WHERE Fk_Aluno = @p0 AND AnoLectivo <= @p1 AND Fk_Curso > 0 ORDER BY AnoLectivo DESC LIMIT 1", idAluno, anoLectivo);
-            return idCurso == null ? null : DTOCursos.Lista(DTOCursos.EmCurso + " AND c.Pk_Curso = @p1", anoLectivo, idCurso).FirstOrDefault();
+            return idCurso == null ? null : DTOCursos.Lista(DTOCursos.EmCurso + " AND c.Pk_Curso = @p2", anoLectivo, idCurso).FirstOrDefault();
         }
     }
 }

@@ -23,17 +23,12 @@ namespace InovarProfissionalDAL.DALDTOs
         public int Pk_OfertaCurricular { get; set; }
     }
 
-    /// <summary>A module mark of the student (ModuloAvaliacao).</summary>
     public partial class DTOMatriculaDeAlunoEmModulo
     {
-        public int Pk_LinhaMatriculaModulo { get; set; }
-        public int Ordem { get; set; }
-        public string NomeModulo { get; set; }
-        public int Nota { get; set; }
-        /// <summary>yyyy-MM-dd; empty when undated.</summary>
-        public string DataNota { get; set; }
-        public bool Nota_PorEquivalencia { get; set; }
+        /// <summary>The mark's date as yyyy-MM-dd (any culture reads it); empty when undated.</summary>
+        public string DataNota => _DataNota_Date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "";
     }
+
 }
 
 namespace InovarProfissionalDAL.DAL
@@ -138,29 +133,6 @@ namespace InovarProfissionalDAL.DAL
         /// <summary>Whether the student is enrolled in the class and still attends it (situation Normal).</summary>
         public bool VerificaAlunoMatriculado(int alunoId, int turmaId) => Convert.ToBoolean(Sql.Scalar(BdItem.profissional,
             "SELECT count(*) > 0 FROM Matricula WHERE Fk_Aluno = @p0 AND Fk_Turma = @p1 AND Fk_Situacao = 1", alunoId, turmaId));
-
-        /// <summary>
-        /// The student's module marks in the subject over every class of the offer's course, in module order (ordemNaturalModulos)
-        /// or by date. The enrolment line and the curricular-year naming don't change the marks.
-        /// </summary>
-        public List<DTOMatriculaDeAlunoEmModulo> DaModulosMatriculaDisciplinaDosAnosTurmas(int idLinhaMatricula, int idOfertaCurricular, int alunoId, int disciplinaId,
-            bool ordemNaturalModulos, bool anoCurricular123)
-        {
-            var rows = Sql.Q(BdItem.profissional,
-                "SELECT a.Pk_ModuloAvaliacao, mo.Numero, mo.Designacao, a.Nota, a.Data, a.NotaEquivalencia FROM ModuloAvaliacao a " +
-                "JOIN Modulo mo ON mo.Pk_Modulo = a.Fk_Modulo JOIN Matricula m ON m.Pk_Matricula = a.Fk_Matricula JOIN Turma t ON t.Pk_Turma = m.Fk_Turma " +
-                "WHERE m.Fk_Aluno = @p0 AND mo.Fk_Disciplina = @p1 AND t.Fk_Curso = (SELECT o.Fk_Curso FROM TurmaDisciplina td JOIN Turma o ON o.Pk_Turma = td.Fk_Turma " +
-                "WHERE td.Pk_TurmaDisciplina = @p2) ORDER BY " + (ordemNaturalModulos ? "mo.Numero, a.Data" : "a.Data, mo.Numero"), alunoId, disciplinaId, idOfertaCurricular);
-            return rows.Rows.Cast<DataRow>().Select((r, i) => new DTOMatriculaDeAlunoEmModulo
-            {
-                Pk_LinhaMatriculaModulo = Convert.ToInt32(r["Pk_ModuloAvaliacao"]),
-                Ordem = i + 1,
-                NomeModulo = $"{r["Numero"]} - {r["Designacao"]}",
-                Nota = int.TryParse(r["Nota"] as string, NumberStyles.Integer, CultureInfo.InvariantCulture, out var nota) ? nota : 0,
-                DataNota = r["Data"] is DateTime d ? d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : "",
-                Nota_PorEquivalencia = (bool)r["NotaEquivalencia"],
-            }).ToList();
-        }
     }
 
     public partial class ModuloService

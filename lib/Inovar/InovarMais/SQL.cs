@@ -12,8 +12,8 @@ namespace InovarMais.Core.Shared
         Ident, Mensagens, basico, sase, efa, fmodulares, imagens, misi, pessoal, profissional, recorrentes, utilizadores,
         /// <summary>The billing database (customer accounts and their documents).</summary>
         FaturacaoTest,
-        /// <summary>Other names: Membership is the accounts database (utilizadores), GLOBAL_ the school-wide one (Ident).</summary>
-        Membership, GLOBAL_
+        /// <summary>Other names: Membership is the accounts database (utilizadores), GLOBAL_ the school-wide one (Ident), Profissional the vocational one.</summary>
+        Membership, GLOBAL_, Profissional
     }
 }
 
@@ -37,6 +37,7 @@ namespace InovarMais.Core
         {
             if (bd == BdItem.Membership) return GetConnectionString(BdItem.utilizadores);
             if (bd == BdItem.GLOBAL_) return GetConnectionString(BdItem.Ident);
+            if (bd == BdItem.Profissional) return GetConnectionString(BdItem.profissional);
             lock (connections)
             {
                 if (connections.TryGetValue(bd, out var cs) && !string.IsNullOrWhiteSpace(cs)) return cs;
@@ -67,7 +68,10 @@ namespace InovarMais.Core
             return cnn;
         }
 
-        /// <summary>Runs a query and returns its rows; values are passed as @p0, @p1...</summary>
+        /// <summary>A value passed under its own name (@name in the SQL).</summary>
+        public static NpgsqlParameter Parameter(string name, object value) => new NpgsqlParameter(name, value ?? DBNull.Value);
+
+        /// <summary>Runs a query and returns its rows; values are passed as @p0, @p1... (a Parameter under its own name).</summary>
         public static DataTable Q(BdItem bd, string sql, params object[] values)
         {
             using (var cnn = Open(bd))
@@ -104,7 +108,8 @@ namespace InovarMais.Core
             var cmd = new NpgsqlCommand(sql, cnn);
             for (int i = 0; i < values.Length; i++)
             {
-                cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+                if (values[i] is NpgsqlParameter named) cmd.Parameters.Add(named);
+                else cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
             }
             return cmd;
         }

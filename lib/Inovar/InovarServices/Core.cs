@@ -16,7 +16,10 @@ namespace InovarServices.Enumeracoes
         Profissional = 2, CursosProfissionais = 2, PROFISSIONAL = 2, ENSINO_SECUNDARIO = 2,
         CursosEFA = 3, Efa = 3, Recorrente = 3, Formacao = 3,
         Normal = 1, RegimeRegular = 1, ProfissionalRecorrente = 3,
-        BASICO = 1, Ensino_Regular = 1, EREGULAR = 1, Ensino_Recorrente_Por_Unidades_Capitalizaveis = 3,
+        BASICO = 1, Ensino_Regular = 1, EREGULAR = 1, Ensino_Recorrente_Por_Unidades_Capitalizaveis = 3, BasicoN1 = 1, Primario = 1,
+        EnsinoProfissional = 2, ProfissionalN1 = 2, Curso = 2,
+        /// <summary>Secondary education as the exams' access check names it: its enrolments are in the regular database.</summary>
+        SECUNDARIO = 1,
         /// <summary>Secondary courses of the regular school (their enrolments are in the regular database).</summary>
         Secundario = 4,
     }

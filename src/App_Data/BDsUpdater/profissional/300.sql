@@ -1,5 +1,5 @@
--- 300 (Habilitacoes): a concluded course's record (by its last enrolment), the student's final mark per subject
--- (LinhaMatricula), module marks given by equivalence, and the school year Portaria 235-A/2018 applies from.
+-- 300 (Habilitacoes): a concluded course's record (by its last enrolment), the student's final mark in a subject and its date
+-- (LinhaMatricula), and the school year Portaria 235-A/2018 applies from.
 CREATE TABLE IF NOT EXISTS Habilitacao (Pk_Habilitacao serial PRIMARY KEY);
 ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
 ALTER TABLE Habilitacao ADD COLUMN IF NOT EXISTS Pap int NOT NULL DEFAULT 0;
@@ -19,7 +19,5 @@ ALTER TABLE LinhaMatricula ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DE
 ALTER TABLE LinhaMatricula ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
 ALTER TABLE LinhaMatricula ADD COLUMN IF NOT EXISTS ClassificacaoFinal int NOT NULL DEFAULT 0;
 ALTER TABLE LinhaMatricula ADD COLUMN IF NOT EXISTS Data timestamp;
-CREATE TABLE IF NOT EXISTS ModuloAvaliacao (Pk_ModuloAvaliacao serial PRIMARY KEY);
-ALTER TABLE ModuloAvaliacao ADD COLUMN IF NOT EXISTS NotaEquivalencia boolean NOT NULL DEFAULT false;
 CREATE TABLE IF NOT EXISTS Configuracao (Pk_Configuracao serial PRIMARY KEY);
 ALTER TABLE Configuracao ADD COLUMN IF NOT EXISTS AnoLetivoPortaria235 int NOT NULL DEFAULT 2018;
