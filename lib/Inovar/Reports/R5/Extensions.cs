@@ -22,7 +22,7 @@ namespace InovarMais.Reporting
 
 namespace InovarDal.DataStructRegular
 {
-    /// <summary>A class's lesson-summary setting (kept in DadosExtraTurma).</summary>
+    /// <summary>A class's lesson-summary setting (class extra data, Turma.DadosExtra).</summary>
     public partial class ConfigTurmaSumario
     {
     }

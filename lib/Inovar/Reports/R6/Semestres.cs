@@ -30,7 +30,7 @@ namespace InovarDal.DataAcessFactorys
 
 namespace InovarDal.DataStructRegular
 {
-    /// <summary>A class's publication settings per term (kept in DadosExtraTurma).</summary>
+    /// <summary>A class's publication settings per term (class extra data, Turma.DadosExtra).</summary>
     public partial class ConfigTurmaAvaliacao
     {
         public bool Publicar1P { get; set; }
