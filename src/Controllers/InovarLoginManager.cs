@@ -69,11 +69,17 @@ namespace ConsultaAlunos.Controllers
             return Decode(token) != null;
         }
 
+        /// <summary>The support token, or null when it doesn't decrypt or no key is set (no key, no support sign-in).</summary>
         private static InovarToken Decode(string token)
         {
+            var chave = System.Configuration.ConfigurationManager.AppSettings["InovarToken.Chave"];
+            if (string.IsNullOrEmpty(chave))
+            {
+                return null;
+            }
             try
             {
-                return InovarToken.Decrypt(token, System.Configuration.ConfigurationManager.AppSettings["InovarToken.Chave"] ?? "");
+                return InovarToken.Decrypt(token, chave);
             }
             catch (Exception)
             {

@@ -64,9 +64,11 @@ namespace ConsultaAlunos.Tests
         public void LoginClientes_TakesOnlyASupportTokenForThisApp()
         {
             LoginTests.Dados();
-            var chave = ConfigurationManager.AppSettings["InovarToken.Chave"] ?? "";
+            var chave = ConfigurationManager.AppSettings["InovarToken.Chave"];
             string Post(string password) => new JObject { ["username"] = B64("suporte"), ["password"] = password }.ToString();
 
+            // A token made with an empty key is refused: the key shared with the support desk is set.
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/loginClientes", Post(B64(InovarToken.Encrypt("tecnico@suporte", "x", AppItem.ConsultaAlunos, "")))).Status);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/loginClientes", Post(B64("nao-e-um-token"))).Status);
             var outraApp = InovarToken.Encrypt("tecnico@suporte", "x", AppItem.Alunos, chave);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/loginClientes", Post(B64(outraApp))).Status);
