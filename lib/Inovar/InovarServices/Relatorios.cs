@@ -61,17 +61,11 @@ namespace InovarServices.EnsinoBasico
         }
 
         /// <summary>
-        /// The assessment parameters of an enrolment of the given kind and period with the grade given in each;
-        /// a disciplina or turma of 0 takes them all.
+        /// The assessment parameters of an enrolment of the given kind and period with the grade given in each in the final
+        /// assessment; a disciplina or turma of 0 takes them all.
         /// </summary>
-        public List<InovarServices.DALDTOs.DTOParametroAvaliacaoNota> DaListaParametrosPossiveisMatricula(int matriculaId, int turmaId, int areaId, TipoParametro tipo, int periodoId)
-        {
-            return Sql.Q(BdItem.basico,
-                "SELECT p.Descricao, n.NotaDescricao FROM ParametroAvaliacao p LEFT JOIN ParametroAvaliacaoNota n ON n.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND n.Fk_Matricula = @p0 AND n.Periodo = @p4 " +
-                "WHERE (@p3 = 0 OR (@p3 = 4 AND p.Fk_Disciplina = 0) OR p.Tipo = @p3) AND (@p2 = 0 OR p.Fk_Disciplina = @p2) AND (@p1 = 0 OR p.Fk_Turma = @p1) ORDER BY p.Ordem",
-                matriculaId, turmaId, areaId, (int)tipo, periodoId)
-                .Rows.Cast<DataRow>().Select(r => new InovarServices.DALDTOs.DTOParametroAvaliacaoNota { Parametro = r["Descricao"] as string, NotaDescricao = r["NotaDescricao"] as string ?? "" }).ToList();
-        }
+        public List<InovarServices.DALDTOs.DTOParametroAvaliacaoNota> DaListaParametrosPossiveisMatricula(int matriculaId, int turmaId, int areaId, TipoParametro tipo, int periodoId) =>
+            DaListaParametrosPossiveisMatricula(false, matriculaId, turmaId, areaId, tipo, periodoId);
     }
 }
 

@@ -28,7 +28,7 @@ namespace InovarServices.EnsinoBasico.Impressao
                 " FROM av " +
                 (dominios ? "LEFT JOIN AvaliacaoDominio o ON o.Fk_AvaliacaoPeriodo = av.Pk_AvaliacaoPeriodo " : "") +
                 (parametros ? "LEFT JOIN ParametroAvaliacao p ON p.Fk_Disciplina = av.Fk_Disciplina AND (p.Fk_Turma = 0 OR p.Fk_Turma = @p7) " +
-                    "LEFT JOIN ParametroAvaliacaoNota pn ON pn.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND pn.Fk_Matricula = @p0 AND pn.Periodo = @p1 " : "") +
+                    "LEFT JOIN ParametroAvaliacaoNota pn ON pn.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao AND pn.Fk_Matricula = @p0 AND pn.Periodo = @p1 AND pn.Intercalar = @p3 " : "") +
                 "ORDER BY av.Ordem, av.Disciplina" + (dominios ? ", o.Ordem" : "") + (parametros ? ", p.Ordem" : "");
             return Avaliacoes.Q(sql, Avaliacoes.Valores(idMatricula, momento, momento, intercalar, inicio, fim, porSumarios, idTurma));
         }

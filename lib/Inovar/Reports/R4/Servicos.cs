@@ -94,19 +94,7 @@ namespace InovarServices.EnsinoBasico
     public partial class AnoLectivoService
     {
         /// <summary>The three terms of the school year with their dates; none when the year is not set up.</summary>
-        public List<DatasPeriodo> DaListaDatasPeriodos(int anoLectivo)
-        {
-            var lista = new List<DatasPeriodo>();
-            var rows = Sql.Q(BdItem.Ident, "SELECT * FROM AnoLectivo WHERE Ano = @p0", anoLectivo);
-            if (rows.Rows.Count == 0) return lista;
-            var r = rows.Rows[0];
-            for (int p = 1; p <= 3; p++)
-            {
-                if (r[$"P{p}DataInicio"] == DBNull.Value || r[$"P{p}DataFim"] == DBNull.Value) continue;
-                lista.Add(new DatasPeriodo { Periodo = p, Inicio = Convert.ToDateTime(r[$"P{p}DataInicio"]), Fim = Convert.ToDateTime(r[$"P{p}DataFim"]) });
-            }
-            return lista;
-        }
+        public List<DatasPeriodo> DaListaDatasPeriodos(int anoLectivo) => Datas(anoLectivo, false);
 
         public List<DatasPeriodo> DaListaDatasPeriodosAnoLectivo(int anoLectivo) => DaListaDatasPeriodos(anoLectivo);
     }
@@ -143,7 +131,7 @@ namespace i9.Services.AtividadesExtra.Services
             var faltas = Sql.Q(BdItem.basico,
                 "SELECT d.Designacao, count(*) FILTER (WHERE f.Justificada) AS FJ, count(*) FILTER (WHERE NOT f.Justificada) AS FI FROM Falta f " +
                 "JOIN Matricula m ON m.Pk_Matricula = f.Fk_Matricula JOIN Disciplina d ON d.Pk_Disciplina = f.Fk_Disciplina " +
-                "WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 AND f.Data >= @p2 AND f.Data <= @p3 GROUP BY d.Designacao", idAluno, anoLectivo, inicio, termo)
+                "WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 AND f.Data::date BETWEEN @p2::date AND @p3::date GROUP BY d.Designacao", idAluno, anoLectivo, inicio, termo)
                 .Rows.Cast<DataRow>().ToDictionary(r => (string)r["Designacao"], r => new[] { Convert.ToInt32(r["FJ"]), Convert.ToInt32(r["FI"]) });
             var textos = Sql.Q(BdItem.basico,
                 "SELECT d.Designacao, a.SinteseDescritiva, a.Mencao FROM AvaliacaoPeriodo a JOIN Matricula m ON m.Pk_Matricula = a.Fk_Matricula JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina " +

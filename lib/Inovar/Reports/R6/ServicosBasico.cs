@@ -87,18 +87,12 @@ namespace InovarServices.EnsinoSecundario
 
 namespace InovarServices.EnsinoBasico
 {
-    /// <summary>The start and end of a period of the school year.</summary>
-    public partial class DatasPeriodo
-    {
-    }
-
     public partial class AnoLectivoService
     {
-
         /// <summary>The three periods of the school year, each to its interim date.</summary>
         public List<DatasPeriodo> DaListaDatasPeriodosAnoLectivoIntercalar(int anoLectivo) => Datas(anoLectivo, true);
 
-
+        /// <summary>The periods of the school year with their start and end (or interim) dates; periods without both dates set are left out.</summary>
         private static List<DatasPeriodo> Datas(int anoLectivo, bool intercalar)
         {
             var lista = new List<DatasPeriodo>();
@@ -107,13 +101,8 @@ namespace InovarServices.EnsinoBasico
             var row = rows.Rows[0];
             for (int p = 1; p <= 3; p++)
             {
-                var fim = row[intercalar ? $"P{p}Intercalar" : $"P{p}DataFim"];
-                lista.Add(new DatasPeriodo
-                {
-                    Periodo = p,
-                    Inicio = row[$"P{p}DataInicio"] is DateTime i ? i : DateTime.MinValue,
-                    Fim = fim is DateTime f ? f : DateTime.MinValue,
-                });
+                if (!(row[$"P{p}DataInicio"] is DateTime inicio) || !(row[intercalar ? $"P{p}Intercalar" : $"P{p}DataFim"] is DateTime fim)) continue;
+                lista.Add(new DatasPeriodo { Periodo = p, Inicio = inicio, Fim = fim });
             }
             return lista;
         }
