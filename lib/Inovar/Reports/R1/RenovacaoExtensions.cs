@@ -28,12 +28,13 @@ namespace InovarMais.Core.Extensions
 
     public static partial class Images
     {
-        /// <summary>The image in the stream re-encoded in the format at the given width; a height of 0 keeps the proportions.</summary>
+        /// <summary>The image in the stream re-encoded in the format at the given size; a width or height of 0 keeps the proportions.</summary>
         public static byte[] ResizeAs(this Stream stream, ImageFormat format, int width, int height = 0)
         {
             stream.Position = 0;
             using (var original = Image.FromStream(stream))
             {
+                if (width <= 0) width = Math.Max(1, (int)Math.Round(original.Width * (double)height / original.Height));
                 if (height <= 0) height = Math.Max(1, (int)Math.Round(original.Height * (double)width / original.Width));
                 using (var resized = new Bitmap(width, height))
                 using (var graphics = Graphics.FromImage(resized))

@@ -154,11 +154,7 @@ namespace InovarServices.Consulta
     public partial class ConfMatriculasElectronicasService
     {
         /// <summary>The active school year (its first calendar year); 0 when none is active.</summary>
-        public int GetAnoLectivoActivo()
-        {
-            var ano = Sql.Scalar(BdItem.Ident, "SELECT Ano FROM AnoLectivo WHERE Activo ORDER BY Ano DESC LIMIT 1");
-            return ano == null ? 0 : Convert.ToInt32(ano);
-        }
+        public int GetAnoLectivoActivo() => new InovarServices.EnsinoBasico.AnoLectivoService().GetAnoLectivoActivo(1);
 
         /// <summary>The enrolment periods of each curricular year of the school year.</summary>
         public List<DTODatasMatElec> GetDatasParaMatElec(int anoLectivo)

@@ -3,58 +3,6 @@ using InovarMais.Reporting;
 
 namespace Relatorios.Alunos
 {
-
-
-    /// <summary>Enrolment renewal form EB100 (basic education and vocational courses).</summary>
-    public partial class EB100 : RelatorioBase
-    {
-
-
-        public partial class Formula
-        {
-            public string Id { get; set; }
-            public bool BoletimNoTitulo { get; set; }
-            public string Comentario { get; set; }
-            public byte[] Foto { get; set; }
-            public string NumProcesso { get; set; }
-            public string NomeAluno { get; set; }
-            public string DataNascimento { get; set; }
-            public string Naturalidade { get; set; }
-            public string NumBI { get; set; }
-            public string NIF { get; set; }
-            public string NISS { get; set; }
-            public string NomePai { get; set; }
-            public string NomeMae { get; set; }
-            public string ResidenciaAluno { get; set; }
-            public string CodigoPostal4 { get; set; }
-            public string CodigoPostal3 { get; set; }
-            public string LocalidadeAluno { get; set; }
-            public string TelefoneAluno { get; set; }
-            public string TelemovelAluno { get; set; }
-            public string Email { get; set; }
-            public bool NEE { get; set; }
-            public string TurmaAnterior { get; set; }
-            public string AnoAnterior { get; set; }
-            public bool ApenasDadosAlunoEE { get; set; }
-            public string LEI { get; set; }
-            public string LEII { get; set; }
-            public SubEducacaoMoralReligiosa.Formula EducacaoMoralReligiosa { get; set; }
-            public string NomeIrmao { get; set; }
-            public string IdadeIrmao { get; set; }
-            public string EscolaIrmao { get; set; }
-            public string TituloObservacoes { get; set; }
-            public string Observacoes { get; set; }
-            public string TituloTextoRodape { get; set; }
-            public string TextoRodape { get; set; }
-            public bool MostraConsentimentos { get; set; }
-            public bool MostraEnquadramento { get; set; }
-
-            // Changes the guardian asked for (empty when unchanged).
-            public List<Relatorios.Profissional.SubLegenda.Legenda> LegendaEnquadramento { get; set; }
-            public SubAutorizacaoSaidaDaEscola.Formula AutorizacaoSaida { get; set; }
-        }
-    }
-
     /// <summary>Enrolment renewal form of the secondary years, optionally with the student's grades (FormulaComNotas).</summary>
     public partial class EnrollmentForm : RelatorioBase
     {
@@ -158,10 +106,5 @@ namespace Relatorios.Alunos
             public partial class Disciplina : LinhaDisciplina { }
         }
     }
-}
-
-namespace Relatorios.Profissional
-{
-
 }
 

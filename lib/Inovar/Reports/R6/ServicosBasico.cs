@@ -152,7 +152,7 @@ namespace InovarServices.EnsinoBasico
 
     public partial class ImpressoesServiceNovoLayout
     {
-        public byte[] ImprimeFotoAluno(int alunoId) => new InovarDal.DALIDENT.IdentAluno(alunoId).Fotografia;
+        public byte[] ImprimeFotoAluno(int alunoId) => new AlunoService().DaFoto(alunoId);
     }
 
     public partial class MatriculasNovoLayoutService
