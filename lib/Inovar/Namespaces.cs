@@ -6,7 +6,6 @@ namespace InovarMais.Core.Extensions.system { internal static class NamespaceMar
 namespace InovarServices.ErrorLog_ExtensionMethods { internal static class NamespaceMarker { } }
 namespace InovarServices.Objetos.Entities.Results { internal static class NamespaceMarker { } }
 namespace InovarServices.Objetos.Entities.Student { internal static class NamespaceMarker { } }
-namespace InovarServices.EnsinoBasico.Impressao { internal static class NamespaceMarker { } }
 namespace InovarServices.File { internal static class NamespaceMarker { } }
 namespace InovarServices.WEBP.Questionarios { internal static class NamespaceMarker { } }
 namespace InovarServices.Settings { internal static class NamespaceMarker { } }
@@ -15,19 +14,11 @@ namespace InovarServices.Models { internal static class NamespaceMarker { } }
 namespace InovarServices.MSI { internal static class NamespaceMarker { } }
 namespace InovarServices.Interfaces { internal static class NamespaceMarker { } }
 namespace InovarServices.DTOs { internal static class NamespaceMarker { } }
-namespace InovarDal.QuestionariosCommonObjects { internal static class NamespaceMarker { } }
-namespace InovarDal.IdentOrmModel { internal static class NamespaceMarker { } }
 namespace i9.relatorios.consulta.Types { internal static class NamespaceMarker { } }
-namespace i9.Services.AtividadesExtra.Types { internal static class NamespaceMarker { } }
-namespace i9.API.InovarAlunos.BlazorRequests { internal static class NamespaceMarker { } }
 namespace Relatorios.Alunos.Bll { internal static class NamespaceMarker { } }
-namespace ConsultaAlunos.Auxiliares { internal static class NamespaceMarker { } }
 
 namespace InovarServices.DALDTOs
 {
     /// <summary>A guardian's request to change a student's identification data.</summary>
     public partial class PedidoAlteracaoIdentificacao { }
-
-    /// <summary>The same request made with an enrolment renewal.</summary>
-    public partial class PedidoAlteracaoIdentificacaoRenovacao { }
 }

@@ -54,12 +54,6 @@ namespace InovarServices.EnsinoBasico
     using InovarServices.EnsinoBasico.ParametroAvaliacao;
     public partial class ParametroAvaliacaoService
     {
-        public partial class ParametroNota
-        {
-            public string Parametro { get; set; }
-            public string NotaDescricao { get; set; }
-        }
-
         /// <summary>
         /// The assessment parameters of an enrolment of the given kind and period with the grade given in each in the final
         /// assessment; a disciplina or turma of 0 takes them all.

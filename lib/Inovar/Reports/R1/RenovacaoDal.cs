@@ -104,21 +104,6 @@ namespace InovarDal.DALENSINOBASICO
         /// <summary>First-cycle classes keep their support plans (PDAs) per subject.</summary>
         public bool PDAsPriCicloPorDisciplina => GetColumnValue<bool>("PDAsPriCicloPorDisciplina");
     }
-
-
-
-    /// <summary>The schema shared by the per-year renewal tables: key Pk_{table}, the enrolment and the last change.</summary>
-    internal static class RenovacaoSchemas
-    {
-        internal static TableSchema.Table Build(string tableName, string provider)
-        {
-            var table = new TableSchema.Table(tableName, provider);
-            table.AddColumn("Pk_" + tableName, DbType.Int32, true, true);
-            table.AddColumn("Fk_Matricula", DbType.Int32);
-            table.AddColumn("ModifiedOn", DbType.DateTime);
-            return table;
-        }
-    }
 }
 
 namespace InovarDal.DALIDENT

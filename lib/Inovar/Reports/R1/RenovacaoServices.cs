@@ -21,6 +21,7 @@ namespace InovarServices.DALDTOs
         public string FimAvaliacoes { get; set; }
     }
 
+    /// <summary>A guardian's request to change a student's identification data, made with an enrolment renewal.</summary>
     public partial class PedidoAlteracaoIdentificacaoRenovacao
     {
         public DadosAlunoRenovacao DadosAluno { get; set; } = new DadosAlunoRenovacao();

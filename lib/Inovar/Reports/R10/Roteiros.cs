@@ -139,9 +139,6 @@ namespace InovarProfissionalDAL.DAL
 
 namespace InovarServices.Profissional
 {
-    /// <summary>The competence domains of the vocational assessment criteria.</summary>
-    public partial class DominiosService { }
-
     public static partial class ProfissionalModulosService
     {
         /// <summary>The module's number and name, e.g. "3 - Redes locais"; empty when unknown.</summary>

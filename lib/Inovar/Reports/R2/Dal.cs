@@ -5,18 +5,10 @@ using SubSonic;
 // Data-access parts the enrolment-renewal forms read (Ident and basic databases).
 namespace InovarDal.DALIDENT
 {
-    /// <summary>Identification, contacts and documents of the student.</summary>
-    public partial class IdentAluno
-    {
-    }
-
     /// <summary>A pre-enrolment: the extra-data questionnaire answers of a student for a school year (JSON in Respostas).</summary>
     public partial class PreMatricula : ActiveRecord<PreMatricula>
     {
         public PreMatricula(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
-
-
-
 
         public int Pk_PreMatricula { get => GetColumnValue<int>(Columns.Pk_PreMatricula); set => SetColumnValue(Columns.Pk_PreMatricula, value); }
     }
@@ -24,26 +16,14 @@ namespace InovarDal.DALIDENT
 
 namespace InovarDal.DALENSINOBASICO
 {
-    public partial class Matricula
-    {
-    }
-
     public partial class Turma : ActiveRecord<Turma>
     {
-
-
-
-
         public int Fk_Ano { get => GetColumnValue<int>("Fk_Ano"); set => SetColumnValue("Fk_Ano", value); }
     }
 
     public partial class Disciplina : ActiveRecord<Disciplina>
     {
         public Disciplina(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
-
-
-
-
     }
 
     public partial class Curso : ActiveRecord<Curso>
@@ -70,15 +50,6 @@ namespace InovarDal.DALENSINOBASICO
 
         public int Pk_Curso { get => GetColumnValue<int>(Columns.Pk_Curso); set => SetColumnValue(Columns.Pk_Curso, value); }
         public string Nome { get => GetColumnValue<string>(Columns.Nome); set => SetColumnValue(Columns.Nome, value); }
-    }
-
-    /// <summary>The regular school's settings (texts printed on the enrolment forms).</summary>
-    public partial class Configuracao : ActiveRecord<Configuracao>
-    {
-
-
-
-
     }
 
     /// <summary>Columns shared by the renewal forms of the basic and 9th-year enrolments.</summary>

@@ -11,10 +11,3 @@ namespace InovarMais.Core.Shared
     /// <summary>How a generated document is handed back.</summary>
     public enum DownloadContentType { Pdf = 0, PDF = 0, PdfSaveDialog = 1 }
 }
-
-namespace InovarMais.Core.Extensions
-{
-    public static partial class Images
-    {
-    }
-}

@@ -21,10 +21,6 @@ namespace InovarDal.QuestionariosCommonObjects
     {
         public List<QOpcaoResposta> OpcoesDeResposta { get; set; } = new List<QOpcaoResposta>();
     }
-
-    public partial class QSeccao
-    {
-    }
 }
 
 namespace InovarServices.MatriculaQuestionarios
@@ -39,8 +35,6 @@ namespace InovarServices.MatriculaQuestionarios
     /// <summary>The enrolment questionnaire: sections of questions.</summary>
     public partial class MatriculaDadosExtraQuestionario
     {
-
-
         /// <summary>The question of that id; null when the questionnaire has none.</summary>
         public QPergunta GetPergunta(string id) => GetPerguntas().FirstOrDefault(p => p.ID == id);
     }

@@ -5,43 +5,6 @@ using InovarDal.QuestionariosCommonObjects;
 using InovarMais.Reporting;
 using InovarServices.MatriculaQuestionarios;
 
-namespace Relatorios.Alunos.SubEducacaoMoralReligiosa
-{
-    public partial class Formula
-    {
-    }
-}
-
-namespace Relatorios.Alunos.SubAutorizacaoSaidaDaEscola
-{
-    /// <summary>The leave-school permissions; Suprime_* hide an option, lDias the lunch-time exits per weekday.</summary>
-    public partial class Formula
-    {
-
-        public partial class Dias
-        {
-        }
-    }
-}
-
-namespace Relatorios.Profissional.SubLegenda
-{
-    /// <summary>A legend line: a code and what it means.</summary>
-    public partial class Legenda
-    {
-        public string Codigo { get; set; }
-
-    }
-}
-
-namespace Relatorios.Profissional.SubConsentimentos
-{
-    public partial class Consentimento
-    {
-
-    }
-}
-
 namespace Relatorios.Alunos
 {
     /// <summary>Fields common to the enrolment-renewal forms: student, guardian changes and choices for next year.</summary>

@@ -5,12 +5,6 @@ using SubSonic;
 // Data-access classes the enrolment renewal forms read (Ident database).
 namespace InovarDal.DALIDENT
 {
-    /// <summary>The student's identification and contacts, read from the IdentAluno row.</summary>
-    public partial class IdentAluno
-    {
-
-    }
-
     /// <summary>A student's secondary-school record (course and whether each year was passed); Activo marks the current one.</summary>
     public partial class HabilitacoesSecundario : ActiveRecord<HabilitacoesSecundario>
     {
@@ -50,10 +44,6 @@ namespace InovarDal.DALIDENT
     /// <summary>A vocational-course renewal answered for a student and school year.</summary>
     public partial class RenovacaoMatriculaVocPro : ActiveRecord<RenovacaoMatriculaVocPro>
     {
-
-
-
-
         public int Pk_RenovacaoMatriculaVocPro { get => GetColumnValue<int>(Columns.Pk_RenovacaoMatriculaVocPro); set => SetColumnValue(Columns.Pk_RenovacaoMatriculaVocPro, value); }
         public string Curso { get => GetColumnValue<string>("Curso"); set => SetColumnValue("Curso", value); }
         /// <summary>The moral and religious education chosen; EMRStatus 200 a confession, 300 none wanted.</summary>
@@ -61,8 +51,6 @@ namespace InovarDal.DALIDENT
         public int EMRStatus { get => GetColumnValue<int>("EMRStatus"); set => SetColumnValue("EMRStatus", value); }
         public string Observacoes { get => GetColumnValue<string>("Observacoes"); set => SetColumnValue("Observacoes", value); }
     }
-
-    public partial class RenovacaoMatriculaVocProCollection : ActiveList<RenovacaoMatriculaVocPro, RenovacaoMatriculaVocProCollection> { }
 }
 
 // Data-access classes the enrolment renewal forms read (basic/secondary database).
@@ -75,28 +63,7 @@ namespace InovarDal.DALENSINOBASICO
 
     public partial class Turma : ActiveRecord<Turma>
     {
-
-
-
-
         public int Fk_Curso { get => GetColumnValue<int>("Fk_Curso"); set => SetColumnValue("Fk_Curso", value); }
-    }
-
-    /// <summary>The school's printing texts for the enrolment forms.</summary>
-    public partial class Configuracao : ActiveRecord<Configuracao>
-    {
-
-
-
-
-    }
-
-    public partial class Disciplina : ActiveRecord<Disciplina>
-    {
-
-
-
-
     }
 
     /// <summary>Columns of a secondary renewal (10th and 12th year forms): moral education, preferred subjects, change of school, sibling.</summary>

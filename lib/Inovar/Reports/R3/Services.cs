@@ -8,19 +8,6 @@ using System.Reflection;
 using InovarMais.Core.Shared;
 using InovarServices.DALDTOs;
 
-namespace InovarServices
-{
-}
-
-namespace InovarServices.EnumsIgefe
-{
-    /// <summary>An IGeFE framing code of a guardian (table Enquadramento of the Ident database).</summary>
-    public partial class Enquadramento
-    {
-
-    }
-}
-
 namespace InovarServices.GLOBAL_
 {
     public partial class UtilService
@@ -41,23 +28,6 @@ namespace InovarServices.GLOBAL_
 
 namespace InovarServices.EnsinoBasico
 {
-    public partial class MatriculaService
-    {
-
-    }
-
-    public partial class TurmaService
-    {
-    }
-
-    public partial class AlunoService
-    {
-    }
-
-    public partial class ImpressoesServiceNovoLayout
-    {
-    }
-
     public partial class ImpressoesService
     {
         /// <summary>The printed forms, by code.</summary>
@@ -94,24 +64,10 @@ namespace InovarServices.EnsinoSecundario
     }
 }
 
-namespace InovarServices.Consulta
-{
-    /// <summary>The electronic-enrolment periods of each curricular year (table EpocaMatriculaElectronica of the Ident database).</summary>
-    public partial class ConfMatriculasElectronicasService
-    {
-
-
-    }
-}
-
 namespace InovarServices.Consulta.Administracao
 {
     public partial class Preferences
     {
         // What the electronic enrolment and renewal forms show.
-    }
-
-    public partial class API
-    {
     }
 }

@@ -9,11 +9,6 @@ namespace InovarServices.Fonte_dados.DAL { internal static class R4Marker { } }
 namespace InovarServices.Structs.Consulta { internal static class R4Marker { } }
 namespace InovarServices.CopiaSeguranca { internal static class R4Marker { } }
 namespace Relatorios.Common { internal static class R4Marker { } }
-namespace i9.Services.AtividadesExtra.Services { internal static class R4Marker { } }
-
-namespace InovarMais.Core.Shared
-{
-}
 
 namespace Relatorios.Alunos.Enums
 {
@@ -59,10 +54,6 @@ namespace InovarDal.DataAcessFactorys
         /// <summary>The interims of a moment, in order.</summary>
         public static List<OrganizacaoPeriodo> GetPeriodosIntercalares(int idPeriodoBase) =>
             Ler(Sql.Q(BdItem.Ident, Colunas + "WHERE Intercalar AND IdOrganizacaoPeriodoBase = @p0 ORDER BY Ordem, Inicio, Pk_OrganizacaoPeriodo", idPeriodoBase));
-
-        /// <summary>All moments of an organisation, in order.</summary>
-        public static List<OrganizacaoPeriodo> GetPeriodos(int idOrganizacao) =>
-            Ler(Sql.Q(BdItem.Ident, Colunas + "WHERE Fk_Organizacao = @p0 ORDER BY Ordem, Inicio, Pk_OrganizacaoPeriodo", idOrganizacao));
 
         private static List<OrganizacaoPeriodo> Ler(DataTable tabela)
         {
@@ -117,29 +108,12 @@ namespace InovarDal.DataStructRegular
 
 namespace InovarDal.DALENSINOBASICO
 {
-    public partial class Matricula
-    {
-    }
-
     /// <summary>The school's settings for the regular classes.</summary>
     public partial class Configuracao : ActiveRecord<Configuracao>
     {
-
-
-
-
         /// <summary>Lessons given are counted from the lesson summaries.</summary>
         public bool UsaSumarios { get => GetColumnValue<bool>("UsaSumarios"); set => SetColumnValue("UsaSumarios", value); }
         /// <summary>Lesson and absence totals are those of the period, not of the year so far.</summary>
         public bool TotalAulasFaltasPorPeriodo { get => GetColumnValue<bool>("TotalAulasFaltasPorPeriodo"); set => SetColumnValue("TotalAulasFaltasPorPeriodo", value); }
     }
-
-    public partial class Turma : ActiveRecord<Turma>
-    {
-
-
-
-
-    }
-
 }

@@ -5,7 +5,6 @@ using Relatorios.Alunos.Enums;
 
 namespace Relatorios.Alunos
 {
-
     /// <summary>Term assessment sheet of a student with guardian's address (layout EB056).</summary>
     public partial class EB056 : RelatorioBase
     {

@@ -31,7 +31,6 @@ namespace InovarServices.EnsinoBasico
 {
     public partial class TurmaService
     {
-
         public string DaDesignacaoTurma(int idTurma) => new InovarDal.DALENSINOBASICO.Turma(idTurma).Designacao ?? "";
 
         /// <summary>The class's school year (NomeAnoEscolar).</summary>
@@ -111,7 +110,6 @@ namespace InovarServices.EnsinoBasico
         /// <summary>True when the class counts attendance by days instead of lessons.</summary>
         public bool PorDia(int idTurma) => Sql.Scalar(BdItem.basico, "SELECT PDAsPorDia FROM Turma WHERE Pk_Turma = @p0", idTurma) is bool b && b;
     }
-
 }
 
 // The portal's assessment reads (the term reports' absences and syntheses, the extra activities' assessments).
@@ -190,7 +188,6 @@ namespace InovarServices.EnsinoBasico
             return new Tuple<string, string, DateTime?>(r["Tipo"] as string ?? "", r["Descricao"] as string ?? "", r["Data"] == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(r["Data"]));
         }
     }
-
 }
 namespace InovarServices.Consulta
 {
@@ -200,4 +197,3 @@ namespace InovarServices.Consulta
         public InovarDal.DALIDENT.IdentAluno DaRegistoAluno(int idAluno) => new InovarDal.DALIDENT.IdentAluno(idAluno);
     }
 }
-

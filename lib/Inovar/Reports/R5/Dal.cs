@@ -4,28 +4,11 @@ using SubSonic;
 
 namespace InovarDal.DALENSINOBASICO
 {
-    public partial class Matricula
-    {
-    }
-
     /// <summary>A class of the regular education.</summary>
     public partial class Turma : ActiveRecord<Turma>
     {
-
-
-
-
         /// <summary>The class director (column Fk_DirectorTurma).</summary>
         public int Fk_ProfessorDirectorTurma { get => GetColumnValue<int>("Fk_DirectorTurma"); set => SetColumnValue("Fk_DirectorTurma", value); }
-    }
-
-    /// <summary>The regular school's report settings.</summary>
-    public partial class Configuracao : ActiveRecord<Configuracao>
-    {
-
-
-
-
     }
 
     /// <summary>The link between an enrolment in a class and its stored evaluation (AvaliacaoMatricula).</summary>
@@ -91,10 +74,6 @@ namespace InovarDal.DALIDENT
     public partial class NomeAnoEscolar : ActiveRecord<NomeAnoEscolar>
     {
         public NomeAnoEscolar(string columnName, object columnValue) { LoadByParam(columnName, columnValue); }
-
-
-
-
     }
 
     /// <summary>A teacher of the school.</summary>

@@ -89,7 +89,6 @@ ORDER BY av.Ordem, av.Disciplina, dm.Ordem";
         /// <param name="final">The end-of-period evaluation instead of the interim one.</param>
         public DataTable ListarA(int idMatricula, int idNivel, int periodo, int idTurma, bool porSumarios, bool final) =>
             RegistoAvaliacao.ListarPeriodo(idMatricula, idTurma, idNivel, periodo, !final, porSumarios, false);
-
     }
 }
 

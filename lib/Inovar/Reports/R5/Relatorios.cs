@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using InovarMais.Reporting;
 
-namespace Relatorios.Alunos.Enums
-{
-}
-
 namespace Relatorios.Alunos
 {
-
     /// <summary>The interim report CS03a's header and layout options.</summary>
     public partial class EB060
     {
@@ -104,5 +99,4 @@ namespace i9.relatorios.consulta
             Configuracao = configuracao;
         }
     }
-
 }

@@ -10,14 +10,6 @@ using InovarMais.Core.Shared;
 using InovarServices;
 using InovarServices.Enumeracoes;
 
-namespace InovarDal.IdentOrmModel
-{
-    /// <summary>An evaluation moment of the school's semester organisation: a semester, or an interim moment of one (IdOrganizacaoPeriodoBase).</summary>
-    public partial class OrganizacaoPeriodo
-    {
-    }
-}
-
 namespace InovarDal.DataAcessFactorys
 {
     /// <summary>The school's evaluation moments, from the Ident database.</summary>

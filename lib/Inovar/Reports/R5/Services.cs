@@ -9,22 +9,6 @@ using InovarDal.DALIDENT;
 using InovarMais.Core.Shared;
 using InovarServices.DALDTOs;
 
-namespace InovarServices.DALDTOs
-{
-    /// <summary>A guardian's name and address.</summary>
-    public partial class DTOEncEducacao
-    {
-    }
-}
-
-
-namespace InovarServices.Consulta
-{
-    public partial class ReportsService
-    {
-    }
-}
-
 namespace InovarServices.Angola
 {
     /// <summary>When the annotation is made: at a term's end, at the year's end or at the end of a cycle.</summary>
@@ -39,6 +23,7 @@ namespace InovarServices.Angola
         [Description("")] Cem = 100,
     }
 
+    /// <summary>Angola's rule: the student moves on when every subject's grade reaches half the scale.</summary>
     public partial class CalculoDeAverbamentosAngola
     {
         /// <summary>The annotation recorded for the enrolment in the class at that moment; the given one when none is recorded.</summary>
@@ -47,44 +32,5 @@ namespace InovarServices.Angola
             var valor = Sql.Scalar(BdItem.basico, "SELECT Averbamento FROM AverbamentoAngola WHERE Fk_Matricula = @p0 AND Fk_Turma = @p1 AND Momento = @p2", idMatricula, idTurma, (int)momento);
             return valor == null ? averbamento : (AverbAngola)Convert.ToInt32(valor);
         }
-    }
-}
-
-namespace InovarServices.EnsinoBasico
-{
-    public partial class TurmaServiceNovoLayout
-    {
-
-    }
-
-    public partial class TurmaService
-    {
-
-    }
-
-    public partial class ProfessorService
-    {
-
-
-    }
-
-    public partial class AnoLectivoService
-    {
-    }
-
-    public partial class MatriculaService
-    {
-    }
-
-    public partial class MatriculasNovoLayoutService
-    {
-    }
-
-    public partial class PDAsService
-    {
-    }
-
-    public partial class UtilService
-    {
     }
 }

@@ -95,7 +95,6 @@ namespace InovarServices.Consulta
             };
         }
 
-
         /// <summary>The subjects of the enrolment's class timetable and who teaches each.</summary>
         public List<DisciplinaMatricula> GetDisciplinasMatricula(int matriculaId, TiposEnsino tipoEnsino)
         {

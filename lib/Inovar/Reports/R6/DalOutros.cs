@@ -18,22 +18,9 @@ namespace InovarDal.DALIDENT
         public bool UsaSemestres => GetColumnValue<bool>("UsaSemestres");
     }
 
-    /// <summary>The name of a school year (1 to 12, and the vocational 14 to 16).</summary>
-    public partial class NomeAnoEscolar : ActiveRecord<NomeAnoEscolar>
-    {
-
-
-
-
-    }
-
     /// <summary>A teacher.</summary>
     public partial class Professor : ActiveRecord<Professor>
     {
-
-
-
-
         public string NomeReduzido { get => GetColumnValue<string>("NomeReduzido"); set => SetColumnValue("NomeReduzido", value); }
     }
 }
@@ -110,23 +97,5 @@ namespace InovarProfissionalDAL.DAL
         public int AnoLectivo { get => GetColumnValue<int>(Columns.AnoLectivo); set => SetColumnValue(Columns.AnoLectivo, value); }
         /// <summary>The class's extra settings (JSON, read through DadosExtraTurmaProfissionalService).</summary>
         public string DadosExtra => GetColumnValue<string>("DadosExtra");
-    }
-}
-
-namespace InovarDal.DALMISI
-{
-    /// <summary>A parish.</summary>
-    public partial class Freguesias_Misi : ActiveRecord<Freguesias_Misi>
-    {
-
-
-        private static TableSchema.Table BuildSchema()
-        {
-            var table = new TableSchema.Table("Freguesias_Misi", DB.Provider);
-            table.AddColumn("Pk_Freguesia", DbType.Int32, true, true);
-            table.AddColumn("Freguesia", DbType.String);
-            return table;
-        }
-
     }
 }

@@ -9,16 +9,12 @@ namespace InovarDal.DALENSINOBASICO.Base { internal static class NamespaceMarker
 namespace ConsultaAlunos.Models.DadosPessoais { internal static class NamespaceMarkerR6 { } }
 namespace Relatorios.Profissional.EB020 { internal static class NamespaceMarkerR6 { } }
 namespace InovarDal.FiltrosPesquisa { internal static class NamespaceMarkerR6 { } }
-namespace InovarDal.ImagensOrmModel { internal static class NamespaceMarkerR6 { } }
 namespace InovarDal.DALSGD { internal static class NamespaceMarkerR6 { } }
 namespace InovarMais.Core.HTMLUtils { internal static class NamespaceMarkerR6 { } }
 namespace InovarProfissionalDAL.ImagensOrmModel { internal static class NamespaceMarkerR6 { } }
 namespace InovarProfissionalDAL.FiltrosPesquisa { internal static class NamespaceMarkerR6 { } }
 namespace InovarProfissionalDAL.ImagensOrmModel.DALImagens { internal static class NamespaceMarkerR6 { } }
-namespace InovarServices.GLOBAL_.Profissional { internal static class NamespaceMarkerR6 { } }
-namespace InovarServices.Consulta.Impressao { internal static class NamespaceMarkerR6 { } }
 namespace InovarServices.DataRetrieveAndConvertFunctions { internal static class NamespaceMarkerR6 { } }
-namespace InovarServices.RoteiroService { internal static class NamespaceMarkerR6 { } }
 namespace InovarMais.Core.Extensions.Pages { internal static class NamespaceMarkerR6 { } }
 
 namespace InovarDal.ImagensProvider

@@ -237,11 +237,6 @@ namespace i9.relatorios.consulta
         public void SetToReport() => SetToReport(construtor);
     }
 
-    /// <summary>Term assessment by domains (EB003 layout).</summary>
-    public partial class CS05 : RelatorioBase
-    {
-    }
-
     /// <summary>Vocational student record (P108 layout).</summary>
     public partial class CS11 : RelatorioBase
     {

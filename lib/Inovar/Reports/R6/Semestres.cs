@@ -17,17 +17,6 @@ namespace InovarDal.IdentOrmModel
     }
 }
 
-namespace InovarDal.DataAcessFactorys
-{
-    public static partial class OrganizacaoFactory
-    {
-
-
-
-
-    }
-}
-
 namespace InovarDal.DataStructRegular
 {
     /// <summary>A class's publication settings per term (class extra data, Turma.DadosExtra).</summary>
@@ -55,7 +44,6 @@ namespace InovarDal.DataStructRegular
         public DateTime Intercalar2P { get; set; }
         public DateTime Intercalar3P { get; set; }
     }
-
 }
 
 namespace InovarServices.Semestres.Relatorios

@@ -7,17 +7,8 @@ using System.Linq;
 using InovarMais.Core.Shared;
 using InovarServices.DALDTOs;
 
-namespace InovarServices
-{
-}
-
 namespace InovarServices.DALDTOs
 {
-    /// <summary>A guardian's name and postal address.</summary>
-    public partial class DTOEncEducacao
-    {
-    }
-
     public partial class DTOCodigoPostal
     {
         public string CP4 { get; set; }
@@ -31,24 +22,12 @@ namespace InovarServices.DALDTOs
         public int PK_Professor { get; set; }
         public string Nome { get; set; }
     }
-
-    /// <summary>The student's address and birthplace.</summary>
-    public partial class DTOMoradaNaturalidadeAluno
-    {
-        public partial class NaturalidadeAluno
-        {
-            public bool Estrangeiro { get; set; }
-            public string NaturalidadePais { get; set; }
-        }
-
-    }
 }
 
 namespace InovarServices.GLOBAL_
 {
     public partial class UtilService
     {
-
         /// <summary>The postal code of the MISI list; all empty when unknown.</summary>
         public DTOCodigoPostal DaDadosCodigoPostal(int idCodigoPostal)
         {
@@ -65,7 +44,6 @@ namespace InovarServices.Consulta
         /// <summary>The kinship's name (Parentesco of the Ident database); "" when unknown.</summary>
         public string DaNomeParentesco(int idParentesco) =>
             Sql.Scalar(BdItem.Ident, "SELECT Designacao FROM Parentesco WHERE Pk_Parentesco = @p0", idParentesco) as string ?? "";
-
     }
 }
 
@@ -115,13 +93,8 @@ namespace InovarServices.EnsinoBasico
         public string ApreciacaoGlobal { get; set; }
     }
 
-    public partial class ProfessorService
-    {
-    }
-
     public partial class TurmaServiceNovoLayout
     {
-
         /// <summary>The levels of the enrolment's class.</summary>
         public Dictionary<NivelEnsino, bool> VerificaNivelPelaMatricula(int matriculaId) =>
             VerificaAnoTurmaPelaTurma(new InovarDal.DALENSINOBASICO.Matricula(matriculaId).Fk_Turma);
@@ -129,8 +102,6 @@ namespace InovarServices.EnsinoBasico
 
     public partial class TurmaService
     {
-
-
         /// <summary>The class name, with its year in front when comAno ("5.º A").</summary>
         public string DaNomeTurmaComAno(int idTurma, bool comAno)
         {
@@ -146,21 +117,9 @@ namespace InovarServices.EnsinoBasico
         }
     }
 
-    public partial class UtilService
-    {
-    }
-
     public partial class ImpressoesServiceNovoLayout
     {
         public byte[] ImprimeFotoAluno(int alunoId) => new AlunoService().DaFoto(alunoId);
-    }
-
-    public partial class MatriculasNovoLayoutService
-    {
-    }
-
-    public partial class AlunoService
-    {
     }
 
     /// <summary>The term prints: one row per subject the enrolment was graded in.</summary>

@@ -9,15 +9,6 @@ using InovarServices.Enumeracoes;
 
 namespace InovarServices.Consulta
 {
-    public partial class MatriculaService
-    {
-        /// <summary>Who and where an enrolment is: student, class and school year.</summary>
-        public partial class StudentDetail
-        {
-        }
-
-    }
-
     public partial class ConfigInovarAlunos
     {
         /// <summary>The school runs extracurricular activities whose absences the portal shows.</summary>
@@ -30,9 +21,8 @@ namespace InovarServices
     /// <summary>The portal's student settings as seen from one of the school's applications.</summary>
     public partial class ConfigInovarAlunosManager
     {
-        private readonly AppItem app;
-
-        public ConfigInovarAlunosManager(AppItem app) { this.app = app; }
+        /// <param name="app">The application asking; every one reads the same settings.</param>
+        public ConfigInovarAlunosManager(AppItem app) { }
 
         public bool UsaAtividadesExtra() => Consulta.ConfigInovarAlunos.GetConfig()?.UsaAtividadesExtra ?? false;
     }

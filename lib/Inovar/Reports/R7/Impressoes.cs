@@ -6,18 +6,6 @@ using InovarMais.Core.Shared;
 using InovarMais.Reporting;
 using SubSonic;
 
-namespace InovarDal.DALIDENT
-{
-    /// <summary>The name of a school year (1.º ano, 2.º ano...).</summary>
-    public partial class NomeAnoEscolar : ActiveRecord<NomeAnoEscolar>
-    {
-
-
-
-
-    }
-}
-
 namespace InovarServices.Consulta.Impressao
 {
     /// <summary>Prints a student's record sheet: identification, class and school year.</summary>

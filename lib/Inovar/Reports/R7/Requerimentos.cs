@@ -83,13 +83,6 @@ namespace Relatorios.Alunos.SEC008_RequerimentoV2
     }
 }
 
-namespace InovarServices.Consulta
-{
-    public partial class ConfMatriculasElectronicasService
-    {
-    }
-}
-
 namespace InovarServices.EnsinoSecundario
 {
     /// <summary>Requests filed on the portal, kept in the imagens database.</summary>

@@ -11,6 +11,5 @@ namespace InovarServices.Consulta
         {
             public int AnoId { get; set; }
         }
-
     }
 }

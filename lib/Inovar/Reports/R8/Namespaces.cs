@@ -1,8 +1,6 @@
 // Namespaces that RelatoriosController and EscolaController import without using any of their types.
-namespace ConsultaAlunos.Controllers.Aluno { internal static class NamespaceMarkerR8 { } }
 namespace ConsultaAlunos.Models.Reports.CS29Models { internal static class NamespaceMarkerR8 { } }
 namespace InovarServices.Consulta.Reports.EnsinoSecundario.EB020 { internal static class NamespaceMarkerR8 { } }
-namespace InovarServices.Utils { internal static class NamespaceMarkerR8 { } }
 namespace InovarServices.Records { internal static class NamespaceMarkerR8 { } }
 namespace InovarServices.Dal { internal static class NamespaceMarkerR8 { } }
 namespace InovarServices.Security { internal static class NamespaceMarkerR8 { } }

@@ -5,10 +5,6 @@ using System.Data;
 using System.Linq;
 using InovarMais.Core.Shared;
 
-namespace InovarDal
-{
-}
-
 namespace InovarDal.ImagensOrmModel
 {
     /// <summary>A request submitted from the portal, kept with the form's data (JSON) to print it again.</summary>

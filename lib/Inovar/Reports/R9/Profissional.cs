@@ -77,15 +77,6 @@ namespace InovarProfissionalDAL.DAL
                 }).ToList();
         }
     }
-
-    /// <summary>Prints of the vocational school.</summary>
-    public partial class ImpressoesService { }
-
-    /// <summary>Teachers of the vocational school.</summary>
-    public partial class ProfessorService { }
-
-    /// <summary>School years of the vocational school.</summary>
-    public partial class AnoLectivoService { }
 }
 
 namespace InovarServices.GLOBAL_.Profissional

@@ -1,1 +1,0 @@
-// Namespace that EpocasController imports without using any of its types.
