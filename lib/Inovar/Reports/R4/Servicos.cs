@@ -31,7 +31,6 @@ namespace InovarServices.EnsinoBasico
 {
     public partial class TurmaService
     {
-
         public string DaDesignacaoTurma(int idTurma) => new InovarDal.DALENSINOBASICO.Turma(idTurma).Designacao ?? "";
 
         /// <summary>The class's school year (NomeAnoEscolar).</summary>
@@ -94,19 +93,7 @@ namespace InovarServices.EnsinoBasico
     public partial class AnoLectivoService
     {
         /// <summary>The three terms of the school year with their dates; none when the year is not set up.</summary>
-        public List<DatasPeriodo> DaListaDatasPeriodos(int anoLectivo)
-        {
-            var lista = new List<DatasPeriodo>();
-            var rows = Sql.Q(BdItem.Ident, "SELECT * FROM AnoLectivo WHERE Ano = @p0", anoLectivo);
-            if (rows.Rows.Count == 0) return lista;
-            var r = rows.Rows[0];
-            for (int p = 1; p <= 3; p++)
-            {
-                if (r[$"P{p}DataInicio"] == DBNull.Value || r[$"P{p}DataFim"] == DBNull.Value) continue;
-                lista.Add(new DatasPeriodo { Periodo = p, Inicio = Convert.ToDateTime(r[$"P{p}DataInicio"]), Fim = Convert.ToDateTime(r[$"P{p}DataFim"]) });
-            }
-            return lista;
-        }
+        public List<DatasPeriodo> DaListaDatasPeriodos(int anoLectivo) => Datas(anoLectivo, false);
 
         public List<DatasPeriodo> DaListaDatasPeriodosAnoLectivo(int anoLectivo) => DaListaDatasPeriodos(anoLectivo);
     }
@@ -123,7 +110,6 @@ namespace InovarServices.EnsinoBasico
         /// <summary>True when the class counts attendance by days instead of lessons.</summary>
         public bool PorDia(int idTurma) => Sql.Scalar(BdItem.basico, "SELECT PDAsPorDia FROM Turma WHERE Pk_Turma = @p0", idTurma) is bool b && b;
     }
-
 }
 
 // The portal's assessment reads (the term reports' absences and syntheses, the extra activities' assessments).
@@ -143,7 +129,7 @@ namespace i9.Services.AtividadesExtra.Services
             var faltas = Sql.Q(BdItem.basico,
                 "SELECT d.Designacao, count(*) FILTER (WHERE f.Justificada) AS FJ, count(*) FILTER (WHERE NOT f.Justificada) AS FI FROM Falta f " +
                 "JOIN Matricula m ON m.Pk_Matricula = f.Fk_Matricula JOIN Disciplina d ON d.Pk_Disciplina = f.Fk_Disciplina " +
-                "WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 AND f.Data >= @p2 AND f.Data <= @p3 GROUP BY d.Designacao", idAluno, anoLectivo, inicio, termo)
+                "WHERE m.Fk_Aluno = @p0 AND m.AnoLectivo = @p1 AND f.Data::date BETWEEN @p2::date AND @p3::date GROUP BY d.Designacao", idAluno, anoLectivo, inicio, termo)
                 .Rows.Cast<DataRow>().ToDictionary(r => (string)r["Designacao"], r => new[] { Convert.ToInt32(r["FJ"]), Convert.ToInt32(r["FI"]) });
             var textos = Sql.Q(BdItem.basico,
                 "SELECT d.Designacao, a.SinteseDescritiva, a.Mencao FROM AvaliacaoPeriodo a JOIN Matricula m ON m.Pk_Matricula = a.Fk_Matricula JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina " +
@@ -202,7 +188,6 @@ namespace InovarServices.EnsinoBasico
             return new Tuple<string, string, DateTime?>(r["Tipo"] as string ?? "", r["Descricao"] as string ?? "", r["Data"] == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(r["Data"]));
         }
     }
-
 }
 namespace InovarServices.Consulta
 {
@@ -212,4 +197,3 @@ namespace InovarServices.Consulta
         public InovarDal.DALIDENT.IdentAluno DaRegistoAluno(int idAluno) => new InovarDal.DALIDENT.IdentAluno(idAluno);
     }
 }
-
