@@ -60,6 +60,18 @@ namespace ConsultaAlunos.Tests
         }
 
         [Fact]
+        public void Semana_AnAgendaEntryOrAssessmentWithoutATime_IsStillShown()
+        {
+            Dados();
+            SQL.Execute(BdItem.basico, $"INSERT INTO AgendaTurma (Fk_Turma, Fk_Disciplina, Fk_Professor, Data, Descricao) VALUES (1, 2, 2, {Dia(4)}, 'Visita de estudo')");
+            SQL.Execute(BdItem.basico, $"INSERT INTO MarcacaoAvaliacao (Fk_Turma, Fk_Disciplina, Fk_Professor, DataAvaliacao, TipoAvaliacao) VALUES (1, 2, 2, {Dia(4)}, 'Ficha')");
+
+            var titulos = Get("/api/agenda/semana/1/1", DadosAplicacaoTests.TokenAna()).Select(x => (string)x["Titulo"]).ToList();
+            Assert.Contains("Visita de estudo", titulos);
+            Assert.Contains("Ficha (Português)", titulos);
+        }
+
+        [Fact]
         public void Agrupada_JoinsTheEntriesOfTheSameTime_AndHiddenAbsencesAreLeftOut()
         {
             Dados();

@@ -19,7 +19,7 @@ namespace ConsultaAlunos.Tests
         {
             NotasTests.Dados();
             SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 1, '4'), (1, 1, 2, '5'), (1, 2, 1, '3')");
-            SQL.Execute(BdItem.basico, "INSERT INTO ClassificacaoSecundario (Fk_Aluno, AnoLectivo, Fk_Disciplina, Nota, Exame, Final) VALUES (1, 2024, 1, '15', '12', '14')");
+            SQL.Execute(BdItem.basico, "INSERT INTO ClassificacaoSecundario (Fk_Aluno, AnoLectivo, Fk_Disciplina, Nota, CIF, Exame, Final) VALUES (1, 2024, 1, '16', 15, '12', '14')");
             SQL.Execute(BdItem.basico, "INSERT INTO ModuloVocacional (Fk_Disciplina, Ordem, Designacao) VALUES (1, 1, 'Módulo A'), (1, 2, 'Módulo B')");
             SQL.Execute(BdItem.basico, "INSERT INTO ModuloVocacionalNota (Fk_LinhaMatricula, Fk_ModuloVocacional, Nota, DataNota) VALUES (1, 1, '14', '2024-11-10'), (1, 2, '12', '2025-02-01')");
             string Linhas(JToken g) => string.Join(";", g.Select(d => $"{d["NomeDisciplina"]}|{d["P1"]}|{d["P2"]}|{d["CIF"]}|{d["Ex1"]}|{d["NF"]}|{d["Situacao"]}|" +
@@ -98,10 +98,13 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.Mensagens, "INSERT INTO Professor (Nome) VALUES ('Maria Sousa'), ('João Reis')");
             SQL.Execute(BdItem.basico, "INSERT INTO Horario (Fk_Turma, Fk_Disciplina, Fk_Professor, DiaSemana, HoraInicio, HoraTermo) VALUES (1, 1, 1, 1, '08:15', '09:05'), (1, 1, 2, 3, '10:00', '11:30')");
             SQL.Execute(BdItem.profissional, "INSERT INTO Horario (Fk_Turma, Fk_Disciplina, Fk_Professor, DiaSemana, HoraInicio, HoraTermo) VALUES (1, 2, 2, 2, '14:00', '16:00')");
-            string Linhas(string path) => string.Join(";", NotasTests.Get(path).Select(d => $"{d["Nome"]}|{d["Tempos"]} {d["UnidadeTempos"]}|{d["Professores"]}"));
+            // Português is the enrolment's line in option group 3, shift 2.
+            SQL.Execute(BdItem.basico, "UPDATE MatrizCurricular SET Fk_GrupoOpcaoDisciplinar = 3 WHERE Pk_MatrizCurricular = 1");
+            SQL.Execute(BdItem.basico, "UPDATE OfertaTurno SET Numero = 2 WHERE Pk_OfertaTurno = 1");
+            string Linhas(string path) => string.Join(";", NotasTests.Get(path).Select(d => $"{d["Nome"]}|{d["Tempos"]} {d["UnidadeTempos"]}|{d["Professores"]}|{d["GrupoOpcaoDisciplinarId"]}|{d["Turnos"]}"));
 
-            Assert.Equal("Português|2 Nº tempos semanais|Maria Sousa, João Reis", Linhas("/api/aluno/matricula/disciplinas/1/1"));
-            Assert.Equal("Programação|2 Horas|João Reis", Linhas("/api/aluno/matricula/disciplinas/1/2"));
+            Assert.Equal("Português|2 Nº tempos semanais|Maria Sousa, João Reis|3|2", Linhas("/api/aluno/matricula/disciplinas/1/1"));
+            Assert.Equal("Programação|2 Horas|João Reis|0|0", Linhas("/api/aluno/matricula/disciplinas/1/2"));
             Assert.Equal(HttpStatusCode.Unauthorized, NotasTests.Status("/api/aluno/matricula/disciplinas/2/1"));
         }
     }

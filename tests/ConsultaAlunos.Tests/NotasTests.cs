@@ -76,6 +76,24 @@ namespace ConsultaAlunos.Tests
         }
 
         [Fact]
+        public void Notas_OfARecurrentEnrolment_ShowEveryTerm()
+        {
+            Dados();
+            Program.Clear(BdItem.recorrentes, "Turma", "Matricula", "AnoLectivo", "Disciplina", "MarcacaoAvaliacao", "MarcacaoAvaliacaoNota");
+            SQL.Execute(BdItem.recorrentes, "INSERT INTO Turma (Designacao, Fk_Ano, AnoLectivo) VALUES ('EFA', 12, 2024)");
+            SQL.Execute(BdItem.recorrentes, "INSERT INTO Matricula (Fk_Aluno, Fk_Turma, AnoLectivo, DataMatricula) VALUES (1, 1, 2024, now())");
+            SQL.Execute(BdItem.recorrentes, "INSERT INTO AnoLectivo (Ano, P1DataInicio, P1DataFim, P2DataInicio, P2DataFim, P3DataInicio, P3DataFim) " +
+                "VALUES (2024, '2024-09-23', '2024-12-20', '2025-01-06', '2025-04-04', '2025-04-22', '2025-06-30')");
+            SQL.Execute(BdItem.recorrentes, "INSERT INTO Disciplina (Designacao, Ordem) VALUES ('Cidadania', 1)");
+            SQL.Execute(BdItem.recorrentes, "INSERT INTO MarcacaoAvaliacao (Fk_Turma, Fk_Disciplina, TipoAvaliacao, DataAvaliacao) VALUES (1, 1, 'Trabalho', '2024-10-20'), (1, 1, 'Teste', '2025-05-10')");
+            SQL.Execute(BdItem.recorrentes, "INSERT INTO MarcacaoAvaliacaoNota (Fk_MarcacaoAvaliacao, Fk_Matricula, Nota) VALUES (1, 1, '15'), (2, 1, '12')");
+            MenusControllerTests.Views(("8295371B::3", true));
+            MenuAuthorizer.ReloadViewsConfiguration();
+
+            Assert.Equal("Cidadania|Trabalho|15|1;Cidadania|Teste|12|3", string.Join(";", Get("/api/notas/1/3").Select(n => $"{n["Disciplina"]}|{n["Instrumento"]}|{n["Classificacao"]}|{n["Periodo"]}")));
+        }
+
+        [Fact]
         public void Estatistica_OfAnInstrument_IsOverItsNumericMarks()
         {
             Dados();

@@ -19,6 +19,8 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Classificacao) VALUES (1, 1, 1, '4'), (1, 1, 2, '5')");
             SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoDominio (Fk_AvaliacaoPeriodo, Dominio, Classificacao, Ordem) VALUES (1, '» Escrita', '3', 2), (1, '» Oralidade', '4', 1), (2, 'Leitura', '5', 1)");
             SQL.Execute(BdItem.basico, "INSERT INTO ParametroAvaliacao (Descricao, Tipo, Fk_Disciplina, Ordem) VALUES ('Comportamento', 1, 0, 1), ('Caderno', 1, 1, 2), ('Sem nota', 1, 1, 3)");
+            // A parameter of another class and one of the enrolment's class.
+            SQL.Execute(BdItem.basico, "INSERT INTO ParametroAvaliacao (Descricao, Tipo, Fk_Disciplina, Fk_Turma, Ordem) VALUES ('Outra turma', 1, 0, 2, 4), ('Da turma', 1, 0, 1, 5)");
             SQL.Execute(BdItem.basico, "INSERT INTO ParametroAvaliacaoNota (Fk_ParametroAvaliacao, Fk_Matricula, Periodo, Intercalar, NotaDescricao) VALUES " +
                 "(2, 1, 1, false, 'Bom'), (1, 1, 1, false, 'Satisfaz'), (1, 1, 1, true, 'Pouco'), (3, 1, 1, false, '')");
 
@@ -28,8 +30,8 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.basico, "UPDATE Turma SET Fk_Ano = 14");
             Assert.Equal(esperado, Linhas(NotasTests.Get("/api/avaliacao/parametros/1/1/1/false/1/0"), "Descricao", "Nota", "EDominio"));
 
-            Assert.Equal("Comportamento|Satisfaz;Caderno|Bom;Sem nota|", Linhas(NotasTests.Get("/api/avaliacao/parametros/globais/1/1/false"), "Parametro", "NotaDescricao"));
-            Assert.Equal("Comportamento|Pouco;Caderno|;Sem nota|", Linhas(NotasTests.Get("/api/avaliacao/parametros/globais/1/1/true"), "Parametro", "NotaDescricao"));
+            Assert.Equal("Comportamento|Satisfaz;Caderno|Bom;Sem nota|;Da turma|", Linhas(NotasTests.Get("/api/avaliacao/parametros/globais/1/1/false"), "Parametro", "NotaDescricao"));
+            Assert.Equal("Comportamento|Pouco;Caderno|;Sem nota|;Da turma|", Linhas(NotasTests.Get("/api/avaliacao/parametros/globais/1/1/true"), "Parametro", "NotaDescricao"));
             Assert.Empty(NotasTests.Get("/api/avaliacao/parametros/globais/1/2/false"));
         }
 

@@ -100,7 +100,7 @@ namespace InovarServices.Consulta
                 "WITH l AS (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + " WHERE l.Fk_Matricula = @p0) " +
                 "SELECT d.Pk_Disciplina, d.Designacao, (SELECT min(l.Pk_LinhaMatricula) FROM l WHERE l.Fk_Disciplina = d.Pk_Disciplina) AS Linha, " +
                 "(SELECT json_object_agg(a.Periodo, a.Classificacao) FROM AvaliacaoPeriodo a WHERE a.Fk_Matricula = m.Pk_Matricula AND a.Fk_Disciplina = d.Pk_Disciplina AND NOT a.Intercalar)::text AS Notas, " +
-                "c.Nota AS CIF, c.Exame, c.Final FROM Matricula m JOIN Disciplina d ON d.Pk_Disciplina IN " +
+                "NULLIF(c.CIF, 0)::text AS CIF, c.Exame, c.Final FROM Matricula m JOIN Disciplina d ON d.Pk_Disciplina IN " +
                 "(SELECT Fk_Disciplina FROM l UNION SELECT Fk_Disciplina FROM AvaliacaoPeriodo WHERE Fk_Matricula = m.Pk_Matricula) " +
                 "LEFT JOIN ClassificacaoSecundario c ON c.Fk_Aluno = m.Fk_Aluno AND c.AnoLectivo = m.AnoLectivo AND c.Fk_Disciplina = d.Pk_Disciplina " +
                 "WHERE m.Pk_Matricula = @p0 ORDER BY d.Ordem, d.Designacao", matriculaId);

@@ -45,12 +45,16 @@ namespace InovarServices.EnsinoBasico
 
     public partial class ParametroAvaliacaoService
     {
-        /// <summary>The parameters of an enrolment with its grades of the period's final (or interim) assessment.</summary>
+        /// <summary>
+        /// The parameters of an enrolment with its grades of the period's final (or interim) assessment: those of every class (Fk_Turma 0)
+        /// and those of the class (the enrolment's when turmaId is 0).
+        /// </summary>
         public List<InovarServices.DALDTOs.DTOParametroAvaliacaoNota> DaListaParametrosPossiveisMatricula(bool intercalar, int matriculaId, int turmaId, int areaId, TipoParametro tipo, int periodoId) =>
             Sql.Q(BdItem.basico,
                 "SELECT p.Descricao, n.NotaDescricao FROM ParametroAvaliacao p LEFT JOIN ParametroAvaliacaoNota n ON n.Fk_ParametroAvaliacao = p.Pk_ParametroAvaliacao " +
                 "AND n.Fk_Matricula = @p0 AND n.Periodo = @p4 AND n.Intercalar = @p5 " +
-                "WHERE (@p3 = 0 OR (@p3 = 4 AND p.Fk_Disciplina = 0) OR p.Tipo = @p3) AND (@p2 = 0 OR p.Fk_Disciplina = @p2) AND (@p1 = 0 OR p.Fk_Turma = @p1) ORDER BY p.Ordem",
+                "WHERE (@p3 = 0 OR (@p3 = 4 AND p.Fk_Disciplina = 0) OR p.Tipo = @p3) AND (@p2 = 0 OR p.Fk_Disciplina = @p2) " +
+                "AND p.Fk_Turma IN (0, COALESCE(NULLIF(@p1, 0), (SELECT Fk_Turma FROM Matricula WHERE Pk_Matricula = @p0))) ORDER BY p.Ordem",
                 matriculaId, turmaId, areaId, (int)tipo, periodoId, intercalar)
                 .Rows.Cast<DataRow>().Select(r => new InovarServices.DALDTOs.DTOParametroAvaliacaoNota { Parametro = r["Descricao"] as string, NotaDescricao = r["NotaDescricao"] as string ?? "" }).ToList();
     }

@@ -75,6 +75,13 @@ namespace InovarServices.EnsinoBasico
 
     public partial class MatriculasNovoLayoutService
     {
+        /// <summary>
+        /// The text (Alinea.Texto) of the clause a mark row (AvaliacaoPeriodo a) gives by its value, the one of the enrolment's level first;
+        /// null when the clauses have no such value.
+        /// </summary>
+        internal const string TextoAlinea = "(SELECT l.Texto FROM Alinea l WHERE l.Valor = a.Alinea " +
+            "ORDER BY l.Fk_Nivel = (SELECT x.Fk_Nivel FROM Matricula x WHERE x.Pk_Matricula = a.Fk_Matricula) DESC, l.Ordem LIMIT 1)";
+
         public List<DTONotaAlineaSinteseAlunoDisciplina> DaNotasAlineasSinteseDoAlunoEDisciplinas(int idMatricula, IEnumerable<Tuple<int, int>> disciplinas, int periodo, bool comSintese, bool comAlinea) =>
             Notas(idMatricula, disciplinas, periodo, false, comSintese, comAlinea);
 
@@ -82,14 +89,14 @@ namespace InovarServices.EnsinoBasico
             Notas(idMatricula, disciplinas, periodo, true, comSintese, true);
 
         /// <summary>
-        /// One row per subject asked (subject, option group): its mark in the period (AvaliacaoPeriodo) with the clause and the
-        /// qualitative mention as description, and the descriptive synthesis; empty texts where there are none.
+        /// One row per subject asked (subject, option group): its mark in the period (AvaliacaoPeriodo) with the clause (its value and
+        /// text) and the qualitative mention as description, and the descriptive synthesis; empty texts where there are none.
         /// </summary>
         private static List<DTONotaAlineaSinteseAlunoDisciplina> Notas(int idMatricula, IEnumerable<Tuple<int, int>> disciplinas, int periodo, bool intercalar, bool comSintese, bool comAlinea)
         {
             var pedidas = disciplinas.ToList();
             var rows = Sql.Q(BdItem.basico,
-                "SELECT d.Pk_Disciplina, a.Classificacao, a.Alinea, a.SinteseDescritiva, a.Mencao FROM Disciplina d " +
+                "SELECT d.Pk_Disciplina, a.Classificacao, a.Alinea, " + TextoAlinea + " AS AlineaTexto, a.SinteseDescritiva, a.Mencao FROM Disciplina d " +
                 "LEFT JOIN AvaliacaoPeriodo a ON a.Fk_Disciplina = d.Pk_Disciplina AND a.Fk_Matricula = @p0 AND a.Periodo = @p1 AND a.Intercalar = @p2 " +
                 "WHERE d.Pk_Disciplina = ANY(@p3)", idMatricula, periodo, intercalar, pedidas.Select(x => x.Item1).ToArray())
                 .Rows.Cast<DataRow>().GroupBy(r => Convert.ToInt32(r["Pk_Disciplina"])).ToDictionary(g => g.Key, g => g.First());
@@ -102,7 +109,7 @@ namespace InovarServices.EnsinoBasico
                 {
                     PK_Disciplina = x.Item1, PK_GrupoOpcaoDisciplinar = x.Item2,
                     Valor = Texto("Classificacao"), Descricao = Texto("Mencao"), Sintese = comSintese ? Texto("SinteseDescritiva") : "",
-                    IsNota = Texto("Classificacao") != "", NotaIsAlinea = alinea != "", AlineaValor = alinea, AlineaDescricao = alinea,
+                    IsNota = Texto("Classificacao") != "", NotaIsAlinea = alinea != "", AlineaValor = alinea, AlineaDescricao = comAlinea ? Texto("AlineaTexto") : "",
                 };
             }).ToList();
         }
@@ -113,7 +120,7 @@ namespace InovarServices.Semestres
 {
     public static partial class AvaliacaoService
     {
-        /// <summary>The subject's mark of the enrolment in each of the moments given (marks are kept under the moment's id).</summary>
+        /// <summary>The subject's mark of the enrolment in each of the moments given (marks are kept under the moment's id), with its clause's value and text.</summary>
         public static List<DTONotasFaltasMomento> GetAvaliacoesDosMomentosDaDisciplina(int idMatricula, int idTurma, int idDisciplina, int idGrupoOpcao, int idTipoDisciplina,
             List<OrganizacaoPeriodo> periodos, string separador, string vazio, bool comAlinea)
         {
@@ -121,7 +128,8 @@ namespace InovarServices.Semestres
             foreach (var p in periodos.Where(x => x != null))
             {
                 var rows = Sql.Q(BdItem.basico,
-                    "SELECT Classificacao, Alinea, Mencao FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND Intercalar = @p3",
+                    "SELECT a.Classificacao, a.Alinea, " + EnsinoBasico.MatriculasNovoLayoutService.TextoAlinea + " AS AlineaTexto, a.Mencao FROM AvaliacaoPeriodo a " +
+                    "WHERE a.Fk_Matricula = @p0 AND a.Fk_Disciplina = @p1 AND a.Periodo = @p2 AND a.Intercalar = @p3",
                     idMatricula, idDisciplina, p.Id, p.Intercalar);
                 if (rows.Rows.Count == 0) continue;
                 var r = rows.Rows[0];
@@ -130,7 +138,7 @@ namespace InovarServices.Semestres
                 lista.Add(new DTONotasFaltasMomento
                 {
                     IdPeriodo = p.Id, TemNota = nota != "", Nota = nota, NotaDescricao = r["Mencao"] as string ?? "",
-                    NotaIsAlinea = alinea != "", AlineaAbreviatura = alinea, AlineaDescricao = alinea,
+                    NotaIsAlinea = alinea != "", AlineaAbreviatura = alinea, AlineaDescricao = comAlinea ? r["AlineaTexto"] as string ?? "" : "",
                 });
             }
             return lista;
@@ -139,9 +147,14 @@ namespace InovarServices.Semestres
 
     public static partial class AvaliacaoSintesesService
     {
-        /// <summary>The subject's descriptive synthesis of the enrolment in the moment; "" when none.</summary>
+        /// <summary>
+        /// The subject's descriptive synthesis of the enrolment in the moment; "" when none. Its marks are kept under the moment's id with
+        /// the moment's interim flag, and the id names one moment (an interim one has its own id), so the id alone finds them; should a
+        /// classic term's row share the number, the final one is taken.
+        /// </summary>
         public static string GetSintesesDescritiva(int idMatricula, int idDisciplina, int periodo, int idGrupoOpcao, int idTipoDisciplina, int anoLectivo, string separador, string vazio) =>
-            Sql.Scalar(BdItem.basico, "SELECT SinteseDescritiva FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 AND NOT Intercalar", idMatricula, idDisciplina, periodo) as string ?? "";
+            Sql.Scalar(BdItem.basico, "SELECT SinteseDescritiva FROM AvaliacaoPeriodo WHERE Fk_Matricula = @p0 AND Fk_Disciplina = @p1 AND Periodo = @p2 ORDER BY Intercalar LIMIT 1",
+                idMatricula, idDisciplina, periodo) as string ?? "";
     }
 }
 

@@ -112,13 +112,16 @@ namespace InovarServices.Consulta
                 {
                     var dia = (DateTime)r["Data"];
                     return new Evento(dia, $"{r["HoraInicio"]}-{r["HoraTermo"]}", r["Designacao"] as string ?? "", new InovarDal.DALIDENT.Professor(Convert.ToInt32(r["Fk_Professor"])).NomeReduzido ?? "",
-                        r["Descricao"] as string ?? "", dia + TimeSpan.Parse((string)r["HoraInicio"]), dia + TimeSpan.Parse((string)r["HoraTermo"]), FonteAgenda.Agenda);
+                        r["Descricao"] as string ?? "", dia + Hora(r["HoraInicio"] as string), dia + Hora(r["HoraTermo"] as string), FonteAgenda.Agenda);
                 }).ToList();
+
+        /// <summary>An entry's "hh:mm" time of day; midnight (0) for an entry without one or with text that is no time.</summary>
+        private static TimeSpan Hora(string hora) => TimeSpan.TryParse(hora, System.Globalization.CultureInfo.InvariantCulture, out var t) ? t : TimeSpan.Zero;
 
         /// <summary>The assessments marked for the enrolment's class, as agenda entries.</summary>
         private static IEnumerable<Evento> Avaliacoes(BdItem bd, int matriculaId, DateTime dataInicio, DateTime dataFim) =>
             EnsinoBasico.ProfessorService.Avaliacoes(bd, matriculaId, dataInicio, dataFim).Select(a => new Evento(a.DataAvaliacao.Date, $"{a.HoraInicio}-{a.HoraTermo}", a.Nome_Disciplina,
-                "", $"{a.TipoAvaliacao} ({a.Nome_Disciplina})", a.DataAvaliacao.Date + TimeSpan.Parse(a.HoraInicio), a.DataAvaliacao.Date + TimeSpan.Parse(a.HoraTermo),
+                "", $"{a.TipoAvaliacao} ({a.Nome_Disciplina})", a.DataAvaliacao.Date + Hora(a.HoraInicio), a.DataAvaliacao.Date + Hora(a.HoraTermo),
                 FonteAgenda.Avaliacoes, a.Comentarios));
 
         /// <summary>

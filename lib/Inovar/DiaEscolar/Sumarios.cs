@@ -99,20 +99,31 @@ namespace InovarServices.Consulta
 
         /// <summary>
         /// The subjects of the enrolment's class timetable whose name starts with the filter (every subject for ""), each with its
-        /// teachers, weekly lessons and hours.
+        /// teachers, weekly lessons and hours; a regular enrolment's subject also with the option group and shift of its subject line
+        /// (0 for the other teaching types and for a subject the enrolment has no line of).
         /// </summary>
         public List<DisciplinaMatricula> GetDisciplinasMatricula(int matriculaId, TiposEnsino tipoEnsino, string filtro)
         {
-            var rows = Sql.Q(BasesDados.De(tipoEnsino),
+            var bd = BasesDados.De(tipoEnsino);
+            var rows = Sql.Q(bd,
                 "SELECT h.Fk_Disciplina, d.Designacao, h.Fk_Professor, h.HoraInicio, h.HoraTermo FROM Horario h JOIN Disciplina d ON d.Pk_Disciplina = h.Fk_Disciplina " +
                 "JOIN Matricula m ON m.Fk_Turma = h.Fk_Turma WHERE m.Pk_Matricula = @p0 AND d.Designacao LIKE @p1 || '%' ORDER BY d.Designacao", matriculaId, filtro ?? "");
-            return rows.Rows.Cast<DataRow>().GroupBy(r => Convert.ToInt32(r["Fk_Disciplina"])).Select(g => new DisciplinaMatricula
+            var linhas = bd != BdItem.basico ? new Dictionary<int, DataRow>() : Sql.Q(BdItem.basico,
+                "SELECT Fk_Disciplina, Fk_GrupoOpcaoDisciplinar, Turno FROM (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + ") l WHERE Fk_Matricula = @p0 ORDER BY Pk_LinhaMatricula",
+                matriculaId).Rows.Cast<DataRow>().GroupBy(r => Convert.ToInt32(r["Fk_Disciplina"])).ToDictionary(g => g.Key, g => g.First());
+            return rows.Rows.Cast<DataRow>().GroupBy(r => Convert.ToInt32(r["Fk_Disciplina"])).Select(g =>
             {
-                DisciplinaId = g.Key,
-                Disciplina = g.First()["Designacao"] as string ?? "",
-                Professores = g.Select(r => Convert.ToInt32(r["Fk_Professor"])).Distinct().ToDictionary(id => id, id => new InovarDal.DALIDENT.Professor(id).Nome ?? ""),
-                Tempos = g.Count(),
-                Horas = g.Sum(r => ((TimeSpan)r["HoraTermo"] - (TimeSpan)r["HoraInicio"]).TotalHours),
+                linhas.TryGetValue(g.Key, out var linha);
+                return new DisciplinaMatricula
+                {
+                    DisciplinaId = g.Key,
+                    GrupoOpcaoDisciplinarId = linha == null ? 0 : Convert.ToInt32(linha["Fk_GrupoOpcaoDisciplinar"]),
+                    Disciplina = g.First()["Designacao"] as string ?? "",
+                    Professores = g.Select(r => Convert.ToInt32(r["Fk_Professor"])).Distinct().ToDictionary(id => id, id => new InovarDal.DALIDENT.Professor(id).Nome ?? ""),
+                    Tempos = g.Count(),
+                    Horas = g.Sum(r => ((TimeSpan)r["HoraTermo"] - (TimeSpan)r["HoraInicio"]).TotalHours),
+                    Turno = linha == null ? 0 : Convert.ToInt32(linha["Turno"]),
+                };
             }).ToList();
         }
     }

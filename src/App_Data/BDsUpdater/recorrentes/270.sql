@@ -20,6 +20,11 @@ ALTER TABLE MarcacaoAvaliacao ADD COLUMN IF NOT EXISTS HoraInicio varchar(5);
 ALTER TABLE MarcacaoAvaliacao ADD COLUMN IF NOT EXISTS HoraTermo varchar(5);
 ALTER TABLE MarcacaoAvaliacao ADD COLUMN IF NOT EXISTS TipoAvaliacao varchar(100);
 ALTER TABLE MarcacaoAvaliacao ADD COLUMN IF NOT EXISTS Comentarios text;
+-- Each student's mark in a class's assessment (the assessment marks route reads them as the other databases' ones).
+CREATE TABLE IF NOT EXISTS MarcacaoAvaliacaoNota (Pk_MarcacaoAvaliacaoNota serial PRIMARY KEY);
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_MarcacaoAvaliacao int NOT NULL DEFAULT 0;
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
+ALTER TABLE MarcacaoAvaliacaoNota ADD COLUMN IF NOT EXISTS Nota varchar(20);
 CREATE TABLE IF NOT EXISTS Comportamento (Pk_Comportamento serial PRIMARY KEY);
 ALTER TABLE Comportamento ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
 ALTER TABLE Comportamento ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
