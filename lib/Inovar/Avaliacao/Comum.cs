@@ -2,7 +2,6 @@ using Sql = InovarMais.Core.SQL;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using InovarMais.Core.Shared;
 using SubSonic;
@@ -51,7 +50,7 @@ namespace InovarMais.Core.Data
     {
         /// <summary>The distinct whole numbers of a column, in the order they first appear.</summary>
         public static List<int> Distinct(DataTable table, string column) =>
-            table.Rows.Cast<DataRow>().Where(r => r[column] != DBNull.Value).Select(r => Convert.ToInt32(r[column])).Distinct().ToList();
+            InovarMais.Core.Extensions.Data.DataTables.Distinct(table, column).Select(v => Convert.ToInt32(v)).Distinct().ToList();
     }
 }
 
@@ -60,11 +59,10 @@ namespace i9.Proprietary
     public static class Dates
     {
         /// <summary>The date lies between the two, both included.</summary>
-        public static bool IsBetween(DateTime date, DateTime inicio, DateTime fim) => date >= inicio && date <= fim;
+        public static bool IsBetween(DateTime date, DateTime inicio, DateTime fim) => InovarMais.Core.Extensions.DateExt.IsBetween(date, inicio, fim);
 
         /// <summary>dd/MM/yyyy, or the text given for no date.</summary>
-        public static string To_ddmmyyyy_ZeroPadded(DateTime? date, string semData) =>
-            date.HasValue ? date.Value.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) : semData;
+        public static string To_ddmmyyyy_ZeroPadded(DateTime? date, string semData) => InovarMais.Core.Extensions.DateExt.To_ddmmyyyy_ZeroPadded(date, semData);
     }
 }
 

@@ -227,7 +227,7 @@ namespace InovarProfissionalDAL.DAL
         /// <summary>The class council's (final) synthesis of the student's enrolment in the class for the term; 0 when none.</summary>
         public int DaPKEquipaPedagogicaSinteses(int idAluno, int idTurma, int periodo) =>
             Convert.ToInt32(Sql.Scalar(BdItem.profissional, "SELECT Pk_SinteseAluno FROM SinteseAluno WHERE Fk_Matricula = @p0 AND Periodo = @p1 AND NOT Intercalar",
-                Qualitativos.Matricula(idAluno, idTurma), "PERI#" + periodo) ?? 0);
+                new MatriculaService().DaIDMatriculaAluno(idAluno, idTurma, ""), "PERI#" + periodo) ?? 0);
 
         /// <summary>The qualitative parameters' appraisals of the synthesis (none for no synthesis).</summary>
         public List<DTOAvaliacaoEquipaPedagogica> DaDadosAvaliacaoEquipaPedagogica(int idSintese, int idEscola)

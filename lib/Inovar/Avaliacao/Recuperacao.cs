@@ -119,11 +119,12 @@ namespace InovarProfissionalDAL.DAL
             using (var cnn = Sql.Open(BdItem.profissional))
             using (var tx = cnn.BeginTransaction())
             {
+                // As Sql.Execute, inside the transaction: values as @p0, @p1..., a null written as NULL.
                 void Executa(string sql, params object[] valores)
                 {
                     using (var cmd = new Npgsql.NpgsqlCommand(sql, cnn, tx))
                     {
-                        for (int i = 0; i < valores.Length; i++) cmd.Parameters.AddWithValue("p" + i, valores[i]);
+                        for (int i = 0; i < valores.Length; i++) cmd.Parameters.AddWithValue("p" + i, valores[i] ?? DBNull.Value);
                         cmd.ExecuteNonQuery();
                     }
                 }

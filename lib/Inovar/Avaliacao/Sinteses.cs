@@ -276,10 +276,6 @@ namespace InovarProfissionalDAL.DAL
                     return new DTOAvaliacaoQualitativaIntercalar(0, i + 1, r["Parametro"] as string ?? "", n == 0, n == 1, n == 2, n == 3, turma.IdCurso, turma.IdAno, idMatricula, idTurma);
                 }).ToList();
         }
-
-        /// <summary>The enrolment of the student in the class; 0 when none.</summary>
-        internal static int Matricula(int idAluno, int idTurma) =>
-            Convert.ToInt32(Sql.Scalar(BdItem.profissional, "SELECT Pk_Matricula FROM Matricula WHERE Fk_Aluno = @p0 AND Fk_Turma = @p1 ORDER BY Pk_Matricula DESC LIMIT 1", idAluno, idTurma) ?? 0);
     }
 
     public partial class ProfessorService
@@ -381,7 +377,7 @@ namespace InovarServices.SemestresProfissional
         /// <summary>The class council's synthesis of the student's enrolment in the class for the moment (key "SEME#id").</summary>
         public static SinteseGlobal DaDadosAvaliacaoEquipaPedagogica(int idAluno, int idTurma, int idPeriodo, int numeroPeriodo)
         {
-            var matricula = InovarProfissionalDAL.DAL.Qualitativos.Matricula(idAluno, idTurma);
+            var matricula = new InovarProfissionalDAL.DAL.MatriculaService().DaIDMatriculaAluno(idAluno, idTurma, "");
             var chave = "SEME#" + idPeriodo;
             return new SinteseGlobal
             {

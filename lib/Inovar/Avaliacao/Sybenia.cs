@@ -126,8 +126,8 @@ namespace InovarProfissionalDAL.DAL
         /// <summary>The start and end of the school year's three terms, in order (1st start, 1st end, 2nd start...); none when the year is not set up.</summary>
         public List<DateTime> GetDatasPeriodos(int anoLectivo)
         {
-            var rows = Sql.Q(BdItem.profissional, "SELECT P1DataInicio, P1DataFim, P2DataInicio, P2DataFim, P3DataInicio, P3DataFim FROM AnoLectivo WHERE Ano = @p0", anoLectivo);
-            return rows.Rows.Count == 0 ? new List<DateTime>() : rows.Rows[0].ItemArray.Select(v => v == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(v)).ToList();
+            var ano = new AnoLectivo(AnoLectivo.Columns.Ano, anoLectivo);
+            return ano.IsNew ? new List<DateTime>() : new List<DateTime> { ano.P1DataInicio, ano.P1DataFim, ano.P2DataInicio, ano.P2DataFim, ano.P3DataInicio, ano.P3DataFim };
         }
     }
 

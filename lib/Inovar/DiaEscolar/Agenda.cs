@@ -105,15 +105,26 @@ namespace InovarServices.Consulta
         public List<Evento> LoadAgendaPro(int matriculaId, DateTime dataInicio, DateTime dataFim) =>
             AgendaTurma(BdItem.profissional, matriculaId, dataInicio, dataFim).Concat(Avaliacoes(BdItem.profissional, matriculaId, dataInicio, dataFim)).ToList();
 
-        private static List<Evento> AgendaTurma(BdItem bd, int matriculaId, DateTime dataInicio, DateTime dataFim) =>
-            Sql.Q(bd, "SELECT a.Data, a.HoraInicio, a.HoraTermo, a.Descricao, a.Fk_Professor, d.Designacao FROM AgendaTurma a JOIN Matricula m ON m.Fk_Turma = a.Fk_Turma " +
+        private static List<Evento> AgendaTurma(BdItem bd, int matriculaId, DateTime dataInicio, DateTime dataFim)
+        {
+            var rows = Sql.Q(bd, "SELECT a.Data, a.HoraInicio, a.HoraTermo, a.Descricao, a.Fk_Professor, d.Designacao FROM AgendaTurma a JOIN Matricula m ON m.Fk_Turma = a.Fk_Turma " +
                       "LEFT JOIN Disciplina d ON d.Pk_Disciplina = a.Fk_Disciplina WHERE m.Pk_Matricula = @p0 AND a.Data >= @p1 AND a.Data < @p2 ORDER BY a.Data, a.HoraInicio",
-                matriculaId, dataInicio.Date, dataFim.Date.AddDays(1)).Rows.Cast<DataRow>().Select(r =>
-                {
-                    var dia = (DateTime)r["Data"];
-                    return new Evento(dia, $"{r["HoraInicio"]}-{r["HoraTermo"]}", r["Designacao"] as string ?? "", new InovarDal.DALIDENT.Professor(Convert.ToInt32(r["Fk_Professor"])).NomeReduzido ?? "",
-                        r["Descricao"] as string ?? "", dia + Hora(r["HoraInicio"] as string), dia + Hora(r["HoraTermo"] as string), FonteAgenda.Agenda);
-                }).ToList();
+                matriculaId, dataInicio.Date, dataFim.Date.AddDays(1)).Rows.Cast<DataRow>().ToList();
+            var professores = NomesReduzidos(rows);
+            return rows.Select(r =>
+            {
+                var dia = (DateTime)r["Data"];
+                return new Evento(dia, $"{r["HoraInicio"]}-{r["HoraTermo"]}", r["Designacao"] as string ?? "", Nome(professores, r),
+                    r["Descricao"] as string ?? "", dia + Hora(r["HoraInicio"] as string), dia + Hora(r["HoraTermo"] as string), FonteAgenda.Agenda);
+            }).ToList();
+        }
+
+        /// <summary>The short names (the full one when a teacher has none) of the rows' teachers (Fk_Professor), read once.</summary>
+        private static Dictionary<int, string> NomesReduzidos(IEnumerable<DataRow> rows) =>
+            EnsinoBasico.UtilService.HashNomesProfessores(rows.Select(r => Convert.ToInt32(r["Fk_Professor"])).Distinct().ToList(), true);
+
+        /// <summary>The name of the row's teacher; "" when the teacher is unknown.</summary>
+        private static string Nome(Dictionary<int, string> professores, DataRow r) => professores.TryGetValue(Convert.ToInt32(r["Fk_Professor"]), out var nome) ? nome : "";
 
         /// <summary>An entry's "hh:mm" time of day; midnight (0) for an entry without one or with text that is no time.</summary>
         private static TimeSpan Hora(string hora) => TimeSpan.TryParse(hora, System.Globalization.CultureInfo.InvariantCulture, out var t) ? t : TimeSpan.Zero;
@@ -136,13 +147,14 @@ namespace InovarServices.Consulta
                 "JOIN Disciplina d ON d.Pk_Disciplina = h.Fk_Disciplina JOIN Matricula m ON m.Fk_Turma = h.Fk_Turma WHERE m.Pk_Matricula = @p0", matriculaId).Rows.Cast<DataRow>().ToList();
             var faltas = mostraAssiduidade ? Faltas(bd, matriculaId, dataInicio, dataFim) : new List<DataRow>();
             var tipos = TiposFalta.Descricoes();
+            var professores = NomesReduzidos(slots);
             var eventos = new List<Evento>();
             for (var dia = dataInicio.Date; dia <= dataFim.Date; dia = dia.AddDays(1))
             {
                 foreach (var s in slots.Where(r => Convert.ToInt32(r["DiaSemana"]) == (int)dia.DayOfWeek))
                 {
                     var inicio = dia + (TimeSpan)s["HoraInicio"];
-                    var professor = new InovarDal.DALIDENT.Professor(Convert.ToInt32(s["Fk_Professor"])).NomeReduzido ?? "";
+                    var professor = Nome(professores, s);
                     var detalhe = faltas.Where(f => ((DateTime)f["Data"]).Date == dia && Convert.ToInt32(f["Fk_Disciplina"]) == Convert.ToInt32(s["Fk_Disciplina"])
                                                     && (string.IsNullOrEmpty(f["Hora"] as string) || ((string)f["Hora"]).StartsWith(inicio.ToString("HH:mm"))))
                         .Select(f => Detalhe(Convert.ToInt32(f["Fk_TipoFalta"]), (bool)f["Justificada"], tipos)).ToList();
@@ -174,11 +186,11 @@ namespace InovarServices.Consulta
         };
     }
 
-    /// <summary>The absence types' descriptions (MISI database).</summary>
+    /// <summary>The absence types' descriptions (the MISI database's TipoFalta rows, as TipoFaltumCollection loads them) by id.</summary>
     internal static class TiposFalta
     {
         public static Dictionary<int, string> Descricoes() =>
-            Sql.Q(BdItem.misi, "SELECT Pk_TipoFalta, Descricao FROM TipoFalta").Rows.Cast<DataRow>().ToDictionary(r => Convert.ToInt32(r["Pk_TipoFalta"]), r => r["Descricao"] as string ?? "");
+            new InovarDal.DALMISI.TipoFaltumCollection().Load().ToDictionary(x => x.Pk_TipoFalta, x => x.Descricao ?? "");
     }
 }
 

@@ -195,8 +195,10 @@ namespace InovarProfissionalDAL.DAL
     public partial class ApoiosService
     {
         /// <summary>The student's absences in the subject's support group between the dates.</summary>
-        public List<DALDTOs.DTOFaltaApoioDiscriminado> GetFaltasApoioAlunoDisciplinaDiscriminado(int idAluno, int idDisciplina, string grupo, DateTime dataInicio, DateTime dataFim) =>
-            Sql.Q(BdItem.profissional,
+        public List<DALDTOs.DTOFaltaApoioDiscriminado> GetFaltasApoioAlunoDisciplinaDiscriminado(int idAluno, int idDisciplina, string grupo, DateTime dataInicio, DateTime dataFim)
+        {
+            var tipos = InovarServices.Consulta.TiposFalta.Descricoes();
+            return Sql.Q(BdItem.profissional,
                 "SELECT Data, HoraInicio, HoraTermo, Fk_TipoFalta FROM FaltaApoio WHERE Fk_Aluno = @p0 AND Fk_Disciplina = @p1 AND Grupo = @p2 AND Data >= @p3 AND Data < @p4 ORDER BY Data, HoraInicio",
                 idAluno, idDisciplina, grupo ?? "", dataInicio.Date, dataFim.Date.AddDays(1)).Rows.Cast<DataRow>().Select(r => new DALDTOs.DTOFaltaApoioDiscriminado
                 {
@@ -204,8 +206,9 @@ namespace InovarProfissionalDAL.DAL
                     HoraInicio = r["HoraInicio"] as string ?? "",
                     HoraFim = r["HoraTermo"] as string ?? "",
                     FK_TipoFalta = Convert.ToInt32(r["Fk_TipoFalta"]),
-                    DescricaoFalta = InovarServices.Consulta.TiposFalta.Descricoes().TryGetValue(Convert.ToInt32(r["Fk_TipoFalta"]), out var d) ? d : "",
+                    DescricaoFalta = tipos.TryGetValue(Convert.ToInt32(r["Fk_TipoFalta"]), out var d) ? d : "",
                 }).ToList();
+        }
     }
 }
 

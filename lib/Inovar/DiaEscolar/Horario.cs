@@ -2,7 +2,6 @@ using Sql = InovarMais.Core.SQL;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using InovarMais.Core.Shared;
 using SubSonic;
@@ -12,7 +11,7 @@ namespace InovarMais.Core.Extensions
     public static partial class DateExt
     {
         /// <summary>The date as SQL text, yyyy-MM-dd.</summary>
-        public static string ToSqlDate(this DateTime date) => date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+        public static string ToSqlDate(this DateTime date) => date.To_yyyymmdd_ZeroPadded();
 
         /// <summary>The weekday's Portuguese name, e.g. "Segunda-feira".</summary>
         public static string WeekDayPortuguese(this DateTime date) =>
@@ -24,7 +23,7 @@ namespace InovarMais.Core.Extensions.Data
 {
     public static class DataTables
     {
-        /// <summary>The column's distinct non-null values, in the order they first appear.</summary>
+        /// <summary>The column's distinct non-null values, in the order they first appear (InovarMais.Core.Data.DataTables.Distinct gives them as whole numbers).</summary>
         public static List<object> Distinct(this DataTable table, string column) =>
             table.Rows.Cast<DataRow>().Select(r => r[column]).Where(v => v != DBNull.Value).Distinct().ToList();
     }
@@ -35,11 +34,7 @@ namespace InovarServices.GLOBAL_
     public partial class UtilService
     {
         /// <summary>The dates of the week (Monday to Sunday) holding the date; Monday to Friday only when apenasDiasUteis.</summary>
-        public List<DateTime> DaDatasSemana(DateTime data, bool apenasDiasUteis)
-        {
-            var segunda = data.Date.AddDays(-(((int)data.DayOfWeek + 6) % 7));
-            return Enumerable.Range(0, apenasDiasUteis ? 5 : 7).Select(i => segunda.AddDays(i)).ToList();
-        }
+        public List<DateTime> DaDatasSemana(DateTime data, bool apenasDiasUteis) => InovarMais.Core.Extensions.WeekExt.GetWeekDates(data, apenasDiasUteis);
     }
 }
 

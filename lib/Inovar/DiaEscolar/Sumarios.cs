@@ -111,6 +111,7 @@ namespace InovarServices.Consulta
             var linhas = bd != BdItem.basico ? new Dictionary<int, DataRow>() : Sql.Q(BdItem.basico,
                 "SELECT Fk_Disciplina, Fk_GrupoOpcaoDisciplinar, Turno FROM (" + InovarDal.DALENSINOBASICO.LinhaMatricula.Linhas + ") l WHERE Fk_Matricula = @p0 ORDER BY Pk_LinhaMatricula",
                 matriculaId).Rows.Cast<DataRow>().GroupBy(r => Convert.ToInt32(r["Fk_Disciplina"])).ToDictionary(g => g.Key, g => g.First());
+            var professores = EnsinoBasico.UtilService.HashNomesProfessores(rows.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["Fk_Professor"])).Distinct().ToList(), false);
             return rows.Rows.Cast<DataRow>().GroupBy(r => Convert.ToInt32(r["Fk_Disciplina"])).Select(g =>
             {
                 linhas.TryGetValue(g.Key, out var linha);
@@ -119,7 +120,7 @@ namespace InovarServices.Consulta
                     DisciplinaId = g.Key,
                     GrupoOpcaoDisciplinarId = linha == null ? 0 : Convert.ToInt32(linha["Fk_GrupoOpcaoDisciplinar"]),
                     Disciplina = g.First()["Designacao"] as string ?? "",
-                    Professores = g.Select(r => Convert.ToInt32(r["Fk_Professor"])).Distinct().ToDictionary(id => id, id => new InovarDal.DALIDENT.Professor(id).Nome ?? ""),
+                    Professores = g.Select(r => Convert.ToInt32(r["Fk_Professor"])).Distinct().ToDictionary(id => id, id => professores.TryGetValue(id, out var nome) ? nome : ""),
                     Tempos = g.Count(),
                     Horas = g.Sum(r => ((TimeSpan)r["HoraTermo"] - (TimeSpan)r["HoraInicio"]).TotalHours),
                     Turno = linha == null ? 0 : Convert.ToInt32(linha["Turno"]),
