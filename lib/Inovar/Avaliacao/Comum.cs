@@ -2,7 +2,6 @@ using Sql = InovarMais.Core.SQL;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using InovarMais.Core.Shared;
 using SubSonic;
@@ -51,7 +50,7 @@ namespace InovarMais.Core.Data
     {
         /// <summary>The distinct whole numbers of a column, in the order they first appear.</summary>
         public static List<int> Distinct(DataTable table, string column) =>
-            table.Rows.Cast<DataRow>().Where(r => r[column] != DBNull.Value).Select(r => Convert.ToInt32(r[column])).Distinct().ToList();
+            InovarMais.Core.Extensions.Data.DataTables.Distinct(table, column).Select(v => Convert.ToInt32(v)).Distinct().ToList();
     }
 }
 
@@ -60,11 +59,10 @@ namespace i9.Proprietary
     public static class Dates
     {
         /// <summary>The date lies between the two, both included.</summary>
-        public static bool IsBetween(DateTime date, DateTime inicio, DateTime fim) => date >= inicio && date <= fim;
+        public static bool IsBetween(DateTime date, DateTime inicio, DateTime fim) => InovarMais.Core.Extensions.DateExt.IsBetween(date, inicio, fim);
 
         /// <summary>dd/MM/yyyy, or the text given for no date.</summary>
-        public static string To_ddmmyyyy_ZeroPadded(DateTime? date, string semData) =>
-            date.HasValue ? date.Value.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) : semData;
+        public static string To_ddmmyyyy_ZeroPadded(DateTime? date, string semData) => InovarMais.Core.Extensions.DateExt.To_ddmmyyyy_ZeroPadded(date, semData);
     }
 }
 
@@ -74,40 +72,6 @@ namespace InovarServices.GLOBAL_
     {
         /// <summary>A dd/MM/yyyy (or ISO) date; null for empty text or text that is no date.</summary>
         public static DateTime? CDateMinhaNullable(string data) => InovarMais.Core.Extensions.StringExt.ToDate(data);
-    }
-}
-
-namespace InovarServices
-{
-    using InovarDal.DataStructRegular;
-    using InovarServices.Enumeracoes;
-
-    /// <summary>Which classic terms (1 to 3) a class publishes its marks of, final or interim.</summary>
-    public static partial class PublicacaoNotas
-    {
-        /// <summary>
-        /// The school year's flags (the regular years are the Ident database's, the vocational ones the vocational database's),
-        /// replaced by the class's own evaluation settings (ConfigTurmaAvaliacao) when it has them.
-        /// </summary>
-        public static bool[] Periodos(int idTurma, TiposEnsino tipo, bool intercalar = false)
-        {
-            var bd = BasesDados.De(tipo);
-            var turma = Sql.Q(bd, "SELECT AnoLectivo, DadosExtra FROM Turma WHERE Pk_Turma = @p0", idTurma);
-            var publica = new bool[4];
-            if (turma.Rows.Count == 0) return publica;
-            var ano = Sql.Q(bd == BdItem.basico ? BdItem.Ident : bd, "SELECT PublicarNotas1P, PublicarNotas2P, PublicarNotas3P FROM AnoLectivo WHERE Ano = @p0", turma.Rows[0]["AnoLectivo"]);
-            for (int p = 1; p <= 3 && ano.Rows.Count > 0; p++) publica[p] = ano.Rows[0][p - 1] is bool b && b;
-            var dadosExtra = turma.Rows[0]["DadosExtra"] as string;
-            IDadosExtraTurmaService servico = new DadosExtraTurmaService();
-            if (servico.Exists(dadosExtra, IDadosExtraTurmaService.Key.ConfigTurmaAvaliacao))
-            {
-                var config = servico.Get<ConfigTurmaAvaliacao>(dadosExtra);
-                publica = intercalar
-                    ? new[] { false, config.Publicar1PIntercalar, config.Publicar2PIntercalar, config.Publicar3PIntercalar }
-                    : new[] { false, config.Publicar1P, config.Publicar2P, config.Publicar3P };
-            }
-            return publica;
-        }
     }
 }
 
