@@ -34,20 +34,9 @@ namespace ConsultaAlunos.Controllers
                 ;
         }
 
-        /// <summary>
-        /// The enrolment's assessment marks its class publishes: the class's settings (Conf.Turma) decide by the mark's date, and
-        /// a mark without a date is not shown. Secondary enrolments (4) are regular-database classes.
-        /// </summary>
         private List<InstrumentosCriteriosService.Nota> GetNotas(int matriculaId, TiposEnsino tipoEnsino)
         {
-            var notas = InstrumentosCriteriosService.GetNotas(matriculaId, tipoEnsino);
-            if (notas.Count == 0)
-                return notas;
-
-            var matricula = new InovarServices.Consulta.MatriculaService().GetStudentDetails(matriculaId, tipoEnsino);
-            var turma = new ConsultaAlunos.Models.Conf.Turma(matricula.TurmaId,
-                tipoEnsino == TiposEnsino.Profissional || tipoEnsino == TiposEnsino.Recorrente ? tipoEnsino : TiposEnsino.Regular);
-            return notas.Where(x => x.Data.HasValue && turma.CanShowScores(x.Data.Value)).ToList();
+            return InstrumentosCriteriosService.GetNotas(matriculaId, tipoEnsino);
         }
 
         private Estatistica GetEstatistica(int instrumentoId, int anoLetivo)

@@ -75,6 +75,39 @@ namespace InovarServices.GLOBAL_
     }
 }
 
+namespace InovarServices
+{
+    using InovarDal.DataStructRegular;
+    using InovarServices.Enumeracoes;
+
+    /// <summary>Which classic terms (1 to 3) a class publishes its marks of.</summary>
+    public static partial class PublicacaoNotas
+    {
+        /// <summary>
+        /// The school year's flags (the regular years are the Ident database's, the vocational ones the vocational database's),
+        /// replaced by the class's own evaluation settings (ConfigTurmaAvaliacao) when it has them. Recurrent classes publish every term.
+        /// </summary>
+        public static bool[] Periodos(int idTurma, TiposEnsino tipo)
+        {
+            if (tipo == TiposEnsino.Recorrente) return new[] { false, true, true, true };
+            var bd = BasesDados.De(tipo);
+            var turma = Sql.Q(bd, "SELECT AnoLectivo, DadosExtra FROM Turma WHERE Pk_Turma = @p0", idTurma);
+            var publica = new bool[4];
+            if (turma.Rows.Count == 0) return publica;
+            var ano = Sql.Q(bd == BdItem.basico ? BdItem.Ident : bd, "SELECT PublicarNotas1P, PublicarNotas2P, PublicarNotas3P FROM AnoLectivo WHERE Ano = @p0", turma.Rows[0]["AnoLectivo"]);
+            for (int p = 1; p <= 3 && ano.Rows.Count > 0; p++) publica[p] = ano.Rows[0][p - 1] is bool b && b;
+            var dadosExtra = turma.Rows[0]["DadosExtra"] as string;
+            IDadosExtraTurmaService servico = new DadosExtraTurmaService();
+            if (servico.Exists(dadosExtra, IDadosExtraTurmaService.Key.ConfigTurmaAvaliacao))
+            {
+                var config = servico.Get<ConfigTurmaAvaliacao>(dadosExtra);
+                publica = new[] { false, config.Publicar1P, config.Publicar2P, config.Publicar3P };
+            }
+            return publica;
+        }
+    }
+}
+
 namespace InovarDal.DALENSINOBASICO
 {
     /// <summary>The table names of the regular database.</summary>

@@ -52,13 +52,14 @@ namespace InovarServices.Consulta
 
         /// <summary>
         /// The enrolment's assessment marks by subject and term (the term the assessment's date falls in, by the school year's term
-        /// starts), of every term: which of them are shown is the class's publication settings' decision, the caller's.
+        /// starts), only of the terms its class publishes.
         /// </summary>
         public static List<Nota> GetNotas(int matriculaId, TiposEnsino tipoEnsino)
         {
             var bd = BasesDados.De(tipoEnsino);
             var turma = Sql.Q(bd, "SELECT t.Pk_Turma, t.AnoLectivo FROM Matricula m JOIN Turma t ON t.Pk_Turma = m.Fk_Turma WHERE m.Pk_Matricula = @p0", matriculaId);
             if (turma.Rows.Count == 0) return new List<Nota>();
+            var publica = PublicacaoNotas.Periodos(Convert.ToInt32(turma.Rows[0]["Pk_Turma"]), tipoEnsino);
             var inicios = Sql.Q(bd == BdItem.basico ? BdItem.Ident : bd, "SELECT P2DataInicio, P3DataInicio FROM AnoLectivo WHERE Ano = @p0", turma.Rows[0]["AnoLectivo"]);
             object Inicio(int i) => inicios.Rows.Count == 0 || inicios.Rows[0][i] == DBNull.Value ? (object)DateTime.MaxValue : inicios.Rows[0][i];
             return Sql.Q(bd,
@@ -66,7 +67,8 @@ namespace InovarServices.Consulta
                 "CASE WHEN i.DataAvaliacao >= @p2 THEN 3 WHEN i.DataAvaliacao >= @p1 THEN 2 ELSE 1 END AS Periodo FROM MarcacaoAvaliacaoNota n " +
                 "JOIN MarcacaoAvaliacao i ON i.Pk_MarcacaoAvaliacao = n.Fk_MarcacaoAvaliacao JOIN Disciplina d ON d.Pk_Disciplina = i.Fk_Disciplina " +
                 "WHERE n.Fk_Matricula = @p0 ORDER BY d.Ordem, d.Designacao, i.DataAvaliacao", matriculaId, Inicio(0), Inicio(1))
-                .Rows.Cast<DataRow>().Select(r => new Nota
+                .Rows.Cast<DataRow>().Where(r => publica[Convert.ToInt32(r["Periodo"])])
+                .Select(r => new Nota
                 {
                     InstrumentoId = Convert.ToInt32(r["Pk_MarcacaoAvaliacao"]),
                     Disciplina = r["Designacao"] as string ?? "",
