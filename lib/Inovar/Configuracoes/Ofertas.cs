@@ -114,7 +114,7 @@ namespace InovarServices.EnsinoSecundario
         }
 
         /// <summary>
-        /// The subjects of choice of a secondary course (CursoDisciplina rows of the choice types), with whether the school offers them
+        /// The active subjects of choice of a secondary course (CursoDisciplina rows of the choice types), with whether the school offers them
         /// in the electronic enrolments' year.
         /// </summary>
         public List<DTODisciplinasSecundarioOferta> DaListaDisciplinasSecundarioOfertaDeEscolha(int idCurso)
@@ -123,7 +123,7 @@ namespace InovarServices.EnsinoSecundario
             return Sql.Q(BdItem.basico,
                 "SELECT cd.Fk_Disciplina, cd.Fk_TipoDisciplina, d.Designacao AS Nome, EXISTS (SELECT 1 FROM OfertaMatriculasElectronicas o " +
                 "WHERE o.AnoLectivo = @p1 AND o.Fk_Curso = cd.Fk_Curso AND o.Fk_Disciplina = cd.Fk_Disciplina) AS Oferta " +
-                "FROM CursoDisciplina cd JOIN Disciplina d ON d.Pk_Disciplina = cd.Fk_Disciplina WHERE cd.Fk_Curso = @p0 AND cd.Fk_TipoDisciplina = ANY(@p2)",
+                "FROM CursoDisciplina cd JOIN Disciplina d ON d.Pk_Disciplina = cd.Fk_Disciplina WHERE cd.Fk_Curso = @p0 AND cd.Activo AND cd.Fk_TipoDisciplina = ANY(@p2)",
                 idCurso, ano, TiposDeEscolha).Rows.Cast<DataRow>().Select(r => new DTODisciplinasSecundarioOferta
                 {
                     IdCurso = idCurso,
