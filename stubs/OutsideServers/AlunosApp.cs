@@ -4,7 +4,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace OutsideServers
 {
@@ -40,18 +39,18 @@ namespace OutsideServers
 
         private object Record(string tipo, string body, System.Func<string, string> checkNewPass)
         {
-            var data = string.IsNullOrWhiteSpace(body) ? new JObject() : JObject.Parse(body);
+            var data = Json.Objeto(body);
             var email = (string)data["UserEmail"];
-            if (string.IsNullOrWhiteSpace(email)) return Answer(false, 400, "Falta o e-mail do pedido.");
+            if (string.IsNullOrWhiteSpace(email)) return Json.Answer(false, 400, "Falta o e-mail do pedido.");
             var erro = checkNewPass?.Invoke((string)data["NewPass"]);
-            if (erro != null) return Answer(false, 400, erro);
+            if (erro != null) return Json.Answer(false, 400, erro);
             int numero;
             lock (pedidos)
             {
                 pedidos.Add(new Pedido { Tipo = tipo, UserEmail = email });
                 numero = pedidos.Count;
             }
-            return Answer(true, 200, $"Pedido {numero} ({tipo}) registado para {email}.");
+            return Json.Answer(true, 200, $"Pedido {numero} ({tipo}) registado para {email}.");
         }
 
         /// <summary>Why a new password breaks the rules; null when it keeps them.</summary>
@@ -63,7 +62,5 @@ namespace OutsideServers
             if (rules.RequireLetter && !pass.Any(char.IsLetter)) return "A senha deve ter pelo menos uma letra.";
             return null;
         }
-
-        private static object Answer(bool ok, int status, string message) => new { OK = ok, StatusCode = status, Message = message };
     }
 }

@@ -17,7 +17,7 @@ namespace OutsideServers
         {
             if (method == "POST" && path == "api/blazorrequests")
             {
-                var pedido = string.IsNullOrWhiteSpace(body) ? new JObject() : JObject.Parse(body);
+                var pedido = Json.Objeto(body);
                 if (string.IsNullOrWhiteSpace((string)pedido["Pagina"])) return new { OK = false, Message = "Falta a página do pedido." };
                 var id = Guid.NewGuid().ToString("N");
                 pedido["Id"] = id;

@@ -20,11 +20,11 @@ namespace OutsideServers
             if (method == "GET" && partes.Length == 4 && partes[0] == "api" && partes[1] == "activities")
                 lock (atividades) return atividades.Where(a => (string)a["processo"] == partes[2] && (string)a["anoLetivo"] == partes[3]).ToList();
             if (method != "POST" || path != "api/activities") return null;
-            var atividade = string.IsNullOrWhiteSpace(body) ? new JObject() : JObject.Parse(body);
+            var atividade = Json.Objeto(body);
             if (string.IsNullOrWhiteSpace((string)atividade["processo"]) || string.IsNullOrWhiteSpace((string)atividade["anoLetivo"]) || atividade["lDatas"] == null)
-                return new { OK = false, StatusCode = 400, Message = "A atividade não diz o processo, o ano letivo e as datas." };
+                return Json.Answer(false, 400, "A atividade não diz o processo, o ano letivo e as datas.");
             lock (atividades) atividades.Add(atividade);
-            return new { OK = true, StatusCode = 200, Message = $"Atividade {atividade["NomeAtividade"]} registada." };
+            return Json.Answer(true, 200, $"Atividade {atividade["NomeAtividade"]} registada.");
         }
     }
 }

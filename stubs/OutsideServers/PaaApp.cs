@@ -19,15 +19,15 @@ namespace OutsideServers
             {
                 lock (questionarios)
                     if (questionarios.TryGetValue(Chave(partes[2], partes[3]), out var q)) return q;
-                return Answer(false, 404, $"Não há questionário do processo {partes[2]} em {partes[3]}.");
+                return Json.Answer(false, 404, $"Não há questionário do processo {partes[2]} em {partes[3]}.");
             }
             if (method != "POST" || path != "api/questionary") return null;
-            var dados = string.IsNullOrWhiteSpace(body) ? new JObject() : JObject.Parse(body);
+            var dados = Json.Objeto(body);
             var processo = Valor(dados, "processo");
             var ano = Valor(dados, "anoLetivo");
-            if (processo == null || ano == null) return Answer(false, 400, "O questionário não diz o processo e o ano letivo.");
+            if (processo == null || ano == null) return Json.Answer(false, 400, "O questionário não diz o processo e o ano letivo.");
             lock (questionarios) questionarios[Chave(processo, ano)] = dados;
-            return Answer(true, 200, $"Questionário do processo {processo} em {ano} registado.");
+            return Json.Answer(true, 200, $"Questionário do processo {processo} em {ano} registado.");
         }
 
         private static string Chave(string processo, string ano) => processo + "/" + ano;
@@ -37,7 +37,5 @@ namespace OutsideServers
             var valor = dados.GetValue(nome, StringComparison.OrdinalIgnoreCase);
             return valor == null || string.IsNullOrWhiteSpace((string)valor) ? null : (string)valor;
         }
-
-        private static object Answer(bool ok, int status, string message) => new { OK = ok, StatusCode = status, Message = message };
     }
 }

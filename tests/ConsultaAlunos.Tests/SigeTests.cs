@@ -16,14 +16,13 @@ namespace ConsultaAlunos.Tests
     {
         private static readonly string Sige = ConfigurationManager.AppSettings["Ligacoes.Alunos"] + "sige/";
 
-        /// <summary>LoginTests' students and guardian; SIGE's address in the regular school's settings; Ana's sign-in name "ana".</summary>
+        /// <summary>LoginTests' students (Ana's sign-in name "ana") and guardian; SIGE's address in the regular school's settings.</summary>
         private static void Dados()
         {
             LoginTests.Dados();
             Program.Clear(BdItem.basico, "Configuracao");
-            Program.Clear(BdItem.Mensagens, "LoginDoAluno", "Log");
+            Program.Clear(BdItem.Mensagens, "Log");
             SQL.Execute(BdItem.basico, "INSERT INTO Configuracao (Fk_Escola, URLSige) VALUES (1, @p0)", Sige);
-            SQL.Execute(BdItem.Mensagens, "INSERT INTO LoginDoAluno (Fk_Aluno, Login) VALUES (1, 'ana')");
         }
 
         /// <summary>The redirect route reads the ASP.NET request its host gives it.</summary>

@@ -93,25 +93,9 @@ namespace InovarServices.EnsinoSecundario
         /// <summary>The subject types a secondary course lets the student choose among (foreign languages, specific and technological).</summary>
         private static readonly int[] TiposDeEscolha = { 2, 4, 5, 6, 9, 12 };
 
-        /// <summary>
-        /// The regular courses running in the school year (AnoLectivoInicio..AnoLectivoFim, 0 for no end); activos false lists every
-        /// course. The school, the vocational and the secondary flags are the callers' form: the regular database holds one school's courses.
-        /// </summary>
-        public List<DTOCursos> DaListaCursosParaConfiguracaoConsulta(int idEscola, bool activos, bool vocacionais, bool secundario, int anoLectivo)
-        {
-            // The teaching levels are the Ident database's.
-            var secundarios = new HashSet<int>(Sql.Q(BdItem.Ident, "SELECT Pk_NivelEnsino FROM NivelEnsino WHERE Codigo = 'Secundario'").Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])));
-            return Sql.Q(BdItem.basico,
-                "SELECT c.Pk_Curso, c.Nome, c.Fk_NivelEnsino FROM Curso c " +
-                "WHERE NOT @p0 OR (c.AnoLectivoInicio <= @p1 AND (c.AnoLectivoFim = 0 OR c.AnoLectivoFim >= @p1)) ORDER BY c.Nome", activos, anoLectivo)
-                .Rows.Cast<DataRow>().Select(r => new DTOCursos
-                {
-                    IdCurso = Convert.ToInt32(r["Pk_Curso"]),
-                    Nome = r["Nome"] as string ?? "",
-                    FK_NivelEnsino = Convert.ToInt32(r["Fk_NivelEnsino"]),
-                    Secundario = secundarios.Contains(Convert.ToInt32(r["Fk_NivelEnsino"])),
-                }).ToList();
-        }
+        /// <summary>The courses of the school's offer configuration: those of CurriculosServiceNovoLayout's list, with the same flags.</summary>
+        public List<DTOCursos> DaListaCursosParaConfiguracaoConsulta(int idEscola, bool activos, bool vocacionais, bool secundario, int anoLectivo) =>
+            new EnsinoBasico.CurriculosServiceNovoLayout().DaListaNivelEnsinoECursos(idEscola, activos, vocacionais, secundario, anoLectivo);
 
         /// <summary>
         /// The active subjects of choice of a secondary course (CursoDisciplina rows of the choice types), with whether the school offers them

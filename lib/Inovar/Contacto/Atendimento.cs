@@ -14,6 +14,16 @@ using InovarMais.Core.Shared;
 using InovarServices.Enumeracoes;
 using QRCoder;
 
+namespace InovarServices.GLOBAL_
+{
+    public partial class TurmaService
+    {
+        /// <summary>The class director (a teacher id) of a class of the teaching type's database (regular, vocational or adult); 0 when none.</summary>
+        public static int GetIdDirectorTurma(TiposEnsino tipoEnsino, int idTurma) =>
+            Convert.ToInt32(Sql.Scalar(BasesDados.De(tipoEnsino), "SELECT Fk_DirectorTurma FROM Turma WHERE Pk_Turma = @p0", idTurma) ?? 0);
+    }
+}
+
 namespace InovarServices.Consulta.Atendimento
 {
     public enum EstadoAtendimentoDT { Pedido = 1, Agendado = 2, Cancelado = 3 }
@@ -88,11 +98,10 @@ namespace InovarServices.Consulta.Atendimento
         /// <summary>The weekly hours of the class's director.</summary>
         public static List<HorarioAtendimento> GetAtendimento(int turmaId, TiposEnsino tipoEnsino)
         {
-            var bd = BasesDados.De(tipoEnsino);
-            var director = Sql.Scalar(bd, "SELECT Fk_DirectorTurma FROM Turma WHERE Pk_Turma = @p0", turmaId);
-            if (director == null) return new List<HorarioAtendimento>();
-            var nome = new InovarDal.DALIDENT.Professor(Convert.ToInt32(director)).Nome;
-            var horas = Sql.Q(bd, "SELECT DiaSemana, HoraInicio, HoraFim, Local FROM HorarioAtendimento WHERE Fk_Professor = @p0 ORDER BY DiaSemana, HoraInicio", director)
+            var director = GLOBAL_.TurmaService.GetIdDirectorTurma(tipoEnsino, turmaId);
+            if (director == 0) return new List<HorarioAtendimento>();
+            var nome = new InovarDal.DALIDENT.Professor(director).Nome;
+            var horas = Sql.Q(BasesDados.De(tipoEnsino), "SELECT DiaSemana, HoraInicio, HoraFim, Local FROM HorarioAtendimento WHERE Fk_Professor = @p0 ORDER BY DiaSemana, HoraInicio", director)
                 .ToTypedList<HorarioAtendimento>();
             horas.ForEach(h => { h.Professor = nome; h.Dia = dias[h.DiaSemana % 7]; });
             return horas;
@@ -116,13 +125,13 @@ namespace InovarServices.Consulta.Atendimento
         {
             if (dados.Data.Date < DateTime.Today)
                 return new AtendimentoResult { Mensagem = "Não é possível pedir um atendimento para uma data passada." };
-            var director = Sql.Scalar(BasesDados.De(dados.TipoEnsino), "SELECT Fk_DirectorTurma FROM Turma WHERE Pk_Turma = @p0", dados.TurmaID);
-            if (director == null || Convert.ToInt32(director) == 0)
+            var director = GLOBAL_.TurmaService.GetIdDirectorTurma(dados.TipoEnsino, dados.TurmaID);
+            if (director == 0)
                 return new AtendimentoResult { Mensagem = "A turma não tem diretor de turma." };
             var id = Sql.Scalar(BdItem.Ident,
                 "INSERT INTO AtendimentoDT (TipoEnsino, Fk_Matricula, Fk_Aluno, Fk_Turma, Fk_Professor, Data, HorarioAtendimento, DentroHorarioAtendimentoADataPedido, Assunto, " +
                 "Estado, PedidoPeloEE, PedidoPor, PedidoIP, DataPedido) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, true, @p10, @p11, now()) RETURNING Pk_AtendimentoDT",
-                (int)dados.TipoEnsino, dados.MatriculaID, dados.AlunoID, dados.TurmaID, Convert.ToInt32(director), dados.Data.Date, dados.HorarioAtendimento ?? "",
+                (int)dados.TipoEnsino, dados.MatriculaID, dados.AlunoID, dados.TurmaID, director, dados.Data.Date, dados.HorarioAtendimento ?? "",
                 dados.DentroHorarioAtendimentoADataPedido, dados.Assunto ?? "", (int)EstadoAtendimentoDT.Pedido, utilizador, ip);
             return new AtendimentoResult { Sucesso = true, AtendimentoDTID = Convert.ToInt32(id), Mensagem = "O pedido de atendimento foi registado." };
         }

@@ -77,9 +77,8 @@ namespace InovarServices.Consulta.MensagensChat
         /// <summary>The class's director first, then its other teachers by name; those without an account e-mail can't be written to and are left out.</summary>
         public static List<ContactoChat> GetListaContactosEE(int matriculaId, int turmaId, TiposEnsino tipoEnsino)
         {
-            var bd = BasesDados.De(tipoEnsino);
-            var director = Convert.ToInt32(Sql.Scalar(bd, "SELECT Fk_DirectorTurma FROM Turma WHERE Pk_Turma = @p0", turmaId) ?? 0);
-            var professores = Sql.Q(bd, "SELECT DISTINCT Fk_Professor FROM Horario WHERE Fk_Turma = @p0", turmaId).Rows.Cast<DataRow>().Select(r => r.Field<int>(0)).ToList();
+            var director = GLOBAL_.TurmaService.GetIdDirectorTurma(tipoEnsino, turmaId);
+            var professores = Sql.Q(BasesDados.De(tipoEnsino), "SELECT DISTINCT Fk_Professor FROM Horario WHERE Fk_Turma = @p0", turmaId).Rows.Cast<DataRow>().Select(r => r.Field<int>(0)).ToList();
             if (director != 0) professores.Insert(0, director);
             var contactos = new List<ContactoChat>();
             foreach (var id in professores.Distinct())

@@ -77,7 +77,7 @@ namespace InovarServices.EnsinoBasico
     public partial class AlunoService
     {
         /// <summary>The key of the student with that process number; 0 when there is none.</summary>
-        public int GetPKAluno(int processo) => new InovarDal.DALIDENT.IdentAluno(InovarDal.DALIDENT.IdentAluno.Columns.NumeroProcesso, processo).Pk_IdentAluno;
+        public int GetPKAluno(int processo) => new GLOBAL_.AlunoService().DaDadosAluno(processo).Pk_IdentAluno;
     }
 }
 

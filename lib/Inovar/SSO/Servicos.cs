@@ -167,7 +167,7 @@ namespace InovarDal.DALENSINOBASICO
 
 namespace InovarDal.DALIDENT
 {
-    /// <summary>A student's sign-in name (table LoginDoAluno of the Ident database).</summary>
+    /// <summary>A student's sign-in name: the Login of the student's credentials (table CredencialAluno of the Ident database).</summary>
     public partial class LoginDoAluno : ActiveRecord<LoginDoAluno>
     {
         public LoginDoAluno() { }
@@ -179,16 +179,15 @@ namespace InovarDal.DALIDENT
 
         private static TableSchema.Table BuildSchema()
         {
-            var table = new TableSchema.Table("LoginDoAluno", DB.Provider);
-            table.AddColumn(Columns.Pk_LoginDoAluno, DbType.Int32, true, true);
-            table.AddColumn(Columns.Fk_Aluno, DbType.Int32);
+            var table = new TableSchema.Table("CredencialAluno", DB.Provider);
+            table.AddColumn(Columns.Fk_Aluno, DbType.Int32, true);
             table.AddColumn(Columns.Login, DbType.String);
             return table;
         }
 
         public struct Columns
         {
-            public const string Pk_LoginDoAluno = "Pk_LoginDoAluno", Fk_Aluno = "Fk_Aluno", Login = "Login";
+            public const string Fk_Aluno = "Fk_IdentAluno", Login = "Login";
         }
 
         public int Fk_Aluno { get => GetColumnValue<int>(Columns.Fk_Aluno); set => SetColumnValue(Columns.Fk_Aluno, value); }

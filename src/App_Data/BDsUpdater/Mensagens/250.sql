@@ -1,4 +1,4 @@
--- 250 (single sign-on): the system log, the MISI code of each school of the group, the students' sign-in names.
+-- 250 (single sign-on): the system log, the MISI code of each school of the group.
 CREATE TABLE IF NOT EXISTS Log (Pk_Log serial PRIMARY KEY);
 ALTER TABLE Log ADD COLUMN IF NOT EXISTS Utilizador varchar(200);
 ALTER TABLE Log ADD COLUMN IF NOT EXISTS IP varchar(50);
@@ -7,6 +7,3 @@ ALTER TABLE Log ADD COLUMN IF NOT EXISTS Descricao text;
 ALTER TABLE Log ADD COLUMN IF NOT EXISTS Data timestamp;
 CREATE TABLE IF NOT EXISTS Escola (Pk_Escola serial PRIMARY KEY);
 ALTER TABLE Escola ADD COLUMN IF NOT EXISTS CodigoEscolaMISI varchar(20);
-CREATE TABLE IF NOT EXISTS LoginDoAluno (Pk_LoginDoAluno serial PRIMARY KEY);
-ALTER TABLE LoginDoAluno ADD COLUMN IF NOT EXISTS Fk_Aluno int NOT NULL DEFAULT 0;
-ALTER TABLE LoginDoAluno ADD COLUMN IF NOT EXISTS Login varchar(200);
