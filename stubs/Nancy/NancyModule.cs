@@ -1,4 +1,4 @@
-// Stand-in for Nancy 1.x (NuGet serves none): NancyModule with its route builders (Get/Post/Put/Delete),
+// Stand-in for Nancy 1.x (NuGet serves none): NancyModule with its route builders (Get/Post/Delete),
 // Before/After hooks, Context/Request/Response/Negotiate/View; the route, and the request context.
 using System;
 using System.Collections.Generic;
@@ -30,14 +30,12 @@ namespace Nancy
         {
             Get = new RouteBuilder("GET", this);
             Post = new RouteBuilder("POST", this);
-            Put = new RouteBuilder("PUT", this);
             Delete = new RouteBuilder("DELETE", this);
             View = new ViewRenderer(this);
         }
 
         public RouteBuilder Get { get; }
         public RouteBuilder Post { get; }
-        public RouteBuilder Put { get; }
         public RouteBuilder Delete { get; }
 
         public BeforePipeline Before { get; set; } = new BeforePipeline();

@@ -47,7 +47,6 @@ namespace Nancy
         public RequestStream Body { get; }
         internal byte[] BodyBytes { get; }
         public dynamic Query => QueryValues;
-        public dynamic Form => FormValues;
         internal DynamicDictionary QueryValues { get; }
         internal DynamicDictionary FormValues { get; }
         public IEnumerable<HttpFile> Files => files;

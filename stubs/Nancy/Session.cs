@@ -14,8 +14,6 @@ namespace Nancy.Session
     {
         int Count { get; }
         object this[string key] { get; set; }
-        void Delete(string key);
-        void DeleteAll();
     }
 
     public class Session : ISession
@@ -31,8 +29,6 @@ namespace Nancy.Session
             set => values[key] = value;
         }
 
-        public void Delete(string key) => values.TryRemove(key, out _);
-        public void DeleteAll() => values.Clear();
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => values.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

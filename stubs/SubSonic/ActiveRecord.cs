@@ -152,12 +152,5 @@ namespace SubSonic
                 return command.ExecuteNonQuery();
             }
         }
-
-        public static T FetchByID(object keyValue)
-        {
-            var item = new T();
-            item.LoadByKey(keyValue);
-            return item.IsLoaded ? item : null;
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for SubSonic (NuGet serves none): fluent SELECT builder (Select/From/Join/Where/And/Or/Order) run through Npgsql.
+// Stand-in for SubSonic (NuGet serves none): fluent SELECT builder (Select/From/Join/Where/And) run through Npgsql.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,7 +32,6 @@ namespace SubSonic
         readonly List<(string Kind, TableSchema.TableColumn From, TableSchema.TableColumn To)> joins =
             new List<(string, TableSchema.TableColumn, TableSchema.TableColumn)>();
         readonly List<Condition> conditions = new List<Condition>();
-        readonly List<(string Name, string Direction)> orderBy = new List<(string, string)>();
 
         public SqlQuery() { }
 
@@ -63,8 +62,6 @@ namespace SubSonic
         public Constraint Where(TableSchema.TableColumn column) => new Constraint(this, "AND", null, column);
         public Constraint And(string columnName) => new Constraint(this, "AND", columnName, null);
         public Constraint And(TableSchema.TableColumn column) => new Constraint(this, "AND", null, column);
-        public Constraint Or(string columnName) => new Constraint(this, "OR", columnName, null);
-        public Constraint Or(TableSchema.TableColumn column) => new Constraint(this, "OR", null, column);
 
         public SqlQuery InnerJoin(TableSchema.TableColumn fromColumn, TableSchema.TableColumn toColumn)
         {
@@ -75,18 +72,6 @@ namespace SubSonic
         public SqlQuery LeftOuterJoin(TableSchema.TableColumn fromColumn, TableSchema.TableColumn toColumn)
         {
             joins.Add(("LEFT OUTER JOIN", fromColumn, toColumn));
-            return this;
-        }
-
-        public SqlQuery OrderAsc(params string[] columnNames)
-        {
-            orderBy.AddRange(columnNames.Select(c => (c, "ASC")));
-            return this;
-        }
-
-        public SqlQuery OrderDesc(params string[] columnNames)
-        {
-            orderBy.AddRange(columnNames.Select(c => (c, "DESC")));
             return this;
         }
 
@@ -138,7 +123,6 @@ namespace SubSonic
                    .Append(" ON ").Append(join.From.QualifiedName).Append(" = ").Append(join.To.QualifiedName);
             for (int i = 0; i < conditions.Count; i++)
                 sql.Append(i == 0 ? " WHERE " : " " + conditions[i].Conjunction + " ").Append(Render(conditions[i], parameters));
-            if (orderBy.Count > 0) sql.Append(" ORDER BY ").Append(string.Join(", ", orderBy.Select(o => Resolve(o.Name).Sql + " " + o.Direction)));
             return sql.ToString();
         }
 
@@ -235,14 +219,6 @@ namespace SubSonic
                 return reader.Read() ? (TResult)Values.FromRecord(typeof(TResult), reader) : default(TResult);
         }
 
-        public List<TResult> ExecuteTypedList<TResult>() where TResult : new()
-        {
-            var list = new List<TResult>();
-            using (var reader = ExecuteReader())
-                while (reader.Read()) list.Add((TResult)Values.FromRecord(typeof(TResult), reader));
-            return list;
-        }
-
         static Type ItemType(Type listType)
         {
             for (var t = listType; t != null; t = t.BaseType)
@@ -273,18 +249,9 @@ namespace SubSonic
 
         public SqlQuery IsEqualTo(object value) => Add(Comparison.Equals, value);
         public SqlQuery IsNotEqualTo(object value) => Add(Comparison.NotEquals, value);
-        public SqlQuery IsGreaterThan(object value) => Add(Comparison.GreaterThan, value);
-        public SqlQuery IsGreaterThanOrEqualTo(object value) => Add(Comparison.GreaterOrEquals, value);
-        public SqlQuery IsLessThan(object value) => Add(Comparison.LessThan, value);
-        public SqlQuery IsLessThanOrEqualTo(object value) => Add(Comparison.LessOrEquals, value);
         public SqlQuery Like(string pattern) => Add(Comparison.Like, pattern);
-        public SqlQuery NotLike(string pattern) => Add(Comparison.NotLike, pattern);
         public SqlQuery In(IEnumerable values) => Add(Comparison.In, values);
         public SqlQuery In(params object[] values) => Add(Comparison.In, values);
-        public SqlQuery NotIn(IEnumerable values) => Add(Comparison.NotIn, values);
-        public SqlQuery NotIn(params object[] values) => Add(Comparison.NotIn, values);
-        public SqlQuery IsNull() => Add(Comparison.Is, null);
-        public SqlQuery IsNotNull() => Add(Comparison.IsNot, null);
     }
 
     public class Select : SqlQuery

@@ -50,17 +50,10 @@ namespace InovarMais.Core.Ext
     /// <summary>Failed sign-ins per session or user: a suspect one must pass the reCAPTCHA check.</summary>
     public class LogInManager
     {
-        private readonly string login;
+        /// <summary>The base of the reset route's manager, which overrides ValidateRequest; the checks are the static members.</summary>
+        public LogInManager(string login, Action onSuccess) { }
 
-        public LogInManager(string login, Action onSuccess)
-        {
-            this.login = login;
-        }
-
-        protected virtual void ValidateRequest()
-        {
-            if (IsSuspect(login)) throw new UnauthorizedAccessException("Suspect login");
-        }
+        protected virtual void ValidateRequest() { }
 
         public static int SuspectAfter => FailedAttemptsManager.Setting("LogIn.SuspectAfter", 3);
 
