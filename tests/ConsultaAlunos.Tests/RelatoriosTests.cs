@@ -49,7 +49,7 @@ namespace ConsultaAlunos.Tests
                 "INSERT INTO NomeAnoEscolar (Pk_NomeAnoEscolar, Fk_NivelEnsino, Designacao, NomeAbreviadoParaTurma) VALUES (7, 2, '3', '3º'), (12, 4, '8', '8º'), (13, 4, '9', '9º'), (14, 5, '10', '10º');" +
                 "INSERT INTO Professor (Nome, NomeReduzido) VALUES ('Joana Pereira Costa', 'J. Costa'), ('Carlos Mendes', 'C. Mendes');" +
                 "INSERT INTO Parentesco (Designacao) VALUES ('Mae');" +
-                "INSERT INTO EncarregadoEducacao (Fk_IdentAluno, Fk_Parentesco, Nome, Residencia, Fk_CodigoPostal, Email) VALUES (1, 1, 'Maria Silva', 'Rua das Flores 3', 1, 'mae@ex.pt');" +
+                "INSERT INTO EncarregadoEducacao (Fk_Parentesco, Nome, Residencia, Fk_CodigoPostal, Email) VALUES (1, 'Maria Silva', 'Rua das Flores 3', 1, 'mae@ex.pt');" +
                 "UPDATE IdentAluno SET Residencia = 'Rua das Flores 3', Mae = 'Maria Silva', Id_Naturalidade = 1, Id_TipoDocIdent = 1, OutroDocIdent = '12345678', Id_Codigo_Postal = 1, EmailEE = 'mae@ex.pt' WHERE Pk_IdentAluno = 1;" +
                 "INSERT INTO OrganizacaoPeriodo (Fk_Organizacao, Designacao, Inicio, Fim, PeriodoClassico, Intercalar, IdOrganizacaoPeriodoBase) VALUES (1, '1.o Semestre', '2024-09-16', '2025-01-31', 1, false, 0)," +
                 "(1, '1.o Semestre - Intercalar', '2024-09-16', '2024-11-15', 1, true, 1), (1, '2.o Semestre', '2025-02-03', '2025-06-20', 3, false, 0);" +

@@ -1,5 +1,5 @@
 -- R1: enrolment renewal forms (EnrollmentRenewalReport parts 1-3).
-ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Id_Codigo_Postal int;
+ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Id_Codigo_Postal int NOT NULL DEFAULT 0;
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Residencia varchar(300);
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS TELEFONE1 varchar(30);
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Telemovel varchar(30);
@@ -8,7 +8,7 @@ ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS OutroDocIdent varchar(50);
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS ValidadeDocIdent timestamp;
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Pai varchar(200);
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Mae varchar(200);
-ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS NFiscal int;
+ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS NFiscal int NOT NULL DEFAULT 0;
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS SubsidioNumero varchar(50);
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Fk_DistritoNaturalidade int;
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Fk_ConcelhoNaturalidade int;

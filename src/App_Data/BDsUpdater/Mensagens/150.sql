@@ -16,5 +16,4 @@ ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Designacao varchar(100);
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Inicio date;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Fim date;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Intercalar boolean NOT NULL DEFAULT false;
-ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Fk_OrganizacaoPeriodoBase int NOT NULL DEFAULT 0;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS PeriodoClassico int NOT NULL DEFAULT 0;

@@ -33,5 +33,4 @@ ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS PeriodoClassico int NOT 
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Inicio timestamp;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Fim timestamp;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Intercalar boolean NOT NULL DEFAULT false;
-ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS Fk_OrganizacaoPeriodoBase int NOT NULL DEFAULT 0;
 ALTER TABLE OrganizacaoPeriodo ADD COLUMN IF NOT EXISTS DesignacaoExtensaIntercalarCurta varchar(100);

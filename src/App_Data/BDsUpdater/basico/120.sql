@@ -28,7 +28,6 @@ ALTER TABLE RenovacaoMatricula ADD COLUMN IF NOT EXISTS EMRStatus int NOT NULL D
 ALTER TABLE RenovacaoMatricula ADD COLUMN IF NOT EXISTS EMRDesc varchar(100);
 ALTER TABLE RenovacaoMatricula ADD COLUMN IF NOT EXISTS NomeIrmao varchar(200);
 ALTER TABLE RenovacaoMatricula ADD COLUMN IF NOT EXISTS AnoEscolaridadeIrmao varchar(20);
-ALTER TABLE RenovacaoMatricula ADD COLUMN IF NOT EXISTS IdadeIrmao varchar(10);
 ALTER TABLE RenovacaoMatricula ADD COLUMN IF NOT EXISTS NomeEscolaIrmaoFrequenta varchar(200);
 ALTER TABLE RenovacaoMatricula ADD COLUMN IF NOT EXISTS Observacoes text;
 ALTER TABLE RenovacaoMatricula9ano ADD COLUMN IF NOT EXISTS Fk_Matricula int;

@@ -38,10 +38,6 @@ ALTER TABLE ModuloAvaliacao ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL D
 ALTER TABLE ModuloAvaliacao ADD COLUMN IF NOT EXISTS Fk_Modulo int NOT NULL DEFAULT 0;
 ALTER TABLE ModuloAvaliacao ADD COLUMN IF NOT EXISTS Nota varchar(20);
 ALTER TABLE ModuloAvaliacao ADD COLUMN IF NOT EXISTS Data timestamp;
-CREATE TABLE IF NOT EXISTS AvaliacaoIntercalar (Pk_AvaliacaoIntercalar serial PRIMARY KEY);
-ALTER TABLE AvaliacaoIntercalar ADD COLUMN IF NOT EXISTS Fk_Matricula int NOT NULL DEFAULT 0;
-ALTER TABLE AvaliacaoIntercalar ADD COLUMN IF NOT EXISTS Periodo varchar(20);
-ALTER TABLE AvaliacaoIntercalar ADD COLUMN IF NOT EXISTS Apreciacao text;
 CREATE TABLE IF NOT EXISTS Horario (Pk_Horario serial PRIMARY KEY);
 ALTER TABLE Horario ADD COLUMN IF NOT EXISTS Fk_Turma int NOT NULL DEFAULT 0;
 ALTER TABLE Horario ADD COLUMN IF NOT EXISTS Fk_Disciplina int NOT NULL DEFAULT 0;
