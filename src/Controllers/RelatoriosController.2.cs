@@ -203,6 +203,12 @@ namespace ConsultaAlunos.Controllers
                 });
             }
 
+            if (turma.Conf.UsaSemestres)
+            {
+                byte[] report = new ClassPeriodSummaryReport().GetSemestres(md.AlunoId, matriculaId, md.AnoLectivo, md.TurmaId, periodo, turma.CanShowSinteses(periodo));
+                return BuildResponse(report, "CS03c.pdf", new CustomResponse());
+            }
+
             // The last argument follows the same semester split as the gate above. Without
             // semesters it is CanShowSintesesIntercalares; with semesters it is CanShowSinteses.
             byte[] report2 = new ClassPeriodSummaryReport().Get(md.AlunoId, matriculaId, md.AnoLectivo, md.TurmaId, periodo, (turma.CanShowSintesesIntercalares(periodo) && !turma.Conf.UsaSemestres) || (turma.CanShowSinteses(periodo) && turma.Conf.UsaSemestres));

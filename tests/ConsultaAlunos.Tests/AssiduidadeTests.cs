@@ -29,17 +29,16 @@ namespace ConsultaAlunos.Tests
             Assert.Equal("api/faltas/1/1/2", (string)pt["RequestDetails"]);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/assiduidade/2/1", token: DadosAplicacaoTests.TokenAna()).Status);
 
-            // A vocational enrolment lists the absences of the student's recurrent-education enrolments of that year.
-            Program.Clear(BdItem.profissional, "Turma", "Matricula");
+            // A vocational enrolment lists the absences of the student's vocational enrolments of that year.
+            Program.Clear(BdItem.profissional, "Turma", "Matricula", "Disciplina", "Falta");
             SQL.Execute(BdItem.profissional, "INSERT INTO Turma (Designacao, Fk_Ano, AnoLectivo) VALUES ('TIS', 10, 2024)");
-            SQL.Execute(BdItem.profissional, "INSERT INTO Matricula (Fk_Aluno, Fk_Turma, AnoLectivo, DataMatricula) VALUES (1, 1, 2024, now())");
-            Program.Clear(BdItem.recorrentes, "Matricula", "Disciplina", "Falta");
-            SQL.Execute(BdItem.recorrentes, "INSERT INTO Matricula (Fk_Aluno, Fk_Turma, AnoLectivo, DataMatricula) VALUES (1, 1, 2024, now()), (1, 1, 2023, now())");
-            SQL.Execute(BdItem.recorrentes, "INSERT INTO Disciplina (Designacao) VALUES ('Cidadania')");
-            SQL.Execute(BdItem.recorrentes, "INSERT INTO Falta (Fk_Matricula, Fk_Disciplina, Data) VALUES (1, 1, now()), (2, 1, now())");
-            var cidadania = ((JArray)Get("/api/assiduidade/1/2")).Single();
-            Assert.Equal("Cidadania", (string)cidadania["Disciplina"]);
-            Assert.Equal(1, (double)cidadania["UnjustifiedAbsences"]);
+            SQL.Execute(BdItem.profissional, "INSERT INTO Matricula (Fk_Aluno, Fk_Turma, AnoLectivo, DataMatricula) VALUES (1, 1, 2024, now()), (1, 1, 2023, now()), (2, 1, 2024, now())");
+            SQL.Execute(BdItem.profissional, "INSERT INTO Disciplina (Designacao) VALUES ('Redes')");
+            SQL.Execute(BdItem.profissional, "INSERT INTO Falta (Fk_Matricula, Fk_Disciplina, Data) VALUES (1, 1, now()), (1, 1, now()), (2, 1, now())");
+            var redes = ((JArray)Get("/api/assiduidade/1/2")).Single();
+            Assert.Equal("Redes", (string)redes["Disciplina"]);
+            Assert.Equal(2, (double)redes["UnjustifiedAbsences"]);
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/assiduidade/3/2", token: DadosAplicacaoTests.TokenAna()).Status);
         }
 
         [Fact]

@@ -173,7 +173,7 @@ namespace ConsultaAlunos.Tests
         {
             Dados();
             SQL.Execute(BdItem.Mensagens, "UPDATE Escola SET UsaSemestres = true");
-            foreach (var codigo in new[] { "CS03", "CS04", "CS05", "CS15" })
+            foreach (var codigo in new[] { "CS03", "CS03C", "CS04", "CS05", "CS15" })
                 Contem(Relatorio(codigo + "/5/1/1"), "1.o Semestre", "Semestre regular.", "Semestre com progressos.");
             Assert.Contains(Oculto, Relatorio("CS03/5/1/3"));
 

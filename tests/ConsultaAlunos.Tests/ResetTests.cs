@@ -1,5 +1,7 @@
 using System;
 using System.Configuration;
+using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using InovarMais.Core;
 using InovarMais.Core.Auth;
@@ -74,7 +76,13 @@ namespace ConsultaAlunos.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/loginClientes", Post(B64(outraApp))).Status);
             Assert.Equal("Admin - Inovar", SQL.Scalar(BdItem.Mensagens, "SELECT Sessao FROM RegistoFalhaEntradaConsulta"));
 
-            var token = InovarToken.Encrypt("tecnico@suporte", "x", AppItem.ConsultaAlunos, chave);
+            // The support desk's token: AES with the key's SHA-256 as key and its first 16 bytes as IV.
+            var hash = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(chave));
+            var aes = Aes.Create();
+            aes.Key = hash;
+            aes.IV = hash.Take(16).ToArray();
+            var plain = Encoding.UTF8.GetBytes("{\"Login\":\"tecnico@suporte\",\"Password\":\"x\",\"App\":" + (int)AppItem.ConsultaAlunos + "}");
+            var token = Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
             var auth = Json("POST", "/api/loginClientes", Post(B64(token)));
             Assert.True((bool)auth["IsInovar"]);
             Assert.Equal("tecnico@suporte", (string)auth["UserName"]);

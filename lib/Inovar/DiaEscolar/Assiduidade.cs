@@ -62,9 +62,9 @@ namespace InovarServices.Consulta
         /// <summary>The same count for a secondary enrolment (regular database).</summary>
         public List<FaltasPorDisciplina> LoadFromSessionPro(int alunoId, int turmaId, int anoLectivo, int matriculaId) => Load(BdItem.basico, turmaId, matriculaId);
 
-        /// <summary>Each of the student's recurrent-education enrolments of the year, with its absences per subject.</summary>
+        /// <summary>Each of the student's vocational enrolments of the year, with its absences per subject.</summary>
         public Dictionary<int, List<FaltasPorDisciplina>> LoadFromSessionRecorrente(int alunoId, int turmaId, int anoLectivo, List<int> matriculas) =>
-            matriculas.ToDictionary(m => m, m => Load(BdItem.recorrentes, Convert.ToInt32(Sql.Scalar(BdItem.recorrentes, "SELECT Fk_Turma FROM Matricula WHERE Pk_Matricula = @p0", m)), m));
+            matriculas.ToDictionary(m => m, m => Load(BdItem.profissional, Convert.ToInt32(Sql.Scalar(BdItem.profissional, "SELECT Fk_Turma FROM Matricula WHERE Pk_Matricula = @p0", m)), m));
 
         /// <summary>A vocational student's absences from support lessons, per subject and support group.</summary>
         public List<FaltasPorDisciplina> LoadFaltasApoiosPro(int alunoId, int turmaId, int anoLectivo, int matriculaId) =>
@@ -98,9 +98,9 @@ namespace InovarServices.Consulta
 
     public partial class MatriculaService
     {
-        /// <summary>The student's enrolments in recurrent education in the school year.</summary>
+        /// <summary>The student's vocational enrolments in the school year.</summary>
         public List<int> DaPKMatriculaRecorrente(int alunoId, int anoLectivo) =>
-            Sql.Q(BdItem.recorrentes, "SELECT Pk_Matricula FROM Matricula WHERE Fk_Aluno = @p0 AND AnoLectivo = @p1 ORDER BY Pk_Matricula", alunoId, anoLectivo)
+            Sql.Q(BdItem.profissional, "SELECT Pk_Matricula FROM Matricula WHERE Fk_Aluno = @p0 AND AnoLectivo = @p1 ORDER BY Pk_Matricula", alunoId, anoLectivo)
                 .Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])).ToList();
     }
 

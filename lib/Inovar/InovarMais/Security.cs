@@ -113,8 +113,9 @@ namespace InovarMais.Core.Auth
             {
                 var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(key ?? ""));
                 aes.Key = hash;
-                aes.IV = new byte[16];
-                Array.Copy(hash, aes.IV, 16);
+                var iv = new byte[16];
+                Array.Copy(hash, iv, 16);
+                aes.IV = iv;
             }
             return aes;
         }
