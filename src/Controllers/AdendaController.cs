@@ -138,10 +138,13 @@ namespace ConsultaAlunos.Controllers
 
             List<Ficheiro> lAnexos = new List<Ficheiro>();
 
-            if (CashAnexos != null && CashAnexos.ContainsKey(suplementKey))
+            lock (CashAnexosLock)
             {
-                lAnexos = CashAnexos[suplementKey];
-                CashAnexos.Remove(suplementKey);
+                if (CashAnexos != null && CashAnexos.ContainsKey(suplementKey))
+                {
+                    lAnexos = CashAnexos[suplementKey];
+                    CashAnexos.Remove(suplementKey);
+                }
             }
             
 
@@ -160,10 +163,15 @@ namespace ConsultaAlunos.Controllers
 
         private static Dictionary<string, List<Ficheiro>> CashAnexos { get; set; }
 
+        private static readonly object CashAnexosLock = new object();
+
         private bool AdicionarAnexos(int adendaId, int alunoId)
         {
-            if (CashAnexos == null)
-                CashAnexos = new Dictionary<string, List<Ficheiro>>();
+            lock (CashAnexosLock)
+            {
+                if (CashAnexos == null)
+                    CashAnexos = new Dictionary<string, List<Ficheiro>>();
+            }
 
             string suplementKey = SuplementKey(alunoId, adendaId);
             var httpFiles = Request.Files;
@@ -181,7 +189,10 @@ namespace ConsultaAlunos.Controllers
 
             if (lAnexos.Count() > 0)
             {
-                CashAnexos[suplementKey] = lAnexos;
+                lock (CashAnexosLock)
+                {
+                    CashAnexos[suplementKey] = lAnexos;
+                }
             }
 
             return true;
