@@ -77,7 +77,7 @@ namespace ConsultaAlunos.Controllers.Admin
             var matricula = svcAlunos.GetStudentDetails(idMatricula, InovarServices.Enumeracoes.TiposEnsino.Profissional) as InovarServices.Consulta.MatriculaService.StudentDetail;
             var testes = loaderTestes.LoadFromSessionForSybenia(idMatricula);
             var testesGrfTurma = loaderTestes.DaListaTesteSybeniaDaTurma(matricula.TurmaId);
-            loaderTestes.DaListaTesteSybeniaDoAno(matricula.TurmaId);
+            var testesGrfAno = loaderTestes.DaListaTesteSybeniaDoAno(matricula.TurmaId);
             var turma = new InovarProfissionalDAL.DAL.Turma(matricula.TurmaId);
 
             //trazer apenas Dominios da Componente de Formação do aluno e depois Objetivos de Avaliação
@@ -268,7 +268,7 @@ namespace ConsultaAlunos.Controllers.Admin
                 }
             }
 
-            List<InstrumentoDeAvaliacaoSybenia> testesDoAnoFiltrados = testesGrfTurma.FindAll(x => lIdDominios.Contains(x.IdDominio));
+            List<InstrumentoDeAvaliacaoSybenia> testesDoAnoFiltrados = testesGrfAno.FindAll(x => lIdDominios.Contains(x.IdDominio));
             List<InstrumentoDeAvaliacaoSybenia> testesDoAno1P = testesDoAnoFiltrados.FindAll(x => x.Data.IsBetween(i1p, f1p));
             List<InstrumentoDeAvaliacaoSybenia> testesDoAno2P = testesDoAnoFiltrados.FindAll(x => x.Data.IsBetween(i2p, f2p));
             List<InstrumentoDeAvaliacaoSybenia> testesDoAno3P = testesDoAnoFiltrados.FindAll(x => x.Data.IsBetween(i3p, f3p));
