@@ -105,8 +105,9 @@ namespace ConsultaAlunos.Controllers
                 UserIdentity user = (UserIdentity)Context.CurrentUser;
                 string IP = LoginController.GetCallerIP(Context);
 
-                // The sender must be allowed to act for the student named in the message body.
+                // The sender must be allowed to act for the student and the enrolment named in the message body.
                 AllowedStudent.ByIdAluno(AgendaMensagem.AlunoId, user);
+                AllowedStudent.ByIdMatricula(AgendaMensagem.MatriculaId, user, AgendaMensagem.TipoEnsino);
 
                 AppItem tipoEE = AppItem.Inovar;
 
@@ -262,6 +263,7 @@ namespace ConsultaAlunos.Controllers
             List<Evento> eventos = new List<Evento>();
 
             AppItem tipoEE = AppItem.Inovar;
+            if (tipoEnsino == TiposEnsino.Profissional) tipoEE = AppItem.ConsultaAlunos;
 
             bool mostraAssiduidade = MenuAuthorizer.MenuIsVisible(MenuAuthorizer.Item.Assiduidade, tipoEnsino);
 

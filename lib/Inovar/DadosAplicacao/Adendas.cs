@@ -151,11 +151,11 @@ namespace InovarServices.DALDTOs
 
 namespace InovarServices
 {
-    /// <summary>Each application's class extra data: the vocational database's for Clt, the recurrent one's for InovarRecorrente, else the regular one's.</summary>
+    /// <summary>Each application's class extra data: the vocational database's for Clt and ConsultaAlunos (the app a vocational student's agenda sends through), the recurrent one's for InovarRecorrente, else the regular one's.</summary>
     public static partial class DadosExtraTurmaFactory
     {
         public static IDadosExtraTurmaService GetService(AppItem app) =>
-            app == AppItem.Clt ? new DadosExtraTurmaProfissionalService() : app == AppItem.InovarRecorrente ? new DadosExtraTurmaRecorrenteService() : new DadosExtraTurmaService();
+            app == AppItem.Clt || app == AppItem.ConsultaAlunos ? new DadosExtraTurmaProfissionalService() : app == AppItem.InovarRecorrente ? new DadosExtraTurmaRecorrenteService() : new DadosExtraTurmaService();
     }
 
     /// <summary>The addenda of lesson summaries as a student sees them: by discipline of the student's class, their files, and the student's reading.</summary>
