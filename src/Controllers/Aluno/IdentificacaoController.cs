@@ -26,6 +26,8 @@ namespace ConsultaAlunos.Controllers.Aluno
             {
                 int idAluno = p.idAluno;
 
+                AllowedStudent.ByIdAluno(idAluno, (UserIdentity)Context.CurrentUser);
+
                 var identificacao = new Identificacao();
                 identificacao.Load(idAluno, "", false);
 
