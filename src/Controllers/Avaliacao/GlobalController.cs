@@ -165,8 +165,8 @@ namespace ConsultaAlunos.Controllers.Avaliacao
 
             var turmaCfg = new ConsultaAlunos.Models.Conf.Turma(studentData.TurmaId, tipoEnsino);
 
-            // Semester-based classes take a separate path that copies every grade as loaded,
-            // without the per-period visibility checks below.
+            // Semester-based classes take a separate path that applies the same per-period
+            // visibility checks to their grades.
             if (turmaCfg.Conf.UsaSemestres)
             {
                 return GetAvaliacaoGlobalSemestres(matriculaId, tipoEnsino);
@@ -230,25 +230,36 @@ namespace ConsultaAlunos.Controllers.Avaliacao
             var classificacoes = loader.LoadFromAll(studentData.Processo.ToString(),
                 studentData.TurmaId, tipoEnsino, studentData.MatriculaId);
 
+            var showP1 = turmaCfg.CanShowScores(1);
+            var showP2 = turmaCfg.CanShowScores(2);
+            var showP3 = turmaCfg.CanShowScores(3);
+            var showFinal = turmaCfg.CanShowScores3Periodo();
+
+            // S1-S2 are the semesters' marks and T1-T4 the interims', each in start order; a mark
+            // shows once its own period is published.
+            var periodos = turmaCfg.Conf.ConfigSemestres.Keys.OrderBy(x => x.Inicio).ToList();
+            string Publicada(string nota, bool intercalar, int ordem) =>
+                periodos.Where(x => x.Intercalar == intercalar).ElementAtOrDefault(ordem) is OrganizacaoPeriodo periodo && turmaCfg.CanShowScores(periodo.Id) ? nota : "";
+
             List<Disciplina> disciplinas = new List<Disciplina>();
             foreach (var classificacao in classificacoes)
             {
                 var disciplina = new Disciplina
                 {
                     NomeDisciplina = classificacao.Disciplina,
-                    Ex1 = classificacao.Ex1,
-                    Ex2 = classificacao.Ex2,
-                    NF = classificacao.NF,
-                    P1 = classificacao.P1,
-                    P2 = classificacao.P2,
-                    P3 = classificacao.P3,
-                    T1 = classificacao.T1,
-                    T2 = classificacao.T2,
-                    T3 = classificacao.T3,
-                    T4 = classificacao.T4,
-                    S1 = classificacao.S1,
-                    S2 = classificacao.S2,
-                    CIF = classificacao.CIF,
+                    Ex1 = showFinal ? classificacao.Ex1 : "",
+                    Ex2 = showFinal ? classificacao.Ex2 : "",
+                    NF = showFinal ? classificacao.NF : "",
+                    P1 = showP1 ? classificacao.P1 : "",
+                    P2 = showP2 ? classificacao.P2 : "",
+                    P3 = showP3 ? classificacao.P3 : "",
+                    T1 = Publicada(classificacao.T1, true, 0),
+                    T2 = Publicada(classificacao.T2, true, 1),
+                    T3 = Publicada(classificacao.T3, true, 2),
+                    T4 = Publicada(classificacao.T4, true, 3),
+                    S1 = Publicada(classificacao.S1, false, 0),
+                    S2 = Publicada(classificacao.S2, false, 1),
+                    CIF = showFinal ? classificacao.CIF : "",
                     Situacao = classificacao.Situacao,
                     Modulos =
                         classificacao.NotasPorModulo.Select(
