@@ -63,9 +63,9 @@ namespace ConsultaAlunos.Controllers
                         return Response.AsJson(lc, HttpStatusCode.OK);
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    return Response.AsText(e.InnerException + "----" + e.ToString());
+                    return HttpStatusCode.InternalServerError;
                 }
 
             };
