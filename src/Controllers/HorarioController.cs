@@ -123,7 +123,7 @@ namespace ConsultaAlunos.Controllers
                         .LeftOuterJoin(Sala.Pk_SalaColumn, HorarioBd.Fk_SalaColumn)
                         .BuildSqlStatement();
 
-                    horarios += $" WHERE ({string.Join(" OR ", wheres)})";
+                    horarios += $" WHERE ({(wheres.Any() ? string.Join(" OR ", wheres) : "1 = 0")})";
 
                     horarios += $" AND ({HorarioBd.Columns.Dia} BETWEEN '{segunda.ToSqlDate()}' AND '{sabado.ToSqlDate()}')";
 
@@ -139,7 +139,7 @@ namespace ConsultaAlunos.Controllers
                         .LeftOuterJoin(Sala.Pk_SalaColumn, HorarioBd.Fk_SalaColumn)
                         .BuildSqlStatement();
 
-                    horariosAtividades += $" WHERE {HorarioBd.Columns.Fk_ProfessorActividadeNaoLectiva} IN ({string.Join(",", atividadesNaoLectivas.Select(x => x.Pk_ProfessorActividadeNaoLectiva))})";
+                    horariosAtividades += $" WHERE {HorarioBd.Columns.Fk_ProfessorActividadeNaoLectiva} IN ({(atividadesNaoLectivas.Any() ? string.Join(",", atividadesNaoLectivas.Select(x => x.Pk_ProfessorActividadeNaoLectiva)) : "NULL")})";
 
                     horariosAtividades += $" AND ({HorarioBd.Columns.Dia} BETWEEN '{segunda.ToSqlDate()}' AND '{sabado.ToSqlDate()}')";
 
@@ -153,7 +153,7 @@ namespace ConsultaAlunos.Controllers
                     var horariosApoio = DbIdent.Select().From(HorarioBd.Schema)
                         .LeftOuterJoin(Sala.Pk_SalaColumn, HorarioBd.Fk_SalaColumn)
                         .BuildSqlStatement();
-                    horariosApoio += $" WHERE {HorarioBd.Columns.GrupoApoio} IN ({String.Join(",", gruposApoio.Select(g => "'" + (g ?? "").Replace("'", "''") + "'"))})";
+                    horariosApoio += $" WHERE {HorarioBd.Columns.GrupoApoio} IN ({(gruposApoio.Any() ? String.Join(",", gruposApoio.Select(g => "'" + (g ?? "").Replace("'", "''") + "'")) : "NULL")})";
                     horariosApoio += $" AND ({HorarioBd.Columns.Dia} BETWEEN '{segunda.ToSqlDate()}' AND '{sabado.ToSqlDate()}')";
                     var horariostabelaApoio = SQL.Q(BdItem.Ident, horariosApoio);
 
