@@ -211,7 +211,7 @@ namespace ConsultaAlunos.Controllers
 
             //verificar se as notas podem ser visíveis
             //se não podem sai logo para zerar o result
-            if (periodo == 1 && !turmaDados.Publicar1P && !intercalar)
+            if (periodo != 2 && periodo != 3 && !turmaDados.Publicar1P && !intercalar)
                 return new List<ModuloNota>();
 
             if (periodo == 2 && !turmaDados.Publicar2P && !intercalar)
@@ -224,7 +224,7 @@ namespace ConsultaAlunos.Controllers
 
             //verificar se as notas se for intercalar pode mostrar
             //se não sai logo para zerar o result
-            if (periodo == 1 && !turmaDados.Publicar1PIntercalar && intercalar)
+            if (periodo != 2 && periodo != 3 && !turmaDados.Publicar1PIntercalar && intercalar)
                 return new List<ModuloNota>();
 
             if (periodo == 2 && !turmaDados.Publicar2PIntercalar && intercalar)
@@ -443,8 +443,8 @@ namespace ConsultaAlunos.Controllers
                 var index = lOrdenado.IndexOf(semestre.Id);
                 // The start comes from the entry just before this one in the timeline. For the
                 // first entry (index 0) it is the entry itself. If the Id is absent, IndexOf gives
-                // -1, and index - 1 would then be -2 and throw.
-                int indexAnterior = index == 0 ? 0 : index - 1;
+                // -1, and the first entry is used, as for index 0.
+                int indexAnterior = index <= 0 ? 0 : index - 1;
 
                 var proximoIntercalarEAnterior = turma.Conf.ConfigSemestres.Keys
                     .ToList()
