@@ -80,7 +80,7 @@ namespace ConsultaAlunos.Controllers
                                 p.OpcoesResposta.Add(o);
                             }
                             // Inserir resposta vazia, para poder colocar a text ou outra cena
-                            if (p.TipoResposta != 2 || p.TipoResposta != 3)
+                            if (p.TipoResposta != 2 && p.TipoResposta != 3)
                             {
                                 p.Respostas.Add(new Resposta { IDResposta = "",Valor = ""});
                             }
