@@ -316,6 +316,8 @@ namespace ConsultaAlunos.Controllers
             {
                 var idMatricula = (int)p.idMatricula;
 
+                AllowedStudent.ByIdMatricula(idMatricula, (UserIdentity)Context.CurrentUser, TiposEnsino.Basico);
+
                 return this.GetPedidosConsulta(idMatricula);
             });
 
