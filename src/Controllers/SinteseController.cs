@@ -34,7 +34,7 @@ namespace ConsultaAlunos.Controllers
                 // The user's access to the student is checked after the menu check and before any
                 // summary is built. Its return value is not used, so a refusal has to stop the
                 // request by itself.
-                AllowedStudent.ByIdMatricula(matriculaId, (UserIdentity)Context.CurrentUser,Enumeracoes.TiposEnsino.Regular);
+                AllowedStudent.ByIdMatricula(matriculaId, (UserIdentity)Context.CurrentUser,tipoEnsino);
                 return Response.AsJson(GetSintese(matriculaId, turmaId, tipoEnsino, periodo, intercalar));
             };
 
