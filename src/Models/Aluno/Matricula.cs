@@ -158,11 +158,11 @@ namespace ConsultaAlunos.Models.Aluno
                         var turmaDesignacao = mat.AnoTurmaDesignacao;
                         // The two checks use different situation enums per type, so the "changed
                         // class" suffix depends on which enum value matches the row's type.
-                        if ((mat.TipoEnsino == TiposEnsino.Profissional) && (mat.IDSituacao == (int) SituacaoMatricula.MudouTurma))
+                        if ((mat.TipoEnsino == TiposEnsino.Profissional) && (mat.IDSituacao == (int) SituacaoMatriculaCLT.MudouTurma))
                         {
                             turmaDesignacao += " (Mudou de turma)";
                         }
-                        if ((mat.TipoEnsino == TiposEnsino.Regular) && (mat.IDSituacao == (int) SituacaoMatriculaCLT.MudouTurma))
+                        if ((mat.TipoEnsino == TiposEnsino.Regular) && (mat.IDSituacao == (int) SituacaoMatricula.MudouTurma))
                         {
                             turmaDesignacao += " (Mudou de turma)";
                         }
