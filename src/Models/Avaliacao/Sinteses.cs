@@ -261,8 +261,8 @@ namespace ConsultaAlunos.Models.Avaliacao
                     .InnerJoin(Turma.Pk_TurmaColumn, OfertaCurricular.Fk_TurmaColumn)
                 .Where(Matricula.Columns.Pk_Matricula).IsEqualTo(matriculaId).ExecuteDataSet().Tables[0], Turma.Columns.Pk_Turma);
 
-            // These flags keep the last value set while looping, so a class with no settings for
-            // this period uses the flags of the class before it.
+            // These flags are set again for each class while looping, so a class with no settings
+            // for this period shows neither grades nor remarks.
             bool canShowMomentosDisciplinas = false;
             bool canShowMomentosSintese = false;
 
@@ -285,6 +285,11 @@ namespace ConsultaAlunos.Models.Avaliacao
                 {
                     canShowMomentosDisciplinas = configPeriodoSelecionado.Publicar;
                     canShowMomentosSintese = configPeriodoSelecionado.PublicarSinteses;
+                }
+                else
+                {
+                    canShowMomentosDisciplinas = false;
+                    canShowMomentosSintese = false;
                 }
 
                 AlunoAvaliar notasAngola = new AlunoAvaliar();
