@@ -102,16 +102,10 @@ namespace ConsultaAlunos.Models.FileManager
             // The file name is checked against the user folder too, so it cannot point into
             // another user's folder.
             string filePath = GetPathInside(GetFolderPath(), fileName);
-            try
-            {
-                File.WriteAllBytes(filePath, bytes);
-            }
-            catch
-            {
-            }
+            File.WriteAllBytes(filePath, bytes);
 
-            // The returned path is built from the unchecked name and the write result is not
-            // reported, so it may name a file that was not written.
+            // The returned path is built from the unchecked name; a failed write is passed on to
+            // the caller, so the path is only returned for a written file.
             return Path.Combine("api", "public", userName, fileName);
         }
     }
