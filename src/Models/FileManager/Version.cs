@@ -77,8 +77,9 @@ namespace ConsultaAlunos.Models.FileManager
 
                 var path = Path.Combine(this.GetFolderPath(), FILE);
                 var raw = all.ToJson();
-                // The result of WriteAllText is ignored, so a failed write still returns true.
-                this.WriteAllText(raw, path);
+                // A failed write returns false.
+                if (!this.WriteAllText(raw, path))
+                    return false;
             }
             catch 
             { 
