@@ -122,13 +122,13 @@ namespace ConsultaAlunos.Models
                         return false;
                     }
                 }
-                // Type 6 is treated as a numeric answer; First throws if a non-mandatory type 6
-                // question has a null or empty Respostas list.
+                // Type 6 is treated as a numeric answer; a null or empty Respostas list on a
+                // non-mandatory type 6 question counts as no answer.
                 if(p.TipoResposta == 6)
                 {
                     
                     // Blank text and the literal string "null" count as no answer and pass.
-                    var r = p.Respostas.First().Valor;
+                    var r = p.Respostas?.FirstOrDefault()?.Valor;
                     //Se alguma resposta é numerica e não é um numero, não é válida
                     if(!string.IsNullOrWhiteSpace(r) && r != "null" && r.IsOnlyNumeric() == false)
                     {
