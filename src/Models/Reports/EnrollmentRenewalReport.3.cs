@@ -169,7 +169,7 @@ namespace ConsultaAlunos.Models.Reports
                 Foto = foto,
                 Comentario = string.IsNullOrEmpty(confAnexos.TextoTopoBoletim) ? "O aluno será automaticamente inscrito no ano de escolaridade determinado pela avaliação final do 3º período" : confAnexos.TextoTopoBoletim,
                 NumProcesso = aluno.NumeroProcesso.ToString(),
-                Naturalidade = resi.Residencia.Freguesia,
+                Naturalidade = resi.Naturalidade.Freguesia,
                 ResidenciaAluno = aluno.Residencia,
                 LocalidadeAluno = context.Localidade,
                 TelefoneAluno = aluno.TELEFONE1,
