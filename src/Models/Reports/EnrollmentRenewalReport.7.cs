@@ -228,7 +228,7 @@ namespace ConsultaAlunos.Models.Reports
                 BoletimNoTitulo = false,
                 NomeAluno = a.Nome,
                 NumBI = a.OutroDocIdent,
-                Naturalidade = morada.Residencia.Freguesia,
+                Naturalidade = morada.Naturalidade.Freguesia,
                 DataNascimento = a.Nascimento.To_ddmmyyyy_ZeroPadded(),
                 NomePai = a.Pai,
                 NomeMae = a.Mae,
