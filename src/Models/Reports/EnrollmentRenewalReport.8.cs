@@ -247,7 +247,7 @@ namespace ConsultaAlunos.Models.Reports
                 BoletimNoTitulo = false,
                 NomeAluno = aluno.Nome,
                 NumBI = aluno.OutroDocIdent,
-                Naturalidade = moradaNaturalidade.Residencia.Freguesia,
+                Naturalidade = moradaNaturalidade.Naturalidade.Freguesia,
                 DataNascimento = aluno.Nascimento.To_ddmmyyyy_ZeroPadded(),
                 NomePai = aluno.Pai,
                 NomeMae = aluno.Mae,
