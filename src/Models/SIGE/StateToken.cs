@@ -37,11 +37,17 @@ namespace ConsultaAlunos.Models.SIGE
 
         public static void RemoveToken(string token)
         {
-            cacheSession.Remove(token);
+            lock (cacheSessionLock)
+            {
+                cacheSession.Remove(token);
+            }
 
-            var et = pendingTokens.FirstOrDefault(t => String.Equals(t.StateToken, token));
-            if (et != null)
-                pendingTokens.Remove(et);
+            lock (pendingTokensLock)
+            {
+                var et = pendingTokens.FirstOrDefault(t => String.Equals(t.StateToken, token));
+                if (et != null)
+                    pendingTokens.Remove(et);
+            }
         }
 
         internal static string Generate(SsoSession session)
@@ -59,7 +65,10 @@ namespace ConsultaAlunos.Models.SIGE
                 pendingTokens.Add(new ExpirableStateToken(stateToken, session));
             }
 
-            cacheSession[stateToken] = session;
+            lock (cacheSessionLock)
+            {
+                cacheSession[stateToken] = session;
+            }
 
             return stateToken;
         }
@@ -71,14 +80,17 @@ namespace ConsultaAlunos.Models.SIGE
         /// </summary>
         public static SsoSession GetCacheSession(string stateToken)
         {
-            if (!cacheSession.ContainsKey(stateToken))
-                return nullSession;
+            lock (cacheSessionLock)
+            {
+                if (!cacheSession.ContainsKey(stateToken))
+                    return nullSession;
 
-            SsoSession session = cacheSession[stateToken];
-            if (session == null)
-                return nullSession;
+                SsoSession session = cacheSession[stateToken];
+                if (session == null)
+                    return nullSession;
 
                 return session;
+            }
 
         }
 
@@ -92,14 +104,14 @@ namespace ConsultaAlunos.Models.SIGE
             lock (pendingTokensLock)
             {
                 pendingTokens.RemoveAll(t => t.ExpiresAt < DateTime.Now);
+
+                var et = pendingTokens.FirstOrDefault(t => String.Equals(t.StateToken, stateToken));
+                if (et == null)
+                    return nullSession;
+
+                pendingTokens.Remove(et);
+                return et.Session;
             }
-
-            var et = pendingTokens.FirstOrDefault(t => String.Equals(t.StateToken, stateToken));
-            if (et == null)
-                return nullSession;
-
-            pendingTokens.Remove(et);
-            return et.Session;
         }
 
         internal static string DumpPendingTokens()
