@@ -82,7 +82,7 @@ public class UserIdentity : IUserIdentity
         var aluno = GetAluno(idAluno);
         if (aluno != null)
         {
-            List<UserData> q = Alunos.ToList(); //creates a copy
+            List<UserData> q = Alunos != null ? Alunos.ToList() : new List<UserData>(); //creates a copy
             q.Add(aluno);
             Alunos = q;
         }
