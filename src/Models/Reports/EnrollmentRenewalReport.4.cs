@@ -146,7 +146,7 @@ namespace ConsultaAlunos.Models.Reports
                 Foto = foto,
                 Comentario = String.IsNullOrEmpty(config.TextoTopoBoletim) ? "O aluno será automaticamente inscrito no ano de escolaridade determinado pela avaliação final do 3º período" : config.TextoTopoBoletim,
                 NumProcesso = ali.NumeroProcesso.ToString(),
-                Naturalidade = morada.Residencia.Freguesia,
+                Naturalidade = morada.Naturalidade.Freguesia,
                 ResidenciaAluno = ali.Residencia,
                 LocalidadeAluno = codigoPostal.Localidade,
                 TelefoneAluno = ali.TELEFONE1,

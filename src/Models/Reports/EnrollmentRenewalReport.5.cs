@@ -194,7 +194,7 @@ namespace ConsultaAlunos.Models.Reports
                 Foto = dbfoto,
                 Comentario = string.IsNullOrEmpty(cc.TextoTopoBoletim) ? "O aluno será automaticamente inscrito no ano de escolaridade determinado pela avaliação final do 3º período" : cc.TextoTopoBoletim,
                 NumProcesso = ia.NumeroProcesso.ToString(),
-                Naturalidade = aluno.Residencia.Freguesia,
+                Naturalidade = aluno.Naturalidade.Freguesia,
                 ResidenciaAluno = ia.Residencia,
                 LocalidadeAluno = codPostalIdent.Localidade,
                 TelefoneAluno = ia.TELEFONE1,

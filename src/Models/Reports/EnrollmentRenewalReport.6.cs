@@ -157,7 +157,7 @@ namespace ConsultaAlunos.Models.Reports
                 Foto = foto,
                 Comentario = string.IsNullOrEmpty(conf.TextoTopoBoletim) ? "O aluno será automaticamente inscrito no ano de escolaridade determinado pela avaliação final do 3º período" : conf.TextoTopoBoletim,
                 NumProcesso = aluno.NumeroProcesso.ToString(),
-                Naturalidade = datasAluno.Residencia.Freguesia,
+                Naturalidade = datasAluno.Naturalidade.Freguesia,
                 ResidenciaAluno = aluno.Residencia,
                 LocalidadeAluno = codigoPostal.Localidade,
                 TelefoneAluno = aluno.TELEFONE1,

@@ -128,7 +128,6 @@ namespace InovarDal.DALIDENT
         public int Fk_DistritoNaturalidade { get => GetColumnValue<int>("Fk_DistritoNaturalidade"); set => SetColumnValue("Fk_DistritoNaturalidade", value); }
         public int Fk_ConcelhoNaturalidade { get => GetColumnValue<int>("Fk_ConcelhoNaturalidade"); set => SetColumnValue("Fk_ConcelhoNaturalidade", value); }
         public int Fk_FreguesiaNaturalidade { get => GetColumnValue<int>("Fk_FreguesiaNaturalidade"); set => SetColumnValue("Fk_FreguesiaNaturalidade", value); }
-        public int Fk_FreguesiaResidencia { get => GetColumnValue<int>("Fk_FreguesiaResidencia"); set => SetColumnValue("Fk_FreguesiaResidencia", value); }
     }
 
     /// <summary>A school year level (1º ano, 10º ano...) and the teaching level it belongs to.</summary>

@@ -27,11 +27,10 @@ namespace InovarServices.DALDTOs
         public DadosAlunoRenovacao DadosAluno { get; set; } = new DadosAlunoRenovacao();
     }
 
-    /// <summary>A student's place of birth and parish of residence.</summary>
+    /// <summary>A student's place of birth.</summary>
     public partial class DTOMoradaNaturalidadeAluno
     {
         public DTOMoradaNaturalidadeAluno_Naturalidade Naturalidade { get; set; }
-        public DTOMoradaNaturalidadeAluno_Residencia Residencia { get; set; }
     }
 
     public partial class DTOMoradaNaturalidadeAluno_Naturalidade
@@ -45,12 +44,6 @@ namespace InovarServices.DALDTOs
         /// <summary>Born abroad, in NaturalidadePais.</summary>
         public bool Estrangeiro { get; set; }
         public string NaturalidadePais { get; set; }
-    }
-
-    public partial class DTOMoradaNaturalidadeAluno_Residencia
-    {
-        public int Cod_Freguesia { get; set; }
-        public string Freguesia { get; set; }
     }
 
     /// <summary>The guardian of an enrolment.</summary>
@@ -340,7 +333,7 @@ namespace InovarServices.EnsinoBasico
 {
     public partial class AlunoService
     {
-        /// <summary>The student's place of birth and parish of residence, with their MISI names.</summary>
+        /// <summary>The student's place of birth, with its MISI names.</summary>
         public DTOMoradaNaturalidadeAluno Get_DadosMoradaNaturalidade(int idAluno)
         {
             var aluno = new InovarDal.DALIDENT.IdentAluno(idAluno);
@@ -356,11 +349,6 @@ namespace InovarServices.EnsinoBasico
                     Freguesia = new InovarDal.DALMISI.Freguesias_Misi(aluno.Fk_FreguesiaNaturalidade).Freguesia,
                     Estrangeiro = aluno.GetColumnValue<bool>("NaturalidadeEstrangeiro"),
                     NaturalidadePais = aluno.GetColumnValue<string>("NaturalidadePais") ?? "",
-                },
-                Residencia = new DTOMoradaNaturalidadeAluno_Residencia
-                {
-                    Cod_Freguesia = aluno.Fk_FreguesiaResidencia,
-                    Freguesia = new InovarDal.DALMISI.Freguesias_Misi(aluno.Fk_FreguesiaResidencia).Freguesia,
                 },
             };
         }

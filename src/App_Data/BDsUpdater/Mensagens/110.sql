@@ -13,7 +13,6 @@ ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS SubsidioNumero varchar(50);
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Fk_DistritoNaturalidade int;
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Fk_ConcelhoNaturalidade int;
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Fk_FreguesiaNaturalidade int;
-ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Fk_FreguesiaResidencia int;
 CREATE TABLE IF NOT EXISTS NomeAnoEscolar (Pk_NomeAnoEscolar serial PRIMARY KEY);
 ALTER TABLE NomeAnoEscolar ADD COLUMN IF NOT EXISTS Fk_NivelEnsino int;
 ALTER TABLE NomeAnoEscolar ADD COLUMN IF NOT EXISTS Designacao varchar(100);
