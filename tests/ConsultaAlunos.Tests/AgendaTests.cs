@@ -126,6 +126,8 @@ namespace ConsultaAlunos.Tests
             Assert.Equal("true", Enviar(1, "A Ana vai faltar."));
             Assert.Equal("false", Enviar(1, " "));
             Assert.Equal("Unauthorized", Enviar(2, "Outro aluno"));
+            Assert.Equal("Unauthorized", Program.Send("POST", "/api/agenda/enviar",
+                new JObject { ["Id"] = 2, ["Mensagem"] = "Outra matrícula", ["MatriculaId"] = 2, ["AlunoId"] = 1, ["TipoEnsino"] = 1 }.ToString(), token).Body);
             Assert.Equal("2|0|1|A Ana vai faltar.|mae@ex.pt", SQL.Scalar(BdItem.Mensagens, "SELECT string_agg(concat_ws('|', IdHorario, Aplicacao, Fk_Aluno, Mensagem, Utilizador), ',') FROM HorarioMensagemEE"));
         }
 

@@ -31,6 +31,28 @@ namespace ConsultaAlunos.Tests
         }
 
         [Fact]
+        public void GlobalSemestres_ShowsEachMomentsMark_OnceItsPeriodIsPublished()
+        {
+            NotasTests.Dados();
+            SQL.Execute(BdItem.Mensagens, "INSERT INTO Escola (Pk_Escola, NomeImpressao, UsaSemestres, AnoInicialSemestres) VALUES (1, 'Escola A', true, 2024)");
+            SQL.Execute(BdItem.basico, "UPDATE Turma SET DadosExtra = @p0 WHERE Pk_Turma = 1", "{\"ConfigMomentosAvTurma\":{\"IdOrganizacao\":1,\"Periodos\":[" +
+                "{\"Id\":7,\"Inicio\":\"2024-09-12\",\"Fim\":\"2025-01-31\",\"PeriodoClassico\":1},{\"Id\":8,\"Inicio\":\"2025-02-01\",\"Fim\":\"2025-06-20\",\"PeriodoClassico\":3}," +
+                "{\"Id\":9,\"Inicio\":\"2024-11-04\",\"Fim\":\"2024-11-15\",\"PeriodoClassico\":1,\"Intercalar\":true}]," +
+                "\"ConfigExtra\":[{\"IdPeriodo\":7,\"Publicar\":true},{\"IdPeriodo\":8,\"Publicar\":false},{\"IdPeriodo\":9,\"Publicar\":false}]}}");
+            SQL.Execute(BdItem.basico, "INSERT INTO AvaliacaoPeriodo (Fk_Matricula, Fk_Disciplina, Periodo, Intercalar, Classificacao) VALUES (1, 1, 7, false, '15'), (1, 1, 8, false, '17'), (1, 1, 9, true, 'Bom')");
+            SQL.Execute(BdItem.basico, "INSERT INTO ClassificacaoSecundario (Fk_Aluno, AnoLectivo, Fk_Disciplina, Nota, CIF, Exame, Final) VALUES (1, 2024, 1, '16', 15, '12', '14')");
+            try
+            {
+                var portugues = NotasTests.Get("/api/avaliacao/global/1/1")[0];
+                Assert.Equal("15||||", $"{portugues["S1"]}|{portugues["S2"]}|{portugues["T1"]}|{portugues["CIF"]}|{portugues["Ex1"]}");
+            }
+            finally
+            {
+                Program.Clear(BdItem.Mensagens, "Escola");
+            }
+        }
+
+        [Fact]
         public void GlobalProfissional_ListsTheModuleMarksOfEveryYear_WithTheClassesPassRate()
         {
             NotasTests.Dados();

@@ -53,6 +53,9 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.Mensagens, "INSERT INTO Horario (Fk_ProfessorActividadeNaoLectiva, GrupoApoio, Fk_Sala, Dia, HoraInicio, HoraTermo) VALUES (1, NULL, 2, '2024-12-12', '16:00', '17:00'), (0, 'G1', 1, '2024-12-10', '15:00', '15:50')");
 
             Assert.Equal(new[] { "Mat (S12)", "AP - Mat (S12)", "Port (LAB)", "Robótica (LAB)" }, Horario("1/4/2024-12-11/1").Select(x => (string)x["Celula"]));
+            // With no enrolment lines, activities or support sheets the week is empty.
+            Program.Clear(BdItem.basico, "LinhaMatricula", "ProfessorActividadesNaoLectiva", "FichaApoio");
+            Assert.Empty(Horario("1/4/2024-12-11/1"));
         }
     }
 }

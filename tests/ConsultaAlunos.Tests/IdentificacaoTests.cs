@@ -23,6 +23,7 @@ namespace ConsultaAlunos.Tests
             var cabecalho = JArray.Parse(Program.Send("GET", "/api/aluno/identificacao/studentscabecalho", token: token).Body);
             Assert.Equal(new[] { "Ana Silva" }, cabecalho.Select(x => (string)x["Nome"]));
             Assert.Equal(101, (int)JObject.Parse(Program.Send("GET", "/api/aluno/identificacao/studentName/1", token: token).Body)["Processo"]);
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/aluno/identificacao/studentName/2", token: token).Status);
         }
 
         [Fact]

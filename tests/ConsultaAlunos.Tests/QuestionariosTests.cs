@@ -18,7 +18,7 @@ namespace ConsultaAlunos.Tests
         private const string Seccoes = "[{\"Nome\":\"Geral\",\"Perguntas\":[{\"ID\":\"q1\",\"Texto\":\"Usa transporte?\",\"Ativo\":true,\"RespostaObrigatoria\":true,\"TipoDeResposta\":3," +
             "\"OpcoesDeResposta\":[{\"ID\":\"s\",\"Valor\":\"Sim\"},{\"ID\":\"n\",\"Valor\":\"Nao\"}]},{\"ID\":\"q2\",\"Texto\":\"Quantos km?\",\"Ativo\":true,\"Ordem\":2,\"TipoDeResposta\":6}]}]";
 
-        /// <summary>Answers to the section: an option id for q1 (none: unanswered) and a text for q2.</summary>
+        /// <summary>Answers to the section: an option id for q1 and a text for q2 (none: unanswered).</summary>
         private static string Respostas(string id, int idAluno, string opcao, string km, int anoLetivo = 0) => new JObject
         {
             ["ID"] = id, ["idAluno"] = idAluno, ["anoLetivo"] = anoLetivo,
@@ -27,7 +27,7 @@ namespace ConsultaAlunos.Tests
                 ["Perguntas"] = new JArray(
                     new JObject { ["ID"] = "q1", ["Obrigatoria"] = true, ["TipoResposta"] = 3, ["OpcoesResposta"] = JArray.Parse("[{\"ID\":\"s\",\"Valor\":\"Sim\"}]"),
                         ["Respostas"] = opcao == null ? new JArray() : new JArray(new JObject { ["IDResposta"] = opcao, ["Valor"] = "texto do cliente" }) },
-                    new JObject { ["ID"] = "q2", ["TipoResposta"] = 6, ["Respostas"] = new JArray(new JObject { ["IDResposta"] = "", ["Valor"] = km }) }),
+                    new JObject { ["ID"] = "q2", ["TipoResposta"] = 6, ["Respostas"] = km == null ? new JArray() : new JArray(new JObject { ["IDResposta"] = "", ["Valor"] = km }) }),
             }),
         }.ToString();
 
@@ -43,6 +43,7 @@ namespace ConsultaAlunos.Tests
 
             Assert.Equal("false", Program.Send("POST", "/api/questionario/rmat/saveQuestionario/", Respostas("2", 1, null, "3"), token).Body);
             Assert.Equal("false", Program.Send("POST", "/api/questionario/rmat/saveQuestionario/", Respostas("2", 1, "s", "tres"), token).Body);
+            Assert.Equal("true", Program.Send("POST", "/api/questionario/rmat/saveQuestionario/", Respostas("2", 1, "s", null), token).Body);
             Assert.Equal("true", Program.Send("POST", "/api/questionario/rmat/saveQuestionario/", Respostas("2", 1, "s", "12"), token).Body);
             Assert.Equal("Sim", (string)Respondidas(Program.Send("GET", "/api/questionario/rmat/2024/1/", token: token).Body, "q1").Single()["Valor"]);
 

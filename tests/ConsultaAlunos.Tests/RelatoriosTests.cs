@@ -50,7 +50,7 @@ namespace ConsultaAlunos.Tests
                 "INSERT INTO Professor (Nome, NomeReduzido) VALUES ('Joana Pereira Costa', 'J. Costa'), ('Carlos Mendes', 'C. Mendes');" +
                 "INSERT INTO Parentesco (Designacao) VALUES ('Mae');" +
                 "INSERT INTO EncarregadoEducacao (Fk_Parentesco, Nome, Residencia, Fk_CodigoPostal, Email) VALUES (1, 'Maria Silva', 'Rua das Flores 3', 1, 'mae@ex.pt');" +
-                "UPDATE IdentAluno SET Residencia = 'Rua das Flores 3', Mae = 'Maria Silva', Id_Naturalidade = 1, Id_TipoDocIdent = 1, OutroDocIdent = '12345678', Id_Codigo_Postal = 1, EmailEE = 'mae@ex.pt' WHERE Pk_IdentAluno = 1;" +
+                "UPDATE IdentAluno SET Residencia = 'Rua das Flores 3', Mae = 'Maria Silva', Id_Naturalidade = 1, Fk_FreguesiaNaturalidade = 1, Id_TipoDocIdent = 1, OutroDocIdent = '12345678', Id_Codigo_Postal = 1, EmailEE = 'mae@ex.pt' WHERE Pk_IdentAluno = 1;" +
                 "INSERT INTO OrganizacaoPeriodo (Fk_Organizacao, Designacao, Inicio, Fim, PeriodoClassico, Intercalar, IdOrganizacaoPeriodoBase) VALUES (1, '1.o Semestre', '2024-09-16', '2025-01-31', 1, false, 0)," +
                 "(1, '1.o Semestre - Intercalar', '2024-09-16', '2024-11-15', 1, true, 1), (1, '2.o Semestre', '2025-02-03', '2025-06-20', 3, false, 0);" +
                 "INSERT INTO M_RoteiroSybenia (Fk_Turma, Fk_Disciplina, Fk_Modulo) VALUES (1, 1, 2);" +
@@ -217,7 +217,7 @@ namespace ConsultaAlunos.Tests
         public void StudentSheets_RenewalAndIdentity()
         {
             Dados();
-            Contem(Relatorio("CS16/1"), "NomeAluno: Ana Silva", "NomeIrmao: Pedro Silva", "Observacoes: Pretende continuar", "AnoAnterior: 8º");
+            Contem(Relatorio("CS16/1"), "NomeAluno: Ana Silva", "NomeIrmao: Pedro Silva", "Observacoes: Pretende continuar", "AnoAnterior: 8º", "Naturalidade: Arroios");
             Contem(Relatorio("CS23/1/1/1/2024/12"), "Ano: 8.º", "Naturalidade: Arroios", "NumeroDocIdent: 12345678", "IsProfissional: False");
             Contem(Relatorio("CS23/1/1/2/2024/14"), "Ano: 1.º", "IsProfissional: True");
             Assert.Equal(SemRegistos, Relatorio("CS23/1/1/3/2024/14"));
@@ -252,6 +252,7 @@ namespace ConsultaAlunos.Tests
             var pedidos = JArray.Parse(Get("/api/pedidosconsulta/1"));
             Assert.Equal(new[] { 2, 1 }, pedidos.Select(x => (int)x["TipoRequerimento"]));
             Assert.Equal(new[] { 2, 1 }, pedidos.Select(x => (int)x["TipoEnsino"]));
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/pedidosconsulta/2", token: token).Status);
             Assert.Equal(anulacao, Pdf(Get("/api/s08/1")));
             Assert.Equal(certidao, Pdf(Get("/api/eb020/2")));
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/relatorios/eb020", "{\"IdMatricula\":2,\"IdAluno\":2,\"TipoRequerimento\":2}", token).Status);
