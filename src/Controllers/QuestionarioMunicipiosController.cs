@@ -144,7 +144,7 @@ namespace ConsultaAlunos.Controllers
                             // answers too, whenever the question has no options.
                             if (p.OpcoesResposta.Count == 0)
                             {
-                                if (p.TipoResposta != 2 || p.TipoResposta != 3)
+                                if (p.TipoResposta != 2 && p.TipoResposta != 3)
                                 {
                                     p.Respostas.Add(new Resposta { IDResposta = "", Valor = "" });
                                 }

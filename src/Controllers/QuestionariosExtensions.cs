@@ -66,7 +66,7 @@ namespace ConsultaAlunos.Controllers
                     // saved answers, so saved text is never padded with an empty entry.
                     if (!p.OpcoesResposta.Any() && !p.Respostas.Any())
                     {
-                        if (p.TipoResposta != 2 || p.TipoResposta != 3)
+                        if (p.TipoResposta != 2 && p.TipoResposta != 3)
                         {
                             p.Respostas.Add(new Resposta { IDResposta = "", Valor = "" });
                         }
