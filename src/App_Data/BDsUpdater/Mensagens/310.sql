@@ -1,4 +1,4 @@
--- Issue 13: questionnaires (generic and enrolment-renewal) and their answers, the municipal questionnaire's answers, the
+-- questionnaires (generic and enrolment-renewal) and their answers, the municipal questionnaire's answers, the
 -- characterisation forms, and the permanent error log.
 CREATE TABLE IF NOT EXISTS QGeneris (Pk_QGeneris serial PRIMARY KEY);
 ALTER TABLE QGeneris ADD COLUMN IF NOT EXISTS Titulo varchar(300);
