@@ -18,7 +18,7 @@ namespace ConsultaAlunos.Models.Reports
         /// records. When act is not null, only the guardian and pupil fields that differ from the
         /// stored values are added, so the printed form shows just what the family changed.
         /// </summary>
-        public byte[] BuildEnrolmentReport(InovarDal.DALENSINOBASICO.RenovacaoMatricula r, int idAluno, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act, bool reprovado)
+        public byte[] BuildFormA(InovarDal.DALENSINOBASICO.RenovacaoMatricula r, int idAluno, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act, bool reprovado)
         {
             var eb017DAL = new InovarServices.EnsinoBasico.ImpressoesServiceNovoLayout();
 
@@ -41,7 +41,7 @@ namespace ConsultaAlunos.Models.Reports
                     var prematriculaReport = InovarServices.PreMatriculaService.GetPreMatriculaByIdAluno(matric.Fk_Aluno, turma.AnoLectivo);
                     if (prematriculaReport != null)
                     {
-                        return BuildEnrollmentReport(r, prematriculaReport, matric, turma, quests, act);
+                        return BuildFormWithQuestionnaire(r, prematriculaReport, matric, turma, quests, act);
                     }
                 }
             }

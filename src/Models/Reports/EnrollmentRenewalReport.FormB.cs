@@ -24,7 +24,7 @@ namespace ConsultaAlunos.Models.Reports
         /// Otherwise it fills the EB007 form. When act is non-null, requested changes are shown
         /// beside the current values.
         /// </summary>
-        public byte[] GenerateRenewalPdf(RenovacaoMatricula r, int idAluno, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act)
+        public byte[] BuildFormB(RenovacaoMatricula r, int idAluno, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act)
         {
             // The current place of birth read here is both printed and compared with the requested
             // district, municipality and parish further down.
@@ -70,7 +70,7 @@ namespace ConsultaAlunos.Models.Reports
                         // through to the standard EB007 form even though a questionnaire exists.
                         if (idPreMatricula != null)
                         {
-                            return BuildEnrollmentReport(r, idPreMatricula, matricula, Turma, idq, act);
+                            return BuildFormWithQuestionnaire(r, idPreMatricula, matricula, Turma, idq, act);
                         }
                     }
             }

@@ -25,7 +25,7 @@ namespace ConsultaAlunos.Models.Reports
 {
     partial class EnrollmentRenewalReport
     {
-        public byte[] BuildEnrollmentReport(RenovacaoMatricula r, PreMatricula respostas, Matricula matricula, Turma turma, MatriculaDadosExtraQuestionario questionario, PedidoAlteracaoIdentificacaoRenovacao act)
+        public byte[] BuildFormWithQuestionnaire(RenovacaoMatricula r, PreMatricula respostas, Matricula matricula, Turma turma, MatriculaDadosExtraQuestionario questionario, PedidoAlteracaoIdentificacaoRenovacao act)
         {
             // Null or empty answer JSON leaves dados null, and the answer-label step below is then
             // skipped.

@@ -15,7 +15,7 @@ namespace ConsultaAlunos.Models.Reports
         /// data is printed; the guardian's requested changes, the consents and the leave-school
         /// permissions are all skipped.
         /// </summary>
-        public byte[] BuildRenewalReportPdf(InovarDal.DALIDENT.RenovacaoMatriculaVocPro r, int idMatricula, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act)
+        public byte[] BuildVocationalForm(InovarDal.DALIDENT.RenovacaoMatriculaVocPro r, int idMatricula, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act)
         {
 
             var mat = new InovarDal.DALENSINOBASICO.Matricula(idMatricula);

@@ -38,7 +38,7 @@ namespace ConsultaAlunos.Models.Reports
         /// their default empty state; when given, only the fields that differ from the stored data
         /// are filled as new values.
         /// </summary>
-        public byte[] CreateRenewalPdf(RenovacaoMatricula10ano r, string codigo, PedidoAlteracaoIdentificacaoRenovacao act)
+        public byte[] BuildYear10Form(RenovacaoMatricula10ano r, string codigo, PedidoAlteracaoIdentificacaoRenovacao act)
         {
             CurriculosService coe = new CurriculosService();
             ImpressoesService iS = new ImpressoesService();

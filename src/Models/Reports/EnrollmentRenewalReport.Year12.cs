@@ -36,7 +36,7 @@ namespace ConsultaAlunos.Models.Reports
         /// title. act is optional: when null, the printed guardian, address and exit-permission
         /// data are those on file and no change requests appear.
         /// </summary>
-        public byte[] BuildEnrolmentPdf(RenovacaoMatricula12ano r, string codigo, PedidoAlteracaoIdentificacaoRenovacao act)
+        public byte[] BuildYear12Form(RenovacaoMatricula12ano r, string codigo, PedidoAlteracaoIdentificacaoRenovacao act)
         {
             CurriculosService curriculosService = new CurriculosService();
             ImpressoesService impressoesService = new ImpressoesService();

@@ -18,7 +18,7 @@ namespace ConsultaAlunos.Models.Reports
         /// title line. act carries the personal-data changes the guardian requested; when act is
         /// null, no "new value" fields, consents or leave-school permissions are filled.
         /// </summary>
-        public byte[] BuildRenewalReportPdf(InovarDal.DALENSINOBASICO.RenovacaoMatricula9ano r, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act)
+        public byte[] BuildYear9Form(InovarDal.DALENSINOBASICO.RenovacaoMatricula9ano r, string codigo, InovarServices.DALDTOs.PedidoAlteracaoIdentificacaoRenovacao act)
         {
             InovarDal.DALENSINOBASICO.Matricula mat = new InovarDal.DALENSINOBASICO.Matricula(r.Fk_Matricula);
             InovarServices.EnsinoBasico.TurmaService tur = new InovarServices.EnsinoBasico.TurmaService();

@@ -92,7 +92,7 @@ namespace ConsultaAlunos.Models.Reports
             // RenovacaoMatricula takes priority over every other renewal type.
             if (!schoolYearEnrollment.IsNew && forms_B.Contains(matricula.Fk_Nivel))
             {
-                return GenerateRenewalPdf(schoolYearEnrollment, matricula.Fk_Aluno, codigo, loginRequestIdentificacao); 
+                return BuildFormB(schoolYearEnrollment, matricula.Fk_Aluno, codigo, loginRequestIdentificacao); 
 
             }
             
@@ -101,7 +101,7 @@ namespace ConsultaAlunos.Models.Reports
             {
                 // This branch can only be reached by level 13 when is6thRequired added it above.
                 // Otherwise level 13 falls through to the later checks.
-                return BuildEnrolmentReport(schoolYearEnrollment, matricula.Fk_Aluno, codigo, loginRequestIdentificacao, is6thRequired);
+                return BuildFormA(schoolYearEnrollment, matricula.Fk_Aluno, codigo, loginRequestIdentificacao, is6thRequired);
 
             }
 
@@ -125,11 +125,11 @@ namespace ConsultaAlunos.Models.Reports
                 {
                     // A vocational snapshot is used at any grade level, because neither of these
                     // branches checks Fk_Nivel.
-                    return BuildRenewalReportPdf(vocationalCurricularGrids.First(), matriculaId, codigo, loginRequestIdentificacao);
+                    return BuildVocationalForm(vocationalCurricularGrids.First(), matriculaId, codigo, loginRequestIdentificacao);
                 }
                 else
                 {
-                    return BuildRenewalReportPdf(schoolYearEnrollment9, codigo, loginRequestIdentificacao);
+                    return BuildYear9Form(schoolYearEnrollment9, codigo, loginRequestIdentificacao);
                 }
             }
 
@@ -137,13 +137,13 @@ namespace ConsultaAlunos.Models.Reports
             if (vocationalCurricularGrids.Count > 0)
             {
                 //there's 5th class vocational snapshot
-                return BuildRenewalReportPdf(vocationalCurricularGrids.First(), matriculaId, codigo, loginRequestIdentificacao);
+                return BuildVocationalForm(vocationalCurricularGrids.First(), matriculaId, codigo, loginRequestIdentificacao);
             }
 
             //2) if only exists schoolyearenrollment
             if (!schoolYearEnrollment9.IsNew && forms_6th.Contains(matricula.Fk_Nivel))
             {
-                return BuildRenewalReportPdf(schoolYearEnrollment9, codigo, loginRequestIdentificacao);
+                return BuildYear9Form(schoolYearEnrollment9, codigo, loginRequestIdentificacao);
             }
             
             /***Special Enrollment inscrita == 'F' case for students that are transitando in 9 and 11 years ***/
@@ -154,11 +154,11 @@ namespace ConsultaAlunos.Models.Reports
             // same enrolment.
             if (!schoolYearEnrollment10.IsNew && forms_10th_12th.Contains(matricula.Fk_Nivel))
             {
-                return CreateRenewalPdf(schoolYearEnrollment10, codigo, loginRequestIdentificacao);
+                return BuildYear10Form(schoolYearEnrollment10, codigo, loginRequestIdentificacao);
             }
             else if (!schoolYearEnrollment12.IsNew && forms_10th_12th.Contains(matricula.Fk_Nivel))
             {
-                return BuildEnrolmentPdf(schoolYearEnrollment12, codigo, loginRequestIdentificacao);
+                return BuildYear12Form(schoolYearEnrollment12, codigo, loginRequestIdentificacao);
             }
 
             // No renewal record matched this enrolment and level, so no document is produced.
