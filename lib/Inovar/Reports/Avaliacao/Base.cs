@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using SubSonic;
 
-// Namespaces the R4 report files import without using any of their types.
-namespace InovarServices.GLOBAL_.NotasEB { internal static class R4Marker { } }
-namespace InovarServices.Fonte_dados.DAL { internal static class R4Marker { } }
-namespace InovarServices.Structs.Consulta { internal static class R4Marker { } }
-namespace InovarServices.CopiaSeguranca { internal static class R4Marker { } }
-namespace Relatorios.Common { internal static class R4Marker { } }
+// Namespaces the term assessment report files (CS03, CS04, CS15, EB056) import without using any of their types.
+namespace InovarServices.GLOBAL_.NotasEB { internal static class NamespaceMarkerAvaliacao { } }
+namespace InovarServices.Fonte_dados.DAL { internal static class NamespaceMarkerAvaliacao { } }
+namespace InovarServices.Structs.Consulta { internal static class NamespaceMarkerAvaliacao { } }
+namespace InovarServices.CopiaSeguranca { internal static class NamespaceMarkerAvaliacao { } }
+namespace Relatorios.Common { internal static class NamespaceMarkerAvaliacao { } }
 
 namespace Relatorios.Alunos.Enums
 {

@@ -64,7 +64,7 @@ namespace InovarMais.Core.Extensions.Enums
     }
 }
 
-namespace InovarMais.Core.Extensions.Linq { internal static class NamespaceMarkerR6 { } }
+namespace InovarMais.Core.Extensions.Linq { internal static class NamespaceMarkerResultados { } }
 
 namespace InovarMais.Core.Extensions
 {

@@ -1,21 +1,21 @@
-// Namespaces my report files import without using any of their types.
-namespace InovarServices.Comunicacoes { internal static class NamespaceMarkerR6 { } }
-namespace Inovar.Framework.Abstracts { internal static class NamespaceMarkerR6 { } }
-namespace InovarServices.Consulta.Model { internal static class NamespaceMarkerR6 { } }
-namespace InovarServices.EnsinoBasico.Model { internal static class NamespaceMarkerR6 { } }
-namespace InovarServices.ControlPanel.Database { internal static class NamespaceMarkerR6 { } }
-namespace InovarServices.EnsinoBasico.Base { internal static class NamespaceMarkerR6 { } }
-namespace InovarDal.DALENSINOBASICO.Base { internal static class NamespaceMarkerR6 { } }
-namespace ConsultaAlunos.Models.DadosPessoais { internal static class NamespaceMarkerR6 { } }
-namespace Relatorios.Profissional.EB020 { internal static class NamespaceMarkerR6 { } }
-namespace InovarDal.FiltrosPesquisa { internal static class NamespaceMarkerR6 { } }
-namespace InovarDal.DALSGD { internal static class NamespaceMarkerR6 { } }
-namespace InovarMais.Core.HTMLUtils { internal static class NamespaceMarkerR6 { } }
-namespace InovarProfissionalDAL.ImagensOrmModel { internal static class NamespaceMarkerR6 { } }
-namespace InovarProfissionalDAL.FiltrosPesquisa { internal static class NamespaceMarkerR6 { } }
-namespace InovarProfissionalDAL.ImagensOrmModel.DALImagens { internal static class NamespaceMarkerR6 { } }
-namespace InovarServices.DataRetrieveAndConvertFunctions { internal static class NamespaceMarkerR6 { } }
-namespace InovarMais.Core.Extensions.Pages { internal static class NamespaceMarkerR6 { } }
+// Namespaces the term results report files import without using any of their types.
+namespace InovarServices.Comunicacoes { internal static class NamespaceMarkerResultados { } }
+namespace Inovar.Framework.Abstracts { internal static class NamespaceMarkerResultados { } }
+namespace InovarServices.Consulta.Model { internal static class NamespaceMarkerResultados { } }
+namespace InovarServices.EnsinoBasico.Model { internal static class NamespaceMarkerResultados { } }
+namespace InovarServices.ControlPanel.Database { internal static class NamespaceMarkerResultados { } }
+namespace InovarServices.EnsinoBasico.Base { internal static class NamespaceMarkerResultados { } }
+namespace InovarDal.DALENSINOBASICO.Base { internal static class NamespaceMarkerResultados { } }
+namespace ConsultaAlunos.Models.DadosPessoais { internal static class NamespaceMarkerResultados { } }
+namespace Relatorios.Profissional.EB020 { internal static class NamespaceMarkerResultados { } }
+namespace InovarDal.FiltrosPesquisa { internal static class NamespaceMarkerResultados { } }
+namespace InovarDal.DALSGD { internal static class NamespaceMarkerResultados { } }
+namespace InovarMais.Core.HTMLUtils { internal static class NamespaceMarkerResultados { } }
+namespace InovarProfissionalDAL.ImagensOrmModel { internal static class NamespaceMarkerResultados { } }
+namespace InovarProfissionalDAL.FiltrosPesquisa { internal static class NamespaceMarkerResultados { } }
+namespace InovarProfissionalDAL.ImagensOrmModel.DALImagens { internal static class NamespaceMarkerResultados { } }
+namespace InovarServices.DataRetrieveAndConvertFunctions { internal static class NamespaceMarkerResultados { } }
+namespace InovarMais.Core.Extensions.Pages { internal static class NamespaceMarkerResultados { } }
 
 namespace InovarDal.ImagensProvider
 {

@@ -1,4 +1,4 @@
--- R1: enrolment renewal forms (EnrollmentRenewalReport parts 1-3).
+-- enrolment renewal forms (EnrollmentRenewalReport and its forms B and A).
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Id_Codigo_Postal int NOT NULL DEFAULT 0;
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS Residencia varchar(300);
 ALTER TABLE IdentAluno ADD COLUMN IF NOT EXISTS TELEFONE1 varchar(30);

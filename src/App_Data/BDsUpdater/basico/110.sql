@@ -1,4 +1,4 @@
--- R1: enrolment renewal forms (EnrollmentRenewalReport parts 1-3).
+-- enrolment renewal forms (EnrollmentRenewalReport and its forms B and A).
 ALTER TABLE Matricula ADD COLUMN IF NOT EXISTS Fk_Nivel int;
 ALTER TABLE Matricula ADD COLUMN IF NOT EXISTS TransitaExtenso varchar(50);
 ALTER TABLE Matricula ADD COLUMN IF NOT EXISTS AlunoComNEE boolean;

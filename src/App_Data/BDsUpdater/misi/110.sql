@@ -1,4 +1,4 @@
--- R1: MISI names of districts, municipalities and parishes.
+-- MISI names of districts, municipalities and parishes.
 CREATE TABLE IF NOT EXISTS Distritos_Misi (Pk_Distritos_Misi serial PRIMARY KEY);
 ALTER TABLE Distritos_Misi ADD COLUMN IF NOT EXISTS Distrito varchar(100);
 CREATE TABLE IF NOT EXISTS Concelhos_Misi (Pk_Concelhos_Misi serial PRIMARY KEY);
