@@ -4,7 +4,7 @@ using System;
 
 public class JWTCheck
 {
-    public const string key = "JWT_SIGNING_KEY_PLACEHOLDER";
+    public static readonly string key = System.Configuration.ConfigurationManager.AppSettings["JWT.Chave"];
 
     public class JsonWebTokenTimes
     {
