@@ -22,7 +22,7 @@ namespace ConsultaAlunos.Controllers
                 // The access check runs before the enrolment is read, so a refused student never
                 // has details loaded or a link built.
                 Auth auth = (Auth)Context.CurrentUser;
-                AllowedStudent.ByIdAluno(alunoId, auth);
+                AllowedStudent.ByIdMatricula(matriculaId, alunoId, auth, (InovarServices.Enumeracoes.TiposEnsino)tipoEnsino);
 
                 MatriculaService matriculaService = new MatriculaService();
                 // The school year of the link comes from the enrolment, not from the request, so

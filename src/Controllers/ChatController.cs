@@ -26,12 +26,17 @@ namespace ConsultaAlunos.Controllers
                 int matriculaIdEE = (int)p.matriculaId;
                 int turmaId = (int)p.turmaId;
                 TiposEnsino tipoEnsino = (TiposEnsino)p.tipoEnsino;
+                // The enrolment must be of a student of the user, and the class the enrolment's.
+                AllowedStudent.ByIdMatricula(matriculaIdEE, (UserIdentity)Context.CurrentUser, tipoEnsino);
+                if (turmaId != InovarServices.Consulta.MatriculaService.GetIdTurma(matriculaIdEE, tipoEnsino))
+                    throw new ConsultaAppException(HttpStatusCode.Unauthorized, "Unauthorized");
                 return Response.AsJson(MensagensChatService.GetListaContactosEE(matriculaIdEE, turmaId, tipoEnsino));
             };
 
             Post["api/chat/mensagens"] = p =>
             {
                 ContactoMensagem contact = this.Bind<ContactoMensagem>();
+                AllowedStudent.ByIdMatricula(contact.MatriculaId, (UserIdentity)Context.CurrentUser);
                 string email = GetEmailEE(contact.MatriculaId);
 
                 // 1 -> EE
@@ -43,6 +48,7 @@ namespace ConsultaAlunos.Controllers
             Post["api/chat/enviar"] = p =>
             {
                 ContactoMensagem contact = this.Bind<ContactoMensagem>();
+                AllowedStudent.ByIdMatricula(contact.MatriculaId, (UserIdentity)Context.CurrentUser);
                 string email = GetEmailEE(contact.MatriculaId);
 
                 // 1 -> EE

@@ -70,6 +70,9 @@ namespace ConsultaAlunos.Controllers
                 //Validar se a Funcionalidade está Visivel/Ativa e sai caso não esteja
                 MenuAuthorizer.ThrowIfNotVisible(MenuAuthorizer.Item.Reunioes);
 
+                //Validar o aluno do utilizador/percurso
+                AllowedStudent.ByIdMatricula(registo.MatriculaId, (UserIdentity)Context.CurrentUser);
+
                 return Response.AsJson(TrySaveConfirmacao(registo));
             };
 

@@ -1,6 +1,7 @@
 using System.Linq;
 using InovarMais.Core;
 using InovarMais.Core.Shared;
+using Nancy;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -34,6 +35,11 @@ namespace ConsultaAlunos.Tests
 
             Assert.Equal(new[] { "Bom dia True False", "Olá False False" }, conversa.Select(m => $"{m["Mensagem"]} {m["Enviada"]} {m["Lida"]}"));
             Assert.True((bool)JArray.Parse(Program.Send("POST", "/api/chat/mensagens", Mensagem(null), token).Body)[1]["Lida"]);
+            // Another student's enrolment, or a class that isn't the enrolment's, is refused.
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/chat/contactos/2/1/1", token: token).Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/chat/contactos/1/1/2", token: token).Status);
+            foreach (var rota in new[] { "mensagens", "enviar" })
+                Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/chat/" + rota, new JObject { ["MatriculaId"] = 2, ["Mensagem"] = "x" }.ToString(), token).Status);
         }
     }
 }

@@ -35,6 +35,8 @@ namespace ConsultaAlunos.Tests
 
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/registodiario/url/2", token: DadosAplicacaoTests.TokenAna()).Status);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/atividadesextra/url/2/2/1", token: DadosAplicacaoTests.TokenAna()).Status);
+            // The user's student with another student's enrolment.
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/atividadesextra/url/2/1/1", token: DadosAplicacaoTests.TokenAna()).Status);
         }
     }
 }

@@ -59,6 +59,8 @@ namespace ConsultaAlunos.Tests
             var apagado = JObject.Parse(Program.Send("DELETE", "/api/reunioes/1/1", token: token).Body);
             Assert.Equal((3, false, 0), ((int)apagado["InternalStatus"], (bool)apagado["Momento"]["Confirmado"], (int)apagado["Momento"]["Inscritos"]));
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/reunioes/2", token: token).Status);
+            // Booking Rui's enrolment into a slot open to him.
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/reunioes", new JObject { ["MatriculaId"] = 2, ["MomentoId"] = 1 }.ToString(), token).Status);
         }
 
         [Fact]
