@@ -80,6 +80,9 @@ namespace ConsultaAlunos.Controllers
                 TiposEnsino tipoEnsino = (TiposEnsino)(int)p.tipoEnsino;
 
                 AllowedStudent.NotForApplicationManagers((UserIdentity)Context.CurrentUser);
+                // The file is of a summary; a student of the summary's class must be the user's.
+                AllowedStudent.ByIdsAlunos((UserIdentity)Context.CurrentUser, tipoEnsino == TiposEnsino.EnsinoRegular ? BdItem.basico : BdItem.profissional,
+                    "SELECT m.Fk_Aluno FROM SumarioAnexo a JOIN Sumario s ON s.Pk_Sumario = a.Fk_Sumario JOIN Matricula m ON m.Fk_Turma = s.Fk_Turma WHERE a.Pk_SumarioAnexo = @p0", anexoId);
 
                 return GetAnexo(anexoId, nomeFicheiro, tipoEnsino);
             };
@@ -90,6 +93,9 @@ namespace ConsultaAlunos.Controllers
                 string nomeFicheiro = (string)p.nomeFicheiro;
 
                 AllowedStudent.NotForApplicationManagers((UserIdentity)Context.CurrentUser);
+                // The file is of a message in a student's conversation; that student must be the user's.
+                AllowedStudent.ByIdsAlunos((UserIdentity)Context.CurrentUser, BdItem.Ident, "SELECT c.IdAluno FROM SumarioAdendaMensagemAnexo a " +
+                    "JOIN SumarioAdendaMensagem m ON m.Id = a.IdSumarioAdendaMensagem JOIN SumarioAdendaConsulta c ON c.Id = m.IdSumarioAdendaConsulta WHERE a.Id = @p0", anexoId);
 
                 return GetAnexoMensagem(anexoId, nomeFicheiro);
             };

@@ -1,6 +1,10 @@
 using InovarProfissionalDAL.DAL;
 using Nancy;
 using InovarDal.DALIDENT;
+using InovarMais.Core.Shared;
+using System;
+using System.Data;
+using System.Linq;
 
 
 namespace ConsultaAlunos.Controllers
@@ -27,6 +31,17 @@ namespace ConsultaAlunos.Controllers
         }
 
         public static void ByIdAluno(int idAluno, Nancy.Security.IUserIdentity u) => ByIdAluno(idAluno, (UserIdentity)u);
+
+        /// <summary>
+        /// Garante que o utilizador logado tem acesso a algum dos alunos que a consulta devolve na primeira coluna
+        /// (o aluno dono de um registo, ou os alunos da turma a que pertence); um registo que não existe fica para quem o carrega
+        /// </summary>
+        public static void ByIdsAlunos(UserIdentity u, BdItem bd, string sql, params object[] valores)
+        {
+            var idsAlunos = InovarMais.Core.SQL.Q(bd, sql, valores).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[0])).ToList();
+            if (idsAlunos.Any())
+                ByIdAluno(idsAlunos.FirstOrDefault(u.AlunoExists), u);
+        }
 
         public static void ByIdProcesso(int processo, UserIdentity u)
         {

@@ -3,6 +3,7 @@ using InovarServices;
 using InovarServices.Consulta;
 using InovarServices.Consulta.Atendimento;
 using InovarServices.Enumeracoes;
+using InovarMais.Core.Shared;
 using Nancy;
 using Nancy.ModelBinding;
 using System.Collections.Generic;
@@ -11,6 +12,9 @@ namespace ConsultaAlunos.Controllers
 {
     public class AtendimentoController : SecureNancyModule
     {
+        /// <summary>The student an appointment is for; the user must be one of that student's.</summary>
+        private const string DONO_ATENDIMENTO = "SELECT Fk_Aluno FROM AtendimentoDT WHERE Pk_AtendimentoDT = @p0";
+
         public AtendimentoController()
         {
             Get["api/atendimento/{turmaId:int}/{tipoEnsino:int}"] = p =>
@@ -35,6 +39,7 @@ namespace ConsultaAlunos.Controllers
             {
                 int atendimentoId = p.atendimentoID;
 
+                AllowedStudent.ByIdsAlunos((UserIdentity)Context.CurrentUser, BdItem.Ident, DONO_ATENDIMENTO, atendimentoId);
                 return Response.AsJson(AtendimentoService.GetAtendimentoDTDetalhe(atendimentoId));
             };
 
@@ -65,6 +70,7 @@ namespace ConsultaAlunos.Controllers
                 int idAtendimentoDT = p.pkAtendimentoDT;
 
                 var identity = (UserIdentity)Context.CurrentUser;
+                AllowedStudent.ByIdsAlunos(identity, BdItem.Ident, DONO_ATENDIMENTO, idAtendimentoDT);
 
                 var pedidoResult = AtendimentoService.CancelarPedida(idAtendimentoDT, identity.UserName, LoginController.GetCallerIP(Context));
                 return Response.AsJson(pedidoResult);
@@ -75,6 +81,7 @@ namespace ConsultaAlunos.Controllers
                 int idAtendimentoDT = p.pkAtendimentoDT;
 
                 var identity = (UserIdentity)Context.CurrentUser;
+                AllowedStudent.ByIdsAlunos(identity, BdItem.Ident, DONO_ATENDIMENTO, idAtendimentoDT);
 
                 var pedidoResult = AtendimentoService.CancelarAgendada(idAtendimentoDT, identity.UserName, LoginController.GetCallerIP(Context));
                 return Response.AsJson(pedidoResult);
@@ -85,6 +92,7 @@ namespace ConsultaAlunos.Controllers
                 var dadosAtendimento = this.Bind<AtendimentoDTReport>();
                 if (dadosAtendimento == null)
                     return new RelatoriosController().BuildResponse(new byte[0], "CodigoQRAcessoReuniao.pdf", new CustomResponse());
+                AllowedStudent.ByIdsAlunos((UserIdentity)Context.CurrentUser, BdItem.Ident, DONO_ATENDIMENTO, dadosAtendimento.AtendimentoDTID);
 
                 byte[] data = AtendimentoService.ImprimirQRCode(dadosAtendimento);
                 return new RelatoriosController().BuildResponse(data, "CodigoQRAcessoReuniao.pdf", new CustomResponse());
@@ -92,7 +100,9 @@ namespace ConsultaAlunos.Controllers
 
             Post["api/atendimento/enviarparaemailqrcode"] = p =>
             {
-                List<string> emailsEnviados = AtendimentoService.EnviarParaEmailQRCode(this.Bind<AtendimentoDTReport>());
+                var dadosAtendimento = this.Bind<AtendimentoDTReport>();
+                AllowedStudent.ByIdsAlunos((UserIdentity)Context.CurrentUser, BdItem.Ident, DONO_ATENDIMENTO, dadosAtendimento?.AtendimentoDTID ?? 0);
+                List<string> emailsEnviados = AtendimentoService.EnviarParaEmailQRCode(dadosAtendimento);
 
                 return Response.AsJson(string.Join("<br>", emailsEnviados));
             };

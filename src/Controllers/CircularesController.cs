@@ -131,7 +131,14 @@ namespace ConsultaAlunos.Controllers
                 {
                     string idanexo = (string)rep.idanexo;
 
+                    // The file must be of a circular sent to a student of the user.
+                    AllowedStudent.ByIdsAlunos((UserIdentity)Context.CurrentUser, BdItem.Ident,
+                        "SELECT a.FK_Aluno FROM CircularAnexo x JOIN CircularAluno a ON a.FK_Circular = x.FK_Circular WHERE x.FK_Ficheiro = @p0", idanexo);
                     InovarServices.DALDTOs.Ficheiro ficheiro = FilesService.GetFile(idanexo);
+                    if (ficheiro == null)
+                    {
+                        return HttpStatusCode.NotFound;
+                    }
 
                     byte[] data = ficheiro.File;
                     string nome = ficheiro.Nome;

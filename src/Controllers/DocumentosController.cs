@@ -27,6 +27,9 @@ namespace ConsultaAlunos.Controllers
             Post["api/documentos/download/"] = p =>
             {
                 DocumentosService.DocInfo doc = this.Bind<DocumentosService.DocInfo>();
+                // As in the listing, a student's own document is only for the users of that student.
+                if (!doc.DocTurma)
+                    AllowedStudent.ByIdsAlunos((UserIdentity)Context.CurrentUser, InovarMais.Core.Shared.BdItem.Ident, "SELECT Fk_Aluno FROM DocumentoAluno WHERE Id = @p0", doc.Id);
                 var documento = DocumentosService.GetDocumento(doc.Id, doc.DocTurma);
                 return new RelatoriosController().BuildResponse(documento.File, documento.Nome,
                     new Models.CustomResponse(),

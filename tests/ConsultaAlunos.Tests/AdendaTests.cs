@@ -120,6 +120,9 @@ namespace ConsultaAlunos.Tests
             Assert.Equal("ficha.pdf", (string)ficheiro["nomeRpt"]);
             Assert.Equal(new byte[] { 1, 2, 3 }, Convert.FromBase64String((string)ficheiro["rpt"]));
             Assert.Null((string)JObject.Parse(Program.Send("GET", "/api/adenda/download/9/x.pdf/1", token: Token).Body)["rpt"]);
+            // A file of a summary of Rui's class alone.
+            SQL.Execute(BdItem.basico, "UPDATE Matricula SET Fk_Turma = 2 WHERE Pk_Matricula = 2; UPDATE Sumario SET Fk_Turma = 2");
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/adenda/download/1/ficha.pdf/1", token: Token).Status);
         }
 
         /// <summary>A multipart POST of one file, as the page uploads an answer's files.</summary>
@@ -161,6 +164,8 @@ namespace ConsultaAlunos.Tests
 
             var ficheiro = JObject.Parse(Program.Send("GET", "/api/adenda/mensagem/download/" + (int)anexo["IdAnexo"] + "/resposta.txt", token: Token).Body);
             Assert.Equal(new byte[] { 9, 9 }, Convert.FromBase64String((string)ficheiro["rpt"]));
+            SQL.Execute(BdItem.Mensagens, "UPDATE SumarioAdendaConsulta SET IdAluno = 2");
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/adenda/mensagem/download/" + (int)anexo["IdAnexo"] + "/resposta.txt", token: Token).Status);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/adenda/submete", "{\"IdMatricula\":2,\"IdAluno\":2,\"IdAdenda\":1,\"Texto\":\"x\"}", Token).Status);
         }
     }

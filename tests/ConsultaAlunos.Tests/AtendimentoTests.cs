@@ -73,6 +73,20 @@ namespace ConsultaAlunos.Tests
         }
 
         [Fact]
+        public void AnotherStudentsAppointment_IsNotShown_Cancelled_Printed_OrMailed()
+        {
+            Dados();
+            SQL.Execute(BdItem.Mensagens, "UPDATE AtendimentoDT SET Fk_Matricula = 2, Fk_Aluno = 2");
+            var token = DadosAplicacaoTests.TokenAna();
+
+            foreach (var rota in new[] { "getatendimentodtdetalhe", "cancelarpedida", "cancelaragendada" })
+                Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", $"/api/atendimento/{rota}/1", token: token).Status);
+            foreach (var rota in new[] { "imprimirqrcode", "enviarparaemailqrcode" })
+                Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/atendimento/" + rota, "{\"AtendimentoDTID\":1}", token).Status);
+            Assert.Equal(2, (int)SQL.Scalar(BdItem.Mensagens, "SELECT Estado FROM AtendimentoDT"));
+        }
+
+        [Fact]
         public void QRCode_HoldsTheScheduledAppointment_AndIsMailedToTheStudentsGuardians()
         {
             Dados();

@@ -33,6 +33,10 @@ namespace ConsultaAlunos.Tests
             Assert.True((bool)Post("participa", 1)["Participa"]);
             var ficheiro = JObject.Parse(Program.Send("GET", "/api/circular/download/f1", token: token).Body);
             Assert.Equal(("autorizacao.pdf", "AQID"), ((string)ficheiro["nomeRpt"], (string)ficheiro["rpt"]));
+            Assert.Equal(HttpStatusCode.NotFound, Program.Send("GET", "/api/circular/download/f9", token: token).Status);
+            // The file of a circular sent to Rui alone.
+            SQL.Execute(BdItem.Mensagens, "UPDATE CircularAnexo SET FK_Circular = 4");
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/circular/download/f1", token: token).Status);
 
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/circular/vista", "{\"IDCircular\":4,\"IDAluno\":2}", token).Status);
             SQL.Execute(BdItem.Mensagens, "UPDATE Escola SET Nif = '599999999'");

@@ -28,6 +28,7 @@ namespace ConsultaAlunos.Tests
             Assert.Equal(("regulamento.pdf", "BA=="), ((string)doc["nomeRpt"], (string)doc["rpt"]));
             Assert.Equal("Não existem registos para imprimir.", (string)JObject.Parse(Program.Send("POST", "/api/documentos/download/", "{\"Id\":9}", token).Body)["Aviso"]);
             Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/documentos/2/1/1", token: token).Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("POST", "/api/documentos/download/", "{\"Id\":2,\"DocTurma\":false}", token).Status);
         }
     }
 }

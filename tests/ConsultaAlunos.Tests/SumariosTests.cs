@@ -62,6 +62,15 @@ namespace ConsultaAlunos.Tests
             Assert.Equal("AQID", (string)ficheiro["rpt"]);
             var outro = JObject.Parse(Program.Send("GET", "/api/sumarios/anexos/2/1/1", token: DadosAplicacaoTests.TokenAna()).Body);
             Assert.Equal("Não foi possível carregar o ficheiro.", (string)outro["Aviso"]);
+
+            // Refused, as the summaries are, with the menu hidden, and for a summary of Rui's class alone.
+            MenusControllerTests.Views(("F8F6FAD7::1", false));
+            MenuAuthorizer.ReloadViewsConfiguration();
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/sumarios/anexos/1/1/1", token: DadosAplicacaoTests.TokenAna()).Status);
+            MenusControllerTests.Views(("F8F6FAD7::1", true));
+            MenuAuthorizer.ReloadViewsConfiguration();
+            SQL.Execute(BdItem.basico, "UPDATE Matricula SET Fk_Turma = 2 WHERE Pk_Matricula = 2; UPDATE Sumario SET Fk_Turma = 2");
+            Assert.Equal(HttpStatusCode.Unauthorized, Program.Send("GET", "/api/sumarios/anexos/1/1/1", token: DadosAplicacaoTests.TokenAna()).Status);
         }
     }
 }

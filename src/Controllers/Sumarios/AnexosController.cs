@@ -1,6 +1,7 @@
 using InovarServices;
 using InovarServices.Consulta;
 using InovarServices.Enumeracoes;
+using InovarMais.Core.Shared;
 using Nancy;
 using System.Dynamic;
 
@@ -16,6 +17,11 @@ namespace ConsultaAlunos.Controllers.Sumarios
                 int anexoId = p.anexoId;
                 TiposEnsino tipoEnsino = (TiposEnsino)(int)p.tipoEnsino;
                 
+                // The same checks as the summaries': the menu, and a student of the summary's class must be the user's.
+                MenuAuthorizer.ThrowIfNotVisible(MenuAuthorizer.Item.Sumarios, tipoEnsino);
+                AllowedStudent.ByIdsAlunos((UserIdentity)Context.CurrentUser, tipoEnsino == TiposEnsino.PROFISSIONAL ? BdItem.profissional : BdItem.basico,
+                    "SELECT m.Fk_Aluno FROM Sumario s JOIN Matricula m ON m.Fk_Turma = s.Fk_Turma WHERE s.Pk_Sumario = @p0", sumarioId);
+
                 return GetAnexo(sumarioId, anexoId, tipoEnsino);
             };
         }
