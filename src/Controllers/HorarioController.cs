@@ -132,7 +132,7 @@ namespace ConsultaAlunos.Controllers
                     var matriculaInfo = new Matricula(matriculaId);
                     var atividadesNaoLectivas = DB.Select().From(ProfessorActividadesNaoLectiva.Schema)
                         .Where(ProfessorActividadesNaoLectiva.Columns.AnoLectivo).IsEqualTo(anoLectivo)
-                        .And(ProfessorActividadesNaoLectiva.Columns.AlunosInscritos).Like("'%" + matriculaInfo.Fk_Aluno + "%'")
+                        .And(ProfessorActividadesNaoLectiva.Columns.AlunosInscritos).Like("%'" + matriculaInfo.Fk_Aluno + "'%")
                         .ExecuteAsCollection<ProfessorActividadesNaoLectivaCollection>().GetList();
 
                     var horariosAtividades = DbIdent.Select().From(HorarioBd.Schema)

@@ -45,12 +45,12 @@ namespace ConsultaAlunos.Tests
             SQL.Execute(BdItem.basico, "INSERT INTO CorrespondenciaTipoDisciplinasSecundario (Fk_MatrizCurricular, Fk_TipoDisciplina) VALUES (1, 1), (2, 2)");
             SQL.Execute(BdItem.basico, "INSERT INTO LinhaMatricula (Fk_Matricula, Fk_OfertaTurno) VALUES (1, 1), (1, 2)");
             SQL.Execute(BdItem.basico, "INSERT INTO ActividadesNaoLectiva (Actividade) VALUES ('Robótica')");
-            SQL.Execute(BdItem.basico, "INSERT INTO ProfessorActividadesNaoLectiva (Fk_ActividadeNaoLectiva, AnoLectivo, AlunosInscritos) VALUES (1, 2024, '''1'',''2''')");
+            SQL.Execute(BdItem.basico, "INSERT INTO ProfessorActividadesNaoLectiva (Fk_ActividadeNaoLectiva, AnoLectivo, AlunosInscritos) VALUES (1, 2024, '''1'',''2'''), (1, 2024, '''12''')");
             SQL.Execute(BdItem.basico, "INSERT INTO FichaApoio (Fk_Aluno, AnoLectivo, Fk_Disciplina, Grupo) VALUES (1, 2024, 1, 'G1')");
             SQL.Execute(BdItem.Mensagens, "INSERT INTO Sala (Abreviatura) VALUES ('S12'), ('LAB')");
             SQL.Execute(BdItem.Mensagens, "INSERT INTO Horario (Fk_Turma, Fk_Disciplina, Fk_GrupoOpcaoDisciplinar, NumeroTurno, Fk_TipoDisciplina, Fk_Sala, Dia, HoraInicio, HoraTermo) VALUES " +
                 "(1, 1, 0, 1, 1, 1, '2024-12-09', '08:30', '09:20'), (1, 2, 3, 2, 2, 2, '2024-12-11', '10:30', '11:20'), (1, 2, 3, 1, 2, 2, '2024-12-11', '14:00', '14:50'), (1, 1, 0, 1, 1, 1, '2024-12-16', '08:30', '09:20')");
-            SQL.Execute(BdItem.Mensagens, "INSERT INTO Horario (Fk_ProfessorActividadeNaoLectiva, GrupoApoio, Fk_Sala, Dia, HoraInicio, HoraTermo) VALUES (1, NULL, 2, '2024-12-12', '16:00', '17:00'), (0, 'G1', 1, '2024-12-10', '15:00', '15:50')");
+            SQL.Execute(BdItem.Mensagens, "INSERT INTO Horario (Fk_ProfessorActividadeNaoLectiva, GrupoApoio, Fk_Sala, Dia, HoraInicio, HoraTermo) VALUES (1, NULL, 2, '2024-12-12', '16:00', '17:00'), (2, NULL, 2, '2024-12-13', '16:00', '17:00'), (0, 'G1', 1, '2024-12-10', '15:00', '15:50')");
 
             Assert.Equal(new[] { "Mat (S12)", "AP - Mat (S12)", "Port (LAB)", "Robótica (LAB)" }, Horario("1/4/2024-12-11/1").Select(x => (string)x["Celula"]));
             // With no enrolment lines, activities or support sheets the week is empty.
